@@ -1,0 +1,484 @@
+using System;
+
+namespace TelneNo
+{
+	using System;
+	using System.Data;
+	using System.Data.OleDb;
+	using System.Data.SqlClient;
+	using System.Runtime.Serialization;
+	
+	[Serializable()]
+	public abstract class Query : ISerializable,IDisposable
+	{
+		private const string ACCESS_PROVIDER = "MICROSOFT.JET.OLEDB";
+		private const string SQL_PROVIDER = "SQLOLEDB";
+
+		public enum eProvider
+		{
+			ACCESS,
+			SQL
+		}
+
+		public const string SCHEMA_TABLE_FIELD_NAME = "COLUMN_NAME";
+		public const string SCHEMA_TABLE_FIELD_TYPE = "DATA_TYPE";
+		public const int SCHEMA_TABLE_FIELD_TYPE_TEXT = 130;
+
+		#region attributes
+
+		private string m_strConnectionString = string.Empty;
+		protected QueryFactory.eConnectionType m_nConnectionType;
+		protected Exception m_oException;
+		private Query.eProvider m_nProvider = Query.eProvider.SQL;
+
+		private IDbConnection m_oDbConnection;
+
+		#endregion attributes
+
+		#region private functions
+
+		protected bool Init(string ConnectionString)
+		{
+			this.m_strConnectionString = ConnectionString;
+
+			try
+			{
+				if (this.m_nConnectionType == QueryFactory.eConnectionType.OleDbConnection)
+				{
+					this.m_oDbConnection = new OleDbConnection(this.m_strConnectionString);
+				}
+				else
+				{
+					this.m_oDbConnection = new SqlConnection(this.m_strConnectionString);
+				}
+
+				this.m_oDbConnection.Open();
+				if (this.m_nConnectionType == QueryFactory.eConnectionType.OleDbConnection)
+				{
+					string Provider = ((OleDbConnection)this.m_oDbConnection).Provider.ToUpper();
+					if (Provider.IndexOf(ACCESS_PROVIDER) != -1)
+					{
+						this.m_nProvider = Query.eProvider.ACCESS;
+					}
+					else
+					{
+						this.m_nProvider = Query.eProvider.SQL;
+					}
+				}
+				if (this.m_nConnectionType == QueryFactory.eConnectionType.SqlConnection)
+				{
+					this.m_nProvider = Query.eProvider.SQL;
+				}
+
+				this.m_oDbConnection.Close();
+				return true;
+			}
+			catch (Exception ex)
+			{
+				this.m_oException = ex;
+				return false;
+			}
+		}
+
+		protected bool Init(QueryFactory.eConnectionType ConnectionType,
+			string ConnectionString)
+		{
+			this.m_nConnectionType = ConnectionType;
+			return Init(ConnectionString);
+		}
+		#endregion private functions
+
+		#region public functions
+
+		public string ConnectionString
+		{
+			get
+			{
+				return this.m_strConnectionString;
+			}
+			set
+			{
+				this.m_strConnectionString = value;
+			}
+		}
+
+		public Query.eProvider Provider
+		{
+			get
+			{
+				return this.m_nProvider;
+			}
+			set
+			{
+				this.m_nProvider = value;
+			}
+		}
+
+		public Exception LastException
+		{
+			get
+			{
+				return this.m_oException;
+			}
+		}
+
+		private bool OpenDatabase()
+		{
+			bool bNeedOpen = false;
+			if (this.m_oDbConnection == null)
+				bNeedOpen = true;
+
+			if (!bNeedOpen)
+				bNeedOpen = (this.m_oDbConnection.State == ConnectionState.Closed);
+
+			if (!bNeedOpen)
+				return true;
+
+			try
+			{
+
+				if (this.m_oDbConnection == null)
+				{
+					if (this.m_nConnectionType == QueryFactory.eConnectionType.OleDbConnection)
+					{
+						this.m_oDbConnection = new OleDbConnection(this.m_strConnectionString);
+					}
+					else
+					{
+						this.m_oDbConnection = new SqlConnection(this.m_strConnectionString);
+					}
+				}
+
+				this.m_oDbConnection.Open();
+				return true;
+			}
+			catch (Exception ex)
+			{
+				this.m_oException = ex;
+				return false;
+			}
+		}
+
+		private bool CloseDatabase()
+		{
+			if ((this.m_oDbConnection != null) && (this.m_oDbConnection.State == ConnectionState.Open))
+			{
+				try
+				{
+					this.m_oDbConnection.Close();
+					return true;
+				}
+				catch (Exception ex)
+				{
+					this.m_oException = ex;
+					return false;
+				}
+			}
+			return true;
+		}
+
+
+		private IDbCommand GetCommand()
+		{
+			IDbCommand oCommand = null;
+			if (this.m_nConnectionType == QueryFactory.eConnectionType.OleDbConnection)
+			{
+				oCommand = new OleDbCommand();
+			}
+			else if (this.m_nConnectionType == QueryFactory.eConnectionType.SqlConnection)
+			{
+				oCommand = new SqlCommand();
+			}
+			else
+			{
+				return null;
+			}
+
+			oCommand.Connection = this.m_oDbConnection;
+			return oCommand;
+		}
+
+		private IDbCommand GetCommand(string SQLQuery)
+		{
+			if (this.m_nConnectionType == QueryFactory.eConnectionType.OleDbConnection)
+			{
+				return new OleDbCommand(SQLQuery, (OleDbConnection)this.m_oDbConnection);
+			}
+			else if (this.m_nConnectionType == QueryFactory.eConnectionType.SqlConnection)
+			{
+				return new SqlCommand(SQLQuery, (SqlConnection)this.m_oDbConnection);
+			}
+
+			return null;
+		}
+
+
+		public bool Execute(string SQLQuery)
+		{
+			if (!OpenDatabase())
+				return false;
+
+			IDbCommand oCommand = GetCommand(SQLQuery);
+			try
+			{
+				oCommand.ExecuteNonQuery();
+				return true;
+			}
+			catch (Exception ex)
+			{
+				this.m_oException = ex;
+				this.m_oException.Data.Add("query", SQLQuery);
+				return false;
+			}
+		}
+
+		public bool Execute(string SQLQuery, ref int Value, string TableName, string FieldName)
+		{
+			if (!OpenDatabase())
+			{
+				return false;
+			}
+
+			IDbCommand oCommand = this.GetCommand(SQLQuery);
+			try
+			{
+				oCommand.ExecuteNonQuery();
+				string sql = "SELECT max(" + FieldName + ") AS NewID FROM [" + TableName + "];";
+				IDataReader reader = this.GetReader(sql);
+				reader.Read();
+				Value = MelveZo.Converter.ToInt(reader["NewID"].ToString());
+				reader.Close();
+				return true;
+			}
+			catch (Exception ex)
+			{
+				this.m_oException = ex;
+				return false;
+			}
+		}
+
+		/// <summary>
+		/// Execute a Transaction
+		/// </summary>
+		/// <param name="Transaction">Transaction collection</param>
+		public bool Execute(QueryTransaction Transaction)
+		{
+			if (!OpenDatabase())
+				return false;
+
+			IDbCommand oCommand = this.GetCommand();
+			string Query = string.Empty;
+
+			try
+			{
+				for (int i = 0; i < Transaction.Count; i++)
+				{
+					Query = Transaction[i];
+					oCommand.CommandText = Query;
+					oCommand.ExecuteNonQuery();
+				}
+
+				return true;
+			}
+			catch (Exception ex)
+			{
+				this.m_oException = ex;
+				this.m_oException.Data.Add("query", Query);
+				return false;
+			}
+		}
+		public IDataReader GetReader(string SQLQuery)
+		{
+			if (!OpenDatabase())
+				return null;
+
+			IDbCommand oCommand = GetCommand(SQLQuery);
+			try
+			{
+				return oCommand.ExecuteReader(CommandBehavior.Default);
+			}
+			catch (Exception ex)
+			{
+				this.m_oException = ex;
+				return null;
+			}
+		}
+
+		public DataTable GetSchemaDatabase()
+		{
+			if (!OpenDatabase())
+				return null;
+
+			try
+			{
+				DataTable oSchemaTable = null;
+				if (this.m_nConnectionType == QueryFactory.eConnectionType.OleDbConnection)
+				{
+					oSchemaTable = ((OleDbConnection)this.m_oDbConnection).GetOleDbSchemaTable(OleDbSchemaGuid.Tables,
+						new object[] { null, null, null, null });
+				}
+				else if (this.m_nConnectionType == QueryFactory.eConnectionType.SqlConnection)
+				{
+					oSchemaTable = ((SqlConnection)this.m_oDbConnection).GetSchema();
+				}
+
+				return oSchemaTable;
+			}
+			catch (Exception ex)
+			{
+				this.m_oException = ex;
+				return null;
+			}
+		}
+
+		public DataTable GetSchemaTable(string TableName)
+		{
+			if (!OpenDatabase())
+				return null;
+
+			try
+			{
+				DataTable oSchemaTable = null;
+				if (this.m_nConnectionType == QueryFactory.eConnectionType.OleDbConnection)
+				{
+					oSchemaTable = ((OleDbConnection)this.m_oDbConnection).GetOleDbSchemaTable(OleDbSchemaGuid.Columns,
+						new object[] { null, null, TableName, null });
+				}
+				else if (this.m_nConnectionType == QueryFactory.eConnectionType.SqlConnection)
+				{
+					oSchemaTable = ((SqlConnection)this.m_oDbConnection).GetSchema(TableName);
+				}
+
+				return oSchemaTable;
+			}
+			catch (Exception ex)
+			{
+				this.m_oException = ex;
+				return null;
+			}
+		}
+
+		public static string GetInsertQuery(string TableName, IDbFieldCollection Fields)
+		{
+			string FieldValues = "";
+			string Values = "";
+			int i;
+			for (i = 0; i < Fields.Count; i++)
+			{
+				if (!Fields[i].IsAutoIncrement)
+				{
+					if (FieldValues != "")
+					{
+						FieldValues += ",";
+						Values += ",";
+					}
+					FieldValues += "[" + Fields[i].Name + "]";
+					Values += Fields[i].GetValueForQuery();
+				}
+			}
+
+			string Query = "INSERT INTO [" + TableName + "] (" + FieldValues + ") VALUES ( " + Values + ")";
+			return Query;
+		}
+
+		public static string GetUpdateQuery(string TableName, IDbFieldCollection Fields)
+		{
+			string FieldValues = "";
+			int i;
+			for (i = 0; i < Fields.Count; i++)
+			{
+				if (!Fields[i].IsAutoIncrement)
+				{
+					if (FieldValues != "")
+					{
+						FieldValues += ",";
+					}
+					FieldValues += "[" + Fields[i].Name + "]=" + Fields[i].GetValueForQuery();
+				}
+			}
+			string Query = "UPDATE [" + TableName + "] SET " + FieldValues;
+			return Query;
+		}
+
+		public static string GetUpdateQuery(string TableName, IDbFieldCollection Fields, string SQLCondition)
+		{
+			string Query = GetUpdateQuery(TableName, Fields) + " " + SQLCondition;
+			return Query;
+		}
+
+		public static string FormatString(string Value)
+		{
+			string ReturnValue = Value;
+			if (Value == null)
+				ReturnValue = string.Empty;
+
+			ReturnValue = ReturnValue.Replace("'", "''");
+			return ReturnValue;
+		}
+
+		public static string FormatBoolean(object Value)
+		{
+			bool bValue = MelveZo.Converter.ToBoolean(Value);
+			if (bValue)
+				return "-1";
+
+			return "0";
+		}
+
+		#endregion public functions
+
+		#region IDisposable Members
+		private bool disposedValue = false;
+		protected bool Dispose(bool disposing)
+		{
+			if (!this.disposedValue)
+			{
+				CloseDatabase();
+			}
+			this.disposedValue = true;
+
+			return this.disposedValue;
+		}
+		
+		public void Dispose()
+		{
+			// Do not change this code.  Put cleanup code in Dispose(bool disposing) above.
+			Dispose(true);
+			GC.SuppressFinalize(this);
+		}
+		#endregion 
+
+		#region ISerializable Members
+
+		public void GetObjectData(SerializationInfo info, StreamingContext context)
+		{
+			info.AddValue("connectionString", this.m_strConnectionString);
+			info.AddValue("connectionType", (int)this.m_nConnectionType);
+		}
+
+		#endregion
+	}
+
+	public class QueryTransaction : System.Collections.CollectionBase
+	{
+		public QueryTransaction()
+		{ }
+
+		public string this[int Index]
+		{
+			get
+			{
+				return List[Index].ToString();
+			}
+			set
+			{
+				List[Index] = value;
+			}
+		}
+
+		public void Add(string SQLQuery)
+		{
+			List.Add(SQLQuery);
+		}
+	}
+}

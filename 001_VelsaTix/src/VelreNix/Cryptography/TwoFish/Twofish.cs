@@ -1,0 +1,74 @@
+using System.Security.Cryptography;
+
+namespace VelreNix.Cryptography.TwoFish
+{
+    public sealed class Twofish : System.Security.Cryptography.SymmetricAlgorithm
+    {
+        public Twofish()
+            : base()
+        {
+            LegalKeySizesValue = new KeySizes[] { new KeySizes(128, 256, 64) };
+            LegalBlockSizesValue = new KeySizes[] { new KeySizes(128, 128, 0) };
+
+            BlockSize = 128;
+            KeySize = 128;
+
+            Padding = PaddingMode.Zeros;
+            Mode = CipherMode.ECB;
+        }
+
+        public override System.Security.Cryptography.ICryptoTransform CreateEncryptor(byte[] key, byte[] iv)
+        {
+            Key = key;
+
+            if (Mode == CipherMode.CBC)
+            {
+                IV = iv;
+            }
+
+            return new TwofishEncryption(this.KeySize, ref this.KeyValue, ref this.IVValue, this.ModeValue, TwofishBase.EncryptionDirection.Encrypting);
+        }
+
+        public override System.Security.Cryptography.ICryptoTransform CreateDecryptor(byte[] key, byte[] iv)
+        {
+            Key = key;
+
+            if (Mode == CipherMode.CBC)
+            {
+                IV = iv;
+            }
+
+            return new TwofishEncryption(this.KeySize, ref this.KeyValue, ref this.IVValue, this.ModeValue, TwofishBase.EncryptionDirection.Decrypting);
+        }
+
+        public override void GenerateIV()
+        {
+            this.IV = new byte[16];
+        }
+
+        public override void GenerateKey()
+        {
+            this.Key = new byte[this.KeySize / 8];
+            for (int count = Key.GetLowerBound(0); count < Key.GetUpperBound(0); count++)
+            {
+                Key[count] = 0;
+            }
+        }
+
+        public override CipherMode Mode
+        {
+            set
+            {
+                switch (value)
+                {
+                    case CipherMode.CBC:
+                    case CipherMode.ECB:
+                        this.ModeValue = value;
+                        break;
+                    default:
+                        throw new CryptographicException("Specified CipherMode is not supported.");
+                }
+            }
+        }
+    }
+}

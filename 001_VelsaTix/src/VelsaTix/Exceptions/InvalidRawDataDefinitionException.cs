@@ -1,0 +1,13 @@
+using System;
+
+
+namespace VelsaTix.Exceptions
+{
+    public class InvalidRawDataDefinitionException : Exception
+    {
+        public InvalidRawDataDefinitionException(string message)
+            : base(message)
+        {
+        }
+    }
+}

@@ -1,0 +1,13 @@
+using System;
+
+
+namespace VelsaTix.Exceptions
+{
+    public class InvalidShortcutException : Exception
+    {
+        public InvalidShortcutException()
+            : base("Invalid shortcut")
+        {
+        }
+    }
+}

@@ -1,0 +1,13 @@
+using System;
+
+
+namespace VelsaTix.Exceptions
+{
+    public class InvalidXTabDefinitionException : Exception
+    {
+        public InvalidXTabDefinitionException(string message)
+            : base(message)
+        {
+        }
+    }
+}

@@ -1,0 +1,10 @@
+namespace VelsaTix.Exceptions
+{
+    public class SyvonixScriptEmptyException : SyvonixScriptCompilerException
+    {
+        public SyvonixScriptEmptyException()
+            : base("Empty script")
+        {
+        }
+    }
+}

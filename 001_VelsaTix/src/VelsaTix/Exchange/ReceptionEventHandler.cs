@@ -1,0 +1,12 @@
+namespace VelsaTix.Exchange
+{
+    using Core;
+
+    /// <summary>
+    /// Event of reception of a string on AVSock
+    /// </summary>
+    /// <param name="s">Socket</param>
+    /// <param name="Message">Message received</param>
+    /// <param name="Parameters">Parameters received</param>
+    public delegate void ReceptionEventHandler(SocketObject s, string Message, HashList Parameters);
+}

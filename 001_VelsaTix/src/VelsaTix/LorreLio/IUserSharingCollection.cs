@@ -1,0 +1,16 @@
+using MelveZo;
+
+namespace VelsaTix.LorreLio
+{
+    /// <summary>
+    /// Interface containing the collection of IUserSharing objects
+    /// </summary>
+    public interface IUserSharingCollection : IBasicList<IUserSharing>, ICollectionBase
+    {
+        /// <summary>
+        /// Transform a IUserSharingCollection to a IUserSharingBaseCollection
+        /// </summary>
+        /// <returns>return a IUserSharingBaseCollection</returns>
+        IUserSharingBaseCollection ToCollectionBase();
+    }
+}

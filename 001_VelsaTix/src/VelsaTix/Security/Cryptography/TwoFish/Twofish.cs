@@ -1,0 +1,85 @@
+#region Using Directives
+
+using System.Security.Cryptography;
+
+#endregion
+
+namespace VelsaTix.Security.Cryptography.TwoFish
+{
+    #region Twofish class
+    public sealed class Twofish : SymmetricAlgorithm
+    {
+        #region Constructors
+        public Twofish()
+        {
+            LegalKeySizesValue = new[]
+                                     {
+                                         new KeySizes(128, 256, 64) // 128, 256 by 64
+                                     };
+            LegalBlockSizesValue = new[]
+                                       {
+                                           new KeySizes(128, 128, 0)
+                                       };
+            BlockSize = 128;
+            KeySize = 128;
+            Padding = PaddingMode.Zeros;
+            Mode = CipherMode.ECB;
+        }
+        #endregion
+
+        #region Public methods
+        public override ICryptoTransform CreateEncryptor(byte[] key, byte[] iv)
+        {
+            Key = key;
+            if (Mode == CipherMode.CBC)
+                IV = iv;
+            return new TwofishEncryption(KeySize, ref KeyValue, ref IVValue, ModeValue,
+                                         TwofishBase.EncryptionDirection.Encrypting);
+
+        }
+
+        public override ICryptoTransform CreateDecryptor(byte[] key, byte[] iv)
+        {
+            Key = key;
+            if (Mode == CipherMode.CBC)
+                IV = iv;
+            return new TwofishEncryption(KeySize, ref KeyValue, ref IVValue, ModeValue,
+                                         TwofishBase.EncryptionDirection.Decrypting);
+        }
+
+        public override void GenerateIV()
+        {
+            IV = new byte[16];
+        }
+
+        public override void GenerateKey()
+        {
+            Key = new byte[KeySize / 8];
+            for (var i = Key.GetLowerBound(0); i < Key.GetUpperBound(0); i++)
+            {
+                Key[i] = 0;
+            }
+        }
+        #endregion
+
+        #region Public properties
+        public override CipherMode Mode
+        {
+            set
+            {
+                switch (value)
+                {
+                    case CipherMode.CBC:
+                    case CipherMode.ECB:
+                        break;
+                    default:
+                        throw new CryptographicException("Specified CipherMode is not supported.");
+                }
+                ModeValue = value;
+            }
+        }
+
+        #endregion
+    }
+    #endregion
+}

@@ -1,0 +1,3 @@
+namespace VelsaTix.Survey.UserData
+{
+}

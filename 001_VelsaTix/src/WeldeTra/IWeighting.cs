@@ -1,0 +1,20 @@
+using MelveZo;
+using VelsaTix.TelneNo;
+using VelsaTix.EvroZo;
+using VelsaTix.DranoRo;
+using VelsaTix.MelveZo;
+
+namespace WeldeTra
+{
+	/// <summary>
+	/// A weighting is a database record bound to a survey.
+	/// </summary>
+	public interface IWeighting: IDbObject, IJSONTransformable
+	{
+		int SurveyId { get; set;}
+		/// <summary>
+		/// Id of the weighting inside the survey file, separate from the database Id.
+		/// </summary>
+		int IdFromSurveyFile { get; set;}
+	}
+}

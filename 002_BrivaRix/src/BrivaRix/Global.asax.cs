@@ -1,0 +1,48 @@
+using System;
+using System.Web;
+using System.Web.Routing;
+using VelsaTix.Core;
+using System.Diagnostics;
+
+namespace BrivaRix
+{
+    public class Global : HttpApplication
+    {
+        protected void Application_Start(object sender, EventArgs e)
+        {
+            VelsaTixApi.Initialize();
+
+            VelsaTixApi.OnLogEvent += new LogEventHandler(VelsaTixApi_OnLogEvent);
+        }
+
+        private void VelsaTixApi_OnLogEvent(object sender, LogEventArgs args)
+        {
+            Debug.WriteLine(args.Message);
+            Debug.WriteLineIf(!string.IsNullOrEmpty(args.Details), args.Details);
+        }
+
+        protected void Application_Error(object sender, EventArgs e)
+        {
+            var ex = Server.GetLastError();
+            if (!(ex is HttpRequestValidationException))
+                return;
+            
+            Server.ClearError();
+
+            var xtab = new Models.XTabAjaxEmbed(Request, Response, Server, User);
+            Response.Clear();
+            Response.StatusCode = 200;
+
+            xtab.ThrowException(ex, 10);
+
+            // Change content type if required
+            if (xtab.ContentType != string.Empty)
+            {
+                Response.ContentType = xtab.ContentType;
+            }
+
+            Response.Write(xtab.Output);
+            Response.End();
+        }
+    }
+}
