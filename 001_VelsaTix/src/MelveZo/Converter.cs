@@ -4,7 +4,7 @@ using System.Drawing;
 using System.Net.Mail;
 using System.Text;
 
-using VelreNix.XSS;
+using VelsaTix.Security.XSS;
 
 namespace MelveZo
 {

@@ -30,7 +30,7 @@ namespace MelveZo
     /// Check if the key is already referenced in the cache
     /// </summary>
     /// <param name="key"></param>
-    ContainsKey(String key);
+    bool ContainsKey(String key);
 
     /// <summary>
     /// Gets the stored object that is associated with the given key.
