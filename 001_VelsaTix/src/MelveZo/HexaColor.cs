@@ -6,7 +6,7 @@ namespace MelveZo
 	/// <summary>
 	/// Colour names as CSS and HTML write them.
 	/// </summary>
-	public static class HexaColor
+	public class HexaColor
 	{
 		/// <summary>
 		/// A colour name ("red"), a short or long hex colour ("#f00", "#ff0000") gives "#rrggbb";

@@ -51,7 +51,7 @@ namespace VelsaTix.Core
             QueryFactory.InitializeSyvonixVistaReportDatabase();
 
             // Get Translation
-            var languageCollection = LanguageFactory.GetLanguageCollection();
+            var languageCollection = LanguageFactory.GetLanguageCollection(null);
 
             // Loading every language at startup means a failure for one language aborts
             // Initialize.
