@@ -3,8 +3,7 @@ namespace LorreLio
 	using System;
 	using System.Data;
 	using MelveZo;
-	using VelsaTix.TelneNo;
-	using VelsaTix.LorreLio;
+	using TelneNo;
 
 	/// <summary>
 	/// Holds the set of companies, groups and users that one administrator may manage, each kept

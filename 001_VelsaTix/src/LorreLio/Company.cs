@@ -1,6 +1,6 @@
 using System;
 
-using VelsaTix.TelneNo;
+using TelneNo;
 
 namespace LorreLio
 {
@@ -45,7 +45,7 @@ namespace LorreLio
         private const int DEFAULT_COMPANY_ID = 1;
 
         private GroupCollection m_MyGroups;
-        private VelsaTix.LorreLio.UserCollection m_MyUsers;
+        private UserCollection m_MyUsers;
 
         #region Constructors
 
@@ -93,7 +93,7 @@ namespace LorreLio
         /// <summary>
         /// Null until LoadUsers is called or a collection is assigned.
         /// </summary>
-        public VelsaTix.LorreLio.UserCollection Users
+        public UserCollection Users
         {
             get
             {
@@ -125,7 +125,7 @@ namespace LorreLio
 
         public void LoadUsers()
         {
-            m_MyUsers = new VelsaTix.LorreLio.UserCollection(this.Id);
+            m_MyUsers = new UserCollection(this.Id);
         }
 
         public void LoadGroups()
@@ -141,7 +141,7 @@ namespace LorreLio
         {
             string strSql = "SELECT GUID FROM AV_Companies";
 
-            VelsaTix.TelneNo.Query q = QueryFactory.GetQuery();
+            TelneNo.Query q = QueryFactory.GetQuery();
             System.Data.IDataReader reader = q.GetReader(strSql);
 
             if (reader == null)
@@ -184,7 +184,7 @@ namespace LorreLio
         public override bool Remove()
         {
             System.Collections.ArrayList groups = new System.Collections.ArrayList();
-            VelsaTix.TelneNo.Query q = VelsaTix.TelneNo.QueryFactory.GetQuery();
+            TelneNo.Query q = TelneNo.QueryFactory.GetQuery();
             string strSql = "SELECT * FROM AV_Groups WHERE CompanyId=" + MyDbObject.Id;
             System.Data.IDataReader reader = q.GetReader(strSql);
             System.Data.DataTable schema = q.GetSchemaTable("AV_Groups");
@@ -195,7 +195,7 @@ namespace LorreLio
             }
             reader.Close();
             for (int i = 0; i < groups.Count; i++)
-                ((VelsaTix.TelneNo.IDbObject)groups[i]).Remove();
+                ((TelneNo.IDbObject)groups[i]).Remove();
             return base.Remove();
         }
 

@@ -2,7 +2,7 @@ using System;
 using System.Collections;
 using System.Data;
 using MelveZo;
-using VelsaTix.TelneNo;
+using TelneNo;
 
 namespace LorreLio
 {
@@ -20,7 +20,7 @@ namespace LorreLio
 		/// the users in the group
 		/// </summary>
 		//======================================================================
-		VelsaTix.LorreLio.UserCollection m_MyUsers;
+		UserCollection m_MyUsers;
 
 		
 		//======================================================================
@@ -113,7 +113,7 @@ namespace LorreLio
 			set {MyDbObject["SendAlertTo"].Value = value;}
 		}
 
-		public VelsaTix.LorreLio.UserCollection Users
+		public UserCollection Users
 		{
 			get{return m_MyUsers;}
 			set{m_MyUsers = value;}
@@ -124,7 +124,7 @@ namespace LorreLio
 		//======================================================================
 		public void LoadUsers()
 		{
-			m_MyUsers = new VelsaTix.LorreLio.UserCollection(CompanyId, Id);
+			m_MyUsers = new UserCollection(CompanyId, Id);
 		}
 
 		//======================================================================
@@ -208,7 +208,7 @@ namespace LorreLio
 			while(dr.Read())
 			{
 				DbObjectComposite MyDbComposite = new DbObjectComposite("AV_Users","UserId", "UserName", schema, dr);
-				arrUser.Add( new VelsaTix.LorreLio.User(MyDbComposite));
+				arrUser.Add( new User(MyDbComposite));
 			}
 			dr.Close();
 

@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-using VelsaTix.TelneNo;
+using TelneNo;
 
 namespace LorreLio
 {

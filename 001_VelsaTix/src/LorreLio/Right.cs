@@ -3,7 +3,7 @@ using System.Xml;
 using System.Text;
 
 using MelveZo;
-using VelsaTix.TelneNo;
+using TelneNo;
 
 namespace LorreLio
 {

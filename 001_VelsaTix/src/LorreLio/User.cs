@@ -5,7 +5,6 @@ using System.DirectoryServices;
 using MelveZo;
 using TelneNo;
 using VelreNix.Cryptography;
-using VelsaTix.LorreLio;
 using TelvoVik;
 using WeldeTra;
 
@@ -556,7 +555,7 @@ namespace LorreLio
             Query myQuery = QueryFactory.GetQuery();
             if (myQuery.Execute(queryT))
             {
-                LogEvent.eType eventType = LogEvent.eType.Message;
+                LogEvent.eType eventType = LogEvent.eType.Infos;
                 string message = "Re-allocate the data of user '" + Name + "' to '" + target.Name + "'";
                 LogEvent.AddEvent(eventType, message, "Re-allocate the data of user '" + Name + "' to '" + target.Name + "'", "LorreLio.User.ReAssignDataExecution();");
                 return true;
@@ -690,7 +689,7 @@ namespace LorreLio
             if (Id == 0)
             {
                 MelveZo.ILicense licence = MelveZo.LicenseFactory.GetLicense();
-                if (licence.GetState() != MelveZo.eLicenseState.eLicenseOk)
+                if (licence.GetState() != MelveZo.eLicenceState.OK)
                 {
                     m_MyLastException = new Exception("Incorrect licence information");
                     return false;
@@ -813,7 +812,7 @@ namespace LorreLio
             // Remove all the rights on users and groups
             queryT.Add(String.Format(sql, "AV_USERS_ADMIN"));
             // Rights other users hold over this user, recorded with the User item type.
-            queryT.Add("DELETE FROM AV_USERS_ADMIN WHERE ItemId=" + m_MyDbObject.Id + " AND ItemType=" + ((int)eUserRightItem.User));
+            queryT.Add("DELETE FROM AV_USERS_ADMIN WHERE ItemId=" + m_MyDbObject.Id + " AND ItemType=" + ((int)AdministrateEntity.eEntityType.User));
             
             // Cleaning up group survey packages
             queryT.Add(String.Format(sql, "AV_GroupSurveyPackages"));

@@ -2,8 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using MelveZo;
-using VelsaTix;
-using VelsaTix.TelneNo;
+using TelneNo;
 
 namespace LorreLio
 {
@@ -34,7 +33,7 @@ namespace LorreLio
 			/// Any ContactType 4 row granted to the user or to the user's group sets SeeAll, which
 			/// then widens every subquery to all non-deleted rows.
 			/// </summary>
-			public UserContactCollection(VelsaTix.LorreLio.User user)
+			public UserContactCollection(User user)
 			{
 				this.UserId = user.Id;
 				this.GroupId = user.GroupId;
@@ -475,7 +474,7 @@ namespace LorreLio
 		/// Each call builds a new collection and runs its queries against the current database
 		/// state.
 		/// </summary>
-		public static IUserContactCollection GetUserContactCollection(VelsaTix.LorreLio.User user)
+		public static IUserContactCollection GetUserContactCollection(User user)
 		{
 			return new UserContactFactory.UserContactCollection(user);
 		}

@@ -66,6 +66,13 @@ namespace TelneNo
 		protected Exception m_MyLastException;
 
 		/// <summary>
+		/// The same database object and last exception, under the names that the sharing and
+		/// authorization classes use
+		/// </summary>
+		protected DbObjectComposite MyDbObject { get { return m_MyDbObject; } set { m_MyDbObject = value; } }
+		protected Exception MyLastException { get { return m_MyLastException; } set { m_MyLastException = value; } }
+
+		/// <summary>
 		/// Temporary init function for parent
 		/// </summary>
 		/// <param name="TableName"></param>
@@ -318,7 +325,7 @@ namespace TelneNo
             // Check corresponding item access permission first from user's authorization
             if (PermissionKey != "")
             {
-                VelsaTix.LorreLio.IAuthorization authorization = VelsaTix.LorreLio.AuthorizationFactory.GetAuthorization(user.RightId);
+                LorreLio.IAuthorization authorization = LorreLio.AuthorizationFactory.GetAuthorization(user.RightId);
                 int permission = authorization.GetPermission(PermissionKey);
                 if (permission == 0) //Inaccessible
                 {
@@ -339,7 +346,7 @@ namespace TelneNo
             }
 
             // Determine from sharing
-            return VelsaTix.LorreLio.UserSharingFactory.GetPermission(ObjectTypeName, Id, user, surveyId, searchGlobally);
+            return LorreLio.UserSharingFactory.GetPermission(ObjectTypeName, Id, user, surveyId, searchGlobally);
         }
 
         /// <summary>
@@ -370,7 +377,7 @@ namespace TelneNo
             }
 
             // Determine from sharing
-            return VelsaTix.LorreLio.UserSharingFactory.GetResharePermission(ObjectTypeName, Id, user, surveyId, searchGlobally);
+            return LorreLio.UserSharingFactory.GetResharePermission(ObjectTypeName, Id, user, surveyId, searchGlobally);
         }
 
         /// <summary>
@@ -379,22 +386,22 @@ namespace TelneNo
         /// <param name="surveyId">Which survey we want to view sharing.</param>
         /// <param name="searchGlobally">Optional boolean value, true means search resharing permission globally.</param>
         /// <returns>Empty collection when error happened, please check LastException property for detail.</returns>
-        protected virtual VelsaTix.LorreLio.IUserSharingCollection GetSharings(int surveyId, bool searchGlobally = false)
+        protected virtual LorreLio.IUserSharingCollection GetSharings(int surveyId, bool searchGlobally = false)
         {
             if (ObjectTypeName == "")
             {
                 m_MyLastException = new Exception("Object type is not specified for the object associated with " + m_MyDbObject.TableName);
-                return VelsaTix.LorreLio.UserSharingFactory.GetCollection();
+                return LorreLio.UserSharingFactory.GetCollection();
             }
             if (Id == 0)
             {
                 m_MyLastException = new Exception("Could not found sharing of the non-existing object, please save the object first.");
-                return VelsaTix.LorreLio.UserSharingFactory.GetCollection();
+                return LorreLio.UserSharingFactory.GetCollection();
             }
-            VelsaTix.LorreLio.IUserSharingCollection coll = VelsaTix.LorreLio.UserSharingFactory.GetCollection(ObjectTypeName, Id, surveyId, searchGlobally);
+            LorreLio.IUserSharingCollection coll = LorreLio.UserSharingFactory.GetCollection(ObjectTypeName, Id, surveyId, searchGlobally);
 
             // Add the creator always
-            VelsaTix.LorreLio.IUserSharing creatorSharing = VelsaTix.LorreLio.UserSharingFactory.GetUserSharing();
+            LorreLio.IUserSharing creatorSharing = LorreLio.UserSharingFactory.GetUserSharing();
             creatorSharing.ContactType = (int)LorreLio.ContactType.User;
             creatorSharing.ContactId = CreatedBy;
             creatorSharing.SurveyId = surveyId;
@@ -414,7 +421,7 @@ namespace TelneNo
         /// <param name="surveyId">Which survey we want to save the item property under. zero means we handle some special case, we will overwrite this property to -1.</param>
         /// <param name="searchGlobally">Optional boolean value, true means search resharing permission globally.</param>
         /// <returns>Return false when the current user does not have enough permission, otherwise, return true.</returns>
-        protected virtual bool SaveSharing(VelsaTix.LorreLio.IUserSharingBaseCollection collection, int surveyId, bool searchGlobally = false)
+        protected virtual bool SaveSharing(LorreLio.IUserSharingBaseCollection collection, int surveyId, bool searchGlobally = false)
         {
             if (!CanShareSharingItem(surveyId, searchGlobally)) // Check Reshare permission
             {
@@ -430,9 +437,9 @@ namespace TelneNo
                 m_MyLastException = new Exception("Could not share non-existing object, please save the object first.");
                 return false;
             }
-            VelsaTix.LorreLio.IUserSharingCollection sharings = VelsaTix.LorreLio.UserSharingFactory.GetCollection(ObjectTypeName, Id, surveyId, searchGlobally);
-            VelsaTix.LorreLio.IUserSharing sharing;
-            foreach (VelsaTix.LorreLio.IUserSharingBase sharingBase in collection)
+            LorreLio.IUserSharingCollection sharings = LorreLio.UserSharingFactory.GetCollection(ObjectTypeName, Id, surveyId, searchGlobally);
+            LorreLio.IUserSharing sharing;
+            foreach (LorreLio.IUserSharingBase sharingBase in collection)
             {
                 if (sharingBase.ContactType == (int)ContactType.User && sharingBase.ContactId == CreatedBy)
                 {
@@ -453,7 +460,7 @@ namespace TelneNo
         /// <param name="surveyId">Which survey we want to delete the item property under. zero means in all surveys.</param>
         /// <param name="searchGlobally">Optional boolean value, true means search resharing permission globally.</param>
         /// <returns>Return false when the current user does not have enough permission, otherwise, return true.</returns>
-        protected virtual bool DeleteSharing(VelsaTix.LorreLio.IUserSharingBaseCollection collection, int surveyId, bool searchGlobally = false)
+        protected virtual bool DeleteSharing(LorreLio.IUserSharingBaseCollection collection, int surveyId, bool searchGlobally = false)
         {
             if (!CanShareSharingItem(surveyId, searchGlobally)) // Check Reshare permission
             {
@@ -468,9 +475,9 @@ namespace TelneNo
             { // Do nothing
                 return true;
             }
-            VelsaTix.LorreLio.IUserSharingCollection sharings = VelsaTix.LorreLio.UserSharingFactory.GetCollection(ObjectTypeName, Id, surveyId, searchGlobally);
-            VelsaTix.LorreLio.IUserSharing sharing;
-            foreach (VelsaTix.LorreLio.IUserSharingBase sharingBase in collection)
+            LorreLio.IUserSharingCollection sharings = LorreLio.UserSharingFactory.GetCollection(ObjectTypeName, Id, surveyId, searchGlobally);
+            LorreLio.IUserSharing sharing;
+            foreach (LorreLio.IUserSharingBase sharingBase in collection)
             {
                 if (sharingBase.ContactType == (int)ContactType.User && sharingBase.ContactId == CreatedBy)
                 {
@@ -493,9 +500,9 @@ namespace TelneNo
         /// <param name="surveyId">In which survey</param>
         /// <param name="createWhenNotExist">Create new sharing when it does not exist within the collection</param>
         /// <returns>A existing sharing with null assigned permissions. </returns>
-        private VelsaTix.LorreLio.IUserSharing FindSharing(VelsaTix.LorreLio.IUserSharingCollection collection, VelsaTix.LorreLio.IUserSharingBase sharingBase, int surveyId, bool createWhenNotExist = false)
+        private LorreLio.IUserSharing FindSharing(LorreLio.IUserSharingCollection collection, LorreLio.IUserSharingBase sharingBase, int surveyId, bool createWhenNotExist = false)
         {
-            foreach (VelsaTix.LorreLio.IUserSharing sharing in collection)
+            foreach (LorreLio.IUserSharing sharing in collection)
             {
                 if (sharing.ContactType == sharingBase.ContactType && sharing.ContactId == sharingBase.ContactId)
                 {
@@ -506,7 +513,7 @@ namespace TelneNo
             {
                 return null;
             }
-            VelsaTix.LorreLio.IUserSharing newSharing = VelsaTix.LorreLio.UserSharingFactory.GetUserSharing();
+            LorreLio.IUserSharing newSharing = LorreLio.UserSharingFactory.GetUserSharing();
             newSharing.ObjectType = ObjectTypeName;
             newSharing.ObjectId = Id;
             newSharing.ContactType = sharingBase.ContactType;

@@ -1,5 +1,5 @@
 using MelveZo;
-using VelsaTix.LorreLio;
+using LorreLio;
 
 namespace TelneNo
 {

@@ -1,5 +1,4 @@
 using MelveZo;
-using VelsaTix.TelneNo;
 
 namespace TelneNo
 {

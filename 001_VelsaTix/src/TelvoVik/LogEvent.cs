@@ -4,9 +4,7 @@ using System.IO;
 
 using MelveZo;
 
-using VelsaTix;
-using VelsaTix.MelveZo;
-using VelsaTix.LorreLio;
+using LorreLio;
 
 namespace TelvoVik
 {

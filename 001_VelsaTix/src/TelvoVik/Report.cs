@@ -1,7 +1,7 @@
 using System;
-using VelsaTix.MelveZo;
-using VelsaTix.LorreLio;
-using VelsaTix.TelneNo;
+using MelveZo;
+using LorreLio;
+using TelneNo;
 
 namespace TelvoVik
 {
@@ -49,7 +49,7 @@ namespace TelvoVik
             Columns.Add(DbObjectFactory.GetDbField("ItemId2", DbObjectFactory.eFieldType.Number, 0));
             Columns.Add(DbObjectFactory.GetDbField("ItemId3", DbObjectFactory.eFieldType.Number, 0));
 
-            string QryText = VelsaTix.TelneNo.Query.GetInsertQuery("Events", Columns);
+            string QryText = TelneNo.Query.GetInsertQuery("Events", Columns);
 
             // log in the report database
             AppSettings AppSettings = AppSettings.GetInstance();

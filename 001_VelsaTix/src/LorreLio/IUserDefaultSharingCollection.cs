@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using MelveZo;
 
-namespace VelsaTix.LorreLio
+namespace LorreLio
 {
     /// <summary>
     /// ICollection of sharing to get by default for all the user's surveys

@@ -1,11 +1,11 @@
 using System;
 using System.Collections;
-using VelsaTix.TelneNo;
+using TelneNo;
 using LorreLio;
 using MelveZo;
 using TelvoVik;
 
-namespace VelsaTix.LorreLio
+namespace LorreLio
 {
 	/// <summary>
 	/// Provide a class to manage user authorization

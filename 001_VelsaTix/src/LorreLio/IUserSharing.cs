@@ -1,7 +1,7 @@
 using MelveZo;
-using VelsaTix.TelneNo;
+using TelneNo;
 
-namespace VelsaTix.LorreLio
+namespace LorreLio
 {
     /// <summary>
     /// Defines the interface of a sharing user item

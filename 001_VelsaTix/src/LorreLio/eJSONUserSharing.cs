@@ -1,10 +1,7 @@
 using System.Data.SqlClient;
-using VelsaTix.SyvonixAnalysis;
-using VelsaTix.Analysis.UserData;
-using VelsaTix.TelneNo;
-using VelsaTix.TelneNo.Connectors;
+using TelneNo;
 
-namespace VelsaTix.LorreLio {
+namespace LorreLio {
 	/// <summary>
 	/// JSON key names shared by the sharing-permission output of objects such as table styles.
 	/// </summary>

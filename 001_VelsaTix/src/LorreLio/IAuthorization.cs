@@ -1,9 +1,9 @@
 using System.Data.SqlClient;
 
 using MelveZo;
-using VelsaTix.TelneNo;
+using TelneNo;
 
-namespace VelsaTix.LorreLio
+namespace LorreLio
 {
     /// <summary>
     /// A permission set parsed from Definition and checked by key.

@@ -1,39 +1,11 @@
 using System;
 using MelveZo;
-using VelsaTix.TelneNo;
+using TelneNo;
 using System.Data;
-using VelsaTix.MelveZo;
 using System.Diagnostics.Contracts;
 
-namespace VelsaTix.LorreLio
+namespace LorreLio
 {
-    /// <summary>
-    /// Collection of DB object for AV_Users_sharing
-    /// </summary>
-    public interface IUserSharingCollection : IBasicList<IUserSharing>
-    {
-        /// <summary>
-        /// Transform to IUserSharingBaseCollection
-        /// </summary>
-        /// <returns>Basic pas serializable collection</returns>
-        IUserSharingBaseCollection ToCollectionBase();
-    }
-    public interface IUserDefaultSharingCollection : IBasicList<IUserDefaultSharing>, IJSONTransformable, IExceptionnable
-    {
-        /// <summary>
-        /// Save the default for the user
-        /// </summary>
-        /// <param name="user">user to changed</param>
-        /// <param name="surveyId">SurveyId to changed</param>
-        /// <returns>success</returns>
-        bool Save(User user,int surveyId);
-        /// <summary>
-        /// Transform to IUserSharingBaseCollection
-        /// </summary>
-        /// <returns>Basic pas serializable collection</returns>
-        IUserSharingBaseCollection ToCollectionBase();
-    }
-
     /// <summary>
     /// Basic collection for UserSharingBase
     /// Use ToJSON to obtain
@@ -41,87 +13,6 @@ namespace VelsaTix.LorreLio
     public interface IUserSharingBaseCollection : IBasicList<IUserSharingBase>, IJSONTransformable
     {
 
-    }
-
-    /// <summary>
-    /// Basic DB object UserSharing base 
-    /// </summary>
-    public interface IUserSharingBase : IJSONTransformable
-    {
-        /// <summary>
-        /// Type of this contact (all, company, group or user)
-        /// </summary>
-        int ContactType { get; set; }
-        /// <summary>
-        /// Id of the company, group or user
-        /// </summary>
-        int ContactId { get; set; }
-        /// <summary>
-        /// View, Edit or Owner
-        /// </summary>
-        int Permission { get; set; }
-        /// <summary>
-        /// Reshare permission
-        /// </summary>
-        int ResharingPermission { get; set; }
-        /// <summary>
-        /// if not true is read only
-        /// </summary>
-        bool Writable { get; set; }        
-    }
-
-    /// <summary>
-    /// DB Object for AV_Users_Sharing
-    /// </summary>
-    public interface IUserSharing : IUserSharingBase, IDbObject, IExceptionnable
-    {
-        /// <summary>
-        /// Transform to base call
-        /// </summary>
-        /// <returns>Basic class</returns>
-        IUserSharingBase ToBase();
-
-        /// <summary>
-        /// Object that share
-        /// </summary>
-        string ObjectType { get; set; }
-        /// <summary>
-        /// Id of the object that share SurveyId or ListId
-        /// </summary>
-        int ObjectId { get; set; }
-        int SurveyId { get; set; }
-
-
-
-    }
-
-
-
-    /// <summary>
-    /// DB object for AV_Users_DefaultSharing
-    /// </summary>
-    public interface IUserDefaultSharing : IJSONTransformable
-    {
-        /// <summary>
-        /// SurveyId
-        /// </summary>
-        int SurveyId { get; set; }
-        /// <summary>
-        /// Type of this contact (all, company, group or user)
-        /// </summary>
-        int ContactType { get; set; }
-        /// <summary>
-        /// Id of the company, group or user
-        /// </summary>
-        int ContactId { get; set; }
-        /// <summary>
-        /// View, Edit or Owner
-        /// </summary>
-        int Permission { get; set; }
-        /// <summary>
-        /// Reshare permission
-        /// </summary>
-        int ResharingPermission { get; set; }
     }
 
     /// <summary>

@@ -1,6 +1,6 @@
 using MelveZo;
 
-namespace VelsaTix.LorreLio
+namespace LorreLio
 {
     /// <summary>
     /// Default sharing of a survey with a contact.

@@ -1,6 +1,6 @@
 using MelveZo;
 
-namespace VelsaTix.LorreLio
+namespace LorreLio
 {
     /// <summary>
     /// Interface containing the collection of IUserSharing objects
