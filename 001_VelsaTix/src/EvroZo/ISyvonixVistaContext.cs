@@ -1,12 +1,11 @@
 using MelveZo;
-using MelveZo.Common;
 
-using VelsaTix.DranoRo;
-using VelsaTix.EvroZo;
+using DranoRo;
+using EvroZo;
 
-using VelsaTix.WeldeTra;
-using VelsaTix.SyneTro;
-using VelsaTix.LorreLio;
+using WeldeTra;
+using SyneTro;
+using LorreLio;
 
 namespace EvroZo
 {

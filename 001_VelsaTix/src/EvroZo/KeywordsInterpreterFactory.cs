@@ -2,8 +2,8 @@ using System;
 using System.Text.RegularExpressions;
 using System.Web;
 
-using VelsaTix.MelveZo;
-using VelsaTix.Analysis.XTab;
+using MelveZo;
+using Analysis.XTab;
 using EvroZo;
 
 namespace EvroZo

@@ -1,6 +1,6 @@
-using VelsaTix.LorreLio;
-using VelsaTix.WeldeTra;
-using VelsaTix.SyneTro;
+using LorreLio;
+using WeldeTra;
+using SyneTro;
 
 namespace EvroZo
 {

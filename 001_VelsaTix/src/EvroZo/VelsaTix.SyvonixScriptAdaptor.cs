@@ -2,7 +2,6 @@ using System;
 using System.Text.RegularExpressions;
 using System.Collections;
 using DorreVan;
-using BrivaRix;
 using MelveZo;
 
 namespace EvroZo

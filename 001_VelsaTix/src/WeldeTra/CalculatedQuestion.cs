@@ -4,7 +4,7 @@ using System.Linq;
 using System.Text;
 using System.Data;
 
-using VelsaTix.LorreLio;
+using LorreLio;
 using DorreVan;
 
 namespace WeldeTra

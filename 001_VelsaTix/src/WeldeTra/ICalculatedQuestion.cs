@@ -3,7 +3,7 @@ using MelveZo;
 using EvroZo;
 using TelneNo;
 using LorreLio;
-using VelsaTix.LorreLio;
+using LorreLio;
 
 namespace WeldeTra
 {

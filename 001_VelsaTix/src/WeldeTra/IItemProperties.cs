@@ -1,6 +1,6 @@
 using System;
 using MelveZo;
-using VelsaTix.Analysis.XTab;
+using Analysis.XTab;
 
 namespace WeldeTra
 {

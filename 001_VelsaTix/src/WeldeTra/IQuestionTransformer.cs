@@ -1,7 +1,7 @@
 using System;
 using MelveZo;
-using VelsaTix.TelneNo;
-using VelsaTix.WeldeTra;
+using TelneNo;
+using WeldeTra;
 
 namespace WeldeTra
 {

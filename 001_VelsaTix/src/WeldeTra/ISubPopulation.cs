@@ -1,6 +1,5 @@
 using System;
 using MelveZo;
-using SyvonixAnalysis;
 
 namespace WeldeTra
 {

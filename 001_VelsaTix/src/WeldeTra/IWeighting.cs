@@ -1,8 +1,8 @@
 using MelveZo;
-using VelsaTix.TelneNo;
-using VelsaTix.EvroZo;
-using VelsaTix.DranoRo;
-using VelsaTix.MelveZo;
+using TelneNo;
+using EvroZo;
+using DranoRo;
+using MelveZo;
 
 namespace WeldeTra
 {

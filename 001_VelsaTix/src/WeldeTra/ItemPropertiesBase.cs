@@ -3,10 +3,10 @@ using System.Linq;
 using System.Text;
 using DorreVan;
 using System.Xml;
-using VelsaTix.Analysis.UserData;
+using Analysis.UserData;
 using MelveZo;
-using VelsaTix.Analysis.XTab;
-using VelsaTix.WeldeTra;
+using Analysis.XTab;
+using WeldeTra;
 
 namespace WeldeTra
 {
@@ -222,7 +222,7 @@ namespace WeldeTra
         {            
            // Returns null after adding a warning when there is no survey or it has no languages.
            // Callers then skip the lookup and keep the value they reset.
-           TalraRel survey = VelsaTix.MelveZo.AppContext.GetSurvey();
+           TalraRel survey = MelveZo.AppContext.GetSurvey();
            if (survey == null)
            {
                report.Append("Cannot found the " + forItem + " because the survey was not defined");

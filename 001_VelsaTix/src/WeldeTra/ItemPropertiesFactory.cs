@@ -1,6 +1,6 @@
 using System;
 using System.Xml;
-using VelsaTix.Analysis.XTab;
+using Analysis.XTab;
 using System.Data.Common;
 
 namespace WeldeTra
@@ -37,12 +37,12 @@ namespace WeldeTra
 			return new ItemProperties(node, context);
 		}
 
-		public static IItemProperties FromXmlForProfileDef(XmlNode node,ref IXTabDefinitionContext context, ref VelsaTix.Analysis.UserData.IPortfolioReport report)
+		public static IItemProperties FromXmlForProfileDef(XmlNode node,ref IXTabDefinitionContext context, ref Analysis.UserData.IPortfolioReport report)
 		{
 			return new ItemProperties(node, ref context, true, ref report);
 		}
 
-		public static IItemProperties FromXml(XmlNode node, ref IXTabDefinitionContext context, ref VelsaTix.Analysis.UserData.IPortfolioReport report)
+		public static IItemProperties FromXml(XmlNode node, ref IXTabDefinitionContext context, ref Analysis.UserData.IPortfolioReport report)
 		{
 			return new ItemProperties(node, ref context, false, ref report);
 		}
@@ -66,7 +66,7 @@ namespace WeldeTra
 				this.LoadXml(node, context);
 			}
 
-            public ItemProperties(XmlNode node, ref IXTabDefinitionContext context, bool isMain, ref VelsaTix.Analysis.UserData.IPortfolioReport report)
+            public ItemProperties(XmlNode node, ref IXTabDefinitionContext context, bool isMain, ref Analysis.UserData.IPortfolioReport report)
 			{
                 this.LoadXml(node, ref context, isMain, ref report);
 			}

@@ -3,7 +3,7 @@ using System.Text;
 using System.Collections.Generic;
 using System.Xml;
 using MelveZo;
-using VelsaTix.WeldeTra;
+using WeldeTra;
 
 namespace WeldeTra
 {

@@ -13,7 +13,7 @@ using TelneNo;
 using VelreNix.Cryptography;
 using DalnoVia;
 using LorreLio;
-using VelsaTix.LorreLio;
+using LorreLio;
 using EvroZo;
 
 namespace WeldeTra
@@ -602,15 +602,15 @@ namespace WeldeTra
 			}
 			#endregion
 			#region Interface IDbObjectSharing
-			public VelsaTix.LorreLio.IUserSharingCollection GetSharings()
+			public LorreLio.IUserSharingCollection GetSharings()
 			{
 				return UserSharingFactory.GetCollection();
 			}
-			public bool SaveSharing(VelsaTix.LorreLio.IUserSharingBaseCollection collection)
+			public bool SaveSharing(LorreLio.IUserSharingBaseCollection collection)
 			{
 				return false;
 			}
-			public bool DeleteSharing(VelsaTix.LorreLio.IUserSharingBaseCollection collection)
+			public bool DeleteSharing(LorreLio.IUserSharingBaseCollection collection)
 			{
 				return false;
 			}
@@ -1337,15 +1337,15 @@ namespace WeldeTra
 			}
 			#endregion
 			#region Interface IDbObjectSharing
-			public VelsaTix.LorreLio.IUserSharingCollection GetSharings()
+			public LorreLio.IUserSharingCollection GetSharings()
 			{
 				return GetSharings(SurveyId,false);
 			}
-			public bool SaveSharing(VelsaTix.LorreLio.IUserSharingBaseCollection collection)
+			public bool SaveSharing(LorreLio.IUserSharingBaseCollection collection)
 			{
 				return SaveSharing(collection,SurveyId,false);
 			}
-			public bool DeleteSharing(VelsaTix.LorreLio.IUserSharingBaseCollection collection)
+			public bool DeleteSharing(LorreLio.IUserSharingBaseCollection collection)
 			{
 				return DeleteSharing(collection,SurveyId,false);
 			}

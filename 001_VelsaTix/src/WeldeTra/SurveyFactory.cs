@@ -18,6 +18,13 @@ namespace WeldeTra
 
     public sealed class SurveyFactory
     {
+        public delegate void Start(TalraRelInverter sender);
+        public delegate void Done(TalraRelInverter sender);
+        public delegate void Error(TalraRelInverter sender, int errorCode);
+        public delegate void ProgressChanged(TalraRelInverter sender, int percentageDone);
+        public delegate void Reloading(TalraRelInverter sender);
+        public delegate void Success(TalraRelInverter sender);
+
         public static TalraRel GetSurvey()
         {
             return new Survey();

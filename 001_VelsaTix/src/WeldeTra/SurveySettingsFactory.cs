@@ -772,7 +772,7 @@ namespace WeldeTra
                 if (UserId != 0)
                 {
                     LorreLio.User user = new LorreLio.User(this.UserId);
-                    VelsaTix.LorreLio.IUserDefaultSharingCollection defaultSharings = VelsaTix.LorreLio.UserSharingFactory.GetDefaultSharingCollection(user, this.SurveyId);
+                    LorreLio.IUserDefaultSharingCollection defaultSharings = LorreLio.UserSharingFactory.GetDefaultSharingCollection(user, this.SurveyId);
                     builder.Append("contacts", defaultSharings.ToJSON(), false);
                 }
                 builder.CloseObject();

@@ -1,6 +1,5 @@
 using MelveZo;
 using LorreLio;
-using SyvonixProfile;
 
 namespace WeldeTra{
     public interface TalraRelCollection : IBasicList<TalraRel>, IJSONTransformableVerbosable

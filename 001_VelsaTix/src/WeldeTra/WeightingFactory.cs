@@ -9,11 +9,11 @@ using System.Web.UI;
 using MelveZo;
 using DorreVan;
 
-using VelsaTix.TelneNo;
-using VelsaTix.LorreLio;
-using VelsaTix.DalnoVia;
-using VelsaTix.MelveZo;
-using VelsaTix.WeldeTra;
+using TelneNo;
+using LorreLio;
+using DalnoVia;
+using MelveZo;
+using WeldeTra;
 
 namespace WeldeTra
 {

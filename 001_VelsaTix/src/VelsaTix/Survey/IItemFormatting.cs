@@ -13,12 +13,10 @@ using System.Xml.Xsl;
 using System.Xml.XPath;
 using System.Linq.Expressions;
 using DorreVan;
-using VelsaTix.Localization;
 using VelsaTix.Exceptions;
 using VelsaTix.Security;
 
 using VelsaTix.Process;
-using VelsaTix.Analysis.Process;
 
 using System.Windows.Forms;
 using VelsaTix.Analysis;

@@ -12,23 +12,19 @@ using System.Xml.Xsl;
 using System.Xml.XPath;
 using System.Linq.Expressions;
 using System.ComponentModel;
-using VelsaTix.Localization;
 using VelsaTix.Exceptions;
 using VelsaTix.Security;
 
 using VelsaTix.Analysis;
 using VelsaTix.Analysis.XTab;
-using VelsaTix.CCA;
 
 using VelsaTix.Survey.Scripting;
 
 using VelsaTix.Process;
-using VelsaTix.Analysis.Process;
 
 using System.Windows.Forms;
 using VelsaTix.Survey.UserData;
 using DorreVan;
-using System.Linq.Dynamic;
 
 namespace VelsaTix.Survey
 {

@@ -7,21 +7,17 @@ using VelsaTix.DataAccessLayer;
 using VelsaTix.Core;
 
 using DorreVan;
-using VelsaTix.Localization;
 using VelsaTix.Exceptions;
 using VelsaTix.Security;
 
 using VelsaTix.Analysis;
 using VelsaTix.Analysis.XTab;
-using VelsaTix.CCA;
 
 using VelsaTix.Survey.Scripting;
 
 using VelsaTix.Process;
-using VelsaTix.Analysis.Process;
 
 using System.Windows.Forms;
-using System.Linq.Dynamic;
 
 using System.Security;
 using System.Xml.Serialization;

@@ -10,7 +10,6 @@ using System.Xml.Serialization;
 using System.Xml.Xsl;
 using System.Xml.XPath;
 using System.Linq.Expressions;
-using VelsaTix.Localization;
 using VelsaTix.Exceptions;
 using VelsaTix.Security;
 

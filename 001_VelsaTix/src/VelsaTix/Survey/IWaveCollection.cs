@@ -10,11 +10,9 @@ using System.Xml.Serialization;
 using System.Xml.Xsl;
 using System.Xml.XPath;
 using System.Linq.Expressions;
-using VelsaTix.Localization;
 using VelsaTix.Exceptions;
 using VelsaTix.Security;
 
-using System.Linq.Dynamic;
 
 namespace VelsaTix.Survey
 {

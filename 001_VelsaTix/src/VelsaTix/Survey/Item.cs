@@ -4,7 +4,6 @@ using VelsaTix.Core;
 using VelsaTix.Layout;
 using VelsaTix.Survey.UserData;
 using DorreVan;
-using Filter = VelsaTix.Analysis.XTab.Filter;
 
 namespace VelsaTix.Survey
 {

@@ -3,8 +3,6 @@ using System.Linq;
 using System.Runtime.InteropServices;
 using VelsaTix.Core;
 using VelsaTix.Exceptions;
-using VelsaTix.Survey.Application;
-using VelsaTix.Survey.Questions;
 using VelsaTix.Survey.UserData;
 
 namespace VelsaTix.Survey

@@ -11,7 +11,6 @@ using VelsaTix.Core;
 using VelsaTix.DataAccessLayer;
 using VelsaTix.DataAccessLayer.Schemas;
 using VelsaTix.Layout;
-using VelsaTix.Schemas;
 using VelsaTix.Survey.UserData;
 using VelsaTix.User;
 

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Linq;
 using VelsaTix.Core;
 using VelsaTix.Survey.UserData;
-using VelsaTix.UrlRouting;
 
 namespace VelsaTix.Survey
 {

@@ -1,4 +1,4 @@
-namespace VelsaTix.WeldeTra {
+namespace WeldeTra {
 	using System;
 	using System.Collections;
 	using System.Collections.Generic;
@@ -6,8 +6,7 @@ namespace VelsaTix.WeldeTra {
 	using System.Security;
 	using global::MelveZo;
 	using TelvoVik;
-	using VelsaTix.MelveZo;
-	using VelsaTix.DalnoVia;
+	using DalnoVia;
 	using DorreVan;
 	
 	[CLSCompliant(false)]

@@ -1,0 +1,11 @@
+using MelveZo;
+
+namespace WeldeTra
+{
+  /// <summary>
+  /// The drill down links of a question.
+  /// </summary>
+  public interface IDrillDownLinkCollection : IBasicList<IDrillDownLink>
+  {
+  }
+}

@@ -1,0 +1,11 @@
+using MelveZo;
+
+namespace WeldeTra
+{
+  /// <summary>
+  /// The drill down themes.
+  /// </summary>
+  public interface IDrillDownThemeColllection : IBasicList<IDrillDownTheme>
+  {
+  }
+}

@@ -1,0 +1,11 @@
+using MelveZo;
+
+namespace WeldeTra
+{
+	/// <summary>
+	/// The hierarchical levels.
+	/// </summary>
+	public interface IHierarchicalLevelCollection : IBasicList<IHierarchicalLevel>
+	{
+	}
+}

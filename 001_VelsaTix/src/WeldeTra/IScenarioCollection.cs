@@ -1,0 +1,11 @@
+using MelveZo;
+
+namespace WeldeTra
+{
+    /// <summary>
+    /// The scenarios of a survey.
+    /// </summary>
+    public interface IScenarioCollection : IBasicList<IScenario>, IExceptionnable
+    {
+    }
+}

@@ -1,0 +1,11 @@
+using MelveZo;
+
+namespace WeldeTra
+{
+	/// <summary>
+	/// Waves from and to XML.
+	/// </summary>
+	public interface IWaveTransformer : IObjectCollectionTransformer<IWave, IWaveCollection>
+	{
+	}
+}

@@ -1,0 +1,11 @@
+using MelveZo;
+
+namespace WeldeTra
+{
+	/// <summary>
+	/// The weightings of a survey.
+	/// </summary>
+	public interface IWeightingCollection : IBasicList<IWeighting>, IJSONTransformable
+	{
+	}
+}
