@@ -15,6 +15,7 @@ using VelsaTix.Survey;
 using VelsaTix.Survey.Scripting;
 using VelsaTix.Survey.UserData;
 using DorreVan;
+using ISubPopulation = VelsaTix.Survey.UserData.ISubPopulation;
 
 namespace VelsaTix.Analysis.XTab
 {

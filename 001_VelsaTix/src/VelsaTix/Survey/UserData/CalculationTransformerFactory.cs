@@ -7,10 +7,6 @@ using System.Text;
 using VelsaTix.Core;
 using VelsaTix.DataAccessLayer;
 using VelsaTix.Survey;
-using VelsaTix.Statistics;
-using VelsaTix.Survey.Data;
-using VelsaTix.Survey.Request;
-using VelsaTix.Survey.Language;
 
 namespace VelsaTix.Survey.UserData
 {

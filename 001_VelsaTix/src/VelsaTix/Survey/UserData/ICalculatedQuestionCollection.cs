@@ -10,17 +10,13 @@ using System.Xml.Serialization;
 using System.Xml.Xsl;
 using System.Xml.XPath;
 using System.Linq.Expressions;
-using VelsaTix.Localization;
 using VelsaTix.Exceptions;
 using VelsaTix.Security;
 
 using VelsaTix.Analysis;
 using VelsaTix.Analysis.XTab;
-using VelsaTix.CCA;
 
 using VelsaTix.Survey.Scripting;
-using VelsaTix.Survey.Process;
-using VelsaTix.Analysis.Process;
 using VelsaTix.Process;
 
 

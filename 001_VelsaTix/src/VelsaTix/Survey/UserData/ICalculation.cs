@@ -13,18 +13,15 @@ using System.Xml.Xsl;
 using System.Xml.XPath;
 using System.Linq.Expressions;
 using DorreVan;
-using VelsaTix.Localization;
 using VelsaTix.Exceptions;
 using VelsaTix.Security;
 
 using VelsaTix.Analysis;
 using VelsaTix.Analysis.XTab;
-using VelsaTix.CCA;
 
 using VelsaTix.Survey.Scripting;
 
 using VelsaTix.Process;
-using VelsaTix.Analysis.Process;
 
 using System.Windows.Forms;
 

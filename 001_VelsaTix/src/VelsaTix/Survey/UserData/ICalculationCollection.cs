@@ -12,18 +12,15 @@ using System.Xml.Xsl;
 using System.Xml.XPath;
 using System.Linq.Expressions;
 using DorreVan;
-using VelsaTix.Localization;
 using VelsaTix.Exceptions;
 using VelsaTix.Security;
 
 using VelsaTix.Analysis;
 using VelsaTix.Analysis.XTab;
-using VelsaTix.CCA;
 
 using VelsaTix.Survey.Scripting;
 
 using VelsaTix.Process;
-using VelsaTix.Analysis.Process;
 
 using System.Windows.Forms;
 
@@ -47,5 +44,9 @@ namespace VelsaTix.Survey.UserData
         Calculations ToAVSChartCalculation(eCalculationType type);
         string ToXml(ref IXTabDefinitionContext context);
         string ToJSON(JSONCalculationSettings jsonSettings);
+    }
+
+    public interface ICalculationTransformer : IObjectCollectionTransformer<ICalculation, ICalculationCollection>
+    {
     }
 }

@@ -12,7 +12,6 @@ using System.Xml.Xsl;
 using System.Xml.XPath;
 using System.Linq.Expressions;
 using DorreVan;
-using VelsaTix.Localization;
 using VelsaTix.Exceptions;
 using VelsaTix.Security;
 

@@ -1,9 +1,6 @@
 using VelsaTix.Core;
 using VelsaTix.DataAccessLayer;
-using VelsaTix.Survey.Formula;
 using DorreVan;
-using ASCREEN.SLib;
-using JSON = JSONNode;
 
 using VelsaTix.Survey.Scripting;
 

@@ -201,6 +201,14 @@ namespace VelsaTix.Survey.UserData
         bool NestEdges { get; set; }
     }
 
+    public interface IMergeOptionsChart : IMergeOptionsBreaksBase, IXmlTransformable, ICloneable<IMergeOptionsChart>
+    {
+    }
+
+    public interface IMergeOptionsAdvancedSorts : IRowColEdge<IMergeOptionsAdvancedSort>, IXmlTransformable, ICloneable<IMergeOptionsAdvancedSorts>
+    {
+    }
+
     public interface IMergeOptionsCaptions : IXmlTransformable, ICloneable<IMergeOptionsCaptions>
     {
         int QuestionCaptionTabType { get; set; }

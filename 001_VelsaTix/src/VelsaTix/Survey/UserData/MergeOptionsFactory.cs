@@ -9,12 +9,9 @@ using System.Web;
 using System.Xml;
 using VelsaTix.Analysis.XTab;
 using VelsaTix.Core;
-using VelsaTix.Resources;
 using VelsaTix.Security;
 using VelsaTix.Security.XSS;
-using VelsaTix.Survey.FieldData;
 using VelsaTix.Survey.Scripting;
-using VelsaTix.Survey.WebControls;
 using DorreVan;
 
 #endregion

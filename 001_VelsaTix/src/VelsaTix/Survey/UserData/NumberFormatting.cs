@@ -5,11 +5,7 @@ using System.Text;
 using VelsaTix.Core;
 using VelsaTix.DataAccessLayer;
 using VelsaTix.Survey;
-using VelsaTix.Survey.Request;
 using ICSharpCode.SharpZipLib.Zip;
-using VelsaTix.Statistics;
-using VelsaTix.Survey.Data;
-using VelsaTix.Survey.Language;
 
 namespace VelsaTix.Survey.UserData
 {

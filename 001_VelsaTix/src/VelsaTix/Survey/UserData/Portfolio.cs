@@ -8,7 +8,6 @@ using VelsaTix.DataAccessLayer;
 using VelsaTix.Export;
 using VelsaTix.Survey.Scripting;
 using VelsaTix.User;
-using JSON = JSONNode;
 
 namespace VelsaTix.Survey.UserData
 {
@@ -187,6 +186,10 @@ namespace VelsaTix.Survey.UserData
     public interface IPortfolioLinkEntityMultipleDefaults : IPortfolioLinkEntityBase, IJSONTransformable, IExceptionnable, ICloneable<IPortfolioLinkEntityMultipleDefaults>
     {
         List<int> DefaultIds { get; set; }
+    }
+
+    public interface IPortfolioLinkEntityStandard : IPortfolioLinkEntityBase, IJSONTransformable, IExceptionnable, ICloneable<IPortfolioLinkEntityStandard>
+    {
     }
 
     public interface IPortfolioLinkEntitySingleDefault : IPortfolioLinkEntityBase, IJSONTransformable, IExceptionnable, ICloneable<IPortfolioLinkEntitySingleDefault>

@@ -2,7 +2,6 @@ using System;
 using VelsaTix.Core;
 using VelsaTix.DataAccessLayer;
 using VelsaTix.Survey;
-using VelsaTix.Survey.Formula;
 using VelsaTix.Analysis.XTab;
 using VelsaTix.Survey.Scripting;
 

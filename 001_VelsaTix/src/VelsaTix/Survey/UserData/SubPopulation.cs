@@ -1,11 +1,9 @@
 using System;
 using VelsaTix.Core;
 using VelsaTix.DataAccessLayer;
-using VelsaTix.Survey.Formula;
 using VelsaTix.Survey.Scripting;
 using VelsaTix.User;
 using DorreVan;
-using JSON = JSONNode;
 
 namespace VelsaTix.Survey.UserData
 {

@@ -15,7 +15,6 @@ using VelsaTix.DataAccessLayer;
 using VelsaTix.DataAccessLayer.Schemas;
 using VelsaTix.Exceptions;
 using VelsaTix.Exchange;
-using VelsaTix.Project;
 using VelsaTix.Security.Cryptography;
 using VelsaTix.Survey.Scripting;
 using VelsaTix.User;

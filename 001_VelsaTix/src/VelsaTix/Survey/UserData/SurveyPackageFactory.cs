@@ -8,7 +8,7 @@ using System.Xml.Serialization;
 using VelsaTix.Core;
 using VelsaTix.DataAccessLayer;
 using VelsaTix.DataAccessLayer.Schemas;
-using VelsaTix.DataAccessLayer.Schemas.Table;
+using static VelsaTix.DataAccessLayer.Schemas.Table;
 using VelsaTix.Exceptions;
 
 namespace VelsaTix.Survey.UserData

@@ -4,7 +4,7 @@ using System.Linq;
 using VelsaTix.Core;
 using VelsaTix.DataAccessLayer;
 using VelsaTix.DataAccessLayer.Schemas;
-using VelsaTix.DataAccessLayer.Schemas.Table;
+using static VelsaTix.DataAccessLayer.Schemas.Table;
 using VelsaTix.Exceptions;
 using VelsaTix.Exchange;
 

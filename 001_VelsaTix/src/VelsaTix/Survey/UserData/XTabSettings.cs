@@ -2,11 +2,9 @@ using System;
 using VelsaTix.Core;
 using VelsaTix.DataAccessLayer;
 using DorreVan;
-using ASCREEN.SLib;
 
 using VelsaTix.Analysis.XTab;
 using VelsaTix.Survey.Scripting;
-using JSON = JSONNode;
 
 namespace VelsaTix.Survey.UserData
 {
