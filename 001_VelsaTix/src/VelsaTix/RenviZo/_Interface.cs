@@ -57,20 +57,4 @@ namespace VelsaTix.RenviZo
 		object			GetObject(); // Must be cast in the obtained object: Question, Choice, Variable, Parameter, Function, ...
 	}
 	#endregion
-
-	#region ISearchResults
-	/// <summary>
-	/// Results of a search
-	/// </summary>
-	public interface ISearchResultPage : IBasicList<ISearchResultItem>
-	{}
-	#endregion
-
-	#region ISearchResults
-	/// <summary>
-	/// Results of a search
-	/// </summary>
-	public interface ISearchResults : IBasicList<ISearchResultPage>
-	{}
-	#endregion
 }
