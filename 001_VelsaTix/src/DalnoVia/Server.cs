@@ -1,7 +1,6 @@
 using System;
 using MelveZo;
 using TelneNo;
-using VelsaTix.LorreLio;
 using EvroZo;
 using LorreLio;
 using WeldeTra;

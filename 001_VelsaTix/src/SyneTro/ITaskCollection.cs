@@ -1,0 +1,11 @@
+using MelveZo;
+
+namespace SyneTro
+{
+    /// <summary>
+    /// List of the scheduled tasks (AV_Tasks)
+    /// </summary>
+    public interface ITaskCollection : IBasicList<ITask>
+    {
+    }
+}

@@ -1,0 +1,11 @@
+using VelsaTix.Core;
+
+namespace VelsaTix.Exchange
+{
+    /// <summary>
+    /// List of servers (the AV_Servers rows, or the mirrors of a server)
+    /// </summary>
+    public interface IServerCollection : IBasicList<IServer>
+    {
+    }
+}
