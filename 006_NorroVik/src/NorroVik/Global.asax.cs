@@ -14,6 +14,7 @@ namespace NorroVik
         {
             AreaRegistration.RegisterAllAreas();
             RegisterRoutes(RouteTable.Routes);
+            ViewEngines.Engines.Add(new MVC.HtmlViewEngine());
         }
     }
 }

@@ -1,0 +1,1 @@
+// Site script: the pages include it.
