@@ -44,9 +44,9 @@ namespace MelveZo
         // Find is a data exist and is not expired
         public static bool IsExist(string key, int surveyId = 0, int userId = 0)
         {
-            VelsaTix.TelneNo.Query Query = VelsaTix.TelneNo.QueryFactory.GetQuery();
+            TelneNo.Query Query = TelneNo.QueryFactory.GetQuery();
 
-            string QryText = "SELECT [key] FROM AV_Cache WHERE [key]='" + VelsaTix.TelneNo.Query.FormatString(CleanKey(key)) + "'" +
+            string QryText = "SELECT [key] FROM AV_Cache WHERE [key]='" + TelneNo.Query.FormatString(CleanKey(key)) + "'" +
                 " AND [SurveyId]=" + surveyId +
                 " AND [UserId]=" + userId +
                 "";
@@ -65,14 +65,14 @@ namespace MelveZo
         //
         // Try to get the data, if not found then it is expired
         // If survey is null it is ignore it
-        public static bool IsExpired(string key, VelsaTix.WeldeTra.TalraRel survey = null, int userId = 0)
+        public static bool IsExpired(string key, WeldeTra.TalraRel survey = null, int userId = 0)
         {
             double ODateNow = DateTime.Now.ToOADate();
             int SurveyId = (survey == null ? 0 : survey.Id);
 
-            VelsaTix.TelneNo.Query Query = VelsaTix.TelneNo.QueryFactory.GetQuery();
+            TelneNo.Query Query = TelneNo.QueryFactory.GetQuery();
 
-            string QryText = "SELECT [expiration],[UpdateDate] FROM AV_Cache WHERE [key]='" + VelsaTix.TelneNo.Query.FormatString(CleanKey(key)) + "'" +
+            string QryText = "SELECT [expiration],[UpdateDate] FROM AV_Cache WHERE [key]='" + TelneNo.Query.FormatString(CleanKey(key)) + "'" +
                 " AND [SurveyId]=" + SurveyId +
                 " AND [UserId]=" + userId +
                 " AND [expiration] > " + ODateNow.ToString(System.Globalization.CultureInfo.InvariantCulture).Replace(",", ".") +
@@ -98,7 +98,7 @@ namespace MelveZo
             // Check if survey has been reload after the cache was updated
             if (HasRow && survey != null && Expiration == ExpireWithSurveyReloadValue)
             {
-                VelsaTix.WeldeTra.TalraRelState SurveyState = survey.GetSurveyState();
+                WeldeTra.TalraRelState SurveyState = survey.GetSurveyState();
                 double SurveyLoadTime = SurveyState.LoadSurveyTime.ToOADate();
 
                 // if cache was update before the survey was loaded then cache as expired
@@ -117,11 +117,11 @@ namespace MelveZo
         // if not, then return an empty string
         public static string Retrieve(string key, int surveyId = 0, int userId = 0)
         {
-            VelsaTix.TelneNo.Query Query = VelsaTix.TelneNo.QueryFactory.GetQuery();
+            TelneNo.Query Query = TelneNo.QueryFactory.GetQuery();
 
             // Ignores expiration on purpose; if duplicates exist, the row with the latest
             // expiration is returned.
-            string QryText = "SELECT  TOP(1) [value] FROM AV_Cache WHERE [key]='" + VelsaTix.TelneNo.Query.FormatString(CleanKey(key)) + "'" +
+            string QryText = "SELECT  TOP(1) [value] FROM AV_Cache WHERE [key]='" + TelneNo.Query.FormatString(CleanKey(key)) + "'" +
                 " AND [SurveyId]=" + surveyId +
                 " AND [UserId]=" + userId +
                 " ORDER BY [expiration] DESC";
@@ -161,13 +161,13 @@ namespace MelveZo
                     break;
             }
 
-            VelsaTix.TelneNo.Query Query = VelsaTix.TelneNo.QueryFactory.GetQuery();
+            TelneNo.Query Query = TelneNo.QueryFactory.GetQuery();
 
             System.Data.DataTable Table = Query.GetSchemaTable("AV_Cache");
             if (Table == null)
                 return false;
 
-            VelsaTix.TelneNo.IDbFieldCollection Columns = VelsaTix.TelneNo.DbObjectFactory.GetDbFieldCollection(Table);
+            TelneNo.IDbFieldCollection Columns = TelneNo.DbObjectFactory.GetDbFieldCollection(Table);
 
             Columns["key"].Value = CleanKey(key);
             Columns["value"].Value = value;
@@ -182,12 +182,12 @@ namespace MelveZo
             if (!IsExist(key, surveyId, userId))
             {
                 // add new entry
-                QryText = VelsaTix.TelneNo.Query.GetInsertQuery("AV_Cache", Columns);
+                QryText = TelneNo.Query.GetInsertQuery("AV_Cache", Columns);
             }
             else
             {
                 // update the key
-                QryText = VelsaTix.TelneNo.Query.GetUpdateQuery("AV_Cache", Columns, " WHERE [key]='" + VelsaTix.TelneNo.Query.FormatString(CleanKey(key)) + "'" +
+                QryText = TelneNo.Query.GetUpdateQuery("AV_Cache", Columns, " WHERE [key]='" + TelneNo.Query.FormatString(CleanKey(key)) + "'" +
                     " AND [SurveyId]=" + surveyId +
                     " AND [UserId]=" + userId);
 
@@ -199,12 +199,12 @@ namespace MelveZo
         //---------------------------------------------------
         public static void Remove(string key, int surveyId = 0, int userId = 0)
         {
-            string QryText = "DELETE FROM AV_Cache WHERE [key]='" + VelsaTix.TelneNo.Query.FormatString(CleanKey(key)) + "'" +
+            string QryText = "DELETE FROM AV_Cache WHERE [key]='" + TelneNo.Query.FormatString(CleanKey(key)) + "'" +
                 " AND [SurveyId]=" + surveyId +
                 " AND [UserId]=" + userId +
                 "";
 
-            VelsaTix.TelneNo.Query Query = VelsaTix.TelneNo.QueryFactory.GetQuery();
+            TelneNo.Query Query = TelneNo.QueryFactory.GetQuery();
             Query.Execute(QryText);
         }
 
@@ -212,7 +212,7 @@ namespace MelveZo
         public static void ClearForSurvey(int surveyId)
         {
             string QryText = "DELETE FROM AV_Cache WHERE SurveyId=" + surveyId;
-            VelsaTix.TelneNo.Query Query = VelsaTix.TelneNo.QueryFactory.GetQuery();
+            TelneNo.Query Query = TelneNo.QueryFactory.GetQuery();
             Query.Execute(QryText);
         }
 
@@ -220,7 +220,7 @@ namespace MelveZo
         public static void ClearForUser(int userId)
         {
             string QryText = "DELETE FROM AV_Cache WHERE UserId=" + userId;
-            VelsaTix.TelneNo.Query Query = VelsaTix.TelneNo.QueryFactory.GetQuery();
+            TelneNo.Query Query = TelneNo.QueryFactory.GetQuery();
             Query.Execute(QryText);
         }
 
@@ -228,8 +228,8 @@ namespace MelveZo
         public static void ClearByKey(string key)
         {
             // Removes the key for every survey and every user.
-            string QryText = "DELETE FROM AV_Cache WHERE [key]='" + VelsaTix.TelneNo.Query.FormatString(CleanKey(key)) + "'";
-            VelsaTix.TelneNo.Query Query = VelsaTix.TelneNo.QueryFactory.GetQuery();
+            string QryText = "DELETE FROM AV_Cache WHERE [key]='" + TelneNo.Query.FormatString(CleanKey(key)) + "'";
+            TelneNo.Query Query = TelneNo.QueryFactory.GetQuery();
             Query.Execute(QryText);
         }
     }

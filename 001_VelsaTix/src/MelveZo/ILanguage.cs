@@ -1,4 +1,4 @@
-using VelsaTix.TelneNo;
+using TelneNo;
 using MelveZo;
 
 namespace MelveZo

@@ -2,7 +2,7 @@ using System;
 using System.Collections;
 using System.Globalization;
 using System.Text;
-using VelsaTix.Analysis.XTab;
+using Analysis.XTab;
 
 namespace MelveZo
 {
@@ -166,7 +166,7 @@ namespace MelveZo
             bool subPopulationSet = false;
             if (xtabContext != null && xtabContext.ContainsSubPopulation(properties.SubPopulationId))
             {
-                VelsaTix.WeldeTra.ISubPopulation subPopulation = xtabContext.GetSubPopulation(properties.SubPopulationId);
+                WeldeTra.ISubPopulation subPopulation = xtabContext.GetSubPopulation(properties.SubPopulationId);
                 // Sub-populations with Id -10000 or lower are inlined as JSON objects. All others
                 // are written by ID.
                 if (subPopulation != null && subPopulation.Id <= -10000)

@@ -40,7 +40,7 @@ namespace MelveZo
 		{
 			return new Language(LanguageId);
 		}
-		public static ILanguage GetLanguage(VelsaTix.TelneNo.DbObjectComposite DBObject)
+		public static ILanguage GetLanguage(TelneNo.DbObjectComposite DBObject)
 		{
 			return new Language(DBObject);
 		}
@@ -83,13 +83,13 @@ namespace MelveZo
 						strQuery = @"SELECT * FROM AV_Language WHERE IsDisabled=0 AND isDeleted=0 AND IsTranslated<>0 ORDER BY LanguageCaption";
 						break;
 				}
-				VelsaTix.TelneNo.Query oQuery = VelsaTix.TelneNo.QueryFactory.GetQuery();
+				TelneNo.Query oQuery = TelneNo.QueryFactory.GetQuery();
 				// The schema is read once and shared by every row built in the loop.
 				System.Data.DataTable SchemaTable = oQuery.GetSchemaTable("AV_Language");
 				IDataReader rd = oQuery.GetReader(strQuery);
 				while(rd.Read())
 				{
-					Language oLanguage = new Language(new VelsaTix.TelneNo.DbObjectComposite("AV_Language", "LanguageId", "LanguageCaption", SchemaTable, rd));
+					Language oLanguage = new Language(new TelneNo.DbObjectComposite("AV_Language", "LanguageId", "LanguageCaption", SchemaTable, rd));
 					this.Add(oLanguage);
 				}
 				rd.Close();
@@ -109,7 +109,7 @@ namespace MelveZo
 		/// One AV_Language row. LanguageId is the LCID and is not auto-incremented, so a new
 		/// language needs SetLCID before Save.
 		/// </summary>
-		private class Language : VelsaTix.TelneNo.DbObjectBase, ILanguage
+		private class Language : TelneNo.DbObjectBase, ILanguage
 		{
 			private int m_nLCId = 0;
 			public Language() : base()
@@ -123,7 +123,7 @@ namespace MelveZo
 				// callers see the bare value, e.g. "#,#" becomes ",".
 				MyDbObject["ThousandsSeparator"].Value = MyDbObject["ThousandsSeparator"].ValueAsString.Replace("#",string.Empty);
 			}
-			public Language(VelsaTix.TelneNo.DbObjectComposite DbObject) : base()
+			public Language(TelneNo.DbObjectComposite DbObject) : base()
 			{
 				Init(DbObject);
 				MyDbObject["ThousandsSeparator"].Value = MyDbObject["ThousandsSeparator"].ValueAsString.Replace("#",string.Empty);
@@ -177,24 +177,24 @@ namespace MelveZo
 			private bool AddNewLanguage()
 			{
 				MyDbObject["LanguageId"].Value = m_nLCId;
-				MyDbObject["UserId"].Value = VelsaTix.MelveZo.AppContext.GetUserId();
+				MyDbObject["UserId"].Value = AppContext.GetUserId();
 				MyDbObject["CreationDate"].Value = System.DateTime.Now.ToOADate();
-				MyDbObject["UpdatedBy"].Value = VelsaTix.MelveZo.AppContext.GetUserId();
+				MyDbObject["UpdatedBy"].Value = AppContext.GetUserId();
 				MyDbObject["UpdateDate"].Value = System.DateTime.Now.ToOADate();
 
-				VelsaTix.TelneNo.Query oQuery = VelsaTix.TelneNo.QueryFactory.GetQuery();
-				VelsaTix.TelneNo.IDbFieldCollection Fields = VelsaTix.TelneNo.DbObjectFactory.GetDbFieldCollection(oQuery.GetSchemaTable("AV_Language"));
+				TelneNo.Query oQuery = TelneNo.QueryFactory.GetQuery();
+				TelneNo.IDbFieldCollection Fields = TelneNo.DbObjectFactory.GetDbFieldCollection(oQuery.GetSchemaTable("AV_Language"));
 				// Copies values into a field collection built from the table schema, so the insert
 				// lists every AV_Language column.
 				for(int nFieldIndex=0;nFieldIndex<Fields.Count;nFieldIndex++)
 					Fields[nFieldIndex].Value = MyDbObject[Fields[nFieldIndex].Name].Value;
 
-				string strSQLInsert = VelsaTix.TelneNo.Query.GetInsertQuery("AV_Language",Fields);
+				string strSQLInsert = TelneNo.Query.GetInsertQuery("AV_Language",Fields);
 				bool bResult = oQuery.Execute(strSQLInsert);
 				if (bResult)
 				{
-					VelsaTix.MelveZo.AppSettings mySettings = VelsaTix.MelveZo.AppSettings.GetInstance();
-					VelsaTix.TelneNo.Query oReportQuery = VelsaTix.TelneNo.QueryFactory.GetQuery(mySettings[VelsaTix.MelveZo.AppSettings.eKey.DbReport]);
+					AppSettings mySettings = AppSettings.GetInstance();
+					TelneNo.Query oReportQuery = TelneNo.QueryFactory.GetQuery(mySettings[AppSettings.eKey.DbReport]);
 					oReportQuery.Execute(strSQLInsert);
 					Translation myTranslation = new Translation(m_nLCId);
 					myTranslation.CopyFrom((int)eDefaultLanguage.EnglishUK);
@@ -246,7 +246,7 @@ namespace MelveZo
 				// removed.
 				if (base.Remove())
 				{
-					VelsaTix.TelneNo.Query oQuery = VelsaTix.TelneNo.QueryFactory.GetQuery();
+					TelneNo.Query oQuery = TelneNo.QueryFactory.GetQuery();
 					string strDelete = "DELETE FROM AV_Translation WHERE LanguageId=" + MyDbObject.Id;
 					oQuery.Execute(strDelete);
 					return true;

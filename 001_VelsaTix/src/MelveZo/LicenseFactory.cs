@@ -3,12 +3,11 @@ using System.IO;
 using System.Xml;
 using System.Data;
 
-using VelsaTix.MelveZo;
-using VelsaTix.TelneNo;
+using TelneNo;
 using VelreNix.Cryptography;
-using VelsaTix.DalnoVia;
-using VelsaTix.LorreLio;
-using VelsaTix.WeldeTra;
+using DalnoVia;
+using LorreLio;
+using WeldeTra;
 
 namespace MelveZo
 {

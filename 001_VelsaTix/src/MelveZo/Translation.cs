@@ -17,11 +17,11 @@ namespace MelveZo
 	{
 		private struct TranslationItem
 		{
-			private VelsaTix.TelneNo.IDbFieldCollection m_arrFields;
+			private TelneNo.IDbFieldCollection m_arrFields;
 
 			public TranslationItem(IDataReader Record)
 			{
-				m_arrFields = VelsaTix.TelneNo.DbObjectFactory.GetDbFieldCollection();
+				m_arrFields = TelneNo.DbObjectFactory.GetDbFieldCollection();
 				string Key = Record["TranslationKey"].ToString();
 				string Value = Record["TranslationCaption"].ToString();
 				int GroupId = Converter.ToInt(Record["TranslationGroupId"].ToString());
@@ -33,7 +33,7 @@ namespace MelveZo
 			}
 			public TranslationItem(string Key, string Value, int LanguageId, int GroupId, int PlugInId, bool IsCustomized, int Version)
 			{
-				m_arrFields = VelsaTix.TelneNo.DbObjectFactory.GetDbFieldCollection();
+				m_arrFields = TelneNo.DbObjectFactory.GetDbFieldCollection();
 				Init(Key, Value, LanguageId, GroupId, PlugInId, IsCustomized, Version);
 			}
 			/// <summary>
@@ -43,8 +43,8 @@ namespace MelveZo
 			/// </summary>
 			public TranslationItem(string Key, string Value, int LanguageId, int PlugInId, int Version)
 			{
-				m_arrFields = VelsaTix.TelneNo.DbObjectFactory.GetDbFieldCollection();
-				int appVersion = Converter.ToInt(VelsaTix.MelveZo.AppContext.ApplicationVersion.ToString().Replace(".", string.Empty));
+				m_arrFields = TelneNo.DbObjectFactory.GetDbFieldCollection();
+				int appVersion = Converter.ToInt(AppContext.ApplicationVersion.ToString().Replace(".", string.Empty));
 				if (Version != 0)
 				{
 					appVersion = Version;
@@ -54,13 +54,13 @@ namespace MelveZo
 
 			private void Init(string Key, string Value, int LanguageId, int GroupId, int PlugInId, bool IsCustomized, int Version)
 			{
-				m_arrFields.Add(VelsaTix.TelneNo.DbObjectFactory.GetDbField("TranslationKey",VelsaTix.TelneNo.DbObjectFactory.eFieldType.Text,Key));
-				m_arrFields.Add(VelsaTix.TelneNo.DbObjectFactory.GetDbField("TranslationCaption",VelsaTix.TelneNo.DbObjectFactory.eFieldType.Text,Value));
-				m_arrFields.Add(VelsaTix.TelneNo.DbObjectFactory.GetDbField("LanguageId",VelsaTix.TelneNo.DbObjectFactory.eFieldType.Number,LanguageId));
-				m_arrFields.Add(VelsaTix.TelneNo.DbObjectFactory.GetDbField("TranslationGroupId",VelsaTix.TelneNo.DbObjectFactory.eFieldType.Number,GroupId));
-				m_arrFields.Add(VelsaTix.TelneNo.DbObjectFactory.GetDbField("PlugInId",VelsaTix.TelneNo.DbObjectFactory.eFieldType.Number,PlugInId));
-				m_arrFields.Add(VelsaTix.TelneNo.DbObjectFactory.GetDbField("IsCustomized",VelsaTix.TelneNo.DbObjectFactory.eFieldType.Number,IsCustomized));
-				m_arrFields.Add(VelsaTix.TelneNo.DbObjectFactory.GetDbField("TranslationVersion",VelsaTix.TelneNo.DbObjectFactory.eFieldType.Number,Version));
+				m_arrFields.Add(TelneNo.DbObjectFactory.GetDbField("TranslationKey",TelneNo.DbObjectFactory.eFieldType.Text,Key));
+				m_arrFields.Add(TelneNo.DbObjectFactory.GetDbField("TranslationCaption",TelneNo.DbObjectFactory.eFieldType.Text,Value));
+				m_arrFields.Add(TelneNo.DbObjectFactory.GetDbField("LanguageId",TelneNo.DbObjectFactory.eFieldType.Number,LanguageId));
+				m_arrFields.Add(TelneNo.DbObjectFactory.GetDbField("TranslationGroupId",TelneNo.DbObjectFactory.eFieldType.Number,GroupId));
+				m_arrFields.Add(TelneNo.DbObjectFactory.GetDbField("PlugInId",TelneNo.DbObjectFactory.eFieldType.Number,PlugInId));
+				m_arrFields.Add(TelneNo.DbObjectFactory.GetDbField("IsCustomized",TelneNo.DbObjectFactory.eFieldType.Number,IsCustomized));
+				m_arrFields.Add(TelneNo.DbObjectFactory.GetDbField("TranslationVersion",TelneNo.DbObjectFactory.eFieldType.Number,Version));
 			}
 			public string Key
 			{
@@ -100,7 +100,7 @@ namespace MelveZo
 			
 			public string GetInsertQuery()
 			{
-				return VelsaTix.TelneNo.Query.GetInsertQuery("AV_Translation",m_arrFields);
+				return TelneNo.Query.GetInsertQuery("AV_Translation",m_arrFields);
 			}
 
 			public string GetUpdateQuery()
@@ -108,11 +108,11 @@ namespace MelveZo
 				// The group id is flagged as auto-increment before the update is built, so the -1
 				// set for imported rows is treated like a generated column.
 				m_arrFields["TranslationGroupId"].IsAutoIncrement = true;
-				string ModifiedKey = VelsaTix.TelneNo.Query.FormatString(Key);
+				string ModifiedKey = TelneNo.Query.FormatString(Key);
 				// The key is passed through FormatString before being quoted. The row is matched
 				// by key and language only.
 				string strCondition = @" WHERE TranslationKey='" + ModifiedKey + @"' AND LanguageId=" + LanguageId;
-				return VelsaTix.TelneNo.Query.GetUpdateQuery("AV_Translation",m_arrFields,strCondition);
+				return TelneNo.Query.GetUpdateQuery("AV_Translation",m_arrFields,strCondition);
 			}
 
 		}
@@ -175,7 +175,7 @@ namespace MelveZo
 		private void Load()
 		{
 			m_arrItems.Clear();
-			VelsaTix.TelneNo.Query oQuery = VelsaTix.TelneNo.QueryFactory.GetQuery();
+			TelneNo.Query oQuery = TelneNo.QueryFactory.GetQuery();
 			string strQuery = @"SELECT * FROM AV_Translation WHERE LanguageId=" + m_nLanguageId;
 			IDataReader rd = oQuery.GetReader(strQuery);
 			if (rd == null)
@@ -207,14 +207,14 @@ namespace MelveZo
 		/// </summary>
 		public string Export(ArrayList GroupIds, ArrayList PlugIds)
 		{
-			string strPathAndFilename = VelsaTix.MelveZo.AppContext.GetTempDirectory() + String.Format(EXPORT_FILENAME, m_nLanguageId, ".xls");
+			string strPathAndFilename = AppContext.GetTempDirectory() + String.Format(EXPORT_FILENAME, m_nLanguageId, ".xls");
 			File.Delete(strPathAndFilename);
 
-			VelsaTix.AlleVan.ExportToXlsGen oExport = new VelsaTix.AlleVan.ExportToXlsGen(strPathAndFilename);
-			VelsaTix.AlleVan.IExportDataTable oExportDataTable = this.GetExportDataMain(GroupIds, PlugIds);
+			AlleVan.ExportToXlsGen oExport = new AlleVan.ExportToXlsGen(strPathAndFilename);
+			AlleVan.IExportDataTable oExportDataTable = this.GetExportDataMain(GroupIds, PlugIds);
 			oExport.AddSheet(oExportDataTable);
 
-			VelsaTix.AlleVan.IExportDataTable oPlugExportDataTable = this.GetExportDataPlugIn(PlugIds);
+			AlleVan.IExportDataTable oPlugExportDataTable = this.GetExportDataPlugIn(PlugIds);
 			if (oPlugExportDataTable != null)
 			{
 				oExport.AddSheet(oPlugExportDataTable);
@@ -223,7 +223,7 @@ namespace MelveZo
 
 			#region zip the xls file
 
-			string zipedFilename = VelsaTix.MelveZo.AppContext.GetTempDirectory() + String.Format(EXPORT_FILENAME, m_nLanguageId, ".zip");
+			string zipedFilename = AppContext.GetTempDirectory() + String.Format(EXPORT_FILENAME, m_nLanguageId, ".zip");
 			File.Delete(zipedFilename);
 			Zipper oZipper = new Zipper(zipedFilename,strPathAndFilename);
 			oZipper.Zip();
@@ -233,26 +233,26 @@ namespace MelveZo
 
 		}
 
-		private VelsaTix.AlleVan.IExportDataTable GetExportDataMain(ArrayList GroupIds, ArrayList PlugIds)
+		private AlleVan.IExportDataTable GetExportDataMain(ArrayList GroupIds, ArrayList PlugIds)
 		{
 
-			VelsaTix.AlleVan.IExportDataTable oExportDataTable = new VelsaTix.AlleVan.ExportDataTable(SHEET_MAIN);
+			AlleVan.IExportDataTable oExportDataTable = new AlleVan.ExportDataTable(SHEET_MAIN);
 
 			// Layout: row 1 holds the title and format version, row 2 is blank, row 3 holds the
 			// headers, and data starts at row 4. Import relies on this layout.
-			VelsaTix.AlleVan.IExportDataRow oExportDataRow = oExportDataTable.NewRow();
-			oExportDataRow.Add(new VelsaTix.AlleVan.ExportDataCell(EXPORT_TITLE));
-			VelsaTix.AlleVan.IExportDataCell exportDataCellVersion = new VelsaTix.AlleVan.ExportDataCell(EXPORT_VERSION);
+			AlleVan.IExportDataRow oExportDataRow = oExportDataTable.NewRow();
+			oExportDataRow.Add(new AlleVan.ExportDataCell(EXPORT_TITLE));
+			AlleVan.IExportDataCell exportDataCellVersion = new AlleVan.ExportDataCell(EXPORT_VERSION);
 			// Kept as text so "2.0" is not turned into the number 2.
 			exportDataCellVersion.ForceValueAsText = true;
 			oExportDataRow.Add(exportDataCellVersion);
 			
 			oExportDataTable.NewRow();
 			oExportDataRow = oExportDataTable.NewRow();
-			oExportDataRow.Add(new VelsaTix.AlleVan.ExportDataCell(EXPORT_HEADER_KEY));
-			oExportDataRow.Add(new VelsaTix.AlleVan.ExportDataCell(EXPORT_HEADER_VALUE));
-			oExportDataRow.Add(new VelsaTix.AlleVan.ExportDataCell(EXPORT_HEADER_PLUGIN_ID));
-			oExportDataRow.Add(new VelsaTix.AlleVan.ExportDataCell(EXPORT_HEADER_VERSION));
+			oExportDataRow.Add(new AlleVan.ExportDataCell(EXPORT_HEADER_KEY));
+			oExportDataRow.Add(new AlleVan.ExportDataCell(EXPORT_HEADER_VALUE));
+			oExportDataRow.Add(new AlleVan.ExportDataCell(EXPORT_HEADER_PLUGIN_ID));
+			oExportDataRow.Add(new AlleVan.ExportDataCell(EXPORT_HEADER_VERSION));
 
 			string strSQLGroupCondition = string.Empty;
 			for (int i=0; i < GroupIds.Count; i++)
@@ -282,24 +282,24 @@ namespace MelveZo
 			}
 			strQuery += " ORDER BY TranslationGroupId,TranslationKey";
 
-			VelsaTix.TelneNo.Query oQuery = VelsaTix.TelneNo.QueryFactory.GetQuery();
+			TelneNo.Query oQuery = TelneNo.QueryFactory.GetQuery();
 			IDataReader reader = oQuery.GetReader(strQuery);
 			if (reader != null)
 			{
 				while(reader.Read())
 				{
-					VelsaTix.AlleVan.IExportDataRow oTranslationExportDataRow = oExportDataTable.NewRow();
-					VelsaTix.AlleVan.IExportDataCell keyExportDataCell = new VelsaTix.AlleVan.ExportDataCell(reader["TranslationKey"].ToString());
+					AlleVan.IExportDataRow oTranslationExportDataRow = oExportDataTable.NewRow();
+					AlleVan.IExportDataCell keyExportDataCell = new AlleVan.ExportDataCell(reader["TranslationKey"].ToString());
 					// Forced text keeps numeric-looking keys, captions and ids exactly as stored.
 					keyExportDataCell.ForceValueAsText = true;
 					oTranslationExportDataRow.Add(keyExportDataCell);
-					VelsaTix.AlleVan.IExportDataCell valueExportDataCell = new VelsaTix.AlleVan.ExportDataCell(reader["TranslationCaption"].ToString());
+					AlleVan.IExportDataCell valueExportDataCell = new AlleVan.ExportDataCell(reader["TranslationCaption"].ToString());
 					valueExportDataCell.ForceValueAsText = true;
 					oTranslationExportDataRow.Add(valueExportDataCell);
-					VelsaTix.AlleVan.IExportDataCell plugInExportDataCell = new VelsaTix.AlleVan.ExportDataCell(reader["PlugInId"].ToString());
+					AlleVan.IExportDataCell plugInExportDataCell = new AlleVan.ExportDataCell(reader["PlugInId"].ToString());
 					plugInExportDataCell.ForceValueAsText = true;
 					oTranslationExportDataRow.Add(plugInExportDataCell);
-					VelsaTix.AlleVan.IExportDataCell versionExportDataCell = new VelsaTix.AlleVan.ExportDataCell(reader["TranslationVersion"].ToString());
+					AlleVan.IExportDataCell versionExportDataCell = new AlleVan.ExportDataCell(reader["TranslationVersion"].ToString());
 					versionExportDataCell.ForceValueAsText = true;
 					oTranslationExportDataRow.Add(versionExportDataCell);
 			    }
@@ -315,7 +315,7 @@ namespace MelveZo
 		/// Returns null when no ids are given, the query fails or no plug-in rows are found. In
 		/// those cases the export holds only the main sheet.
 		/// </summary>
-		private VelsaTix.AlleVan.IExportDataTable GetExportDataPlugIn(ArrayList PlugIds)
+		private AlleVan.IExportDataTable GetExportDataPlugIn(ArrayList PlugIds)
 		{
 			if (PlugIds.Count == 0)
 			{
@@ -329,39 +329,39 @@ namespace MelveZo
 			}
 			string strQuery = "SELECT PlugInId, name FROM AV_PlugIns " + strSQLPlugCondition + " order By PlugInId";
 
-			VelsaTix.TelneNo.Query oQuery = VelsaTix.TelneNo.QueryFactory.GetQuery();
+			TelneNo.Query oQuery = TelneNo.QueryFactory.GetQuery();
 			IDataReader reader = oQuery.GetReader(strQuery);
 			
 			if (reader != null)
 			{
-				VelsaTix.AlleVan.IExportDataTable oExportDataTable = new VelsaTix.AlleVan.ExportDataTable(SHEET_PLUGIN);
+				AlleVan.IExportDataTable oExportDataTable = new AlleVan.ExportDataTable(SHEET_PLUGIN);
 
-				VelsaTix.AlleVan.IExportDataRow oExportDataRow = oExportDataTable.NewRow();
-				oExportDataRow.Add(new VelsaTix.AlleVan.ExportDataCell(EXPORT_PLUGIN_TITLE));
+				AlleVan.IExportDataRow oExportDataRow = oExportDataTable.NewRow();
+				oExportDataRow.Add(new AlleVan.ExportDataCell(EXPORT_PLUGIN_TITLE));
 			
 				oExportDataTable.NewRow();
 				oExportDataRow = oExportDataTable.NewRow();
-				oExportDataRow.Add(new VelsaTix.AlleVan.ExportDataCell(EXPORT_HEADER_PLUGIN_ID));
-				oExportDataRow.Add(new VelsaTix.AlleVan.ExportDataCell(EXPORT_HEADER_PLUGIN_NAME));
+				oExportDataRow.Add(new AlleVan.ExportDataCell(EXPORT_HEADER_PLUGIN_ID));
+				oExportDataRow.Add(new AlleVan.ExportDataCell(EXPORT_HEADER_PLUGIN_NAME));
 
 
 				// SyvonixVista - the plug in of SyvonixVista itself is id 0
-				VelsaTix.AlleVan.IExportDataRow oSyvonixVistItemExportDataRow = oExportDataTable.NewRow();
-				VelsaTix.AlleVan.IExportDataCell plugInIdRow = new VelsaTix.AlleVan.ExportDataCell("0");
+				AlleVan.IExportDataRow oSyvonixVistItemExportDataRow = oExportDataTable.NewRow();
+				AlleVan.IExportDataCell plugInIdRow = new AlleVan.ExportDataCell("0");
 				plugInIdRow.ForceValueAsText = true;
 				oSyvonixVistItemExportDataRow.Add(plugInIdRow);
-				VelsaTix.AlleVan.IExportDataCell plugNameExportDataCell = new VelsaTix.AlleVan.ExportDataCell("SyvonixVista");
+				AlleVan.IExportDataCell plugNameExportDataCell = new AlleVan.ExportDataCell("SyvonixVista");
 				plugNameExportDataCell.ForceValueAsText = true;
 				oSyvonixVistItemExportDataRow.Add(plugNameExportDataCell);
 				bool hasPlugInData = false;
 
 				while(reader.Read())
 				{
-					VelsaTix.AlleVan.IExportDataRow oPlugExportDataRow = oExportDataTable.NewRow();
-					VelsaTix.AlleVan.IExportDataCell plugInIdExportDataCell = new VelsaTix.AlleVan.ExportDataCell(reader["PlugInId"].ToString());
+					AlleVan.IExportDataRow oPlugExportDataRow = oExportDataTable.NewRow();
+					AlleVan.IExportDataCell plugInIdExportDataCell = new AlleVan.ExportDataCell(reader["PlugInId"].ToString());
 					plugInIdExportDataCell.ForceValueAsText = true;
 					oPlugExportDataRow.Add(plugInIdExportDataCell);
-					VelsaTix.AlleVan.IExportDataCell plugNameExportDataCell2 = new VelsaTix.AlleVan.ExportDataCell(reader["name"].ToString());
+					AlleVan.IExportDataCell plugNameExportDataCell2 = new AlleVan.ExportDataCell(reader["name"].ToString());
 					plugNameExportDataCell2.ForceValueAsText = true;
 					oPlugExportDataRow.Add(plugNameExportDataCell2);
 					hasPlugInData = true;
@@ -430,7 +430,7 @@ namespace MelveZo
 				return false;
 			}
 			Hashtable htbPlugIds = new Hashtable();
-			VelsaTix.TelneNo.Query oQuery = VelsaTix.TelneNo.QueryFactory.GetQuery();
+			TelneNo.Query oQuery = TelneNo.QueryFactory.GetQuery();
 			string strQuery = "SELECT * FROM AV_PlugIns";
 			IDataReader reader = oQuery.GetReader(strQuery);
 			
@@ -442,7 +442,7 @@ namespace MelveZo
 				}
 				reader.Close();
 			}
-			VelsaTix.TelneNo.QueryTransaction oTransaction = new VelsaTix.TelneNo.QueryTransaction();
+			TelneNo.QueryTransaction oTransaction = new TelneNo.QueryTransaction();
 
 			// The counter is incremented before each read, so the first row read is row 3.
 			int nCurrentRow = 2;
@@ -500,7 +500,7 @@ namespace MelveZo
 				return false;
 			}
 
-			VelsaTix.MelveZo.AppContext.ReloadTranslations();
+			AppContext.ReloadTranslations();
 			return true;
 		}
 		#endregion
@@ -512,17 +512,17 @@ namespace MelveZo
 		/// </summary>
 		public void CopyFrom(int LanguageId)
 		{
-			VelsaTix.TelneNo.Query oQuery = VelsaTix.TelneNo.QueryFactory.GetQuery();
+			TelneNo.Query oQuery = TelneNo.QueryFactory.GetQuery();
 			DataTable SchemaTable = oQuery.GetSchemaTable("AV_Translation");
-			VelsaTix.TelneNo.QueryTransaction oTransaction = new VelsaTix.TelneNo.QueryTransaction();
+			TelneNo.QueryTransaction oTransaction = new TelneNo.QueryTransaction();
 
 			string strQuery = @"SELECT * FROM AV_Translation WHERE LanguageId=" + LanguageId;
 			IDataReader rd = oQuery.GetReader(strQuery);
 			while(rd.Read())
 			{
-				VelsaTix.TelneNo.IDbFieldCollection Fields = VelsaTix.TelneNo.DbObjectFactory.GetDbFieldCollection(SchemaTable, rd);
+				TelneNo.IDbFieldCollection Fields = TelneNo.DbObjectFactory.GetDbFieldCollection(SchemaTable, rd);
 				Fields["LanguageId"].Value = m_nLanguageId;
-				oTransaction.Add(VelsaTix.TelneNo.Query.GetInsertQuery("AV_Translation",Fields));
+				oTransaction.Add(TelneNo.Query.GetInsertQuery("AV_Translation",Fields));
 			}
 			rd.Close();
 			if (!oQuery.Execute(oTransaction))
@@ -530,7 +530,7 @@ namespace MelveZo
 				m_MyLastException = oQuery.LastException;
 				return ;
 			}
-			VelsaTix.MelveZo.AppContext.ReloadTranslations();
+			AppContext.ReloadTranslations();
 		}
 
 		public bool ContainsKey(string Key)

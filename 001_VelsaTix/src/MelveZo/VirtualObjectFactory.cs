@@ -4,7 +4,6 @@ using System.Text;
 using System.Xml;
 using System.Collections;
 
-using VelsaTix.MelveZo;
 
 namespace MelveZo
 {
@@ -169,7 +168,7 @@ namespace MelveZo
         [CLSCompliant(false)]
         public static IVirtualObjectCollection GetCollection(string Name)
         {
-            return GetCollection(VelsaTix.MelveZo.AppContext.GetTempDirectory(), Name);
+            return GetCollection(AppContext.GetTempDirectory(), Name);
         }
         /// <summary>
         /// An unknown name returns a new empty collection that is not written to disk until Save.

@@ -4,8 +4,6 @@ using System.DirectoryServices;
 using System.IO;
 using System.Web;
 using System.Web.Caching;
-using AppSettings = VelsaTix.MelveZo.AppSettings;
-using AppContext = VelsaTix.MelveZo.AppContext;
 
 namespace MelveZo
 {

@@ -7,6 +7,8 @@ using System.IO;
 using System.Text;
 using System.Xml;
 using VelsaTix.DataAccessLayer;
+using HashList = MelveZo.HashList;
+using DbRegistry = MelveZo.DbRegistry;
 
 #endregion
 

@@ -5,6 +5,7 @@ using VelsaTix.Security.XSS;
 using VelsaTix.Survey;
 using VelsaTix.Survey.UserData;
 using VelsaTix.User;
+using Converter = MelveZo.Converter;
 
 namespace VelsaTix.Core
 {

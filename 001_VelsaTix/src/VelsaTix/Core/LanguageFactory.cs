@@ -6,6 +6,8 @@ using System.Data.SqlClient;
 using System.Data;
 using VelsaTix.Core;
 using VelsaTix.Exceptions;
+using MathUsefull = MelveZo.MathUsefull;
+using Converter = MelveZo.Converter;
 
 
 namespace VelsaTix.Core

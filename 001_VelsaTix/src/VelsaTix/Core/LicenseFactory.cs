@@ -7,11 +7,13 @@ using System.Xml;
 using VelsaTix.DataAccessLayer;
 using VelsaTix.DataAccessLayer.Schemas;
 using VelsaTix.Exchange;
-using VelsaTix.Exchange.Visitors;
 using VelsaTix.Security;
 using VelsaTix.Security.Cryptography;
 using VelsaTix.Survey;
 using VelsaTix.User;
+using HashList = MelveZo.HashList;
+using MathUsefull = MelveZo.MathUsefull;
+using Converter = MelveZo.Converter;
 
 
 namespace VelsaTix.Core

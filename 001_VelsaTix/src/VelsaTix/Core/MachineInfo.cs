@@ -1,5 +1,7 @@
 using System;
 using System.Net.Sockets;
+using HashList = MelveZo.HashList;
+using DbRegistry = MelveZo.DbRegistry;
 
 namespace VelsaTix.Core
 {

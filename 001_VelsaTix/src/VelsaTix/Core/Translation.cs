@@ -5,6 +5,9 @@ using VelsaTix.DataAccessLayer;
 using System.IO;
 using VelsaTix.Export;
 using System.Data.OleDb;
+using HashList = MelveZo.HashList;
+using MathUsefull = MelveZo.MathUsefull;
+using Converter = MelveZo.Converter;
 
 
 namespace VelsaTix.Core

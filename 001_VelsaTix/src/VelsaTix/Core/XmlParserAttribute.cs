@@ -1,3 +1,5 @@
+using Converter = MelveZo.Converter;
+
 namespace VelsaTix.Core
 {
     /// <summary>

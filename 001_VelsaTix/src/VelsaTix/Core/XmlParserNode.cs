@@ -1,4 +1,5 @@
 using System.Xml;
+using Converter = MelveZo.Converter;
 
 namespace VelsaTix.Core
 {

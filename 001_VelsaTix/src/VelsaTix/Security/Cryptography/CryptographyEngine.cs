@@ -1,7 +1,7 @@
 #region Using Directives
 using System;
-using VelsaTix.Security.Cryptography.AES;
-using VelsaTix.Security.Cryptography.BlowFish;
+using VelreNix.Cryptography.AES;
+using VelreNix.Cryptography.BlowFish;
 using VelsaTix.Security.Cryptography.MoonWalk;
 using VelsaTix.Security.Cryptography.TwoFish;
 using System.Security.Cryptography;

@@ -2,6 +2,8 @@ using System.Collections;
 using System.Globalization;
 using System.Web;
 using VelsaTix.Core;
+using Converter = MelveZo.Converter;
+using MathUsefull = MelveZo.MathUsefull;
 
 namespace VelsaTix.Security.Cryptography.MoonWalk
 {
@@ -179,7 +181,7 @@ namespace VelsaTix.Security.Cryptography.MoonWalk
                 string vi = "";
                 while (ptr < datPar.Length)
                 {
-                    if (VelsaTix.Core.MathUsefull.IsNumber(datPar[ptr].ToString(CultureInfo.InvariantCulture)))
+                    if (MathUsefull.IsNumber(datPar[ptr].ToString(CultureInfo.InvariantCulture)))
                     {
                         vi = vi + "0";
                     }

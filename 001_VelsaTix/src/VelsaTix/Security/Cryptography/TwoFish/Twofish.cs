@@ -1,6 +1,7 @@
 #region Using Directives
 
 using System.Security.Cryptography;
+using VelreNix.Cryptography.TwoFish;
 
 #endregion
 

@@ -6,9 +6,9 @@ using System.Xml;
 
 using MelveZo;
 
-using VelsaTix.TelneNo;
+using TelneNo;
 
-namespace VelsaTix.MelveZo
+namespace MelveZo
 {
     /// <summary>
     /// Singleton global application settings
@@ -213,6 +213,29 @@ namespace VelsaTix.MelveZo
             UseActiveDirectory                   = 224,
             ActiveDirectoryPath                  = 225,
             ActiveDirectoryAuthenticationType    = 226,
+
+            // The spellings of the earlier releases, still used by their callers
+            DBMain                               = DbMain,
+            DBReport                             = DbReport,
+            PATHSyvonixVista                     = PathSyvonixVista,
+            PATHSyvonixCtrl                      = PathSyvonixCtrl,
+            URLSyvonixVistaRoot                  = UrlSyvonixVistaRoot,
+            EMLSenderAddress                     = EmlSenderAddress,
+            EMLSenderName                        = EmlSenderName,
+            SMTPServer                           = SmtpServer,
+            SMTPLogin                            = SmtpLogin,
+            SMTPPassword                         = SmtpPassword,
+            SMTPPort                             = SmtpPort,
+            SMTPEnableSSL                        = SmtpEnableSsl,
+            SESSIONPort                          = SessionPort,
+
+            // The names AVCleaner and AVTasksManager read: the logs lie in <PathSyvonixVista>Logs\,
+            // AVCleaner.exe in the install folder
+            SyvonixVistaLogsFolder               = PathSyvonixVista,
+            User                                 = PathSyvonixVista,
+            LogsBackupFolder                     = LogsBackupDirectory,
+            BackupLogsJobDays                    = LogsDeletionTimeOut,
+            Shared                               = PathInstallDir,
         }
 
         /// <summary>
