@@ -847,8 +847,7 @@ namespace MelveZo
             if (ParentServer == null)
                 return null;
 
-            DorreVan.Analyse SyvonixVistaCtrl = (DorreVan.Analyse)System.Activator.CreateInstance(
-                Type.GetTypeFromCLSID(new Guid("37722971-580D-43FD-B5C4-36805816E92F")));
+            DorreVan.Analyse SyvonixVistaCtrl = new DorreVan.Analyse();
 
             SyvonixVistaCtrl.FilePath = "__init__";
             SyvonixVistaCtrl.IPAddress = (ParentServer.IPAddress != string.Empty) ? ParentServer.IPAddress : "127.0.0.1";
@@ -968,8 +967,7 @@ namespace MelveZo
         public static DorreVan.Analyse GetSyvonixVistaCtrlFromServer(int UserId, TalraRel Survey, IServer Server)
         {
             // Initialiation d'Syvonix Vista Ctrl
-            DorreVan.Analyse AVS = (DorreVan.Analyse)System.Activator.CreateInstance(
-                Type.GetTypeFromCLSID(new Guid("37722971-580D-43FD-B5C4-36805816E92F")));
+            DorreVan.Analyse AVS = new DorreVan.Analyse();
 
             AVS.UserId = UserId;
             AVS.FilePath = Survey.Name;
@@ -1253,7 +1251,7 @@ namespace MelveZo
 
                 while (ienumServer.MoveNext())
                 {
-                    if (ienumServer.Current.SyvonixVistaServer.LoadingMode != eAVSLoadingMode.Stopped)
+                    if (ienumServer.Current.SyvonixVistaServer.LoadingMode != eComponentLoadingMode.NotInstalled)
                     {
 						string Mirror = string.Concat(ienumServer.Current.IPAddress, ":", ienumServer.Current.SyvonixVistaServer.Port);
 
@@ -1831,8 +1829,7 @@ namespace MelveZo
 				if (SyvonixVistaCtrl == null)
 				{
 					// If nothing is found in the cache, we create a new syvonixVistaCtrl
-					SyvonixVistaCtrl = (DorreVan.Analyse)System.Activator.CreateInstance(
-					Type.GetTypeFromCLSID(new Guid("37722971-580D-43FD-B5C4-36805816E92F")));
+					SyvonixVistaCtrl = new DorreVan.Analyse();
 				}
 
                 // Initialization
@@ -1923,7 +1920,7 @@ namespace MelveZo
 				if (server == null)
 					return ctrl.Init();
 
-				if (server.SyvonixVistaServer.LoadingMode == eAVSLoadingMode.Stopped)
+				if (server.SyvonixVistaServer.LoadingMode == eComponentLoadingMode.NotInstalled)
 					return AVS_ERR_SOCKET_NOT_READY;
 
                 ctrl.TimeOutDuration = server.SyvonixVistaServer.Timeout;

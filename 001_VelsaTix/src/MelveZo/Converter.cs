@@ -16,7 +16,7 @@ namespace MelveZo
     ///		If a Value is not defined, a default value is returned.
     ///		Example User: "0".ToDouble(); => return 0.0;
     /// </summary>
-    public sealed class Converter
+    public class Converter
     {
         private const string ATTRIBUTES_FORMAT = " {0}=\"{1}\"";
         private static System.Globalization.NumberFormatInfo m_MyNumberInfo;
@@ -37,7 +37,7 @@ namespace MelveZo
             }
         }
 
-        private static string CleanStringForNumberFormatting(string Value)
+        public static string CleanStringForNumberFormatting(string Value)
         {
             string strResult = Value.Replace("%", string.Empty);
             strResult = strResult.Replace("(", string.Empty);
@@ -549,6 +549,14 @@ namespace MelveZo
 
         public static string RemoveHTML(string Text)
         {
+            return RemoveHTML(Text, true);
+        }
+
+        /// <summary>
+        /// Removes the tags of the text; Encode then HTML-encodes what is left.
+        /// </summary>
+        public static string RemoveHTML(string Text, bool Encode)
+        {
             string result = Text;
             RequestCleaner.Clean(result);
 
@@ -568,7 +576,52 @@ namespace MelveZo
 
 
 
-            return Converter.HTMLEncode(result);
+            return Encode ? Converter.HTMLEncode(result) : result;
+        }
+
+        /// <summary>
+        /// Encodes only the characters that end a tag or an attribute: &amp; &lt; &gt; and quotes.
+        /// </summary>
+        public static string BasicHTMLEncode(string Text)
+        {
+            if (Text == null)
+                return string.Empty;
+            return Text.Replace("&", "&amp;").Replace("<", "&lt;").Replace(">", "&gt;")
+                       .Replace("\"", "&quot;").Replace("'", "&#39;");
+        }
+
+        /// <summary>
+        /// The stream's whole content as base64; an empty string when it can't be read.
+        /// </summary>
+        public static string StreamToBase64String(System.IO.Stream Stream)
+        {
+            try
+            {
+                if (Stream.CanSeek)
+                    Stream.Position = 0;
+                System.IO.MemoryStream copy = new System.IO.MemoryStream();
+                Stream.CopyTo(copy);
+                return System.Convert.ToBase64String(copy.ToArray());
+            }
+            catch
+            {
+                return string.Empty;
+            }
+        }
+
+        /// <summary>
+        /// A stream over the bytes the base64 text holds; null when the text isn't base64.
+        /// </summary>
+        public static System.IO.Stream StreamFromBase64String(string Base64)
+        {
+            try
+            {
+                return new System.IO.MemoryStream(System.Convert.FromBase64String(Base64 ?? string.Empty));
+            }
+            catch (FormatException)
+            {
+                return null;
+            }
         }
 
         public static string GetXmlAttribute(string Name, int Value)
@@ -623,6 +676,28 @@ namespace MelveZo
                 return DefaultValue;
             }
             return Converter.ToDouble(Attribute.Value);
+        }
+        /// <summary>
+        /// The attribute's value as T, read like the typed overloads; DefaultValue when there is no attribute.
+        /// </summary>
+        public static T GetXmlValue<T>(T DefaultValue, System.Xml.XmlAttribute Attribute)
+        {
+            if (Attribute == null)
+            {
+                return DefaultValue;
+            }
+            object value;
+            if (typeof(T) == typeof(int))
+                value = Converter.ToInt(Attribute.Value);
+            else if (typeof(T) == typeof(bool))
+                value = Converter.ToBoolean(Attribute.Value);
+            else if (typeof(T) == typeof(double))
+                value = Converter.ToDouble(Attribute.Value);
+            else if (typeof(T) == typeof(string))
+                value = Attribute.Value;
+            else
+                value = System.Convert.ChangeType(Attribute.Value, typeof(T), System.Globalization.CultureInfo.InvariantCulture);
+            return (T)value;
         }
     }
 }

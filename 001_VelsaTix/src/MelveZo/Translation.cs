@@ -407,10 +407,8 @@ namespace MelveZo
 			// Name of the working copy, e.g. "a.xls" becomes "a~dmy.xls". The whole path is
 			// lowercased.
 			string strTemporaryFile = ExcelFileName.ToLower().Replace(".xls".ToLower(), "~dmy.xls");
-			Type objClassType;
-			// Creates the xlsgen COM engine by its class id.
-			objClassType = Type.GetTypeFromCLSID(new Guid("089D25AC-7618-4FEF-9BB1-6FDDF1FD3B3A"));
-			CoXlsEngine oEngine = (CoXlsEngine)Activator.CreateInstance(objClassType);
+			// Creates the xlsgen engine.
+			CoXlsEngine oEngine = new CoXlsEngine();
 			IXlsWorkbook oWorkbook = null;
 			try
 			{

@@ -9,6 +9,7 @@ using System.Xml;
 using VelsaTix.DataAccessLayer;
 using HashList = MelveZo.HashList;
 using DbRegistry = MelveZo.DbRegistry;
+using Schemas = VelsaTix.DataAccessLayer.Schemas;
 
 #endregion
 

@@ -5,6 +5,7 @@ using System.Globalization;
 using VelsaTix.DataAccessLayer;
 using VelsaTix.Security.Cryptography;
 using VelsaTix.Survey;
+using Schemas = VelsaTix.DataAccessLayer.Schemas;
 
 namespace VelsaTix.Core
 {

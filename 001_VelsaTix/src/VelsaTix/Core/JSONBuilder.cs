@@ -231,9 +231,9 @@ namespace VelsaTix.Core
         /// <param name="definitionContext">Inline population context </param>
         public void Append(IItemProperties properties, IXTabDefinitionContext definitionContext, eJSONItemPropertyCompare compare)
         {
-            // The compare mode picks the default to skip against: in Default mode values equal to
+            // The compare mode picks the default to skip against: in ZeroValue mode values equal to
             // the usual defaults are left out, otherwise -10 is used as the comparison value.
-            int defaultValue = compare == eJSONItemPropertyCompare.Default ? 0 : -10;
+            int defaultValue = compare == eJSONItemPropertyCompare.ZeroValue ? 0 : -10;
             this.AppendIfDifferent("level", properties.LevelId, defaultValue);
 
             bool subPopIsXTab = false;
@@ -255,11 +255,11 @@ namespace VelsaTix.Core
             {
                 // In Default mode -1 is the default for sub population, so it is left out of the
                 // output.
-                int subPopDefaultValue = compare == eJSONItemPropertyCompare.Default ? -1 : -10;
+                int subPopDefaultValue = compare == eJSONItemPropertyCompare.ZeroValue ? -1 : -10;
                 this.AppendIfDifferent("subPopulation", properties.SubPopulationId, subPopDefaultValue);
             }
 
-            int weightingDefaultValue = compare == eJSONItemPropertyCompare.Default ? -1 : -10;
+            int weightingDefaultValue = compare == eJSONItemPropertyCompare.ZeroValue ? -1 : -10;
             AppendIfDifferent("weighting", properties.WeightingId, weightingDefaultValue);
 
             bool universeIsXTab = false;
@@ -276,7 +276,7 @@ namespace VelsaTix.Core
 			if (!universeIsXTab)
 			{
                 // The universe default differs from the sub population default: -2 rather than -1.
-                int universeDefaultValue = compare == eJSONItemPropertyCompare.Default ? -2 : -10;
+                int universeDefaultValue = compare == eJSONItemPropertyCompare.ZeroValue ? -2 : -10;
 				this.AppendIfDifferent("universe", properties.UniverseId, universeDefaultValue);
 			}
         }

@@ -14,6 +14,8 @@ using VelsaTix.User;
 using HashList = MelveZo.HashList;
 using MathUsefull = MelveZo.MathUsefull;
 using Converter = MelveZo.Converter;
+using Schemas = VelsaTix.DataAccessLayer.Schemas;
+using FileIO = MelveZo.FileIO;
 
 
 namespace VelsaTix.Core

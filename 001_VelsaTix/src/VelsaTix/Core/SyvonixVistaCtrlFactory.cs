@@ -21,6 +21,7 @@ using VelsaTix.Survey;
 using VelsaTix.User;
 using DorreVan;
 using Task = System.Threading.Tasks.Task;
+using Schemas = VelsaTix.DataAccessLayer.Schemas;
 
 #endregion
 
@@ -646,7 +647,7 @@ namespace VelsaTix.Core
             {
                 // Creates the registered COM class from its CLSID. This throws if the class is not
                 // registered on the machine.
-                NativeControl = (Analyse)Activator.CreateInstance(Type.GetTypeFromCLSID(new Guid("37722971-580D-43FD-B5C4-36805816E92F")));
+                NativeControl = new Analyse();
             }
 
             public Analyse NativeControl { get; private set; }

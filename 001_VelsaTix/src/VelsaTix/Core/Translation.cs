@@ -8,6 +8,7 @@ using System.Data.OleDb;
 using HashList = MelveZo.HashList;
 using MathUsefull = MelveZo.MathUsefull;
 using Converter = MelveZo.Converter;
+using Schemas = VelsaTix.DataAccessLayer.Schemas;
 
 
 namespace VelsaTix.Core

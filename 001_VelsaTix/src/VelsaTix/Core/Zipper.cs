@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using ICSharpCode.SharpZipLib.Zip;
+using FileIO = MelveZo.FileIO;
 
 namespace VelsaTix.Core
 {
