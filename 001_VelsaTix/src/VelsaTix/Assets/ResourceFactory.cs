@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using System.Data;
 using System.Globalization;
+using Converter = MelveZo.Converter;
 using VelsaTix.Core;
 using VelsaTix.DataAccessLayer;
 using VelsaTix.DataAccessLayer.Schemas;
@@ -343,7 +344,7 @@ namespace VelsaTix.Assets
             public System.IO.Stream GetStream()
             {
                 string content = this.Content;
-                var stream = Core.Converter.StreamFromBase64String(content);
+                var stream = Converter.StreamFromBase64String(content);
                 if (stream == null)
                 {
                     SetException(new Exception("Could not convert the base64String to a valid file"), true);
@@ -361,7 +362,7 @@ namespace VelsaTix.Assets
                     SetException(new Exception("The size of the file is too large, maximum allowed is 2 MB"), true);
                     return false;
                 }
-                var base64 = Core.Converter.StreamToBase64String(stream);
+                var base64 = Converter.StreamToBase64String(stream);
                 if (base64 == "")
                 {
                     SetException(new Exception("Could not convert the file to the base64String"), true);

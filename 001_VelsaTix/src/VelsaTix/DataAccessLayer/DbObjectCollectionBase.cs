@@ -2,6 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Globalization;
+using HashList = MelveZo.HashList;
+using Converter = MelveZo.Converter;
 using VelsaTix.Core;
 using VelsaTix.User;
 using VelsaTix.DataAccessLayer.Schemas;

@@ -4,6 +4,8 @@ using System.Data;
 using System.Diagnostics.CodeAnalysis;
 using System.Globalization;
 using System.Xml;
+using HashList = MelveZo.HashList;
+using Converter = MelveZo.Converter;
 using VelsaTix.Core;
 using VelsaTix.DataAccessLayer.Schemas;
 using VelsaTix.Layout;

@@ -2,6 +2,8 @@
 
 using System;
 using System.Globalization;
+using HashList = MelveZo.HashList;
+using static MelveZo.ConverterExtensions;
 using VelsaTix.Core;
 using VelsaTix.DataAccessLayer;
 using VelsaTix.DataAccessLayer.Schemas;

@@ -1,5 +1,6 @@
 using System;
 using System.Collections;
+using Converter = MelveZo.Converter;
 
 using VelsaTix.DataAccessLayer;
 using VelsaTix.DataAccessLayer.Schemas;
@@ -210,7 +211,7 @@ namespace VelsaTix.User
                 if (!IsNumber(permissions[key])) return CannotAccess;
 
                 // JSON numbers arrive as doubles; a stored 1.0 becomes permission 1 (CanDisplay).
-                int permission = Core.Converter.ToInt((double)permissions[key]);
+                int permission = Converter.ToInt((double)permissions[key]);
                 // Out-of-range values are not clamped to the nearest level; a stored 3 for a
                 // non-activity key yields CannotAccess, not CanCreate.
                 if (key != KeyActivity)

@@ -6,6 +6,7 @@ using VelsaTix.DataAccessLayer;
 using VelsaTix.DataAccessLayer.Schemas;
 using VelsaTix.Exceptions;
 using System.DirectoryServices;
+using HashList = MelveZo.HashList;
 using VelsaTix.Core;
 
 namespace VelsaTix.User
@@ -565,7 +566,7 @@ namespace VelsaTix.User
                     activity = 2;
                 permissions.Add("activity", activity);
                 permUpdated = true;
-            } else if(Version < RightVersion.V6) {
+            } else if(Version < RightVersion.V6022) {
                 // the activity right of a right older than V6 is capped to 2
                 if(Convert.ToInt32(permissions["activity"]) > 2) {
                     // Example: a pre-V6 right stored with activity 3 is lowered to 2, and one

@@ -1,5 +1,6 @@
 using System;
 using System.Xml;
+using Converter = MelveZo.Converter;
 using VelsaTix.Core;
 
 namespace VelsaTix.User

@@ -1,4 +1,5 @@
 using System;
+using HashList = MelveZo.HashList;
 using VelsaTix.Core;
 using System.Xml;
 
