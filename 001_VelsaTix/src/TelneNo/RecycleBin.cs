@@ -1,22 +1,39 @@
 using System;
 using System.Collections;
 using System.Data;
-using VelsaTix.Core;
+using TelneNo.DbMap;
+using TelvoVik;
 
-namespace VelsaTix.DataAccessLayer
+namespace TelneNo
 {
     /// <summary>
     /// Holds soft-deleted rows from several tables and restores or removes them one at a time.
     /// </summary>
     public class RecycleBin : IRecycleBin
     {
-        private ArrayList _items;
-        private readonly IContext _context;
-
-        public RecycleBin(IContext context)
+        /// <summary>
+        /// The tables that the bin looks into: name, id field and name field.
+        /// </summary>
+        private static readonly string[][] Tables =
         {
-            _context = context;
+            new[] {AV_COMPANIES.TABLE_NAME, AV_COMPANIES.ID, AV_COMPANIES.NAME},
+            new[] {AV_GROUPS.TABLE_NAME, AV_GROUPS.ID, AV_GROUPS.NAME},
+            new[] {AV_USERS.TABLE_NAME, AV_USERS.ID, AV_USERS.NAME},
+            new[] {AV_RIGHTS.TABLE_NAME, AV_RIGHTS.ID, AV_RIGHTS.NAME},
+            new[] {AV_SURVEYS.TABLE_NAME, AV_SURVEYS.ID, AV_SURVEYS.NAME},
+            new[] {AV_LANGUAGES.TABLE_NAME, AV_LANGUAGES.ID, AV_LANGUAGES.NAME},
+            new[] {AV_CHARTTEMPLATES.TABLE_NAME, AV_CHARTTEMPLATES.ID, AV_CHARTTEMPLATES.NAME},
+            new[] {AV_WEIGHTING.TABLE_NAME, AV_WEIGHTING.ID, AV_WEIGHTING.NAME},
+            new[] {AV_SUBPOPULATION.TABLE_NAME, AV_SUBPOPULATION.ID, AV_SUBPOPULATION.NAME},
+            new[] {AV_CALCULATED_QUESTION.TABLE_NAME, AV_CALCULATED_QUESTION.ID, AV_CALCULATED_QUESTION.NAME},
+            new[] {AV_TABSTYLES.TABLE_NAME, AV_TABSTYLES.ID, AV_TABSTYLES.NAME},
+            new[] {AV_PORTFOLIO.TABLE_NAME, AV_PORTFOLIO.ID, AV_PORTFOLIO.NAME}
+        };
 
+        private ArrayList _items;
+
+        public RecycleBin()
+        {
             // The list is loaded once here, so Count and the indexer show the state at
             // construction.
             Load();
@@ -27,18 +44,10 @@ namespace VelsaTix.DataAccessLayer
             // Start from a new list so that reloading never adds the same item twice.
             _items = new ArrayList();
 
-            LoadFromTable(Schemas.Table.Companies);
-            LoadFromTable(Schemas.Table.Groups);
-            LoadFromTable(Schemas.Table.Users);
-            LoadFromTable(Schemas.Table.Rights);
-            LoadFromTable(Schemas.Table.Surveys);
-            LoadFromTable(Schemas.Table.Languages);
-            LoadFromTable(Schemas.Table.ChartTemplates);
-            LoadFromTable(Schemas.Table.Weightings);
-            LoadFromTable(Schemas.Table.SubPopulations);
-            LoadFromTable(Schemas.Table.CalculatedQuestions);
-            LoadFromTable(Schemas.Table.TabStyles);
-            LoadFromTable(Schemas.Table.Portfolios);
+            foreach (string[] table in Tables)
+            {
+                LoadFromTable(table[0], table[1], table[2]);
+            }
 
             // Sorting after all tables are loaded merges them into one order, replacing the
             // per-table SQL order.
@@ -50,11 +59,12 @@ namespace VelsaTix.DataAccessLayer
             _items.Sort(new RecycleBinComparer());
         }
 
-        private void LoadFromTable(Schemas.ITableSchemaEntity schemaEntity)
+        private void LoadFromTable(string tableName, string fieldId, string fieldName)
         {
             // Selects rows whose deleted flag is non-zero in this table.
-            string sql = "SELECT * FROM " + schemaEntity.TableName + " WHERE " + schemaEntity.IsDeleted + "<>0 ORDER BY " + schemaEntity.DeletedAt + " desc";
+            string sql = "SELECT * FROM " + tableName + " WHERE isDeleted<>0 ORDER BY DeletionDate desc";
             Query query = QueryFactory.GetQuery();
+            DataTable schemaTable = query.GetSchemaTable(tableName);
 
             IDataReader dr = query.GetReader(sql);
             // A null reader means the table adds nothing and loading carries on with the next
@@ -63,10 +73,9 @@ namespace VelsaTix.DataAccessLayer
 
             while (dr.Read())
             {
-                DbObjectComposite dbObjectComposite = new DbObjectComposite(_context, schemaEntity,
-                                                                                          dr);
-                // The factory picks the concrete object type for the table's schema.
-                IDbObject dbObject = DbObjectFactory.CreateNew(_context, schemaEntity, dbObjectComposite);
+                DbObjectComposite dbObjectComposite = new DbObjectComposite(tableName, fieldId, fieldName, schemaTable, dr);
+                // The factory picks the concrete object type for the table.
+                IDbObject dbObject = DbObjectFactory.CreateNew(tableName, dbObjectComposite);
                 _items.Add(dbObject);
             }
 
@@ -83,9 +92,9 @@ namespace VelsaTix.DataAccessLayer
             {
                 IDbObject x1 = (IDbObject)x;
                 IDbObject y1 = (IDbObject)y;
-                if (x1.DeletedAt < y1.DeletedAt)
+                if (x1.DeletionDate < y1.DeletionDate)
                     return -1;
-                return x1.DeletedAt > y1.DeletedAt ? 1 : string.CompareOrdinal(x1.Name, y1.Name);
+                return x1.DeletionDate > y1.DeletionDate ? 1 : string.CompareOrdinal(x1.Name, y1.Name);
             }
         }
 
@@ -143,7 +152,7 @@ namespace VelsaTix.DataAccessLayer
                 }
             }
             // The log entry is written whether or not every removal succeeded.
-            VelsaTixApi.TriggerLogEvent(this, new LogEventArgs(_context, "Empty the recycle bin", "", System.Diagnostics.EventLogEntryType.Information));
+            LogEvent.AddEvent(LogEvent.eType.Infos, "Empty the recycle bin", "", "TelneNo.RecycleBin.RemoveAll();");
             return success;
         }
         public int Count
@@ -158,12 +167,10 @@ namespace VelsaTix.DataAccessLayer
 
         private IDbObject GetDbObject(string tableName, int id)
         {
-            // The table name must be known to Schemas.Table so it can be turned into a schema.
-            Schemas.ITableSchemaEntity schemaEntity = Schemas.Table.GetSchemaByTableName(tableName);
+            // The table name must be one of the bin's tables so its id and name fields are known.
+            string[] table = Array.Find(Tables, t => string.Equals(t[0], tableName, StringComparison.OrdinalIgnoreCase));
             // Builds the object from its id, not from the list loaded at construction.
-            DbObjectComposite dbObjectComposite = new DbObjectComposite(_context, schemaEntity, id);
-
-            IDbObject dbObject = DbObjectFactory.CreateNew(_context, schemaEntity, dbObjectComposite);
+            IDbObject dbObject = table == null ? null : DbObjectFactory.CreateNew(table[0], new DbObjectComposite(table[0], table[1], table[2], id));
 
             if (dbObject == null)
             {
