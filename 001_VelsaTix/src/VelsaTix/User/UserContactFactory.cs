@@ -2,6 +2,7 @@ using System;
 using VelsaTix.Core;
 using VelsaTix.DataAccessLayer;
 using VelsaTix.DataAccessLayer.Schemas;
+using eUserContactType = VelsaTix.User.UserEntityType;
 
 namespace VelsaTix.User
 {
@@ -22,7 +23,7 @@ namespace VelsaTix.User
         /// <summary>
         /// User Contact Collection class
         /// </summary>
-        private sealed class UserContactCollection : BasicListBase<IUserContact>, IUserContactCollection
+        private sealed class UserContactCollection : BasicListBase<IUserEntity>, IUserContactCollection
         {
             /// <summary>
             /// Create a user contact collection given a user
@@ -131,6 +132,26 @@ namespace VelsaTix.User
             public bool CanSeeUser(int userId)
             {
                 return CanSee((int)eUserContactType.User, userId);
+            }
+
+            public bool CanSee(UserEntityType entityType, int contactId)
+            {
+                return CanSee((int)entityType, contactId);
+            }
+
+            public bool CanSee(UserEntityType entityType, string contactGUID)
+            {
+                return CanSee((int)entityType, contactGUID);
+            }
+
+            public IUserEntity GetContact(UserEntityType entityType, int contactId, bool enforceSearchOutOfUserScope = false)
+            {
+                return (IUserEntity)GetContact((int)entityType, contactId, enforceSearchOutOfUserScope);
+            }
+
+            public IUserEntity GetContact(UserEntityType entityType, string contactGUID, bool enforceSearchOutOfUserScope = false)
+            {
+                return (IUserEntity)GetContact((int)entityType, contactGUID, enforceSearchOutOfUserScope);
             }
 
             /// <summary>
@@ -512,7 +533,7 @@ namespace VelsaTix.User
             /// <summary>
             /// User Contact class
             /// </summary>
-            private class UserContact : IUserContact
+            private class UserContact : IUserContact, IUserEntity
             {
                 /// <summary>
                 /// Create a user contact from a DB reader
@@ -544,6 +565,13 @@ namespace VelsaTix.User
                 }
 
                 public int Type { get; private set; }
+
+                UserEntityType IUserEntity.Type { get { return (UserEntityType)Type; } }
+
+                /// <summary>
+                /// The queries above read only rows that are not deleted.
+                /// </summary>
+                public bool IsDeleted { get { return false; } }
 
                 public int Id { get; private set; }
 

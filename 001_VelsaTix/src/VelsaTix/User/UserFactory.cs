@@ -107,6 +107,14 @@ namespace VelsaTix.User
         }
 
         /// <summary>
+        /// The contacts that the context user can see and share with.
+        /// </summary>
+        public static IUserContactCollection GetUserContactCollection(IContext context)
+        {
+            return UserContactFactory.GetUserContactCollection(context.User);
+        }
+
+        /// <summary>
         /// When no reader can be obtained, the count is reported as 0.
         /// </summary>
         private static int Count(string sql)
