@@ -7,15 +7,6 @@ using System.Diagnostics.Contracts;
 namespace LorreLio
 {
     /// <summary>
-    /// Basic collection for UserSharingBase
-    /// Use ToJSON to obtain
-    /// </summary>
-    public interface IUserSharingBaseCollection : IBasicList<IUserSharingBase>, IJSONTransformable
-    {
-
-    }
-
-    /// <summary>
     /// Factory for obtaining all the user sharing related object
     /// </summary>
     public sealed class UserSharingFactory
