@@ -728,9 +728,10 @@ namespace VelsaTix.User
                 if (_context == null || _context.User == null) return new List<IUserEntity>();
 
                 List<int> ids = new List<int>();
-                string sql = "SELECT " + Table.UsersAdmin.Id + " FROM " + Table.UsersAdmin.TableName + " WHERE " + Table.UsersAdmin.UserId + "=" + _context.User.Id + " AND " + Table.UsersAdmin.Type + "=" + (int)type;
+                string sql = "SELECT " + Table.UsersAdmin.Id + " FROM " + Table.UsersAdmin.TableName + " WHERE " + Table.UsersAdmin.UserId + "=@userId AND " + Table.UsersAdmin.Type + "=@type";
+                Hashtable parameters = new Hashtable { { "@userId", _context.User.Id }, { "@type", (int)type } };
                 Query query = QueryFactory.GetQuery();
-                IDataReader reader = query.GetReader(sql);
+                IDataReader reader = query.GetReader(sql, parameters);
                 if (reader == null) return new List<IUserEntity>();
                 while (reader.Read())
                 {
@@ -786,14 +787,21 @@ namespace VelsaTix.User
                 }
                 if (ids != null && ids.Count == 0) return list;
 
+                Hashtable parameters = new Hashtable();
                 string sql = "SELECT " + table.Id + ", " + table.Name + ", " + guid + ", " + table.IsDeleted + " FROM " + table.TableName + " WHERE " + table.IsDeleted + "=0";
                 if (ids != null)
                 {
-                    sql += " AND " + table.Id + " IN (" + string.Join(",", ids) + ")";
+                    List<string> names = new List<string>();
+                    foreach (int id in ids)
+                    {
+                        names.Add("@id" + names.Count);
+                        parameters.Add(names[names.Count - 1], id);
+                    }
+                    sql += " AND " + table.Id + " IN (" + string.Join(",", names) + ")";
                 }
                 sql += " ORDER BY " + table.Name;
                 Query query = QueryFactory.GetQuery();
-                IDataReader reader = query.GetReader(sql);
+                IDataReader reader = query.GetReader(sql, parameters);
                 if (reader == null) return list;
                 while (reader.Read())
                 {
@@ -845,19 +853,22 @@ namespace VelsaTix.User
         {
             public UserCollection(IContext context, int companyId, int groupId)
             {
+                Hashtable parameters = new Hashtable();
                 string sql = "SELECT * FROM [" + Table.Users.TableName + "] WHERE [" + Table.Users.IsDeleted + "]=0";
                 if (companyId != 0)
                 {
-                    sql += " AND [" + Table.Users.CompanyId + "]=" + companyId;
+                    sql += " AND [" + Table.Users.CompanyId + "]=@companyId";
+                    parameters.Add("@companyId", companyId);
                 }
                 if (groupId != 0)
                 {
-                    sql += " AND [" + Table.Users.GroupId + "]=" + groupId;
+                    sql += " AND [" + Table.Users.GroupId + "]=@groupId";
+                    parameters.Add("@groupId", groupId);
                 }
                 sql += " ORDER BY [" + Table.Users.Name + "]";
                 Query query = QueryFactory.GetQuery();
 
-                IDataReader reader = query.GetReader(sql);
+                IDataReader reader = query.GetReader(sql, parameters);
                 if (reader == null) return;
 
                 while (reader.Read())
