@@ -53,7 +53,7 @@ namespace DorreVan
     /// the COM signature is integer-typed.
     /// </summary>
     [ComImport, TypeIdentifier, Guid("548C3DB5-D46D-4AD4-B808-63266DCF055F")]
-    public interface INumberFormatting
+    public interface _NumberFormatting
     {
         [DispId(1)]
         short nDigits { [DispId(1), MethodImpl(MethodImplOptions.InternalCall)] get; [DispId(1), MethodImpl(MethodImplOptions.InternalCall)] [param: In] set; }
@@ -95,7 +95,7 @@ namespace DorreVan
     /// IEnumerable.
     /// </summary>
     [DefaultMember("Item"), ComImport, Guid("EA505EB5-9897-4DA9-8DB7-26272E959088"), TypeIdentifier]
-    public interface IProfileQuestions : IEnumerable
+    public interface _ProfileQuestions : IEnumerable
     {
         [DispId(1), MethodImpl(MethodImplOptions.InternalCall)]
         void Add([In, MarshalAs(UnmanagedType.Interface)] ProfileQuestion pVal);
@@ -106,7 +106,7 @@ namespace DorreVan
     /// control's object.
     /// </summary>
     [Guid("8D446042-E1AD-4D6F-B068-F8F9FE771F05"), ComImport, TypeIdentifier]
-    public interface ISubCalculation
+    public interface _SubCalculation
     {
         [DispId(1)]
         int nCalcCode { [DispId(1), MethodImpl(MethodImplOptions.InternalCall)] get; [DispId(1), MethodImpl(MethodImplOptions.InternalCall)] [param: In] set; }
@@ -126,7 +126,7 @@ namespace DorreVan
     /// lookups.
     /// </summary>
     [Guid("EDC7638F-B301-48BB-87C5-86DCF28DECF6"), ComImport, TypeIdentifier]
-    public interface ISubPopulation
+    public interface _SubPopulation
     {
         [DispId(1)]
         int lId { [DispId(1), MethodImpl(MethodImplOptions.InternalCall)] get; [DispId(1), MethodImpl(MethodImplOptions.InternalCall)] [param: In] set; }
@@ -155,7 +155,7 @@ namespace DorreVan
     /// change it.
     /// </summary>
     [Guid("B77642AA-43EB-41F3-BC16-8C7F4D3F15EC"), TypeIdentifier, ComImport]
-    public interface TalraRel
+    public interface _Survey
     {
         [DispId(1)]
         int lQuestionCount { [DispId(1), MethodImpl(MethodImplOptions.InternalCall)] get; }
