@@ -61,6 +61,7 @@ namespace DorreVan
 	/// <summary>Number format of a calculation.</summary>
 	public class NumberFormattingClass : _NumberFormatting
 	{
+		public NumberFormattingClass() { isUseDefault = 1; }
 		public short nDigits { get; set; }
 		public int isParenthesis { get; set; }
 		public int isPercentage { get; set; }
@@ -400,6 +401,7 @@ namespace DorreVan
 	public class CrossTabCell
 	{
 		internal bool Caption;
+		internal string ClassName;
 		public string strCaption { get; set; }
 		public double dValue { get; set; }
 		public int IsCaption() { return Caption ? 1 : 0; }
@@ -418,8 +420,26 @@ namespace DorreVan
 		public string strLeftFooter { get; internal set; }
 		public string strCenterFooter { get; internal set; }
 		public string strRightFooter { get; internal set; }
-		public void GetCell(int nRow, int nCol, out CrossTabCell iCell) { iCell = new CrossTabCell(); }
-		public string ToXML2(CrossTabDef iDef) { return string.Empty; }
-		public int CreateXML2(string strInputXml, MergeOptions iOptions, out string strError) { strError = string.Empty; return 0; }
+		internal readonly List<List<CrossTabCell>> Cells = new List<List<CrossTabCell>>();
+		internal string RowQuestions;
+		internal string ColumnQuestions;
+		public void GetCell(int nRow, int nCol, out CrossTabCell iCell) { iCell = Cells[nRow][nCol]; }
+		public string ToXML2(CrossTabDef iDef) { return CrossTabEngine.ToXml(this, iDef.MergeOptions); }
+
+		/// <summary>Writes the table's XML to a file.</summary>
+		public int CreateXML2(string strInputXml, MergeOptions iOptions, out string strError)
+		{
+			strError = string.Empty;
+			try
+			{
+				System.IO.File.WriteAllText(strInputXml, CrossTabEngine.ToXml(this, iOptions));
+				return 0;
+			}
+			catch (Exception e)
+			{
+				strError = e.Message;
+				return -1;
+			}
+		}
 	}
 }
