@@ -283,7 +283,7 @@ namespace xlsgen
     /// </summary>
     [Guid("CEA990B2-A9DC-4181-8692-511C0771C2FD"), TypeIdentifier]
     [ComImport]
-    public interface IXlsWorksheetColumns
+    public interface IXlsWorksheetColumns : IXlsWsFormat
     {
         [DispId(2)]
         int AutoFit
