@@ -260,7 +260,7 @@ namespace DorreVan
 		}
 
 		/// <summary>A size of the merge options, or the plain one when they leave it at 0.</summary>
-		private static int Size(short size, int plain)
+		private static int Size(int size, int plain)
 		{
 			return size > 0 ? size : plain;
 		}

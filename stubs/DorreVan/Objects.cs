@@ -48,6 +48,11 @@ namespace DorreVan
 		public void CopyObject(LSWU iLswu) { EngineObject.Copy(iLswu, this); }
 	}
 
+	/// <summary>The engine's coclass of an LSWU, under the name the interop gives it.</summary>
+	public class LSWUClass : LSWU
+	{
+	}
+
 	public class Formatting
 	{
 		public int isBold { get; set; }
@@ -327,29 +332,29 @@ namespace DorreVan
 		public int isUse3WaySuppression { get; set; }
 		public int isUseUnweightedForSort { get; set; }
 		public int isUseUnweightedForSuppression { get; set; }
-		public short nBottomMargin { get; set; }
-		public short nCellHeight { get; set; }
-		public short nCellHeightMax { get; set; }
-		public short nCellWidth { get; set; }
-		public short nCellWidthMax { get; set; }
+		public int nBottomMargin { get; set; }
+		public int nCellHeight { get; set; }
+		public int nCellHeightMax { get; set; }
+		public int nCellWidth { get; set; }
+		public int nCellWidthMax { get; set; }
 		public short nColumnSortType { get; set; }
 		public short nEdgeSortType { get; set; }
-		public short nFooterHeight { get; set; }
-		public short nHeaderHeight { get; set; }
-		public short nLeftMargin { get; set; }
+		public int nFooterHeight { get; set; }
+		public int nHeaderHeight { get; set; }
+		public int nLeftMargin { get; set; }
 		public short nMergeType { get; set; }
 		public short nQuestionCaptionType { get; set; }
-		public short nRightMargin { get; set; }
+		public int nRightMargin { get; set; }
 		public short nRowSortType { get; set; }
 		public short nSuperpositionTitleQuestionCaptionType { get; set; }
-		public short nTitleAlignment { get; set; }
-		public short nTitleCellHeight { get; set; }
-		public short nTitleCellHeightMax { get; set; }
-		public short nTitleCellWidth { get; set; }
-		public short nTitleCellWidthMax { get; set; }
+		public int nTitleAlignment { get; set; }
+		public int nTitleCellHeight { get; set; }
+		public int nTitleCellHeightMax { get; set; }
+		public int nTitleCellWidth { get; set; }
+		public int nTitleCellWidthMax { get; set; }
 		public short nTitleQuestionCaptionType { get; set; }
-		public short nTitleTop { get; set; }
-		public short nTopMargin { get; set; }
+		public int nTitleTop { get; set; }
+		public int nTopMargin { get; set; }
 		public string strCenterFooter { get; set; }
 		public string strCenterHeader { get; set; }
 		public string strCleanupScript { get; set; }

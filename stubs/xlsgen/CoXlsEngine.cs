@@ -38,7 +38,7 @@ namespace xlsgen
 		{
 			IWorkbook book = Path.GetExtension(filename).Equals(".xls", StringComparison.OrdinalIgnoreCase)
 				? (IWorkbook)new HSSFWorkbook() : new XSSFWorkbook();
-			return new XlsWorkbook(book, content => File.WriteAllBytes(filename, content));
+			return new NpoiWorkbook(book, content => File.WriteAllBytes(filename, content));
 		}
 
 		/// <summary>
@@ -50,7 +50,7 @@ namespace xlsgen
 			var stream = pLockBytes as Stream;
 			if (stream == null) throw new ArgumentException("The in-memory workbook is written into a Stream", "pLockBytes");
 			IWorkbook book = version == enumExcelTargetVersion.excelversion_2007 ? (IWorkbook)new XSSFWorkbook() : new HSSFWorkbook();
-			return new XlsWorkbook(book, content => stream.Write(content, 0, content.Length));
+			return new NpoiWorkbook(book, content => stream.Write(content, 0, content.Length));
 		}
 
 		/// <summary>Opens an existing workbook; tmpfilename is the engine's working copy.</summary>
@@ -60,7 +60,7 @@ namespace xlsgen
 			try
 			{
 				using (FileStream input = File.OpenRead(tmpfilename))
-					return new XlsWorkbook(WorkbookFactory.Create(input), null);
+					return new NpoiWorkbook(WorkbookFactory.Create(input), null);
 			}
 			finally
 			{

@@ -14,22 +14,22 @@ using NPOI.XSSF.UserModel;
 
 namespace xlsgen
 {
-	internal class XlsWorkbook : IXlsXmlWorkbook
+	internal class NpoiWorkbook : IXlsXmlWorkbook
 	{
 		internal readonly IWorkbook Book;
 		private readonly Action<byte[]> _output;
-		private readonly List<XlsWorksheet> _sheets = new List<XlsWorksheet>();
+		private readonly List<NpoiWorksheet> _sheets = new List<NpoiWorksheet>();
 
-		public XlsWorkbook(IWorkbook book, Action<byte[]> output)
+		public NpoiWorkbook(IWorkbook book, Action<byte[]> output)
 		{
 			Book = book;
 			_output = output;
-			for (int i = 0; i < book.NumberOfSheets; i++) _sheets.Add(new XlsWorksheet(this, book.GetSheetAt(i)));
+			for (int i = 0; i < book.NumberOfSheets; i++) _sheets.Add(new NpoiWorksheet(this, book.GetSheetAt(i)));
 		}
 
 		public IXlsWorksheet AddWorksheet(string Name)
 		{
-			var sheet = new XlsWorksheet(this, Book.CreateSheet(Name));
+			var sheet = new NpoiWorksheet(this, Book.CreateSheet(Name));
 			_sheets.Add(sheet);
 			return sheet;
 		}
@@ -38,7 +38,7 @@ namespace xlsgen
 		public void Close()
 		{
 			if (_output == null) return;
-			foreach (XlsWorksheet sheet in _sheets) sheet.Finish();
+			foreach (NpoiWorksheet sheet in _sheets) sheet.Finish();
 			var content = new MemoryStream();
 			Book.Write(content);
 			_output(content.ToArray());
@@ -63,25 +63,25 @@ namespace xlsgen
 		}
 	}
 
-	internal class XlsWorksheet : IXlsWorksheet
+	internal class NpoiWorksheet : IXlsWorksheet
 	{
-		private readonly XlsWorkbook _book;
+		private readonly NpoiWorkbook _book;
 		internal readonly ISheet Sheet;
 		internal ICellStyle Current;
 		internal readonly List<int> AutoFitColumns = new List<int>();
-		private readonly XlsPictures _pictures;
-		private readonly List<XlsChart> _charts = new List<XlsChart>();
+		private readonly NpoiPictures _pictures;
+		private readonly List<NpoiChart> _charts = new List<NpoiChart>();
 
-		public XlsWorksheet(XlsWorkbook book, ISheet sheet)
+		public NpoiWorksheet(NpoiWorkbook book, ISheet sheet)
 		{
 			_book = book;
 			Sheet = sheet;
-			_pictures = new XlsPictures(this);
+			_pictures = new NpoiPictures(this);
 		}
 
 		internal IWorkbook Book { get { return _book.Book; } }
 
-		internal XlsWorkbook Workbook { get { return _book; } }
+		internal NpoiWorkbook Workbook { get { return _book; } }
 
 		/// <summary>The cell at a 1-based place, made if missing; it takes the applied style.</summary>
 		internal ICell Cell(int row, int col, bool write)
@@ -113,13 +113,13 @@ namespace xlsgen
 			return Cell(row, col, false).NumericCellValue;
 		}
 
-		public IXlsStyle NewStyle() { return new XlsStyle(this); }
+		public IXlsStyle NewStyle() { return new NpoiStyle(this); }
 
-		public IXlsHyperlink NewHyperlink() { return new XlsHyperlink(); }
+		public IXlsHyperlink NewHyperlink() { return new NpoiHyperlink(); }
 
 		public void set_Hyperlink(int row, int col, IXlsHyperlink p2)
 		{
-			var link = (XlsHyperlink)p2;
+			var link = (NpoiHyperlink)p2;
 			IHyperlink target = Book.GetCreationHelper().CreateHyperlink(HyperlinkType.Document);
 			target.Address = "'" + link.Sheet + "'!" + new CellReference(link.Row - 1, link.Col - 1).FormatAsString();
 			target.Label = link.Label;
@@ -128,9 +128,9 @@ namespace xlsgen
 			cell.Hyperlink = target;
 		}
 
-		public IXlsRange NewRange(string cellrange) { return new XlsRange(this, cellrange); }
+		public IXlsRange NewRange(string cellrange) { return new NpoiRange(this, cellrange); }
 
-		public IXlsWorksheetColumns get_Columns(string Range) { return new XlsColumns(this, Area(Range)); }
+		public IXlsWorksheetColumns get_Columns(string Range) { return new NpoiColumns(this, Area(Range)); }
 
 		public string get_AreaToRangeR1C1(int row1, int col1, int row2, int col2)
 		{
@@ -139,14 +139,14 @@ namespace xlsgen
 
 		public IXlsChart NewChart(enumChartType Type, int row1, int col1, int row2, int col2)
 		{
-			var chart = new XlsChart(new CellRangeAddress(row1 - 1, row2 - 1, col1 - 1, col2 - 1));
+			var chart = new NpoiChart(new CellRangeAddress(row1 - 1, row2 - 1, col1 - 1, col2 - 1));
 			_charts.Add(chart);
 			return chart;
 		}
 
 		public IXlsPictures Pictures { get { return _pictures; } }
 
-		public IXlsCell get_Cell(int row, int col) { return new XlsCell(Cell(row, col, false)); }
+		public IXlsCell get_Cell(int row, int col) { return new NpoiCell(Cell(row, col, false)); }
 
 		/// <summary>The 0-based area of an R1C1:R2C2 range.</summary>
 		internal static CellRangeAddress Area(string range)
@@ -174,20 +174,20 @@ namespace xlsgen
 				Sheet.SetColumnWidth(col, Math.Min(255, width + 2) * 256);
 			}
 			_pictures.Draw();
-			foreach (XlsChart chart in _charts) chart.Draw(Sheet);
+			foreach (NpoiChart chart in _charts) chart.Draw(Sheet);
 		}
 	}
 
-	internal class XlsStyle : IXlsStyle
+	internal class NpoiStyle : IXlsStyle
 	{
-		private readonly XlsWorksheet _sheet;
+		private readonly NpoiWorksheet _sheet;
 		private ICellStyle _style;
-		private readonly XlsAlignment _alignment = new XlsAlignment();
-		private readonly XlsFont _font = new XlsFont();
-		private readonly XlsBorders _borders = new XlsBorders();
-		private readonly XlsPattern _pattern = new XlsPattern();
+		private readonly NpoiAlignment _alignment = new NpoiAlignment();
+		private readonly NpoiFont _font = new NpoiFont();
+		private readonly NpoiBorders _borders = new NpoiBorders();
+		private readonly NpoiPattern _pattern = new NpoiPattern();
 
-		public XlsStyle(XlsWorksheet sheet) { _sheet = sheet; }
+		public NpoiStyle(NpoiWorksheet sheet) { _sheet = sheet; }
 
 		public string Format { get; set; }
 		public IXlsAlignment Alignment { get { return _alignment; } }
@@ -237,7 +237,7 @@ namespace xlsgen
 			return style;
 		}
 
-		private XlsWorkbook Workbook { get { return _sheet.Workbook; } }
+		private NpoiWorkbook Workbook { get { return _sheet.Workbook; } }
 
 		private static BorderStyle Border(enumBorderStyle style)
 		{
@@ -257,13 +257,13 @@ namespace xlsgen
 		}
 	}
 
-	internal class XlsAlignment : IXlsAlignment
+	internal class NpoiAlignment : IXlsAlignment
 	{
 		public enumHorizontalAlignment Horizontal { get; set; }
 		public enumVerticalAlignment Vertical { get; set; }
 	}
 
-	internal class XlsFont : IXlsFont
+	internal class NpoiFont : IXlsFont
 	{
 		public string Name { get; set; }
 		public double Size { get; set; }
@@ -273,27 +273,27 @@ namespace xlsgen
 		public int Color { get; set; }
 	}
 
-	internal class XlsBorder : IXlsBorder
+	internal class NpoiBorder : IXlsBorder
 	{
 		public enumBorderStyle Style { get; set; }
 		public int Color { get; set; }
 	}
 
-	internal class XlsBorders : IXlsBorders
+	internal class NpoiBorders : IXlsBorders
 	{
-		internal readonly XlsBorder TopBorder = new XlsBorder(), BottomBorder = new XlsBorder(), LeftBorder = new XlsBorder(), RightBorder = new XlsBorder();
+		internal readonly NpoiBorder TopBorder = new NpoiBorder(), BottomBorder = new NpoiBorder(), LeftBorder = new NpoiBorder(), RightBorder = new NpoiBorder();
 		public IXlsBorder Top { get { return TopBorder; } }
 		public IXlsBorder Bottom { get { return BottomBorder; } }
 		public IXlsBorder Left { get { return LeftBorder; } }
 		public IXlsBorder Right { get { return RightBorder; } }
 	}
 
-	internal class XlsPattern : IXlsPattern
+	internal class NpoiPattern : IXlsPattern
 	{
 		public int BackgroundColor { get; set; }
 	}
 
-	internal class XlsHyperlink : IXlsHyperlink
+	internal class NpoiHyperlink : IXlsHyperlink
 	{
 		internal string Sheet;
 		internal int Row, Col;
@@ -308,12 +308,12 @@ namespace xlsgen
 		public string Caption { get; set; }
 	}
 
-	internal class XlsRange : IXlsRange
+	internal class NpoiRange : IXlsRange
 	{
-		private readonly XlsWorksheet _sheet;
+		private readonly NpoiWorksheet _sheet;
 		private readonly string _range;
 
-		public XlsRange(XlsWorksheet sheet, string range)
+		public NpoiRange(NpoiWorksheet sheet, string range)
 		{
 			_sheet = sheet;
 			_range = range;
@@ -321,18 +321,18 @@ namespace xlsgen
 
 		public IXlsMergedCells NewMergedCells()
 		{
-			_sheet.Sheet.AddMergedRegion(XlsWorksheet.Area(_range));
+			_sheet.Sheet.AddMergedRegion(NpoiWorksheet.Area(_range));
 			return null;
 		}
 	}
 
-	internal class XlsColumns : IXlsWorksheetColumns
+	internal class NpoiColumns : IXlsWorksheetColumns
 	{
-		private readonly XlsWorksheet _sheet;
+		private readonly NpoiWorksheet _sheet;
 		private readonly CellRangeAddress _area;
 		private int _autoFit;
 
-		public XlsColumns(XlsWorksheet sheet, CellRangeAddress area)
+		public NpoiColumns(NpoiWorksheet sheet, CellRangeAddress area)
 		{
 			_sheet = sheet;
 			_area = area;
@@ -352,11 +352,11 @@ namespace xlsgen
 		}
 	}
 
-	internal class XlsCell : IXlsCell
+	internal class NpoiCell : IXlsCell
 	{
 		private readonly ICell _cell;
 
-		public XlsCell(ICell cell) { _cell = cell; }
+		public NpoiCell(ICell cell) { _cell = cell; }
 
 		/// <summary>An HTML label is shown as its text: line breaks kept, tags dropped.</summary>
 		public string HtmlLabel
@@ -370,23 +370,23 @@ namespace xlsgen
 		}
 	}
 
-	internal class XlsPicture : IXlsPicture
+	internal class NpoiPicture : IXlsPicture
 	{
 		internal string File;
 		public int LeftColumn { get; set; }
 		public int TopCell { get; set; }
 	}
 
-	internal class XlsPictures : IXlsPictures
+	internal class NpoiPictures : IXlsPictures
 	{
-		private readonly XlsWorksheet _sheet;
-		private readonly List<XlsPicture> _pictures = new List<XlsPicture>();
+		private readonly NpoiWorksheet _sheet;
+		private readonly List<NpoiPicture> _pictures = new List<NpoiPicture>();
 
-		public XlsPictures(XlsWorksheet sheet) { _sheet = sheet; }
+		public NpoiPictures(NpoiWorksheet sheet) { _sheet = sheet; }
 
 		public IXlsPicture Add(string filename)
 		{
-			var picture = new XlsPicture { File = filename, LeftColumn = 1, TopCell = 1 };
+			var picture = new NpoiPicture { File = filename, LeftColumn = 1, TopCell = 1 };
 			_pictures.Add(picture);
 			return picture;
 		}
@@ -396,7 +396,7 @@ namespace xlsgen
 		{
 			if (_pictures.Count == 0) return;
 			IDrawing drawing = _sheet.Sheet.CreateDrawingPatriarch();
-			foreach (XlsPicture picture in _pictures)
+			foreach (NpoiPicture picture in _pictures)
 			{
 				string extension = Path.GetExtension(picture.File).ToLowerInvariant();
 				PictureType type = extension == ".png" ? PictureType.PNG : extension == ".emf" ? PictureType.EMF
@@ -420,17 +420,17 @@ namespace xlsgen
 		}
 	}
 
-	internal class XlsChartDataSource : IXlsChartDataSource
+	internal class NpoiChartDataSource : IXlsChartDataSource
 	{
 		public string Range { get; set; }
 	}
 
-	internal class XlsChart : IXlsChart
+	internal class NpoiChart : IXlsChart
 	{
 		private readonly CellRangeAddress _place;
-		private readonly XlsChartDataSource _source = new XlsChartDataSource();
+		private readonly NpoiChartDataSource _source = new NpoiChartDataSource();
 
-		public XlsChart(CellRangeAddress place) { _place = place; }
+		public NpoiChart(CellRangeAddress place) { _place = place; }
 
 		public IXlsChartDataSource DataSource { get { return _source; } }
 
@@ -441,7 +441,7 @@ namespace xlsgen
 		internal void Draw(ISheet sheet)
 		{
 			if (string.IsNullOrEmpty(_source.Range) || !(sheet is XSSFSheet)) return;
-			CellRangeAddress data = XlsWorksheet.Area(_source.Range);
+			CellRangeAddress data = NpoiWorksheet.Area(_source.Range);
 			IDrawing drawing = sheet.CreateDrawingPatriarch();
 			IClientAnchor anchor = drawing.CreateAnchor(0, 0, 0, 0, _place.FirstColumn, _place.FirstRow, _place.LastColumn + 1, _place.LastRow + 1);
 			IChart chart = drawing.CreateChart(anchor);
