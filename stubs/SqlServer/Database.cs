@@ -20,7 +20,7 @@ namespace SqlServer
 			_db = new SqliteConnection("Data Source=" + file + ";Version=3");
 			_db.Open();
 			// INFORMATION_SCHEMA.COLUMNS, which the data layer reads column names and types from
-			Execute("CREATE TEMP VIEW INFORMATION_SCHEMA_COLUMNS AS SELECT 'dbo' AS TABLE_SCHEMA, m.name COLLATE NOCASE AS TABLE_NAME," +
+			Execute("CREATE TEMP VIEW INFORMATION_SCHEMA_COLUMNS AS SELECT 'master' AS TABLE_CATALOG, 'dbo' AS TABLE_SCHEMA, m.name COLLATE NOCASE AS TABLE_NAME," +
 				" p.name COLLATE NOCASE AS COLUMN_NAME, p.cid + 1 AS ORDINAL_POSITION, CASE lower(p.type) WHEN 'integer' THEN 'int'" +
 				" ELSE lower(CASE WHEN instr(p.type, '(') > 0 THEN trim(substr(p.type, 1, instr(p.type, '(') - 1)) ELSE p.type END) END AS DATA_TYPE," +
 				" CASE WHEN p.\"notnull\" THEN 'NO' ELSE 'YES' END AS IS_NULLABLE FROM main.sqlite_master m, pragma_table_info(m.name) p WHERE m.type = 'table'");
@@ -147,6 +147,9 @@ namespace SqlServer
 			string s = Mask(sql, literals);
 			const RegexOptions I = RegexOptions.IgnoreCase | RegexOptions.Singleline;
 			s = Regex.Replace(s, @"\[?INFORMATION_SCHEMA\]?\s*\.\s*\[?COLUMNS\]?", "INFORMATION_SCHEMA_COLUMNS", I);
+			// SqlConnection.GetSchema("Columns", ...) of SQL Server 2008 and later
+			s = Regex.Replace(s, @"^\s*EXEC\s+sys\.sp_columns_managed\b.*", "SELECT * FROM INFORMATION_SCHEMA_COLUMNS WHERE (@Table IS NULL OR TABLE_NAME = @Table)" +
+				" AND (@Column IS NULL OR COLUMN_NAME = @Column) ORDER BY TABLE_NAME, ORDINAL_POSITION", I);
 			s = Regex.Replace(s, @"\[?dbo\]?\s*\.(?=\s*\[?\w)", "", I);
 			s = Regex.Replace(s, @"@@IDENTITY|\bSCOPE_IDENTITY\s*\(\s*\)", "last_insert_rowid()", I);
 			s = Regex.Replace(s, @"\bGETDATE\s*\(\s*\)", "strftime('%Y-%m-%d %H:%M:%f', 'now', 'localtime')", I);

@@ -43,6 +43,9 @@ namespace TelneNo
 
 			try
 			{
+				// a connection string without a Provider= keyword is a SqlClient one
+				if (ConnectionString.ToUpper().IndexOf("PROVIDER=") == -1)
+					this.m_nConnectionType = QueryFactory.eConnectionType.SqlConnection;
 				if (this.m_nConnectionType == QueryFactory.eConnectionType.OleDbConnection)
 				{
 					this.m_oDbConnection = new OleDbConnection(this.m_strConnectionString);
@@ -304,6 +307,33 @@ namespace TelneNo
 			}
 		}
 
+		/// <summary>
+		/// Reads with the values bound as command parameters (keys like "@id").
+		/// </summary>
+		public IDataReader GetReader(string SQLQuery, System.Collections.IDictionary Parameters)
+		{
+			if (!OpenDatabase())
+				return null;
+
+			IDbCommand oCommand = GetCommand(SQLQuery);
+			try
+			{
+				foreach (System.Collections.DictionaryEntry Entry in Parameters)
+				{
+					IDbDataParameter oParameter = oCommand.CreateParameter();
+					oParameter.ParameterName = Entry.Key.ToString();
+					oParameter.Value = Entry.Value ?? DBNull.Value;
+					oCommand.Parameters.Add(oParameter);
+				}
+				return oCommand.ExecuteReader(CommandBehavior.Default);
+			}
+			catch (Exception ex)
+			{
+				this.m_oException = ex;
+				return null;
+			}
+		}
+
 		public DataTable GetSchemaDatabase()
 		{
 			if (!OpenDatabase())
@@ -346,7 +376,12 @@ namespace TelneNo
 				}
 				else if (this.m_nConnectionType == QueryFactory.eConnectionType.SqlConnection)
 				{
-					oSchemaTable = ((SqlConnection)this.m_oDbConnection).GetSchema(TableName);
+					oSchemaTable = ((SqlConnection)this.m_oDbConnection).GetSchema("Columns", new string[] { null, null, TableName, null });
+					// SqlClient names the types; the callers read OLE DB type codes (130 = text)
+					oSchemaTable.Columns[SCHEMA_TABLE_FIELD_TYPE].ColumnName = "TYPE_NAME";
+					oSchemaTable.Columns.Add(SCHEMA_TABLE_FIELD_TYPE, typeof(int));
+					foreach (DataRow Row in oSchemaTable.Rows)
+						Row[SCHEMA_TABLE_FIELD_TYPE] = Row["TYPE_NAME"].ToString().EndsWith("char") || Row["TYPE_NAME"].ToString().EndsWith("text") ? SCHEMA_TABLE_FIELD_TYPE_TEXT : 3;
 				}
 
 				return oSchemaTable;

@@ -15,7 +15,7 @@ namespace TelneNo
 		#region Enum eConnectionType
 		public enum eConnectionType
 		{
-			OLEDbConnection = 0,
+			OleDbConnection = 0,
 			SqlConnection,
 		}
 		#endregion

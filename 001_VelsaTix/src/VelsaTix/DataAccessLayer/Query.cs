@@ -53,6 +53,9 @@ namespace VelsaTix.DataAccessLayer
 
             try
             {
+                // a connection string without a Provider= keyword is a SqlClient one
+                if (connectionString.IndexOf("Provider=", StringComparison.OrdinalIgnoreCase) == -1)
+                    ConnectionType = QueryFactory.eConnectionType.SqlConnection;
                 if (ConnectionType == QueryFactory.eConnectionType.OleDbConnection)
                     _dbConnection = new OleDbConnection(ConnectionString);
                 else
@@ -228,6 +231,33 @@ namespace VelsaTix.DataAccessLayer
             IDbCommand command = GetCommand(sqlQuery);
             try
             {
+                return command.ExecuteReader(CommandBehavior.Default);
+            }
+            catch (Exception e)
+            {
+                LastException = e;
+                return null;
+            }
+        }
+
+        /// <summary>
+        /// Reads with the values bound as command parameters (keys like "@id").
+        /// </summary>
+        public IDataReader GetReader(string sqlQuery, IDictionary parameters)
+        {
+            if (!OpenDatabase())
+                return null;
+
+            IDbCommand command = GetCommand(sqlQuery);
+            try
+            {
+                foreach (DictionaryEntry entry in parameters)
+                {
+                    IDbDataParameter parameter = command.CreateParameter();
+                    parameter.ParameterName = entry.Key.ToString();
+                    parameter.Value = entry.Value ?? DBNull.Value;
+                    command.Parameters.Add(parameter);
+                }
                 return command.ExecuteReader(CommandBehavior.Default);
             }
             catch (Exception e)

@@ -7,7 +7,6 @@ using System.Runtime.Serialization;
 using VelsaTix.Core;
 using VelsaTix.DataAccessLayer.Schemas;
 using VelsaTix.Exceptions;
-using VelsaTix.Resources;
 using Table = VelsaTix.DataAccessLayer.Schemas.Table;
 
 namespace VelsaTix.DataAccessLayer
