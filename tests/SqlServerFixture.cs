@@ -1,0 +1,53 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+
+namespace Tests
+{
+    // Starts the SQL Server stand-in (stubs/SqlServer, built with the solution) on a free loopback port,
+    // in memory, with 001_VelsaTix/Database/schema.sql loaded; stops it at the end. Share it with
+    // IClassFixture<SqlServerFixture> and open the Query classes on ConnectionString.
+    public sealed class SqlServerFixture : IDisposable
+    {
+        private readonly Process _server;
+
+        public string ConnectionString { get; }
+
+        public SqlServerFixture()
+        {
+            string root = AppDomain.CurrentDomain.BaseDirectory;
+            while (!File.Exists(Path.Combine(root, "Syvonix.slnx")))
+                root = Path.GetDirectoryName(root.TrimEnd(Path.DirectorySeparatorChar));
+            string exe = Directory.GetFiles(Path.Combine(root, "stubs", "SqlServer", "bin"), "SqlServer.exe", SearchOption.AllDirectories)
+                .OrderByDescending(File.GetLastWriteTimeUtc).First();
+            string schema = Path.Combine(root, "001_VelsaTix", "Database", "schema.sql");
+
+            var probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+
+            _server = Process.Start(new ProcessStartInfo("mono", "\"" + exe + "\" " + port + " :memory: --init \"" + schema + "\"")
+            {
+                UseShellExecute = false,
+                RedirectStandardOutput = true,
+                RedirectStandardError = true
+            });
+            // the stand-in writes one line once it listens, or exits with the reason
+            if (_server.StandardOutput.ReadLine() == null)
+                throw new InvalidOperationException("SqlServer stand-in did not start: " + _server.StandardError.ReadToEnd());
+            ConnectionString = "Server=127.0.0.1," + port + ";Database=Syvonix;User Id=sa;Password=sa;";
+        }
+
+        public void Dispose()
+        {
+            if (!_server.HasExited)
+                _server.Kill();
+            _server.WaitForExit(5000);
+            _server.Dispose();
+        }
+    }
+}
