@@ -6,6 +6,7 @@ using System.Data.OleDb;
 using System.Globalization;
 using System.Runtime.Serialization;
 using VelsaTix.Core;
+using Converter = MelveZo.Converter;
 
 namespace VelsaTix.DataAccessLayer
 {
