@@ -26,6 +26,11 @@ namespace SqlServer
 				" CASE WHEN p.\"notnull\" THEN 'NO' ELSE 'YES' END AS IS_NULLABLE FROM main.sqlite_master m, pragma_table_info(m.name) p WHERE m.type = 'table'");
 		}
 
+		public bool IsEmpty
+		{
+			get { using (var command = new SqliteCommand("SELECT count(*) FROM main.sqlite_master", _db)) return Convert.ToInt64(command.ExecuteScalar()) == 0; }
+		}
+
 		void Execute(string sql)
 		{
 			using (var command = new SqliteCommand(sql, _db)) command.ExecuteNonQuery();

@@ -3,7 +3,7 @@
 // and RPC sp_executesql with parameters. Statements run on SQLite (Mono.Data.Sqlite) after the T-SQL
 // rewrites of Dialect.cs; results go back as COLMETADATA/ROW/DONE, failures as ERROR tokens.
 //
-//   mono SqlServer.exe PORT [DATABASE_FILE|:memory:] [--init SCHEMA.sql]
+//   mono SqlServer.exe PORT [DATABASE_FILE|:memory:] [--init SCHEMA.sql]   (the schema loads into an empty database)
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -35,7 +35,7 @@ namespace SqlServer
 			}
 
 			var database = new Database(file);
-			if (init != null)
+			if (init != null && database.IsEmpty)
 			{
 				var reply = new TdsWriter();
 				database.Run(File.ReadAllText(init), null, reply, false);
