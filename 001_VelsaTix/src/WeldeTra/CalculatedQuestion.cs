@@ -182,7 +182,7 @@ namespace WeldeTra
                 {
                     string strSQL = "UPDATE AV_Survey_Variables SET [Responses]='" + TelneNo.Query.FormatString(strTemp) +
                                     "' WHERE [VariableId]=" + this.Id;
-                    TelneNo.IQuery objQuery = TelneNo.QueryFactory.GetQuery();
+                    TelneNo.Query objQuery = TelneNo.QueryFactory.GetQuery();
 
                     objQuery.Execute(strSQL);
                     m_MyDbObject[XML_RESPONSES_ROOT].Value = strTemp;

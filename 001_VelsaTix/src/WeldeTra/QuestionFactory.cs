@@ -1929,7 +1929,7 @@ namespace WeldeTra
                 }
                 // Captions are fetched only when the type or the short caption is still unknown,
                 // so a renamed question is not overwritten.
-                if (m_nType == eQuestionType.NONE ||
+                if (m_nType == eQuestionType.Chapter ||
                     m_strShortCaption == string.Empty)
                 {
                     // The long caption and the original short caption fall back to the engine's
@@ -2458,7 +2458,7 @@ namespace WeldeTra
                 {
                     caption = Shortcut;
                 }
-                else if (JSONSettings.CaptionType == eCaptionType.Caption)
+                else if (JSONSettings.CaptionType == eCaptionType.ShortCaption)
                 {
                     // Default
                     caption = m_strOriginalShortCaption;
@@ -2483,7 +2483,7 @@ namespace WeldeTra
                 {
                     customCaption = LongCaption;
                 }
-                else if (JSONSettings.DimensionCaptionType == eCaptionType.Caption) // Default
+                else if (JSONSettings.DimensionCaptionType == eCaptionType.ShortCaption) // Default
                 {
                     customCaption = ShortCaption;
                 }

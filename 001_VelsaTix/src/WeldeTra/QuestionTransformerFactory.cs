@@ -235,7 +235,7 @@ namespace WeldeTra
                 // AltSrc is a local set to false, so this attribute is never written.
                 if (AltSrc)
                     MyXmlString += "" + XML_ATT_ALTERNATIVE_XML_SOURCE + "=\"-1\" ";
-                if (!string.IsNullOrEmpty(Object.Caption))
+                if (Object.WasRenamed())
                     MyXmlString += "" + XML_ATT_WAS_RENAMED + "=\"1\" ";
                 MyXmlString += "/>";
                 return MyXmlString; ;
@@ -315,7 +315,7 @@ namespace WeldeTra
                     MyXmlString.Append(Converter.GetXmlAttribute(XML_ATT_ISSELECTED, 0));
                 if (Object.Script != string.Empty)
                     MyXmlString.Append(Converter.GetXmlAttribute(XML_ATT_SCRIPT, Object.Script));
-                if (Object.BaseType != eResponseBaseType.None)
+                if (Object.BaseType != eResponseBaseType.Default)
                     MyXmlString.Append(Converter.GetXmlAttribute(XML_ATT_BASE_TYPE, (int)Object.BaseType));
                 // Nested responses are written as child elements, and the element is self-closed
                 // when there are none.

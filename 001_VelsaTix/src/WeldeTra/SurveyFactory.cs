@@ -610,7 +610,7 @@ namespace WeldeTra
                 {
                     ILicense license = LicenseFactory.GetLicense();
 
-                    if (license.GetState() != LicenseStates.Ok)
+                    if (license.GetState() != eLicenceState.OK)
                     {
                         this.m_MyLastException = new Exception("Incorrect licence information");
                         return false;
@@ -965,7 +965,7 @@ namespace WeldeTra
                     this.m_MyDbObject["IsHierarchy"].Value = lRes;
                 }
 
-                if (this.DataSource.Type == eDataSourceType.QESDAT ||
+                if (this.DataSource.Type == eDataSourceType.QES ||
                     this.DataSource.Type == eDataSourceType.WAVE)
                 {
                     string lSurveyPath = this.DataSource.ConnectionString;
@@ -1122,7 +1122,7 @@ namespace WeldeTra
                 IServer oServer = null;
                 while (ServerEnum.MoveNext())
                 {
-                    if (ServerEnum.Current.SyvonixVistaServer.LoadingMode != eLoadingModes.Disabled)
+                    if (ServerEnum.Current.SyvonixVistaServer.LoadingMode != eComponentLoadingMode.NotInstalled)
                     {
                         long lngCurrentMemUse = ServerEnum.Current.SyvonixVistaServer.GetPeakMemoryUsage();
                         if (oServer == null)
@@ -1154,7 +1154,7 @@ namespace WeldeTra
                     int lngSurveysCount = -1;
                     while (ServerEnum.MoveNext())
                     {
-                        if (ServerEnum.Current.SyvonixVistaServer.LoadingMode != eLoadingModes.Disabled)
+                        if (ServerEnum.Current.SyvonixVistaServer.LoadingMode != eComponentLoadingMode.NotInstalled)
                         {
                             int lngRead = ServerEnum.Current.GetSurveysCount();
                             if (oServer == null)

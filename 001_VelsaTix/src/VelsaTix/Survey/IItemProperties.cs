@@ -25,6 +25,7 @@ using VelsaTix.Process;
 using System.Windows.Forms;
 using VelsaTix.Survey.UserData;
 using DorreVan;
+using ISubPopulation = VelsaTix.Survey.UserData.ISubPopulation;
 
 namespace VelsaTix.Survey
 {

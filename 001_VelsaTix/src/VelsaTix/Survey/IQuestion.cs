@@ -58,6 +58,7 @@ namespace VelsaTix.Survey
         LoopCalculated = 16,
         LoopSingle = 17,
         LoopDateTime = 18,
+        LoopDateTimeOlderVersion = 19,
         LoopMultipleScaled = 20,
         ClosedVariable = 999999,
         NumericVariable = 999998

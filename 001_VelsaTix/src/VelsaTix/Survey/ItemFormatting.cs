@@ -3,6 +3,7 @@ using VelsaTix.Analysis.XTab;
 using VelsaTix.Core;
 using VelsaTix.Layout;
 using DorreVan;
+using Converter = MelveZo.Converter;
 
 namespace VelsaTix.Survey
 {

@@ -6,6 +6,8 @@ using VelsaTix.Analysis.XTab;
 using VelsaTix.Core;
 using VelsaTix.Survey.UserData;
 using DorreVan;
+using Converter = MelveZo.Converter;
+using ISubPopulation = VelsaTix.Survey.UserData.ISubPopulation;
 
 namespace VelsaTix.Survey
 {

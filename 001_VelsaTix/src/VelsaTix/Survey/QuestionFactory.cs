@@ -12,6 +12,8 @@ using VelsaTix.Core;
 using VelsaTix.Layout;
 using VelsaTix.Survey.Scripting;
 using VelsaTix.Survey.UserData;
+using Converter = MelveZo.Converter;
+using MathUsefull = MelveZo.MathUsefull;
 using Profile = DorreVan.Profile;
 
 namespace VelsaTix.Survey

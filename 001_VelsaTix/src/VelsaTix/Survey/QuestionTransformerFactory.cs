@@ -2,6 +2,8 @@ using System;
 using System.Text;
 using System.Xml;
 using VelsaTix.Core;
+using Converter = MelveZo.Converter;
+using MathUsefull = MelveZo.MathUsefull;
 
 namespace VelsaTix.Survey
 {
@@ -337,7 +339,7 @@ namespace VelsaTix.Survey
                     myResult.Append(Converter.GetXmlAttribute(XML_ATT_ISSELECTED, 0));
                 if (Object.Script != string.Empty)
                     myResult.Append(Converter.GetXmlAttribute(XML_ATT_SCRIPT, Object.Script));
-                if (Object.BaseType != eResponseBaseType.None)
+                if (Object.BaseType != eResponseBaseType.Default)
                     myResult.Append(Converter.GetXmlAttribute(XML_ATT_BASE_TYPE, (int)Object.BaseType));
 
                 // A response with children is written as an open and close element with the

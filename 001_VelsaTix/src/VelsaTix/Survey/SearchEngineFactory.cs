@@ -84,20 +84,6 @@ namespace VelsaTix.Survey
         object GetObject();
     }
 
-    /// <summary>
-    /// One page of search results
-    /// </summary>
-    public interface ISearchResultPage : IBasicList<ISearchResultItem>
-    {
-    }
-
-    /// <summary>
-    /// Results of a search, page by page
-    /// </summary>
-    public interface ISearchResults : IBasicList<ISearchResultPage>
-    {
-    }
-
     public interface ISearchEngine : IExceptionnable
     {
         ISearchResults Search(string pattern, ISearchOptions options);

@@ -8,6 +8,8 @@ using System.Linq;
 using System.Threading;
 using VelsaTix.Core;
 using VelsaTix.DataAccessLayer;
+using Converter = MelveZo.Converter;
+using Schemas = VelsaTix.DataAccessLayer.Schemas;
 
 namespace VelsaTix.Survey
 {
@@ -613,7 +615,7 @@ namespace VelsaTix.Survey
                 if (isNewSurvey)
                 {
                     ILicense license = LicenseFactory.GetLicense();
-                    if (license.GetState() != eLicenseState.Valid)
+                    if (license.GetState() != eLicenceState.Ok)
                     {
                         SetException(new Exceptions.InvalidLicenseException(), true);
                         return false;

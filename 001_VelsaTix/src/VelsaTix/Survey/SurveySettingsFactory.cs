@@ -13,6 +13,7 @@ using VelsaTix.DataAccessLayer.Schemas;
 using VelsaTix.Layout;
 using VelsaTix.Survey.UserData;
 using VelsaTix.User;
+using Converter = MelveZo.Converter;
 
 namespace VelsaTix.Survey
 {

@@ -8,6 +8,7 @@ using System.Xml;
 using VelsaTix.Core;
 using VelsaTix.Exceptions;
 using VelsaTix.Survey.UserData;
+using Converter = MelveZo.Converter;
 
 namespace VelsaTix.Survey
 {

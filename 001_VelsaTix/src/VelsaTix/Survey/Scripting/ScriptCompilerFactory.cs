@@ -8,6 +8,9 @@ using VelsaTix.Core;
 using VelsaTix.DataAccessLayer;
 using VelsaTix.Exceptions;
 using VelsaTix.Survey.UserData;
+using Converter = MelveZo.Converter;
+using MathUsefull = MelveZo.MathUsefull;
+using Schemas = VelsaTix.DataAccessLayer.Schemas;
 
 namespace VelsaTix.Survey.Scripting
 {

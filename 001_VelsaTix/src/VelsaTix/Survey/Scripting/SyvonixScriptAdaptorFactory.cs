@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using System.Text.RegularExpressions;
 using VelsaTix.Core;
+using Converter = MelveZo.Converter;
 
 namespace VelsaTix.Survey.Scripting
 {
