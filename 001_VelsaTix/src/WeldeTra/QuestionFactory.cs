@@ -844,7 +844,7 @@ namespace WeldeTra
                     IModality OneModality = (IModality)MyList[i];
                     IResponse reponse = new Response();
                     reponse.Id = OneModality.lId;
-                    reponse.BaseType = (eResponseBaseType)OneModality.nBasteType;
+                    reponse.BaseType = (eResponseBaseType)OneModality.nBaseType;
                     // Index is 1-based and is kept even when this response is later skipped, so
                     // indexes can have gaps.
                     reponse.Index = i + 1;

@@ -24,6 +24,14 @@ namespace WeldeTra
         /// Answers from the removed-key set, so adding a key hides that question.
         /// </summary>
         bool IsQuestionHidden(string Key);
+
+        /// <summary>
+        /// Parent key of each question key, filled while the survey structure is generated.
+        /// </summary>
+        Hashtable ParentKeys {
+            get;
+            set;
+        }
     }
 
     public interface TalraRelPackageRemovedKeys 

@@ -83,6 +83,14 @@ namespace WeldeTra
 
             #region TalraRelPackage Members
 
+            private Hashtable m_ParentKeysTable = new Hashtable();
+
+            public Hashtable ParentKeys
+            {
+                get { return m_ParentKeysTable; }
+                set { m_ParentKeysTable = value; }
+            }
+
             public int SurveyId
             {
                 get

@@ -643,6 +643,14 @@ namespace WeldeTra
             }
 
             /// <summary>
+            /// Joins language, package, allowed weightings, allowed waves and waves with dashes.
+            /// </summary>
+            public string GetCacheHash()
+            {
+                return string.Format("{0}-{1}-{2}-{3}-{4}", LanguageId, PackageId, AllowedWeightingIds, AllowedWaveIds, WaveIds);
+            }
+
+            /// <summary>
             /// For a user's settings, only UserSettings is saved, never the merged values held
             /// here. Otherwise the row for SurveyId/GroupId/UserId is written.
             /// </summary>

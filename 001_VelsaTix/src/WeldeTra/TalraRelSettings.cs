@@ -171,6 +171,11 @@ namespace WeldeTra
         bool Save();
 
         /// <summary>
+        /// Cache hash of the settings that change the survey structure generated.
+        /// </summary>
+        string GetCacheHash();
+
+        /// <summary>
         /// Save reports failure through its return value; the error detail is left here instead of
         /// being thrown.
         /// </summary>
