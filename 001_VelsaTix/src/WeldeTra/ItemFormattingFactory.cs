@@ -91,7 +91,7 @@ namespace WeldeTra
 
             public Formatting ToAVSFormatting()
             {
-                Formatting avsFormatting = (Formatting)Activator.CreateInstance(Type.GetTypeFromCLSID(new Guid("0E6908FA-0627-49C4-AFCD-10A9B31356A0")));
+                Formatting avsFormatting = new Formatting();
                 avsFormatting.isBold = (this.isBold ? 1 : 0);
                 avsFormatting.isItalic = (this.isItalic ? 1 : 0);
                 avsFormatting.isUnderline = (this.isUnderline ? 1 : 0);

@@ -891,6 +891,11 @@ namespace WeldeTra
                 this.m_MyDbObject.Save();
             }
 
+            public TalraRelState GetSurveyState()
+            {
+                return new SurveyState(this);
+            }
+
             public bool AddDataSource(string FilePath, eDataSourceType DataSourceType)
             {
                 string connectionString = FilePath;
@@ -1220,6 +1225,63 @@ namespace WeldeTra
             }
             #endregion
         }
+        #endregion
+
+        #region SurveyState
+
+        private class SurveyState : TalraRelState
+        {
+            private readonly TalraRel _survey;
+            public SurveyState(TalraRel survey)
+            {
+                _survey = survey;
+                Refresh();
+            }
+            public int InterviewCount { get; private set; }
+            public int QuestionCount { get; private set; }
+            public int CalculatedQuestionCount { get; private set; }
+            public eSurveyGlobalState State { get; private set; }
+            public DateTime LoadSurveyTime { get; private set; }
+            public DateTime LoadDataTime { get; private set; }
+            public bool IsInverted { get; private set; }
+            public bool IsInverting { get; private set; }
+            public int InversionProgress { get; private set; }
+            public bool Refresh()
+            {
+                IServer avsServer = null;
+                DorreVan.Analyse avsControl = AppContext.GetSyvonixVistaCtrl(_survey.Id, 0, ref avsServer);
+                if (avsControl == null)
+                {
+                    LastException = new Exception("Cannot initialize the control");
+                    return false;
+                }
+
+                DorreVan.Survey pSurveyInformations = new DorreVan.Survey();
+                short ret;
+
+                // A non-zero return code means the information could not be read, and every
+                // property keeps its value from before.
+                ret = avsControl.GetSurveyInformation(_survey.Id, pSurveyInformations);
+                if (ret != 0)
+                {
+                    LastException = new Exception("Cannot obtain the survey information the error code returned is : " + ret);
+                    return false;
+                }
+
+                State = (eSurveyGlobalState)pSurveyInformations.nState;
+                InterviewCount = pSurveyInformations.lInterviewCount;
+                QuestionCount = pSurveyInformations.lQuestionCount;
+                CalculatedQuestionCount = pSurveyInformations.lCalculatedCount;
+                IsInverted = Converter.ToBoolean(pSurveyInformations.isInverted);
+                IsInverting = Converter.ToBoolean(pSurveyInformations.isInverting);
+                InversionProgress = pSurveyInformations.lInversionProgression;
+                LoadDataTime = pSurveyInformations.timLoadData;
+                LoadSurveyTime = pSurveyInformations.timLoadSurvey;
+                return true;
+            }
+            public Exception LastException { get; private set; }
+        }
+
         #endregion
 
         #region SurveyDataSourceCollection

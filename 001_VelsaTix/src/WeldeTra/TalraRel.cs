@@ -124,6 +124,11 @@ namespace WeldeTra
         void SetLastUsedToNow();
 
         /// <summary>
+        /// Reads the survey's state (load times, counts, inversion) from the analysis engine.
+        /// </summary>
+        TalraRelState GetSurveyState();
+
+        /// <summary>
         /// Takes the user so the output can depend on who is asking.
         /// </summary>
         string ToJSON(LorreLio.User user);

@@ -445,8 +445,7 @@ namespace VelsaTix.Survey
                 
                 // Creates the COM object that the controller fills in. It has to exist before
                 // GetSurveyInformation is called because the controller writes into it.
-                Type type = Type.GetTypeFromCLSID(new Guid("1391725A-3134-4928-BA46-FEE3CAFB8EB8"));
-                DorreVan.Survey state = (DorreVan.Survey)Activator.CreateInstance(type);
+                DorreVan.Survey state = new DorreVan.Survey();
 
                 short result = _context.SyvonixVistaCtrl.GetSurveyInformation(_context.Survey.Id, state);
 
