@@ -12,6 +12,50 @@ namespace WeldeTra {
 	[CLSCompliant(false)]
 	public sealed class SurveyStructure {
 		
+		#region Generation of one survey's structure (tasks)
+		
+		public delegate void Done(SurveyStructure sender);
+		
+		/// <summary>
+		/// Raised at the end of GenerateXml, whether it succeeded or not (see LastException).
+		/// </summary>
+		public event Done OnDone;
+		
+		public SurveyStructure(int surveyId) {
+			SurveyId = surveyId;
+		}
+		
+		public int SurveyId { get; private set; }
+		
+		/// <summary>
+		/// Null after a successful GenerateXml.
+		/// </summary>
+		public Exception LastException { get; private set; }
+		
+		/// <summary>
+		/// Builds the survey's shortcut and parent dictionaries from the analysis engine and saves
+		/// them in the cache (kept while the cache is newer than the survey's load). Runs on the
+		/// caller's thread, so a ThreadStart can take it.
+		/// </summary>
+		public void GenerateXml() {
+			LastException = null;
+			try {
+				TalraRel survey = SurveyFactory.GetSurvey(SurveyId);
+				if (survey == null) {
+					LastException = new Exception("Cannot find the survey with id '" + SurveyId + "'");
+				} else if (!VerifyDictionaries(survey)) {
+					LastException = new Exception("Cannot generate the structure of the survey with id '" + SurveyId + "'");
+				}
+			} catch (Exception ex) {
+				LastException = ex;
+			}
+			if (OnDone != null) {
+				OnDone(this);
+			}
+		}
+		
+		#endregion
+		
 
 		#region Optimized methods -> Static Dictionaries
 		
