@@ -610,7 +610,7 @@ namespace WeldeTra
                 {
                     ILicense license = LicenseFactory.GetLicense();
 
-                    if (license.GetState() != LicenseStates.Ok)
+                    if (license.GetState() != eLicenceState.OK)
                     {
                         this.m_MyLastException = new Exception("Incorrect licence information");
                         return false;
@@ -891,6 +891,11 @@ namespace WeldeTra
                 this.m_MyDbObject.Save();
             }
 
+            public TalraRelState GetSurveyState()
+            {
+                return new SurveyState(this);
+            }
+
             public bool AddDataSource(string FilePath, eDataSourceType DataSourceType)
             {
                 string connectionString = FilePath;
@@ -965,7 +970,7 @@ namespace WeldeTra
                     this.m_MyDbObject["IsHierarchy"].Value = lRes;
                 }
 
-                if (this.DataSource.Type == eDataSourceType.QESDAT ||
+                if (this.DataSource.Type == eDataSourceType.QES ||
                     this.DataSource.Type == eDataSourceType.WAVE)
                 {
                     string lSurveyPath = this.DataSource.ConnectionString;
@@ -1122,7 +1127,7 @@ namespace WeldeTra
                 IServer oServer = null;
                 while (ServerEnum.MoveNext())
                 {
-                    if (ServerEnum.Current.SyvonixVistaServer.LoadingMode != eLoadingModes.Disabled)
+                    if (ServerEnum.Current.SyvonixVistaServer.LoadingMode != eComponentLoadingMode.NotInstalled)
                     {
                         long lngCurrentMemUse = ServerEnum.Current.SyvonixVistaServer.GetPeakMemoryUsage();
                         if (oServer == null)
@@ -1154,7 +1159,7 @@ namespace WeldeTra
                     int lngSurveysCount = -1;
                     while (ServerEnum.MoveNext())
                     {
-                        if (ServerEnum.Current.SyvonixVistaServer.LoadingMode != eLoadingModes.Disabled)
+                        if (ServerEnum.Current.SyvonixVistaServer.LoadingMode != eComponentLoadingMode.NotInstalled)
                         {
                             int lngRead = ServerEnum.Current.GetSurveysCount();
                             if (oServer == null)
@@ -1220,6 +1225,63 @@ namespace WeldeTra
             }
             #endregion
         }
+        #endregion
+
+        #region SurveyState
+
+        private class SurveyState : TalraRelState
+        {
+            private readonly TalraRel _survey;
+            public SurveyState(TalraRel survey)
+            {
+                _survey = survey;
+                Refresh();
+            }
+            public int InterviewCount { get; private set; }
+            public int QuestionCount { get; private set; }
+            public int CalculatedQuestionCount { get; private set; }
+            public eSurveyGlobalState State { get; private set; }
+            public DateTime LoadSurveyTime { get; private set; }
+            public DateTime LoadDataTime { get; private set; }
+            public bool IsInverted { get; private set; }
+            public bool IsInverting { get; private set; }
+            public int InversionProgress { get; private set; }
+            public bool Refresh()
+            {
+                IServer avsServer = null;
+                DorreVan.Analyse avsControl = AppContext.GetSyvonixVistaCtrl(_survey.Id, 0, ref avsServer);
+                if (avsControl == null)
+                {
+                    LastException = new Exception("Cannot initialize the control");
+                    return false;
+                }
+
+                DorreVan.Survey pSurveyInformations = new DorreVan.Survey();
+                short ret;
+
+                // A non-zero return code means the information could not be read, and every
+                // property keeps its value from before.
+                ret = avsControl.GetSurveyInformation(_survey.Id, pSurveyInformations);
+                if (ret != 0)
+                {
+                    LastException = new Exception("Cannot obtain the survey information the error code returned is : " + ret);
+                    return false;
+                }
+
+                State = (eSurveyGlobalState)pSurveyInformations.nState;
+                InterviewCount = pSurveyInformations.lInterviewCount;
+                QuestionCount = pSurveyInformations.lQuestionCount;
+                CalculatedQuestionCount = pSurveyInformations.lCalculatedCount;
+                IsInverted = Converter.ToBoolean(pSurveyInformations.isInverted);
+                IsInverting = Converter.ToBoolean(pSurveyInformations.isInverting);
+                InversionProgress = pSurveyInformations.lInversionProgression;
+                LoadDataTime = pSurveyInformations.timLoadData;
+                LoadSurveyTime = pSurveyInformations.timLoadSurvey;
+                return true;
+            }
+            public Exception LastException { get; private set; }
+        }
+
         #endregion
 
         #region SurveyDataSourceCollection
