@@ -2,8 +2,8 @@ using System;
 
 using MelveZo;
 
-using VelsaTix.TelneNo;
-using VelsaTix.WeldeTra;
+using TelneNo;
+using WeldeTra;
 
 namespace Analysis.UserData
 {

@@ -13,6 +13,6 @@ namespace Analysis.UserData
         /// <summary>
         /// Serializes the whole collection according to the given JSON settings.
         /// </summary>
-        string ToJSON(VelsaTix.WeldeTra.JSONQuestionSettings JSONSettings);
+        string ToJSON(WeldeTra.JSONQuestionSettings JSONSettings);
     }
 }

@@ -2,7 +2,7 @@ using System;
 using System.Data;
 using System.Xml;
 
-using AppContext = VelsaTix.MelveZo.AppContext;
+using AppContext = MelveZo.AppContext;
 
 namespace Analysis.UserData
 {
@@ -22,7 +22,7 @@ namespace Analysis.UserData
         #region Methods
 
         public static IProfileQuestionsCollection GetCollection(int SurveyId,
-            VelsaTix.LorreLio.User MyUser)
+            LorreLio.User MyUser)
         {
             return new ProfileQuestionsCollection(SurveyId, MyUser);
         }
@@ -50,7 +50,7 @@ namespace Analysis.UserData
         /// </summary>
         public static IProfileQuestions GetMyView()
         {
-            VelsaTix.WeldeTra.TalraRel MySurvey = AppContext.GetSurvey();
+            WeldeTra.TalraRel MySurvey = AppContext.GetSurvey();
             if(MySurvey == null) return null;
 
             int UserId = AppContext.GetUserId();
@@ -62,7 +62,7 @@ namespace Analysis.UserData
             string Sql = "SELECT * FROM AV_Survey_Profiles WHERE SurveyId=" + MySurvey.Id + " AND isDeleted=0" +
                     " AND AsMyView<>0";
 
-            VelsaTix.TelneNo.Query MyQuery = VelsaTix.TelneNo.QueryFactory.GetQuery();
+            TelneNo.Query MyQuery = TelneNo.QueryFactory.GetQuery();
             IDataReader oReader = MyQuery.GetReader(Sql);
             if (oReader == null)
                 return null;
@@ -74,7 +74,7 @@ namespace Analysis.UserData
                 // query.
                 DataTable schemaTable = MyQuery.GetSchemaTable("AV_Survey_Profiles");
 
-                VelsaTix.TelneNo.DbObjectComposite MyDbObject = new VelsaTix.TelneNo.DbObjectComposite
+                TelneNo.DbObjectComposite MyDbObject = new TelneNo.DbObjectComposite
                     ("AV_Survey_Profiles", "SurveyProfileId", "SurveyProfileName", schemaTable, oReader);
 
                 MyProfileQuestions = new ProfileQuestions(MyDbObject);
@@ -89,9 +89,9 @@ namespace Analysis.UserData
         /// Creates or overwrites the "my view" profile from the given questions. Returns false when
         /// there is no survey or user, or when the save is refused.
         /// </summary>
-        public static bool SaveMyView(VelsaTix.WeldeTra.IQuestionCollection Questions)
+        public static bool SaveMyView(WeldeTra.IQuestionCollection Questions)
         {
-            VelsaTix.WeldeTra.TalraRel MySurvey = AppContext.GetSurvey();
+            WeldeTra.TalraRel MySurvey = AppContext.GetSurvey();
             if (MySurvey == null) return false;
 
             int UserId = AppContext.GetUserId();
@@ -110,7 +110,7 @@ namespace Analysis.UserData
             MyProfileQuestions.Definition = Questions.ToXml();
             ((ProfileQuestions)MyProfileQuestions).SetAsMyView();
 
-            return ((VelsaTix.TelneNo.IDbObject)MyProfileQuestions).Save();
+            return ((TelneNo.IDbObject)MyProfileQuestions).Save();
         }
 
         #endregion
@@ -125,9 +125,9 @@ namespace Analysis.UserData
         {
             #region Constructors
 
-            public ProfileQuestionsCollection(int surveyId, VelsaTix.LorreLio.User user)
+            public ProfileQuestionsCollection(int surveyId, LorreLio.User user)
             {
-                string Sql = VelsaTix.TelneNo.DbObjectCollectionBase.GetSharedSqlString(OBJECT_TYPE,
+                string Sql = TelneNo.DbObjectCollectionBase.GetSharedSqlString(OBJECT_TYPE,
                     "AV_Survey_Profiles", "SurveyProfileId", "SurveyProfileName",
                     user, surveyId, false);
 
@@ -137,7 +137,7 @@ namespace Analysis.UserData
 
             public ProfileQuestionsCollection(int surveyId, LorreLio.Group MyGroup)
             {
-                string Sql = VelsaTix.TelneNo.DbObjectCollectionBase.GetSQLString("AV_Survey_Profiles",
+                string Sql = TelneNo.DbObjectCollectionBase.GetSQLString("AV_Survey_Profiles",
                     "SurveyProfileId", "SurveyProfileName",
                     MyGroup, ",AV_Survey_Profiles.SurveyId",
                     " AND AV_Survey_Profiles.SurveyId=" + surveyId);
@@ -151,7 +151,7 @@ namespace Analysis.UserData
             /// </summary>
             private void InitCollection(string SQLQuery, int SurveyId, bool LoadVirtual)
             {
-                VelsaTix.TelneNo.Query MyQuery = VelsaTix.TelneNo.QueryFactory.GetQuery();
+                TelneNo.Query MyQuery = TelneNo.QueryFactory.GetQuery();
 
                 DataTable schemaTable = MyQuery.GetSchemaTable("AV_Survey_Profiles");
 
@@ -160,7 +160,7 @@ namespace Analysis.UserData
                 // it open.
                 while (oReader.Read())
                 {
-                    Add(new ProfileQuestions(new VelsaTix.TelneNo.DbObjectComposite
+                    Add(new ProfileQuestions(new TelneNo.DbObjectComposite
                         ("AV_Survey_Profiles",
                         "SurveyProfileId", "SurveyProfileName", schemaTable, oReader)));
                 }
@@ -186,7 +186,7 @@ namespace Analysis.UserData
             /// <summary>
             /// Appends each profile's JSON in list order.
             /// </summary>
-            public string ToJSON(VelsaTix.WeldeTra.JSONQuestionSettings JSONSettings)
+            public string ToJSON(WeldeTra.JSONQuestionSettings JSONSettings)
             {
                 MelveZo.JSONBuilder MyBuilder = new MelveZo.JSONBuilder();
                 foreach (IProfileQuestions Current in this)
@@ -201,7 +201,7 @@ namespace Analysis.UserData
             #endregion
         }
 
-        private class ProfileQuestions : VelsaTix.TelneNo.DbObjectBase, IProfileQuestions
+        private class ProfileQuestions : TelneNo.DbObjectBase, IProfileQuestions
         {
             #region Constantes
 
@@ -239,7 +239,7 @@ namespace Analysis.UserData
                 Init("AV_Survey_Profiles", "SurveyProfileId", "SurveyProfileName", ProfileId);
             }
 
-            public ProfileQuestions(VelsaTix.TelneNo.DbObjectComposite DBObject)
+            public ProfileQuestions(TelneNo.DbObjectComposite DBObject)
             {
                 ObjectTypeName = OBJECT_TYPE;
                 PermissionKey = "profiles";
@@ -274,7 +274,7 @@ namespace Analysis.UserData
 
             #region IProfileQuestions Members
 
-            public VelsaTix.WeldeTra.IQuestionCollection GetQuestions()
+            public WeldeTra.IQuestionCollection GetQuestions()
             {
                 XmlDocument MyXmlDocument = new XmlDocument();
                 MyXmlDocument.LoadXml(Definition);
@@ -285,7 +285,7 @@ namespace Analysis.UserData
                     WeldeTra.IQuestionTransformer MyTransformer = WeldeTra.QuestionTransformerFactory.GetTransformer
                         (WeldeTra.QuestionTransformerFactory.eQuestionTransformerVersion.Version52);
 
-                    VelsaTix.WeldeTra.IQuestionCollection Questions = MyTransformer.GetCollection(MyXmlDocument.DocumentElement);
+                    WeldeTra.IQuestionCollection Questions = MyTransformer.GetCollection(MyXmlDocument.DocumentElement);
                     // A null result means the transform failed; its exception is kept in
                     // MyLastException and null is returned.
                     if(Questions == null)
@@ -302,14 +302,14 @@ namespace Analysis.UserData
                     return Questions;
                 }
                 else
-                    return VelsaTix.WeldeTra.QuestionFactory.GetCollection(MyXmlDocument.DocumentElement, VelsaTix.Analysis.XTab.XTabFactory.GetDefaultDefinitionContext());
+                    return WeldeTra.QuestionFactory.GetCollection(MyXmlDocument.DocumentElement, Analysis.XTab.XTabFactory.GetDefaultDefinitionContext());
             }
 
             /// <summary>
             /// Saving through here also bumps Version to 53, so a profile that went through the
             /// transformer is written back in the current format.
             /// </summary>
-            public bool Save(VelsaTix.WeldeTra.IQuestionCollection Questions)
+            public bool Save(WeldeTra.IQuestionCollection Questions)
             {
                 Definition = Questions.ToXml();
                 MyDbObject["Version"].Value = LAST_VERSION;
@@ -390,9 +390,9 @@ namespace Analysis.UserData
                 // creator's defaults for this survey.
                 if (IsNew && Id > 0)
                 {
-                    VelsaTix.LorreLio.User MyUser = new VelsaTix.LorreLio.User(CreatedBy);
-                    VelsaTix.LorreLio.IUserSharingBaseCollection collection =
-                        VelsaTix.LorreLio.UserSharingFactory.GetDefaultSharingCollection(MyUser, SurveyId).ToCollectionBase();
+                    LorreLio.User MyUser = new LorreLio.User(CreatedBy);
+                    LorreLio.IUserSharingBaseCollection collection =
+                        LorreLio.UserSharingFactory.GetDefaultSharingCollection(MyUser, SurveyId).ToCollectionBase();
 
                     SaveSharing(collection, SurveyId, false);
                 }
@@ -405,7 +405,7 @@ namespace Analysis.UserData
                 return CanDeleteSharingItem(SurveyId, false) && base.CanDelete();
             }
 
-            public string ToJSON(VelsaTix.WeldeTra.JSONQuestionSettings JSONSettings)
+            public string ToJSON(WeldeTra.JSONQuestionSettings JSONSettings)
             {
                 MelveZo.JSONBuilder MyBuilder = new MelveZo.JSONBuilder();
                 MyBuilder.OpenObject();
@@ -418,7 +418,7 @@ namespace Analysis.UserData
                 // otherwise just the metadata and md5 are written.
                 if (JSONSettings.Verbose || JSONSettings.Recursive)
                 {
-                    VelsaTix.WeldeTra.IQuestionCollection Questions = GetQuestions();
+                    WeldeTra.IQuestionCollection Questions = GetQuestions();
                     // If GetQuestions returned null on a failed transform, this call would throw.
                     MyBuilder.Append("definition", Questions.ToJSON(JSONSettings), false);
                 }
@@ -429,17 +429,17 @@ namespace Analysis.UserData
                 return MyBuilder.ToString();
             }
 
-            public VelsaTix.LorreLio.IUserSharingCollection GetSharings()
+            public LorreLio.IUserSharingCollection GetSharings()
             {
                 return GetSharings(SurveyId, false);
             }
 
-            public bool SaveSharing(VelsaTix.LorreLio.IUserSharingBaseCollection collection)
+            public bool SaveSharing(LorreLio.IUserSharingBaseCollection collection)
             {
                 return SaveSharing(collection, SurveyId, false);
             }
 
-            public bool DeleteSharing(VelsaTix.LorreLio.IUserSharingBaseCollection collection)
+            public bool DeleteSharing(LorreLio.IUserSharingBaseCollection collection)
             {
                 return DeleteSharing(collection, SurveyId, false);
             }

@@ -3,10 +3,9 @@ using System.Collections.Generic;
 using System.Text;
 using System.Xml;
 using System.Collections;
-using VelsaTix.Analysis.XTab;
 using MelveZo;
 using WeldeTra;
-using VelsaTix.Analysis.UserData;
+using Analysis.UserData;
 
 namespace Analysis.XTab
 {
@@ -142,7 +141,7 @@ namespace Analysis.XTab
             {
                 s_MyStandardCollection = new CalculationCollection();
 
-                VelsaTix.LorreLio.User MyUser = VelsaTix.MelveZo.AppContext.GetUser();
+                LorreLio.User MyUser = MelveZo.AppContext.GetUser();
 
                 string strSql = "SELECT AV_Calculations.CalculationId, AV_Calculations.Type, AV_Calculations.TotalInRow, AV_Calculations.TotalInCol, AV_Translation.TranslationCaption, AV_Calculations.[Order], AV_Translation.LanguageId, AV_Calculations.isChecked, AV_Calculations.isNotMainCalc " +
                                 "FROM AV_Calculations " +
@@ -150,7 +149,7 @@ namespace Analysis.XTab
                                 "WHERE AV_Translation.LanguageId=" + MyUser.LanguageId + " "  +
                                 "ORDER BY  AV_Calculations.Type,AV_Calculations.[Order], AV_Translation.LanguageId;";
 
-                VelsaTix.TelneNo.Query MyQuery = VelsaTix.TelneNo.QueryFactory.GetQuery();
+                TelneNo.Query MyQuery = TelneNo.QueryFactory.GetQuery();
                 System.Data.IDataReader MyReader = MyQuery.GetReader(strSql);
 
                 while (MyReader.Read())
@@ -1319,7 +1318,7 @@ namespace Analysis.XTab
             /// <returns>Nom du calcul.</returns>
             public string GetDisplayName()
             {
-                MelveZo.Translation Translation = VelsaTix.MelveZo.AppContext.GetTranslation();
+                MelveZo.Translation Translation = MelveZo.AppContext.GetTranslation();
                 string strText = Translation[m_strName];
                 // An empty translation means the name is not a known key, so the raw name is
                 // shown.

@@ -7,8 +7,8 @@ using System.Collections.Generic;
 
 using MelveZo;
 using VelsaTix;
-using VelsaTix.TelneNo;
-using VelsaTix.Analysis.UserData;
+using TelneNo;
+using Analysis.UserData;
 
 namespace Analysis.XTab
 {
@@ -353,7 +353,7 @@ namespace Analysis.XTab
                 if (Attributes[XML_ATT_IS_CHART] != null)
                 {
                     if (Converter.ToBoolean(Attributes[XML_ATT_IS_CHART].Value))
-                        Calculation.Display = VelsaTix.WeldeTra.eCalculationDisplayType.TableAndChart;
+                        Calculation.Display = WeldeTra.eCalculationDisplayType.TableAndChart;
                 }
 
                 if (Attributes[XML_ATT_IS_CROSS_TAB] != null)

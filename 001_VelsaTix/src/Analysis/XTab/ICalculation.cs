@@ -5,8 +5,7 @@ using DorreVan;
 
 using MelveZo;
 
-using VelsaTix.WeldeTra;
-using VelsaTix.Analysis.XTab;
+using WeldeTra;
 
 
 

@@ -4,7 +4,6 @@ using DorreVan;
 
 using MelveZo;
 
-using VelsaTix.Analysis.XTab;
 
 
 namespace Analysis.XTab

@@ -4,7 +4,7 @@ using DorreVan;
 
 using MelveZo;
 
-using VelsaTix.WeldeTra;
+using WeldeTra;
 
 
 namespace Analysis.XTab

@@ -4,8 +4,7 @@ using DorreVan;
 
 using MelveZo;
 
-using VelsaTix.WeldeTra;
-using VelsaTix.Analysis.XTab;
+using WeldeTra;
 
 
 namespace Analysis.XTab

@@ -8,7 +8,6 @@ using System.Collections.Generic;
 using Analysis.UserData;
 using MelveZo;
 using TelvoVik;
-using SyvonixQuery;
 using VelreNix;
 using VelreNix.XSS;
 using EvnoTec;
@@ -17,6 +16,7 @@ using DranoRo;
 using AlleVan;
 using EvroZo;
 using DorreVan;
+using ISubPopulation = WeldeTra.ISubPopulation;
 
 namespace Analysis.XTab
 {

@@ -6,7 +6,7 @@ using System.Text.RegularExpressions;
 
 using LorreLio;
 using TelneNo;
-using VelsaTix.LorreLio;
+using Group = LorreLio.Group;
 using Analysis.UserData;
 
 namespace Analysis.XTab

@@ -14,6 +14,7 @@ using VelsaTix.Export;
 using VelsaTix.Survey;
 using VelsaTix.Survey.UserData;
 using VelsaTix.Analysis.XTab;
+using Converter = MelveZo.Converter;
 
 namespace VelsaTix.Analysis.RawData
 {
@@ -1066,7 +1067,7 @@ namespace VelsaTix.Analysis.RawData
                     // Only the DataNumber style is right-aligned. Other style names keep the
                     // default alignment.
                     if (styleName == "DataNumber")
-                        valueCell.CSSStyles.Font.Align = eAlign.Right;
+                        valueCell.CSSStyles.Font.Align = (int)CSSFont.eHorizontalAlign.Right;
                 }
 
                 //Set cell border

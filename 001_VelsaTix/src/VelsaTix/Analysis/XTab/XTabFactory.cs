@@ -16,6 +16,8 @@ using VelsaTix.Survey.Scripting;
 using VelsaTix.Survey.UserData;
 using DorreVan;
 using ISubPopulation = VelsaTix.Survey.UserData.ISubPopulation;
+using Converter = MelveZo.Converter;
+using MathUsefull = MelveZo.MathUsefull;
 
 namespace VelsaTix.Analysis.XTab
 {
@@ -2008,7 +2010,7 @@ namespace VelsaTix.Analysis.XTab
                 if (MathUsefull.IsNumber(value))
                 {
                     cell.CSSStyles.Name = "DataNumber";
-                    cell.CSSStyles.Font.Align = eCSSFontAlign.Right;
+                    cell.CSSStyles.Font.Align = (int)CSSFont.eHorizontalAlign.Right;
                 }
                 else
                 {

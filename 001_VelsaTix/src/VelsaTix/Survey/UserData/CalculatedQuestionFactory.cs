@@ -10,6 +10,8 @@ using VelsaTix.Exceptions;
 using VelsaTix.Survey.Scripting;
 using VelsaTix.User;
 using DorreVan;
+using Converter = MelveZo.Converter;
+using Schemas = VelsaTix.DataAccessLayer.Schemas;
 
 namespace VelsaTix.Survey.UserData
 {

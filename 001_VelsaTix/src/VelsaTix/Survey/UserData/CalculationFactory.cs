@@ -8,6 +8,8 @@ using System.Xml;
 using DorreVan;
 using VelsaTix.Analysis.XTab;
 using VelsaTix.Core;
+using Converter = MelveZo.Converter;
+using MathUsefull = MelveZo.MathUsefull;
 
 
 namespace VelsaTix.Survey.UserData
@@ -1371,7 +1373,7 @@ namespace VelsaTix.Survey.UserData
 
                 public bool IsNumberFormattingAllowed()
                 {
-                    return IsNumberFormattingAllowed(this[eSubCalculationIndex.Main].CalculationCode);
+                    return CalculationFactory.IsNumberFormattingAllowed(this[eSubCalculationIndex.Main].CalculationCode);
                 }
 
                 public INumberFormatting NumberFormatting { get; set; }

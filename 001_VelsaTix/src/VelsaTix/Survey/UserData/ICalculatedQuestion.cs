@@ -45,4 +45,14 @@ namespace VelsaTix.Survey.UserData
         string ToScript();
         string ToJSON(JSONQuestionSettings jsonSettings);
     }
+
+    /// <summary>
+    /// ApplyTo values of a calculated question: the one package code (-1 to -4) it is not removed from.
+    /// </summary>
+    public static class ApplyToUsage
+    {
+        public const int WebAndWebExcelButNotWebCati = 2;
+        public const int WebExcel = 3;
+        public const int WebCATIWeb = 4;
+    }
 }

@@ -13,6 +13,8 @@ using VelsaTix.Security;
 using VelsaTix.Security.XSS;
 using VelsaTix.Survey.Scripting;
 using DorreVan;
+using Converter = MelveZo.Converter;
+using MathUsefull = MelveZo.MathUsefull;
 
 #endregion
 

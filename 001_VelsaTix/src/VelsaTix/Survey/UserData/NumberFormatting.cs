@@ -6,6 +6,7 @@ using VelsaTix.Core;
 using VelsaTix.DataAccessLayer;
 using VelsaTix.Survey;
 using ICSharpCode.SharpZipLib.Zip;
+using Converter = MelveZo.Converter;
 
 namespace VelsaTix.Survey.UserData
 {

@@ -19,6 +19,9 @@ using VelsaTix.Security.Cryptography;
 using VelsaTix.Survey.Scripting;
 using VelsaTix.User;
 using DorreVan;
+using Converter = MelveZo.Converter;
+using MathUsefull = MelveZo.MathUsefull;
+using HashList = MelveZo.HashList;
 
 #endregion
 

@@ -7,6 +7,9 @@ using VelsaTix.DataAccessLayer.Schemas;
 using static VelsaTix.DataAccessLayer.Schemas.Table;
 using VelsaTix.Exceptions;
 using VelsaTix.Exchange;
+using Converter = MelveZo.Converter;
+using HashList = MelveZo.HashList;
+using Schemas = VelsaTix.DataAccessLayer.Schemas;
 
 namespace VelsaTix.Survey.UserData
 {

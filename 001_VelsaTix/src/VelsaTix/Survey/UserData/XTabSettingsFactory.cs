@@ -10,6 +10,7 @@ using VelsaTix.Core;
 using VelsaTix.DataAccessLayer;
 using VelsaTix.DataAccessLayer.Schemas;
 using VelsaTix.User;
+using Converter = MelveZo.Converter;
 
 namespace VelsaTix.Survey.UserData
 {
