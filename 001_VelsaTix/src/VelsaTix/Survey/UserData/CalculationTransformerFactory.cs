@@ -7,6 +7,7 @@ using System.Text;
 using VelsaTix.Core;
 using VelsaTix.DataAccessLayer;
 using VelsaTix.Survey;
+using static MelveZo.ConverterExtensions;
 
 namespace VelsaTix.Survey.UserData
 {
