@@ -353,7 +353,7 @@ namespace Analysis.XTab
                 if (Attributes[XML_ATT_IS_CHART] != null)
                 {
                     if (Converter.ToBoolean(Attributes[XML_ATT_IS_CHART].Value))
-                        Calculation.Display = WeldeTra.eCalculationDisplayType.TableAndChart;
+                        Calculation.Display = eCalculationDisplayType.TableAndChart;
                 }
 
                 if (Attributes[XML_ATT_IS_CROSS_TAB] != null)

@@ -39,4 +39,8 @@ namespace Analysis.XTab
         /// </summary>
         string ToJSON(JSONCalculationSettings jsonSettings);
     }
+
+    public interface ICalculationTransformer : IObjectCollectionTransformer<ICalculation, ICalculationCollection>
+    {
+    }
 }

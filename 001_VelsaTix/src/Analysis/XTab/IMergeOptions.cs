@@ -467,6 +467,14 @@ namespace Analysis.XTab
         IItemProperties Properties { get; set; }
     }
 
+    public interface IMergeOptionsChart : IMergeOptionsBreaksBase, IXMLTransformable, ICloneable<IMergeOptionsChart>
+    {
+    }
+
+    public interface IMergeOptionsAdvancedSorts : IRowColEdge<IMergeOptionsAdvancedSort>, IXMLTransformable, ICloneable<IMergeOptionsAdvancedSorts>
+    {
+    }
+
     /// <summary>
     /// interface applicable to the caption object of merge options.
     /// </summary>

@@ -1199,7 +1199,7 @@ namespace Analysis.XTab
                 {
                     IPortfolioItem portfolioItem = results.PortfolioItem;
                     IXTabDefinition definition = results.Definition;
-                    ExportOptions options = definition.Settings.MergeOptions.Export;
+                    IMergeOptionsExport options = definition.Settings.MergeOptions.Export;
 
 					//The portfolio item name
 					if (portfolioItem != null)
@@ -1579,7 +1579,7 @@ namespace Analysis.XTab
                 row2.Add(cell2);
                 result.NewRow();
 
-                ExportOptions options = this.m_MyXTabDef.Settings.MergeOptions.Export;
+                IMergeOptionsExport options = this.m_MyXTabDef.Settings.MergeOptions.Export;
                 foreach (IXTabResultPage page in this)
                 {
                     IXTabResultContext context = page.Context;
@@ -1603,7 +1603,7 @@ namespace Analysis.XTab
             public ExportDataTableCollection ToExportDataTables(bool skipSummary, int startIndex)
             {
                 ExportDataTableCollection result = new ExportDataTableCollection();
-                ExportOptions options = this.m_MyXTabDef.Settings.MergeOptions.Export;
+                IMergeOptionsExport options = this.m_MyXTabDef.Settings.MergeOptions.Export;
                 if (!skipSummary && this.Count > 1)
                 {
                     result.Add(this.GetSummarySheet());
@@ -5578,7 +5578,7 @@ namespace Analysis.XTab
 					if (MathUsefull.IsNumber(val))
 					{
 						cell.CSSStyles.Name = "DataNumber";
-						cell.CSSStyles.Font.Align = (int)eTextAlignValues.Right;
+						cell.CSSStyles.Font.Align = (int)CSSFont.eHorizontalAlign.Right;
 					}
 					else
 					{
