@@ -408,7 +408,7 @@ namespace Analysis.UserData
             public PortfolioSettings(XmlNode Node)
             {
                 XmlNode export = Node != null ? Node.FirstChild : null;
-                ExportOptions = export != null ? MergeOptionsFactory.GetExportOptions(export) : MergeOptionsFactory.GetExportOptions();
+                ExportOptions = export != null ? (IMergeOptionsExport)VelsaTix.Survey.UserData.MergeOptionsFactory.GetExportOptions(export) : (IMergeOptionsExport)VelsaTix.Survey.UserData.MergeOptionsFactory.GetExportOptions();
             }
 
             public IMergeOptionsExport ExportOptions { get; set; }

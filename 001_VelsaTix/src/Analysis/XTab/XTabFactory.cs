@@ -515,7 +515,7 @@ namespace Analysis.XTab
             {
                 TalraRel survey = AppContext.GetSurvey();
                 TalraRelSettings surveySettings = SurveySettingsFactory.GetByUser(survey.Id, AppContext.GetUser());
-                IMergeOptionsAdvancedSorts advancedSorts = MergeOptionsFactory.GetAdvancedSorts();
+                IMergeOptionsAdvancedSorts advancedSorts = (IMergeOptionsAdvancedSorts)VelsaTix.Survey.UserData.MergeOptionsFactory.GetAdvancedSorts(null);
                 for (int i = 0; i < xmlDefinition.ChildNodes.Count; i++)
                 {
                     XmlNode node = xmlDefinition.ChildNodes[i];
@@ -1358,7 +1358,7 @@ namespace Analysis.XTab
                 XmlNodeList merges = indexDocument.DocumentElement.GetElementsByTagName("MergeOptions");
                 if (merges.Count > 0)
                 {
-                    m_MyXTabDef.Settings.MergeOptions = MergeOptionsFactory.GetMergeOptions(merges[0]);
+                    m_MyXTabDef.Settings.MergeOptions = (IMergeOptions)VelsaTix.Survey.UserData.MergeOptionsFactory.GetMergeOptions(null, merges[0], VelsaTix.Analysis.XTab.XTabFactory.GetDefinitionContext(null));
                 }
 
                 XmlNode first = indexDocument.GetElementsByTagName("h")[0];
@@ -1413,7 +1413,7 @@ namespace Analysis.XTab
                 string right = string.Empty;
                 if (Node.Attributes["r"] != null)
                     right = Node.Attributes["r"].Value;
-                return MergeOptionsFactory.GetHeader(Node.Name, left, center, right);
+                return (IMergeOptionsHeader)VelsaTix.Survey.UserData.MergeOptionsFactory.GetHeader(Node.Name, left, center, right);
             }
 
             /// <summary>Generate keys(input and output) of result</summary>
@@ -1634,8 +1634,8 @@ namespace Analysis.XTab
             private string m_strFileName = string.Empty;
             private string m_strInputKey = string.Empty;
             private string m_strOutputKey = string.Empty;
-            private IMergeOptionsHeader m_MyFirstResultHeader = MergeOptionsFactory.GetHeader("Export");
-            private IMergeOptionsHeader m_MyFirstResultFooter = MergeOptionsFactory.GetHeader("Footer");
+            private IMergeOptionsHeader m_MyFirstResultHeader = (IMergeOptionsHeader)VelsaTix.Survey.UserData.MergeOptionsFactory.GetHeader("Export");
+            private IMergeOptionsHeader m_MyFirstResultFooter = (IMergeOptionsHeader)VelsaTix.Survey.UserData.MergeOptionsFactory.GetHeader("Footer");
 			#endregion
 
 			#region Properties
@@ -5804,10 +5804,10 @@ namespace Analysis.XTab
 			#region Variables
             private int m_nCurrentPage = 0;
             private int m_nPagesCount = 0;
-            private IMergeOptionsHeaders m_MyHeaders = MergeOptionsFactory.GetHeaders();
+            private IMergeOptionsHeaders m_MyHeaders = (IMergeOptionsHeaders)VelsaTix.Survey.UserData.MergeOptionsFactory.GetHeaders();
             private string m_strTitle = string.Empty;
             private IRowColEdge<string> m_MyQuestionCaptions = new XTabResultContext.CaptionOfQuestionClass();
-            private IMergeOptionsNumberFormattings m_MyNumberFormattings = MergeOptionsFactory.GetNumberFormattings();
+            private IMergeOptionsNumberFormattings m_MyNumberFormattings = (IMergeOptionsNumberFormattings)VelsaTix.Survey.UserData.MergeOptionsFactory.GetNumberFormattings();
             #endregion
 
             public XTabResultContext()

@@ -275,7 +275,7 @@ namespace Analysis.XTab
                             CrossNode = child;
                             break;
                         case "MergeOptions":
-                            this.m_MyMergeOptions = MergeOptionsFactory.GetMergeOptions(child);
+                            this.m_MyMergeOptions = (IMergeOptions)VelsaTix.Survey.UserData.MergeOptionsFactory.GetMergeOptions(null, child, VelsaTix.Analysis.XTab.XTabFactory.GetDefinitionContext(null));
                             break;
                     }
                 }
@@ -318,7 +318,7 @@ namespace Analysis.XTab
                             m_MyDbObject["Caption"].Value = child.InnerText;
                             break;
                         case "MergeOptions":
-                            this.m_MyMergeOptions = MergeOptionsFactory.GetMergeOptions(child);
+                            this.m_MyMergeOptions = (IMergeOptions)VelsaTix.Survey.UserData.MergeOptionsFactory.GetMergeOptions(null, child, VelsaTix.Analysis.XTab.XTabFactory.GetDefinitionContext(null));
                             break;
                     }
                 }
@@ -368,7 +368,7 @@ namespace Analysis.XTab
                 // row must hold valid XML in both definition columns.
                 xmlMergeOptionsDoc.LoadXml(m_MyDbObject["MergeOptionsDefinition"].ValueAsString);
 
-                m_MyMergeOptions = MergeOptionsFactory.GetMergeOptions(xmlMergeOptionsDoc.DocumentElement);
+                m_MyMergeOptions = (IMergeOptions)VelsaTix.Survey.UserData.MergeOptionsFactory.GetMergeOptions(null, xmlMergeOptionsDoc.DocumentElement, VelsaTix.Analysis.XTab.XTabFactory.GetDefinitionContext(null));
 
                 XmlDocument xmlCalcDoc = new XmlDocument();
                 xmlCalcDoc.LoadXml(m_MyDbObject["CalculationsDefinition"].ValueAsString);
@@ -378,7 +378,7 @@ namespace Analysis.XTab
             #endregion
 
             #region MergeOptions
-            IMergeOptions m_MyMergeOptions = MergeOptionsFactory.GetMergeOptions();
+            IMergeOptions m_MyMergeOptions = (IMergeOptions)VelsaTix.Survey.UserData.MergeOptionsFactory.GetMergeOptions(null);
             public IMergeOptions MergeOptions
             {
                 get

@@ -24,7 +24,7 @@ namespace VelsaTix.Survey.UserData
 	/// Static factory for every merge-option object; the concrete classes are private, so callers
 	/// only ever see the interfaces returned by the Get* methods at the bottom.
 	/// </summary>
-	public static class MergeOptionsFactory
+	public static partial class MergeOptionsFactory
 	{
 		#region MergeOptionsCleanup
 
@@ -82,7 +82,7 @@ namespace VelsaTix.Survey.UserData
 		/// chart's own attribute names.
 		/// </summary>
 		[Serializable]
-		private class MergeOptionsChart : MergeOptionsBreaksBase, IMergeOptionsChart
+		private partial class MergeOptionsChart : MergeOptionsBreaksBase, IMergeOptionsChart
 		{
             public MergeOptionsChart()
             {
@@ -133,7 +133,7 @@ namespace VelsaTix.Survey.UserData
 		/// Row, column and edge advanced sorts; each slot always holds an object, even when no sort
 		/// is set for it.
 		/// </summary>
-		private class MergeOptionsAdvancedSorts : RowColEdge<IMergeOptionsAdvancedSort>, IMergeOptionsAdvancedSorts
+		private partial class MergeOptionsAdvancedSorts : RowColEdge<IMergeOptionsAdvancedSort>, IMergeOptionsAdvancedSorts
 		{
 			private readonly IContext _context;
 
@@ -210,7 +210,7 @@ namespace VelsaTix.Survey.UserData
 		/// by, and run properties. CalculationCode -1 means no sort.
 		/// </summary>
 		[Serializable]
-		private class MergeOptionsAdvancedSort : IMergeOptionsAdvancedSort
+		private partial class MergeOptionsAdvancedSort : IMergeOptionsAdvancedSort
 		{
 			private readonly IContext _context;
 			private string _questionKey;
@@ -588,7 +588,7 @@ namespace VelsaTix.Survey.UserData
 		/// Page-break and table-splitting settings for the table output.
 		/// </summary>
 		[Serializable]
-		private class MergeOptionsBreaks : MergeOptionsBreaksBase, IMergeOptionsBreaks
+		private partial class MergeOptionsBreaks : MergeOptionsBreaksBase, IMergeOptionsBreaks
 		{
 			public MergeOptionsBreaks()
 			{
@@ -710,7 +710,7 @@ namespace VelsaTix.Survey.UserData
 		/// default.
 		/// </summary>
 		[Serializable]
-		private class MergeOptionsCaptions : IMergeOptionsCaptions
+		private partial class MergeOptionsCaptions : IMergeOptionsCaptions
 		{
 			private const int QuestionCaptionTypeDefault = -1;
 
@@ -868,7 +868,7 @@ namespace VelsaTix.Survey.UserData
 		/// Export settings, plus header and footer blocks used on an optional summary page.
 		/// </summary>
 		[Serializable]
-		private class MergeOptionsExport : IMergeOptionsExport
+		private partial class MergeOptionsExport : IMergeOptionsExport
 		{
 			public MergeOptionsExport()
 			{
@@ -996,7 +996,7 @@ namespace VelsaTix.Survey.UserData
 		/// default heights: 55 and 30.
 		/// </summary>
 		[Serializable]
-		private class MergeOptionsHeaders : IMergeOptionsHeaders
+		private partial class MergeOptionsHeaders : IMergeOptionsHeaders
 		{
 			public MergeOptionsHeaders()
 			{
@@ -1095,7 +1095,7 @@ namespace VelsaTix.Survey.UserData
 		/// decides whether it is written as Header or Footer.
 		/// </summary>
 		[Serializable]
-		private class MergeOptionsHeader : IMergeOptionsHeader
+		private partial class MergeOptionsHeader : IMergeOptionsHeader
 		{
 			/// <summary>
 			/// The default applies only to the private constructor path. Every public constructor
@@ -1200,7 +1200,7 @@ namespace VelsaTix.Survey.UserData
 		/// are both the XML Code attribute and the index used by the native engine.
 		/// </summary>
 		[Serializable]
-		private class MergeOptionsNumberFormattings : IMergeOptionsNumberFormattings
+		private partial class MergeOptionsNumberFormattings : IMergeOptionsNumberFormattings
 		{
 			private const int CodeCount = 0;
 			private const int CodePercentage = 1;
@@ -1293,7 +1293,7 @@ namespace VelsaTix.Survey.UserData
 		/// and small values.
 		/// </summary>
 		[Serializable]
-		private class MergeOptionsNumberFormatting : IMergeOptionsNumberFormatting
+		private partial class MergeOptionsNumberFormatting : IMergeOptionsNumberFormatting
 		{
 			private readonly int _code;
 
@@ -1569,7 +1569,7 @@ namespace VelsaTix.Survey.UserData
 		/// defaults with larger bounds.
 		/// </summary>
 		[Serializable]
-		private class MergeOptionsSizes : IMergeOptionsSizes
+		private partial class MergeOptionsSizes : IMergeOptionsSizes
 		{
 			public MergeOptionsSizes()
 			{
@@ -1646,7 +1646,7 @@ namespace VelsaTix.Survey.UserData
 		#region Nested type: MergeOptionsSizeTitle
 
 		[Serializable]
-		private class MergeOptionsSizeTitle : IMergeOptionsSizeTitle
+		private partial class MergeOptionsSizeTitle : IMergeOptionsSizeTitle
 		{
 			public MergeOptionsSizeTitle()
 			{
@@ -1702,7 +1702,7 @@ namespace VelsaTix.Survey.UserData
 		#region Nested type: MergeOptionsSizeMargins
 
 		[Serializable]
-		private class MergeOptionsSizeMargins : IMergeOptionsSizeMargins
+		private partial class MergeOptionsSizeMargins : IMergeOptionsSizeMargins
 		{
 			public MergeOptionsSizeMargins()
 			{
@@ -1766,7 +1766,7 @@ namespace VelsaTix.Survey.UserData
 		/// Minimum and maximum cell size. The tag name picks CellSize or TitleCellSize on output.
 		/// </summary>
 		[Serializable]
-		private class MergeOptionsSizeCell : IMergeOptionsSizeCell
+		private partial class MergeOptionsSizeCell : IMergeOptionsSizeCell
 		{
 			private readonly string _tagName = string.Empty;
 
@@ -1845,7 +1845,7 @@ namespace VelsaTix.Survey.UserData
 		/// shorts.
 		/// </summary>
 		[Serializable]
-		private class MergeOptionsSorts : RowColEdge<int>, IMergeOptionsSorts
+		private partial class MergeOptionsSorts : RowColEdge<int>, IMergeOptionsSorts
 		{
 			public MergeOptionsSorts()
 			{
@@ -1916,7 +1916,7 @@ namespace VelsaTix.Survey.UserData
 		/// Zero-suppression per axis, with thresholds.
 		/// </summary>
 		[Serializable]
-		private class MergeOptionsSuppressions : RowColEdge<IMergeOptionsSuppression>, IMergeOptionsSuppressions
+		private partial class MergeOptionsSuppressions : RowColEdge<IMergeOptionsSuppression>, IMergeOptionsSuppressions
 		{
 			public MergeOptionsSuppressions()
 			{
@@ -1996,7 +1996,7 @@ namespace VelsaTix.Survey.UserData
 		/// class writes no XML itself.
 		/// </summary>
 		[Serializable]
-		private class MergeOptionsSuppression : IMergeOptionsSuppression
+		private partial class MergeOptionsSuppression : IMergeOptionsSuppression
 		{
 			public MergeOptionsSuppression()
 			{
@@ -2041,7 +2041,7 @@ namespace VelsaTix.Survey.UserData
 		/// by default.
 		/// </summary>
 		[Serializable]
-		private class MergeOptionsTotals : RowColEdge<IMergeOptionsTotal>, IMergeOptionsTotals
+		private partial class MergeOptionsTotals : RowColEdge<IMergeOptionsTotal>, IMergeOptionsTotals
 		{
 			public MergeOptionsTotals()
 			{
@@ -2123,7 +2123,7 @@ namespace VelsaTix.Survey.UserData
 		/// One total: whether it is visible, where it goes, and its caption.
 		/// </summary>
 		[Serializable]
-		private class MergeOptionsTotal : IMergeOptionsTotal
+		private partial class MergeOptionsTotal : IMergeOptionsTotal
 		{
 			private const string DefaultTotalCaption = "Total";
 			private readonly string _tagName = string.Empty;
@@ -2197,7 +2197,7 @@ namespace VelsaTix.Survey.UserData
 		/// on first use.
 		/// </summary>
 		[Serializable]
-		private class MergeOptions : IMergeOptions
+		private partial class MergeOptions : IMergeOptions
 		{
 			private readonly IContext _context;
 			[NonSerialized]
