@@ -10,13 +10,13 @@ using MelveZo;
 using TelvoVik;
 using VelreNix;
 using VelreNix.XSS;
+using RequestCleaner = VelsaTix.Security.XSS.RequestCleaner;
 using EvnoTec;
 using WeldeTra;
 using DranoRo;
 using AlleVan;
 using EvroZo;
 using DorreVan;
-using ISubPopulation = WeldeTra.ISubPopulation;
 
 namespace Analysis.XTab
 {

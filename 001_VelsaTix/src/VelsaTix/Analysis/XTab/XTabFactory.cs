@@ -15,7 +15,6 @@ using VelsaTix.Survey;
 using VelsaTix.Survey.Scripting;
 using VelsaTix.Survey.UserData;
 using DorreVan;
-using ISubPopulation = VelsaTix.Survey.UserData.ISubPopulation;
 using Converter = MelveZo.Converter;
 using MathUsefull = MelveZo.MathUsefull;
 
