@@ -4,7 +4,7 @@ using DorreVan;
 
 using MelveZo;
 
-using VelsaTix.WeldeTra;
+using WeldeTra;
 
 
 namespace Analysis.XTab
@@ -465,6 +465,14 @@ namespace Analysis.XTab
         /// Item properties attached to the sort.
         /// </summary>
         IItemProperties Properties { get; set; }
+    }
+
+    public interface IMergeOptionsChart : IMergeOptionsBreaksBase, IXMLTransformable, ICloneable<IMergeOptionsChart>
+    {
+    }
+
+    public interface IMergeOptionsAdvancedSorts : IRowColEdge<IMergeOptionsAdvancedSort>, IXMLTransformable, ICloneable<IMergeOptionsAdvancedSorts>
+    {
     }
 
     /// <summary>
