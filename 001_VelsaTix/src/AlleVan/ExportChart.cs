@@ -1,6 +1,6 @@
 using System;
 
-using VelsaTix.DranoRo;
+using DranoRo;
 
 namespace AlleVan
 {

@@ -1,8 +1,7 @@
 using MelveZo;
-using MelveZo.Common;
 
 using VelsaTix.Analysis.XTab;
-using VelsaTix.DranoRo;
+using DranoRo;
 
 namespace AlleVan
 {

@@ -69,4 +69,11 @@ namespace VelsaTix.Activity
 
         bool                        Execute();
     }
+
+    /// <summary>
+    /// The result of IActivityStats.Execute: the stats items as JSON, HTML or an export table.
+    /// </summary>
+    public interface IActivityStatsResult : IActivityResultBase
+    {
+    }
 }

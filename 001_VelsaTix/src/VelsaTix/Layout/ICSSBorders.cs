@@ -1,4 +1,3 @@
-using VelsaTix.Core.Types;
 
 namespace VelsaTix.Layout
 {

@@ -7,7 +7,7 @@ namespace VelsaTix.Layout
   /// <summary>
   /// Template for chart graph definitions.
   /// </summary>
-  public interface IChartTemplate : IDbObjectSharing, ICloneable<IChartTemplate>
+  public interface IChartTemplate : IDbObjectSharing, ICloneable<IChartTemplate>, IXmlTransformable, IJSONTransformableVerbosable
   {
     /// <summary>
     /// Gets or sets the definition.
@@ -26,5 +26,12 @@ namespace VelsaTix.Layout
     /// </summary>
     /// <param name="outputStream">The output stream.</param>
     void Export(Stream outputStream);
+  }
+
+  /// <summary>
+  /// The chart templates that a user may use, "No chart" first.
+  /// </summary>
+  public interface IChartTemplateCollection : IBasicList<IChartTemplate>, IJSONTransformableVerbosable
+  {
   }
 }

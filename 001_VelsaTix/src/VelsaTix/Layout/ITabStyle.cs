@@ -1,5 +1,4 @@
 using System.IO;
-using VelsaTix.SharedPath;
 
 namespace VelsaTix.Layout
 {
@@ -12,7 +11,7 @@ namespace VelsaTix.Layout
   /// Table style stored as LESS. GetCompiledDefinition turns it into JSON CSS, using the keys in
   /// eJSONStylesheet. Version is an eTabStyleVersion value from 201 to 301.
   /// </summary>
-  public interface ITabStyle : IDbObjectSharing
+  public interface ITabStyle : IDbObjectSharing, IXmlTransformable, IJSONTransformableVerbosable
   {
     /// <summary>
     /// Gets a value indicating whether the current instance is the default style
@@ -50,5 +49,12 @@ namespace VelsaTix.Layout
     /// <param name="format">The format.</param>
     /// <param name="outputStream">The output stream.</param>
     void Export(eTabStyleFormat format, Stream outputStream);
+  }
+
+  /// <summary>
+  /// The tab styles that a user may use.
+  /// </summary>
+  public interface ITabStyleCollection : IBasicList<ITabStyle>, IJSONTransformableVerbosable
+  {
   }
 }
