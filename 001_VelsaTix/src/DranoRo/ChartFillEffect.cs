@@ -144,4 +144,11 @@ namespace DranoRo
             get;
         }
     }
+
+    /// <summary>
+    /// The fill effects of a chart template, one a series, in their order
+    /// </summary>
+    public interface IChartFillEffectCollection : IBasicList<IChartFillEffect>, IXMLTransformable
+    {
+    }
 }

@@ -227,4 +227,11 @@ namespace DranoRo
     }
     #endregion
   }
+
+  /// <summary>
+  /// The chart templates that a user may use, "No chart" first
+  /// </summary>
+  public interface IChartTemplateCollection : IBasicList<IChartTemplate>, IJSONTransformableVerbosable
+  {
+  }
 }

@@ -1977,9 +1977,9 @@ namespace DranoRo
 				m_nSize = Converter.GetXmlValue(0, atts[eXmlChartDef.ATT_LINE_SIZE]);
 				m_strHexaColor = Converter.GetXmlValue(string.Empty, atts[eXmlChartDef.ATT_LINE_COLOR]);
 
-				// Visibility follows the line type: eLineType.none reads as hidden, every other
+				// Visibility follows the line type: eLineType.None reads as hidden, every other
 				// type as visible.
-				if (m_nType != eLineType.none)
+				if (m_nType != eLineType.None)
 					m_isVisible = true;
 			}
 

@@ -286,7 +286,7 @@ namespace DranoRo
                     MyNewPoint.AxisLabel = Data.CaptionsInRow[nRow].ToString();
 
                     // Check to use legend data format ( Value, Value + Iterations, Value + Questions)
-                    if (Template.TemplateType == eTemplateType.Available)
+                    if (Template.TemplateType == eTemplateType.GUI)
                     {
                         if (Template.Definition.Annotation.IsVisible)
                         {
@@ -564,7 +564,7 @@ namespace DranoRo
         /// </summary>
         /// <param name="DundasSeries">Instance de la serie dundas a initialiser</param>
         /// <param name="SyvonixFx">Proprietes de l'effet de remplissage a affecter</param>
-        protected void InitAppearence(DundasChart.Series DundasSeries, Datasources.IChartFillEffect SyvonixFx)
+        protected void InitAppearence(DundasChart.Series DundasSeries, IChartFillEffect SyvonixFx)
         {
             // The series is passed as DataPointAttributes so that series and individual points
             // share one styling routine.
@@ -576,10 +576,10 @@ namespace DranoRo
         /// </summary>
         /// <param name="DundasPoint">Instance du marqueur dundas a initialiser</param>
         /// <param name="SyvonixFx">Proprietes de l'effet de remplissage a affecter</param>
-        protected void InitAppearence(DundasChart.DataPointAttributes DundasPoint, Datasources.IChartFillEffect SyvonixFx)
+        protected void InitAppearence(DundasChart.DataPointAttributes DundasPoint, IChartFillEffect SyvonixFx)
         {
             // Couleur des colonnes
-            if (SyvonixFx.Type == eFillEffectType.Solid)
+            if (SyvonixFx.Type == eFillEffectType.Color)
             {
                 DundasPoint.Color = Converter.HexToColor(SyvonixFx.HexaColor, SyvonixFx.Transparency);
             }
@@ -1110,7 +1110,7 @@ namespace DranoRo
             MySeries.FontColor = Converter.HexToColor(Template.Definition.Annotation.DataFont.HexaForeColor);
             MySeries.LabelBackColor = Converter.HexToColor(Template.Definition.Annotation.FillEffect.HexaColor, Template.Definition.Annotation.FillEffect.Transparency);
             MySeries.LabelBorderColor = Converter.HexToColor(Template.Definition.Annotation.FillEffect.Border.HexaColor);
-            if (Template.Definition.Annotation.FillEffect.Border.LineType == eLineType.NoLine)
+            if (Template.Definition.Annotation.FillEffect.Border.LineType == eLineType.None)
             {
                 MySeries.LabelBorderStyle = DundasChart.ChartDashStyle.NotSet;
             }
@@ -1295,7 +1295,7 @@ namespace DranoRo
             {
                 // Nouvel item pour la legende
                 DundasChart.LegendItem item = new DundasChart.LegendItem();
-                Datasources.IChartFillEffect fx = Template.Definition.FillEffects[iLocalFillIndex];
+                IChartFillEffect fx = Template.Definition.FillEffects[iLocalFillIndex];
                 if (fx.Type == eFillEffectType.Gradient)
                 {
                     item.Color = Converter.HexToColor(fx.HexaColorBegin, fx.Transparency);
@@ -1357,7 +1357,7 @@ namespace DranoRo
             {
                 // Nouvel item pour la legende
                 DundasChart.LegendItem item = new DundasChart.LegendItem();
-                Datasources.IChartFillEffect fx = Template.Definition.FillEffects[iLocalFillIndex];
+                IChartFillEffect fx = Template.Definition.FillEffects[iLocalFillIndex];
                 if (fx.Type == eFillEffectType.Gradient)
                 {
                     item.Color = Converter.HexToColor(fx.HexaColorBegin, fx.Transparency);
@@ -1413,7 +1413,7 @@ namespace DranoRo
                     int j = 0;
                     // For a pie, all values come from series 0, the only series loaded in
                     // single-series mode.
-                    Datasources.IChartFillEffect fx = Template.Definition.FillEffects[iLocalFillIndex];
+                    IChartFillEffect fx = Template.Definition.FillEffects[iLocalFillIndex];
                     if (fx.Type == eFillEffectType.Gradient)
                     {
                         item.Color = Converter.HexToColor(fx.HexaColorBegin, fx.Transparency);
@@ -1455,7 +1455,7 @@ namespace DranoRo
                         // Nouvel item pour la legende
                         DundasChart.LegendItem item = new DundasChart.LegendItem();
                         // Couleur du symbole
-                        Datasources.IChartFillEffect fx = Template.Definition.FillEffects[iLocalFillIndex];
+                        IChartFillEffect fx = Template.Definition.FillEffects[iLocalFillIndex];
                         if (fx.Type == eFillEffectType.Gradient)
                         {
                             item.Color = Converter.HexToColor(fx.HexaColorBegin, fx.Transparency);
@@ -1518,7 +1518,7 @@ namespace DranoRo
                 {
                     // Nouvel item pour la legende
                     DundasChart.LegendItem item = new DundasChart.LegendItem();
-                    Datasources.IChartFillEffect fx = Template.Definition.FillEffects[iLocalFillCount];
+                    IChartFillEffect fx = Template.Definition.FillEffects[iLocalFillCount];
                     if (fx.Type == eFillEffectType.Gradient)
                     {
                         item.Color = Converter.HexToColor(fx.HexaColorBegin, fx.Transparency);

@@ -110,7 +110,7 @@ namespace DranoRo
             InitData();
             // Predefined templates are fully styled in code; custom templates keep their own
             // styling and only get their text placeholders filled in.
-            if (Template.TemplateType == eTemplateType.Predefined)
+            if (Template.TemplateType == eTemplateType.GUI)
                 InitTemplate();
             else
                 InterpretTextInCustomTemplate();
@@ -483,7 +483,7 @@ namespace DranoRo
         {
             NevronFx.Type = SyvonixFx.Type;
             NevronFx.Transparency = SyvonixFx.Transparency;
-            if (SyvonixFx.Type == eFillEffectType.Solid)
+            if (SyvonixFx.Type == eFillEffectType.Color)
             {
                 NevronFx.Color = GetColor(SyvonixFx.HexaColor);
             }
