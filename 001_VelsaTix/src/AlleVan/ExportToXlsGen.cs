@@ -127,48 +127,8 @@ namespace AlleVan
             }
         }
 
-        #region XlsGen Win32 interop Structures
-        // Function CreateILockBytesOnHGlobal is not exposed from the XLsGen2.dll
-        // Use win32 interop to create an ILockBytes interface.
-        [Guid("0000000a-0000-0000-C000-000000000046")]
-        [InterfaceType(ComInterfaceType.InterfaceIsIUnknown)]
-        private interface ILockBytes
-        {
-            [PreserveSig()]
-            Int32 ReadAt([In] UInt64 olOffset, [In] IntPtr pv, [In] UInt32 cb,
-                  out UInt32 pcbRead);
-            [PreserveSig()]
-            Int32 WriteAt([In] UInt64 ulOffset, [In] IntPtr pv, [In] UInt32 cb,
-                  out UInt32 pcbWritten);
-            [PreserveSig()]
-            Int32 Flush();
-            [PreserveSig()]
-            Int32 SetSize([In] UInt64 cb);
-            [PreserveSig()]
-            Int32 LockRegion([In] UInt64 libOffset, [In] UInt64 cb,
-                       [In] Int32 dwLockType);
-            [PreserveSig()]
-            Int32 UnlockRegion([In] UInt64 libOffset, [In] UInt64 cb,
-                         [In] Int32 dwLockType);
-            [PreserveSig()]
-            Int32 Stat([MarshalAs(UnmanagedType.Struct)] out
-          System.Runtime.InteropServices.ComTypes.STATSTG pstatstg,
-                 [In] Int32 grfStatFlag);
-        }
-
-        /// <summary>
-        /// The engine writes its in-memory workbook into an ILockBytes created here. With
-        /// fDeleteOnRelease true, the HGLOBAL is freed when the last reference is released.
-        /// </summary>
-        [DllImport("ole32.dll")]
-        private static extern int CreateILockBytesOnHGlobal(
-          IntPtr hGlobal, [In, MarshalAs(UnmanagedType.Bool)] bool fDeleteOnRelease,
-          out ILockBytes ppLockbytes);
-
-        #endregion
-
         bool _inMemory = false;
-        private ExportToXlsGen.ILockBytes _lockbytes;
+        private System.IO.MemoryStream _buffer;
         private System.IO.Stream _stream;
 
         /// <summary>
@@ -188,16 +148,14 @@ namespace AlleVan
                 }
             }
             
-            Type ct = Type.GetTypeFromCLSID(new Guid("089D25AC-7618-4FEF-9BB1-6FDDF1FD3B3A"));
-            m_XlsEngine = (CoXlsEngine)Activator.CreateInstance(ct);
+            m_XlsEngine = new CoXlsEngine();
 
             // Outputs stays empty in stream mode, so reading Output, which indexes element 0,
             // fails here.
             m_arrOutputsFile.Clear();
             m_arrXlsBook.Clear();
-            _lockbytes = null;
-            CreateILockBytesOnHGlobal(IntPtr.Zero, true, out _lockbytes);
-            m_arrXlsBook.Add(m_XlsEngine.NewInMemory(_lockbytes, enumExcelTargetVersion.excelversion_2007));
+            _buffer = new System.IO.MemoryStream();
+            m_arrXlsBook.Add(m_XlsEngine.NewInMemory(_buffer, enumExcelTargetVersion.excelversion_2007));
             m_arrXlsBook[0].Theme = enumWorkbookTheme.workbooktheme_classic;
 
             _stream = stream;
@@ -240,8 +198,7 @@ namespace AlleVan
                 }
             }
             
-            Type ct = Type.GetTypeFromCLSID(new Guid("089D25AC-7618-4FEF-9BB1-6FDDF1FD3B3A"));
-            m_XlsEngine = (CoXlsEngine)Activator.CreateInstance(ct);
+            m_XlsEngine = new CoXlsEngine();
 
             m_arrOutputsFile.Clear();
             m_arrXlsBook.Clear();
@@ -258,7 +215,7 @@ namespace AlleVan
         bool m_isOpen = false;
         /// <summary>
         /// Calling Close a second time does nothing. In stream mode it copies the whole workbook
-        /// out of the ILockBytes into the stream and then closes the stream, so the caller must not
+        /// out of the memory buffer into the stream and then closes the stream, so the caller must not
         /// use that stream afterwards.
         /// </summary>
         public void Close()
@@ -267,41 +224,19 @@ namespace AlleVan
                 return;
 
             // The workbooks must be closed first, so the engine has finished writing into the
-            // ILockBytes before its size is read.
+            // memory buffer before it is read.
             IEnumerator<IXlsWorkbook> i = m_arrXlsBook.GetEnumerator();
             while (i.MoveNext())
                 i.Current.Close();
 
             if (_inMemory)
             {
-                System.Runtime.InteropServices.ComTypes.STATSTG stat = new System.Runtime.InteropServices.ComTypes.STATSTG();
-                _lockbytes.Stat(out stat,0);
-
-                ulong iOffset = 0;
-                uint iRead;
-
-                IntPtr ptrBuffer = System.Runtime.InteropServices.Marshal.AllocHGlobal(8192);
-
-                // Sized from the reported size. Each 8192-byte chunk is copied at its own offset
-                // until ReadAt returns a failure code or zero bytes. A 20000-byte workbook takes 3
-                // reads: 8192, 8192 and 3616.
-                byte[] destinationBytes = new byte[stat.cbSize];
-
-                while (_lockbytes.ReadAt(iOffset, ptrBuffer, 8192, out iRead) == 0 && iRead > 0)
-                {
-                    System.Runtime.InteropServices.Marshal.Copy(ptrBuffer, destinationBytes, (int)iOffset, (int)iRead);
-                    iOffset += iRead;
-                }
+                byte[] destinationBytes = _buffer.ToArray();
 
                 System.IO.BinaryWriter binWriter = new System.IO.BinaryWriter(_stream);
                 binWriter.Write(destinationBytes);
                 binWriter.Close();
                 _stream.Close();
-
-
-
-                System.Runtime.InteropServices.Marshal.FreeHGlobal(ptrBuffer);
-                System.Runtime.InteropServices.Marshal.ReleaseComObject(m_XlsEngine);
             }
 
             m_isOpen = false;

@@ -52,11 +52,8 @@ namespace VelsaTix.Export
 
         private readonly AppSettings _mMySettings = AppSettings.GetInstance();
 
-        [DllImport("ole32.dll")]
-        private static extern int CreateILockBytesOnHGlobal(IntPtr hGlobal, bool fDeleteOnRelease, out ILockBytes ppLockbytes);
-
         private readonly bool _inMemory;
-        private readonly ILockBytes _lockbytes;
+        private readonly MemoryStream _buffer;
         private readonly Stream _stream;
         private CoXlsEngine _mXlsEngine;
         private readonly IContext _context;
@@ -125,32 +122,6 @@ namespace VelsaTix.Export
             }
         }
 
-        [InterfaceType(ComInterfaceType.InterfaceIsIUnknown)]
-        [Guid("0000000a-0000-0000-C000-000000000046")]
-        private interface ILockBytes
-        {
-            [PreserveSig]
-            int ReadAt([In] UInt64 olOffset, [In] IntPtr pv, [In] uint cb, out uint pcbRead);
-
-            [PreserveSig]
-            int WriteAt([In] UInt64 ulOffset, [In] IntPtr pv, [In] uint cb, out uint pcbWritten);
-
-            [PreserveSig]
-            int Flush();
-
-            [PreserveSig]
-            int SetSize([In] UInt64 cb);
-
-            [PreserveSig]
-            int LockRegion([In] UInt64 libOffset, [In] UInt64 cb, [In] int dwLockType);
-
-            [PreserveSig]
-            int UnlockRegion([In] UInt64 libOffset, [In] UInt64 cb, [In] int dwLockType);
-
-            [PreserveSig]
-            int Stat([MarshalAs(UnmanagedType.Struct), Out] out System.Runtime.InteropServices.ComTypes.STATSTG pstatstg, [In] int grfStatFlag);
-        }
-
         private class PathOuputs : BasicListBase<string>
         {
         }
@@ -168,8 +139,8 @@ namespace VelsaTix.Export
         }
 
         /// <summary>
-        /// In-memory mode. The workbook is written into an HGlobal-backed ILockBytes, and its bytes
-        /// reach the stream only when Close runs. Outputs stays empty, so Output cannot be used
+        /// In-memory mode. The workbook is written into a memory buffer, and its bytes reach the
+        /// stream only when Close runs. Outputs stays empty, so Output cannot be used
         /// here.
         /// </summary>
         public ExportToXlsGen(IContext context, Stream stream)
@@ -187,16 +158,13 @@ namespace VelsaTix.Export
                 }
             }
 
-            _mXlsEngine = (CoXlsEngine)Activator.CreateInstance(Type.GetTypeFromCLSID(new Guid("089D25AC-7618-4FEF-9BB1-6FDDF1FD3B3A")));
+            _mXlsEngine = new CoXlsEngine();
             Outputs.Clear();
             _mArrXlsBook.Clear();
 
-            _lockbytes = null;
-            // fDeleteOnRelease is true, so the HGlobal memory is freed together with the lock
-            // bytes.
-            CreateILockBytesOnHGlobal(IntPtr.Zero, true, out _lockbytes);
+            _buffer = new MemoryStream();
 
-            _mArrXlsBook.Add(_mXlsEngine.NewInMemory(_lockbytes, enumExcelTargetVersion.excelversion_2007));
+            _mArrXlsBook.Add(_mXlsEngine.NewInMemory(_buffer, enumExcelTargetVersion.excelversion_2007));
             _mArrXlsBook[0].Theme = enumWorkbookTheme.workbooktheme_classic;
 
             _stream = stream;
@@ -236,7 +204,7 @@ namespace VelsaTix.Export
                     _mStrThousandSeparator = l.ThousandSeparator;
                 }
             }
-            _mXlsEngine = (CoXlsEngine)Activator.CreateInstance(Type.GetTypeFromCLSID(new Guid("089D25AC-7618-4FEF-9BB1-6FDDF1FD3B3A")));
+            _mXlsEngine = new CoXlsEngine();
             Outputs.Clear();
             _mArrXlsBook.Clear();
             foreach (string outputFilePath in outputsFilePath)
@@ -249,7 +217,7 @@ namespace VelsaTix.Export
 
         /// <summary>
         /// Must be called to finish the export. Calling it again does nothing. In stream mode the
-        /// workbooks must be closed first so their content is fully written to the lock bytes
+        /// workbooks must be closed first so their content is fully written to the memory buffer
         /// before it is read back.
         /// </summary>
         public void Close()
@@ -264,30 +232,13 @@ namespace VelsaTix.Export
 
             if (_inMemory)
             {
-                System.Runtime.InteropServices.ComTypes.STATSTG stat = new System.Runtime.InteropServices.ComTypes.STATSTG();
-                _lockbytes.Stat(out stat, 0);
-                UInt64 readOffset = 0;
-                uint bytesToRead = 8192;
-                IntPtr pv = Marshal.AllocHGlobal((int)bytesToRead);
-                uint bytesRead;
-                // The buffer is sized from the reported size of the lock bytes. The loop reads
-                // 8192-byte chunks until ReadAt returns no data.
-                Byte[] excelData = new byte[stat.cbSize];
-
-                while (_lockbytes.ReadAt(readOffset, pv, bytesToRead, out bytesRead) == 0 && bytesRead != 0)
-                {
-                    Marshal.Copy(pv, excelData, (int)readOffset, (int)bytesRead);
-                    readOffset += bytesRead;
-                }
+                Byte[] excelData = _buffer.ToArray();
                 // Closing the writer also closes the caller's stream, so the stream cannot be used
                 // after Close.
                 BinaryWriter output = new BinaryWriter(_stream);
                 output.Write(excelData);
                 output.Close();
                 _stream.Close();
-
-                Marshal.FreeHGlobal(pv);
-                Marshal.ReleaseComObject(_mXlsEngine);
             }
 
             _mIsOpen = false;

@@ -1,5 +1,7 @@
 using System;
 using VelsaTix.Core;
+using Converter = MelveZo.Converter;
+using MathUsefull = MelveZo.MathUsefull;
 
 namespace VelsaTix.Layout
 {

@@ -1,5 +1,6 @@
 using System;
 using VelsaTix.Core;
+using HashList = MelveZo.HashList;
 
 namespace VelsaTix.Layout
 {

@@ -1,5 +1,7 @@
 using System;
+using System.Web.UI.WebControls;
 using VelsaTix.Core;
+using HashList = MelveZo.HashList;
 
 namespace VelsaTix.Layout
 {
