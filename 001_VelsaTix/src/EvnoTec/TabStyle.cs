@@ -105,4 +105,11 @@ namespace EvnoTec
         /// <returns></returns>
         bool Generate(string DirectoryPath, string FileName);
     }
+
+    /// <summary>
+    /// The tab styles of a user or a group
+    /// </summary>
+    public interface ITabStyleCollection : IBasicList<ITabStyle>, IJSONTransformableVerbosable
+    {
+    }
 }

@@ -12,6 +12,7 @@ using EvnoTec;
 using MelveZo;
 using TelneNo;
 using LorreLio;
+using Group = LorreLio.Group;
 
 namespace EvnoTec
 {

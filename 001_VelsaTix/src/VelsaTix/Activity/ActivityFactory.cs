@@ -17,6 +17,8 @@ using VelsaTix.Exchange;
 using VelsaTix.Export;
 using VelsaTix.Layout;
 using VelsaTix.User;
+using Converter = MelveZo.Converter;
+using MathUsefull = MelveZo.MathUsefull;
 
 
 namespace VelsaTix.Activity
@@ -2942,7 +2944,7 @@ namespace VelsaTix.Activity
                 {
                     cell.CSSStyles.Name = styleName;
                     if (styleName == "DataNumber")
-                        cell.CSSStyles.Font.Align = StyleAlign.right;
+                        cell.CSSStyles.Font.Align = (int)CSSFont.eHorizontalAlign.Right;
                 }
                 cell.CSSStyles.Borders.Left = DefaultBorder;
                 cell.CSSStyles.Borders.Right = DefaultBorder;
