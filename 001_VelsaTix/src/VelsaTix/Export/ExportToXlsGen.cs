@@ -8,6 +8,8 @@ using System.Runtime.InteropServices;
 using System.Text.RegularExpressions;
 using System.Xml;
 using VelsaTix.Core;
+using Converter = MelveZo.Converter;
+using MathUsefull = MelveZo.MathUsefull;
 using VelsaTix.Export;
 using VelsaTix.Layout;
 using VelsaTix.Survey.UserData;

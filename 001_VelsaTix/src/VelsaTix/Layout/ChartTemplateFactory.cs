@@ -1,5 +1,7 @@
 using VelsaTix.Core;
+using Converter = MelveZo.Converter;
 using VelsaTix.DataAccessLayer;
+using Schemas = VelsaTix.DataAccessLayer.Schemas;
 using VelsaTix.Exceptions;
 using VelsaTix.Survey.UserData;
 using VelsaTix.User;
