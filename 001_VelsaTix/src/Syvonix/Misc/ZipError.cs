@@ -73,4 +73,18 @@ namespace Syvonix.Misc
             #endregion
         }
         #endregion
+        #region XlsWorksheet
+        /// <summary>
+        /// Wraps a worksheet from the xlsgen library, as XlsWorkbook hands it back.
+        /// </summary>
+        public class XlsWorksheet
+        {
+            private IXlsWorksheet _obj;
+
+            public XlsWorksheet(IXlsWorksheet worksheet)
+            {
+                _obj = worksheet;
+            }
+        }
+        #endregion
 }

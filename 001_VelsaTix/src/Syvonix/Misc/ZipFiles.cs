@@ -3,7 +3,6 @@ using System.Text;
 using System.IO;
 using ICSharpCode.SharpZipLib.Zip;
 using Syvonix.Misc;
-using Misc;
 
 
 namespace Syvonix.Misc
