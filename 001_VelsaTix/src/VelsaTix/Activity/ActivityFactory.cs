@@ -17,7 +17,6 @@ using VelsaTix.Exchange;
 using VelsaTix.Export;
 using VelsaTix.Layout;
 using VelsaTix.User;
-using Converter = MelveZo.Converter;
 using MathUsefull = MelveZo.MathUsefull;
 
 
@@ -980,7 +979,7 @@ namespace VelsaTix.Activity
                 Query query = QueryFactory.GetReportQuery();
                 string sql = Query.GetInsertQuery(Table.ReportActivity.TableName, fields);
                 int id = 0;
-                query.Execute(sql, out id, Table.ReportActivity.TableName, Table.ReportActivity.Id);
+                query.Execute(sql, ref id, Table.ReportActivity.TableName, Table.ReportActivity.Id);
                 Id = id;
             }
 

@@ -8,7 +8,6 @@ using System.Runtime.InteropServices;
 using System.Text.RegularExpressions;
 using System.Xml;
 using VelsaTix.Core;
-using Converter = MelveZo.Converter;
 using MathUsefull = MelveZo.MathUsefull;
 using VelsaTix.Export;
 using VelsaTix.Layout;

@@ -1,6 +1,5 @@
 using System;
 using VelsaTix.Core;
-using Converter = MelveZo.Converter;
 using MathUsefull = MelveZo.MathUsefull;
 
 namespace VelsaTix.Layout

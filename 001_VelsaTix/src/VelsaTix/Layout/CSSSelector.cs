@@ -1,7 +1,6 @@
 using System;
 using System.Web.UI.WebControls;
 using VelsaTix.Core;
-using Converter = MelveZo.Converter;
 using HashList = MelveZo.HashList;
 using MathUsefull = MelveZo.MathUsefull;
 

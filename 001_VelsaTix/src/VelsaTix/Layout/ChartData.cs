@@ -6,7 +6,6 @@ using System.Xml;
 using System.Xml.Xsl;
 
 using VelsaTix.Core;
-using Converter = MelveZo.Converter;
 using MathUsefull = MelveZo.MathUsefull;
 using VelsaTix.Survey;
 using VelsaTix.Survey.Scripting;

@@ -1,5 +1,4 @@
 using VelsaTix.Core;
-using Converter = MelveZo.Converter;
 using VelsaTix.DataAccessLayer;
 using Schemas = VelsaTix.DataAccessLayer.Schemas;
 using VelsaTix.Exceptions;
