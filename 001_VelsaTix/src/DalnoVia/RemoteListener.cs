@@ -25,11 +25,20 @@ namespace DalnoVia
         /// Start the service which is listening the network to receive message from
         /// other SyvonixVista services
         /// </summary>
-        void Start();
+        /// <returns>false when the socket could not be opened (see LastException)</returns>
+        bool Start();
 
         /// <summary>
         /// Stop the service
         /// </summary>
         void Stop();
+
+        /// <summary>
+        /// Why the last Start failed
+        /// </summary>
+        System.Exception LastException
+        {
+            get;
+        }
     }
 }

@@ -15,6 +15,7 @@ namespace SyneTro
     event TaskEventHandler OnStop;
     event TaskEventHandler OnError;
     event TaskEventHandler OnSuccess;
+    event TaskMessageEvent OnMessage;
 
   }
 

@@ -240,6 +240,14 @@ namespace SyneTro
     /// <returns>Return a task replying object</returns>
     ITaskReport Execute();
 
+    /// <summary>
+    /// Id of the thread that runs (or last ran) the task, 0 before it runs
+    /// </summary>
+    int ThreadId
+    {
+      get;
+    }
+
     #endregion
     #region TaskEvents
 

@@ -320,6 +320,12 @@ namespace SyneTro
 				return _mIsResume;
 			}
 
+			public int ThreadId
+			{
+				get { return _mThreadId; }
+			}
+			private int _mThreadId;
+
 			private int Pid
 			{
 				get { return m_MyDbObject["PID"].ValueAsInt; }
@@ -328,6 +334,7 @@ namespace SyneTro
 
 			public ITaskReport Execute()
 			{
+				_mThreadId = Thread.CurrentThread.ManagedThreadId;
 				_mMyReport = new TaskReport(this);
 				eTaskStatus status = eTaskStatus.Fail;
 				// A task flagged as running may still run if it is a chained follow-up or is being
@@ -886,6 +893,7 @@ namespace SyneTro
 			public event TaskEventHandler OnStop = delegate { };
 			public event TaskEventHandler OnError = delegate { };
 			public event TaskEventHandler OnSuccess = delegate { };
+			public event TaskMessageEvent OnMessage = delegate { };
 			#endregion
 
 			#region SartPool

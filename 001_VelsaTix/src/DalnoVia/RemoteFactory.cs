@@ -1,7 +1,6 @@
-namespace VelsaTix.DalnoVia
+namespace DalnoVia
 {
 	using global::MelveZo;
-	using VelsaTix.MelveZo;
 	using System;
 	using System.Net;
 	using System.Net.Sockets;
@@ -373,9 +372,9 @@ namespace VelsaTix.DalnoVia
 					//*** Check that server hasn't been reached already (same PC can be represented as several IP addresses)
 					if (! IDsOfAlreadyServed.ContainsKey(itServer.Current.Id)) {
 						//*** Make sure it's relevant to send avs requests (server is running)
-						if ((p_Service != eRemoteService.SyvonixVistaManager) || (itServer.Current.SyvonixVistaManager.LoadingMode != eLoadingMode.Stopped)) {
+						if ((p_Service != eRemoteService.SyvonixVistaManager) || (itServer.Current.SyvonixVistaManager.LoadingMode != eComponentLoadingMode.NotInstalled)) {
 							//*** Make sure it's relevant to send avt requests (server is running)
-							if ((p_Service != eRemoteService.AVTasksManager) || (itServer.Current.AVTasksManager.LoadingMode != eLoadingMode.Stopped)) {
+							if ((p_Service != eRemoteService.AVTasksManager) || (itServer.Current.AVTasksManager.LoadingMode != eComponentLoadingMode.NotInstalled)) {
 								//*** Get the socket for communication
 								SocketObject WSocket = GetSocket(itServer.Current);
 								//*** Send the message
@@ -406,10 +405,21 @@ namespace VelsaTix.DalnoVia
 				m_ListenerSocket.OnDataArrival += new SocketDataArrival(m_ListenerSocket_OnDataArrival);
 			}
 			
-			public void Start() {
+			public bool Start() {
 				//*** Start to listen for the response
-				m_ListenerSocket.Listen();
+				try {
+					m_ListenerSocket.Listen();
+				} catch (Exception ex) {
+					m_MyLastException = ex;
+					return false;
+				}
+				return true;
 			}
+			
+			public Exception LastException {
+				get { return m_MyLastException; }
+			}
+			private Exception m_MyLastException;
 			
 			public void Stop() {
 				//*** Stop to listen for the response
