@@ -1,6 +1,7 @@
 namespace VelsaTix.Exchange
 {
   using Core;
+  using HashList = global::MelveZo.HashList;
 
   /// <summary>
   /// Sends a command, with optional parameters, to a server; overloads without a server use a

@@ -2,6 +2,7 @@ namespace VelsaTix.Exchange
 {
   using System;
   using Core;
+  using HashList = global::MelveZo.HashList;
 
   /// <summary>
   /// Template interface to describe a message received on a socket.

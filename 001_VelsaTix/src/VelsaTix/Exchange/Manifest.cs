@@ -5,6 +5,7 @@ using System.Xml;
 using System.Text;
 
 using VelsaTix.Core;
+using HashList = MelveZo.HashList;
 
 namespace VelsaTix.Exchange
 {

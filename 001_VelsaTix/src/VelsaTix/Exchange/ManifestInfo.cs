@@ -4,6 +4,8 @@ using System.Collections;
 using System.Web;
 using System.Xml;
 using VelsaTix.Core;
+using HashList = MelveZo.HashList;
+using Converter = MelveZo.Converter;
 
 namespace VelsaTix.Exchange
 {

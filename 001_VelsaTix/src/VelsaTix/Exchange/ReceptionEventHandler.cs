@@ -1,6 +1,7 @@
 namespace VelsaTix.Exchange
 {
     using Core;
+    using HashList = global::MelveZo.HashList;
 
     /// <summary>
     /// Event of reception of a string on AVSock

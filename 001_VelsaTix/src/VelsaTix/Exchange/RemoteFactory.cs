@@ -7,6 +7,7 @@ using System.Net.Sockets;
 using System.Collections;
 
 using VelsaTix.Core;
+using HashList = MelveZo.HashList;
 using VelsaTix.Security.Cryptography;
 
 

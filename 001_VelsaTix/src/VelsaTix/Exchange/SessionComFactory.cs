@@ -4,6 +4,7 @@ using System.Collections;
 using System.Web;
 
 using VelsaTix.Core;
+using HashList = MelveZo.HashList;
 using VelsaTix.Security.Cryptography;
 
 namespace VelsaTix.Exchange

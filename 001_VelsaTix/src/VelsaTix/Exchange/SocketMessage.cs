@@ -1,4 +1,5 @@
 using VelsaTix.Core;
+using HashList = MelveZo.HashList;
 
 
 namespace VelsaTix.Exchange
