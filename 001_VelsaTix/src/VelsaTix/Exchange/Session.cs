@@ -2,7 +2,6 @@ using System;
 using System.Web;
 using System.Web.Security;
 using VelsaTix.Core;
-using VelsaTix.Tasks;
 using VelsaTix.DataAccessLayer;
 using VelsaTix.DataAccessLayer.Schemas;
 
