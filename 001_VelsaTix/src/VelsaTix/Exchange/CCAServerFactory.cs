@@ -5,7 +5,6 @@ using VelsaTix.DataAccessLayer.Schemas;
 using System.Security.Cryptography;
 using System.Data;
 using VelsaTix.Survey;
-using VelsaTix.Config;
 
 namespace VelsaTix.Exchange
 {
