@@ -18,7 +18,7 @@ namespace VelsaTix.Core
         /// <summary>
         /// Same as the overload below, with an empty client application name.
         /// </summary>
-        public static IContext CreateNewContext(IUser user, TalraRel survey = null)
+        public static IContext CreateNewContext(IUser user = null, TalraRel survey = null)
         {
             return new Context(string.Empty, user, survey);
         }
