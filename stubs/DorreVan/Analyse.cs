@@ -264,18 +264,30 @@ namespace DorreVan
 			arrAbbs = new object[0];
 		}
 		public short GetWeights(object varLevel, object varPopulationId, object varWeightingId, out object pvarWeights) { pvarWeights = null; return 0; }
+		/// <summary>
+		/// The responses of a question, each valued by its code when that is a number, then the
+		/// engine's "not asked" response (id -2), which takes the interviews without an answer.
+		/// </summary>
 		public short GetQuestionModalities(object nQuestion, out object arrModalities)
 		{
 			SurveyQuestion q = Question(nQuestion);
-			arrModalities = q == null ? null : q.Responses.Select((r, i) => (object)new ModalityClass
+			if (q == null)
+			{
+				arrModalities = null;
+				return Fail("No question " + nQuestion);
+			}
+			var modalities = q.Responses.Select((r, i) => new ModalityClass
 			{
 				lId = i + 1,
 				lIndex = i + 1,
-				dFactor = 1,
+				dFactor = SurveyQuestion.Number(r[0]) ?? i + 1,
 				strEntryCode = r[0],
 				strDefaultCaption = r[1]
-			}).ToArray();
-			return q == null ? Fail("No question " + nQuestion) : (short)0;
+			}).ToList();
+			if (q.IsClosed)
+				modalities.Add(new ModalityClass { lId = SurveyQuestion.NotAsked, lIndex = modalities.Count + 1, nBaseType = 2, dFactor = -999999.99, strEntryCode = string.Empty, strDefaultCaption = "Not asked" });
+			arrModalities = modalities.Cast<object>().ToArray();
+			return 0;
 		}
 		public short DoTablesFromXML(string strXML, out object arrTables) { arrTables = null; return 0; }
 		public int ServerPort { get; set; }
@@ -301,7 +313,12 @@ namespace DorreVan
 		{
 			return GetPagedDataEx(arrQuestions, lSubPopulationId, nLevel, lPageSize, lPageIndex, string.Empty, 0, out arrData);
 		}
-		/// <summary>One page of interviews (rows) by the given questions (columns), as the answers' texts; returns the interview count.</summary>
+		/// <summary>
+		/// One page of interviews (rows) by the given questions (columns); returns the interview
+		/// count. A closed answer is the 0-based places of its responses joined by ';' (the "not
+		/// asked" response when there is none), a date its OLE Automation number, a missing number
+		/// the engine's "not asked" value.
+		/// </summary>
 		public int GetPagedDataEx(object arrQuestions, int lSubPopulationId, int nLevel, int lPageSize, int lPageIndex, string strOrderBy, int lOptions, out object arrData)
 		{
 			List<SurveyQuestion> questions = ((System.Collections.IEnumerable)arrQuestions).Cast<object>().Select(Question).ToList();
@@ -309,10 +326,11 @@ namespace DorreVan
 			var data = new object[page.Count, questions.Count];
 			for (int r = 0; r < page.Count; r++)
 				for (int c = 0; c < questions.Count; c++)
-					data[r, c] = questions[c] == null ? null : SurveyData.Answer(page[r], questions[c]);
+					data[r, c] = questions[c] == null ? null : questions[c].RawValue(SurveyData.Answer(page[r], questions[c]));
 			arrData = data;
 			return Data.Interviews.Count;
 		}
+
 		public int InvertSurvey(object nInversionType) { return 0; }
 		public int GetInversionDone(object nInversionID) { return 0; }
 		public short GetSurveyInformation(int nSurveyId, Survey pSurvey)

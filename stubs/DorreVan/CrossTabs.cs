@@ -116,7 +116,7 @@ namespace DorreVan
 		private static List<int> ResponseIds(ProfileItem item)
 		{
 			var ids = new List<int>();
-			if (item.lResponseId > 0) ids.Add(item.lResponseId);
+			if (item.lResponseId > 0 || item.lResponseId == SurveyQuestion.NotAsked) ids.Add(item.lResponseId);
 			foreach (ProfileItem sub in item.Items) ids.AddRange(ResponseIds(sub));
 			return ids;
 		}
@@ -131,7 +131,7 @@ namespace DorreVan
 				Takes = i =>
 				{
 					string answer = SurveyData.Answer(i, q);
-					return answer != null && q.ResponseIds(answer).Any(ids.Contains);
+					return answer == null ? ids.Contains(SurveyQuestion.NotAsked) : q.ResponseIds(answer).Any(ids.Contains);
 				}
 			};
 		}

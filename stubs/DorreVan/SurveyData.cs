@@ -34,7 +34,29 @@ namespace DorreVan
 		public string ShortCaption;
 		public readonly List<string[]> Responses = new List<string[]>();
 
+		/// <summary>The engine's id of the "not asked" response of a closed question.</summary>
+		public const int NotAsked = -2;
+
 		public bool IsClosed { get { return Type == 4 || Type == 7; } }
+
+		public static double? Number(string text)
+		{
+			double number;
+			return double.TryParse(text, NumberStyles.Float, CultureInfo.InvariantCulture, out number) ? number : (double?)null;
+		}
+
+		/// <summary>An answer as the engine's raw data gives it.</summary>
+		public string RawValue(string answer)
+		{
+			if (IsClosed)
+				return answer == null ? Responses.Count.ToString(CultureInfo.InvariantCulture)
+					: string.Join(";", ResponseIds(answer).Select(id => (id - 1).ToString(CultureInfo.InvariantCulture)).ToArray());
+			if (answer == null) return Type == 5 ? string.Empty : "-999999.99";
+			DateTime date;
+			if (Type == 8 && DateTime.TryParse(answer, CultureInfo.InvariantCulture, DateTimeStyles.None, out date))
+				return date.ToOADate().ToString(CultureInfo.InvariantCulture);
+			return answer;
+		}
 
 		/// <summary>Response ids (1-based positions) of an answer.</summary>
 		public IEnumerable<int> ResponseIds(string answer)
