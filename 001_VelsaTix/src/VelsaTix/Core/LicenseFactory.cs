@@ -7,11 +7,15 @@ using System.Xml;
 using VelsaTix.DataAccessLayer;
 using VelsaTix.DataAccessLayer.Schemas;
 using VelsaTix.Exchange;
-using VelsaTix.Exchange.Visitors;
 using VelsaTix.Security;
 using VelsaTix.Security.Cryptography;
 using VelsaTix.Survey;
 using VelsaTix.User;
+using HashList = MelveZo.HashList;
+using MathUsefull = MelveZo.MathUsefull;
+using Converter = MelveZo.Converter;
+using Schemas = VelsaTix.DataAccessLayer.Schemas;
+using FileIO = MelveZo.FileIO;
 
 
 namespace VelsaTix.Core
