@@ -20,6 +20,10 @@ namespace DorreVan
 		private string _path;
 		private SurveyData _data;
 		private readonly SurveyData _none = new SurveyData();
+		private int _inversions;
+
+		/// <summary>The error code of a script: the engine's script language is not rebuilt here.</summary>
+		private const int ScriptsNotRun = 1;
 
 		/// <summary>The open survey; an engine with none has an empty one.</summary>
 		private SurveyData Data { get { return _data ?? _none; } }
@@ -152,8 +156,23 @@ namespace DorreVan
 		}
 		public int PackageId { get; set; }
 		public void GetPackageContent(object nPackageId, out object arrQuestionList, out object arrCaptions, out object arrIndents, out object arrTypes) { arrQuestionList = null; arrCaptions = null; arrIndents = null; arrTypes = null; }
-		public void VerifyScript(object strScript, out object nResultType, out object nErrorCode, out object nErrorStart, out object nErrorLength) { nResultType = null; nErrorCode = null; nErrorStart = null; nErrorLength = null; }
-		public void RunScript(object strScript, out object nResultType, out object nErrorCode, out object nErrorStart, out object nErrorLength, out object arrResult) { nResultType = null; nErrorCode = null; nErrorStart = null; nErrorLength = null; arrResult = null; }
+		public void VerifyScript(object strScript, out object nResultType, out object nErrorCode, out object nErrorStart, out object nErrorLength)
+		{
+			LastError = "The analysis stand-in runs no scripts";
+			nResultType = 0;
+			nErrorCode = ScriptsNotRun;
+			nErrorStart = 0;
+			nErrorLength = 0;
+		}
+		public void RunScript(object strScript, out object nResultType, out object nErrorCode, out object nErrorStart, out object nErrorLength, out object arrResult)
+		{
+			LastError = "The analysis stand-in runs no scripts";
+			nResultType = 0;
+			nErrorCode = ScriptsNotRun;
+			nErrorStart = 0;
+			nErrorLength = 0;
+			arrResult = null;
+		}
 		public void GetQuestionClassList(out object nCount, out object arrIds, out object arrNames) { nCount = null; arrIds = null; arrNames = null; }
 		public void GetVersionList(out object nCount, out object arrIds, out object arrLongCaptions, out object arrShortCaptions) { nCount = null; arrIds = null; arrLongCaptions = null; arrShortCaptions = null; }
 		public short DoTable(object arrProfileLig, object arrProfileCol, object arrProfileEdge, object arrCalculations, object arrCalculationNames, object nBrushingCalculation, object nTotalType, object nMergeType, object nLevel, object nCodeChamp, object nCodeRedressement, out object nLines, out object nColumns, out object arrTable, out object arrBrushingTable, out object arrLigSpan, out object arrColSpan, out object arrCellType) { nLines = null; nColumns = null; arrTable = null; arrBrushingTable = null; arrLigSpan = null; arrColSpan = null; arrCellType = null; return 0; }
@@ -236,14 +255,28 @@ namespace DorreVan
 		public short GetOpenResponses(object nQuestion, object nLevel, out object ResponseCount, out object arrResponses) { ResponseCount = null; arrResponses = null; return 0; }
 		public short GetClosedResponses(object nQuestion, object nLevel, out object pnLines, out object pnColumns, out object arrResponses) { pnLines = null; pnColumns = null; arrResponses = null; return 0; }
 		public short GetNumericResponses(object nQuestion, object nLevel, out object pnLines, out object arrResponses) { pnLines = null; arrResponses = null; return 0; }
-		public void RunScriptCount(object strScript, out object nResultType, out object nErrorCode, out object nErrorStart, out object nErrorLength, out object arrResult) { nResultType = null; nErrorCode = null; nErrorStart = null; nErrorLength = null; arrResult = null; }
+		public void RunScriptCount(object strScript, out object nResultType, out object nErrorCode, out object nErrorStart, out object nErrorLength, out object arrResult)
+		{
+			LastError = "The analysis stand-in runs no scripts";
+			nResultType = 0;
+			nErrorCode = ScriptsNotRun;
+			nErrorStart = 0;
+			nErrorLength = 0;
+			arrResult = null;
+		}
 		public string GetQuestionShortcut(object nQuestion)
 		{
 			SurveyQuestion q = Question(nQuestion);
 			return q == null ? string.Empty : q.Shortcut;
 		}
 		public int TimeOutDuration { get; set; }
-		public void VerifyResponseScript(object strScript, object nQuestion, out object nErrorCode, out object nErrorStart, out object nErrorLength) { nErrorCode = null; nErrorStart = null; nErrorLength = null; }
+		public void VerifyResponseScript(object strScript, object nQuestion, out object nErrorCode, out object nErrorStart, out object nErrorLength)
+		{
+			LastError = "The analysis stand-in runs no scripts";
+			nErrorCode = ScriptsNotRun;
+			nErrorStart = 0;
+			nErrorLength = 0;
+		}
 		public void GetWaveList(out object nCount, out object arrIds, out object arrNames, out object arrStarts, out object arrEnds, out object arrMidpoints, out object arrInterviews) { nCount = null; arrIds = null; arrNames = null; arrStarts = null; arrEnds = null; arrMidpoints = null; arrInterviews = null; }
 		public string Waves { get; set; }
 		public short GetQuestionCaptions(object nQuestion, out string strShorcut, out string strLongCaption, out string strShortCaption)
@@ -331,12 +364,24 @@ namespace DorreVan
 			return Data.Interviews.Count;
 		}
 
-		public int InvertSurvey(object nInversionType) { return 0; }
-		public int GetInversionDone(object nInversionID) { return 0; }
+		/// <summary>The data file needs no inversion: it is read again, and the inversion is done at once.</summary>
+		public int InvertSurvey(object nInversionType)
+		{
+			if (_path == null) return Fail("No survey is open");
+			ReloadCurrentSurvey();
+			return ++_inversions;
+		}
+
+		/// <summary>101: inverted and reloaded.</summary>
+		public int GetInversionDone(object nInversionID)
+		{
+			return Convert.ToInt32(nInversionID) > 0 && Convert.ToInt32(nInversionID) <= _inversions ? 101 : Fail("No inversion " + nInversionID);
+		}
 		public short GetSurveyInformation(int nSurveyId, Survey pSurvey)
 		{
 			if (_data == null) return Fail("No survey is open");
 			pSurvey.nState = 2;
+			pSurvey.isInverted = 1;
 			pSurvey.lQuestionCount = _data.Questions.Count;
 			pSurvey.lInterviewCount = _data.Interviews.Count;
 			pSurvey.lCalculatedCount = _data.CalculatedQuestions.Count;
@@ -351,7 +396,14 @@ namespace DorreVan
 			return q == null ? string.Empty : q.Shortcut;
 		}
 		public int CreateTemporarySubPopulationEx(SubPopulation iPop, object lBaseSubPopulations) { return CreateTemporarySubPopulation(iPop); }
-		public void VerifyArithmeticScript(object strScript, int nCalcCount, out object nResultType, out object nErrorCode, out object nErrorStart, out object nErrorLength) { nResultType = null; nErrorCode = null; nErrorStart = null; nErrorLength = null; }
+		public void VerifyArithmeticScript(object strScript, int nCalcCount, out object nResultType, out object nErrorCode, out object nErrorStart, out object nErrorLength)
+		{
+			LastError = "The analysis stand-in runs no scripts";
+			nResultType = 0;
+			nErrorCode = ScriptsNotRun;
+			nErrorStart = 0;
+			nErrorLength = 0;
+		}
 		public int PortfolioQueryID { get; set; }
 		public string Scenarios { get; set; }
 		public void GetVisibleQuestionList(out object nQuestionCount, out object arrIndexes, out object arrNames, out object arrIndents, out object arrTypes)
@@ -373,7 +425,14 @@ namespace DorreVan
 			arrCodes = responses.Select(r => (object)r[0]).ToArray();
 		}
 		public int IsQuestionVisibleByUser(int nQuestion) { return Question(nQuestion) == null ? 0 : 1; }
-		public void VerifyScriptByType(object strScript, object strType, out object nResultType, out object nErrorCode, out object nErrorStart, out object nErrorLength) { nResultType = null; nErrorCode = null; nErrorStart = null; nErrorLength = null; }
+		public void VerifyScriptByType(object strScript, object strType, out object nResultType, out object nErrorCode, out object nErrorStart, out object nErrorLength)
+		{
+			LastError = "The analysis stand-in runs no scripts";
+			nResultType = 0;
+			nErrorCode = ScriptsNotRun;
+			nErrorStart = 0;
+			nErrorLength = 0;
+		}
 		public int SubPopulationID { get; set; }
 		public short GetQuestion(int nQuestion, Question pQuestion) { return 0; }
 		public void GetTagList(out object nCount, out object arrIds, out object arrCaptions, out object arrDescriptions) { nCount = null; arrIds = null; arrCaptions = null; arrDescriptions = null; }
