@@ -98,7 +98,7 @@ namespace xlsgen
 			{
 				IRow r = Sheet.GetRow(row - 1);
 				ICell cell = r == null ? null : r.GetCell(col - 1);
-				return cell == null ? null : new DataFormatter().FormatCellValue(cell);
+				return cell == null ? string.Empty : new DataFormatter().FormatCellValue(cell);
 			}
 			set { Cell(row, col, true).SetCellValue(value); }
 		}
