@@ -61,13 +61,17 @@ namespace DorreVan
 				return Fail(e.Message);
 			}
 		}
+
 		public string FilePath { get; set; }
+
 		public short CreateXMLBranch(object nNode, object nShowBranch, object isResponse, string strFilePath) { return 0; }
+
 		public void GetQuestionList(out object nQuestionCount, out object arrNames, out object arrIndents, out object arrTypes)
 		{
 			object indexes;
 			GetVisibleQuestionList(out nQuestionCount, out indexes, out arrNames, out arrIndents, out arrTypes);
 		}
+
 		public void GetResponseList(object nQuestion, out object nResponseCount, out object arrNames, out object arrCounts, out object arrCodes)
 		{
 			SurveyQuestion q = Question(nQuestion);
@@ -75,15 +79,21 @@ namespace DorreVan
 			GetResponseListWithoutCount(nQuestion, out nResponseCount, out arrNames, out arrCodes);
 			arrCounts = counts.Cast<object>().ToArray();
 		}
+
 		public void GetResponseListWithoutCount(object nQuestion, out object nResponseCount, out object arrNames, out object arrCodes)
 		{
 			object indexes;
 			GetVisibleResponseList(nQuestion, out nResponseCount, out indexes, out arrNames, out arrCodes);
 		}
+
 		public string XMLPath { get; set; }
+
 		public short UseCompletedDataOnly { get; set; }
+
 		public string LastError { get; private set; }
+
 		public short CaptionType { get; set; }
+
 		public void GetSubPopulationList(out object Count, out object arrCodes, out object arrNames, out object arrCreatedBy)
 		{
 			List<SubPopulation> list = Data.SubPopulations.Values.Where(p => p.lId > 0).ToList();
@@ -92,20 +102,27 @@ namespace DorreVan
 			arrNames = list.Select(p => (object)p.strName).ToArray();
 			arrCreatedBy = list.Select(p => (object)p.lOwnerId).ToArray();
 		}
+
 		public void GetWeightingList(out object pnCount, out object parrCodes, out object parrNames) { pnCount = null; parrCodes = null; parrNames = null; }
+
 		public short DoFlatCounts(object nQuestion, object nResponseCount, object arrResponses, object nLevel, object nCodeChamp, object nCodeRedressement, out object arrResults, out object arrBase) { arrResults = null; arrBase = null; return 0; }
+
 		public void GetKeyFromQuestion(object nQuestion, out object strKey)
 		{
 			SurveyQuestion q = Question(nQuestion);
 			strKey = q == null ? null : q.Shortcut;
 		}
+
 		public void GetQuestionFromKey(object strKey, out object nQuestion)
 		{
 			SurveyQuestion q = Data.QuestionByShortcut(Convert.ToString(strKey));
 			nQuestion = q == null ? -1 : q.Index;
 		}
+
 		public short DoCrossCounts(object nQuestionLig, object nResponseCountLig, object arrResponsesLig, object nQuestionCol, object nResponseCountCol, object arrResponsesCol, object nLevel, object nCodeChamp, object nCodeRedressement, out object arrResults, out object arrBase) { arrResults = null; arrBase = null; return 0; }
+
 		public short DoCrossProfile(object arrProfileLig, object arrProfileCol, object arrCalculations, object arrCalculationNames, object nTotalType, object nMergeType, object nLevel, object nCodeChamp, object nCodeRedressement, out object nLines, out object nColumns, out object arrTable, out object arrLigSpan, out object arrColSpan, out object arrCellType) { nLines = null; nColumns = null; arrTable = null; arrLigSpan = null; arrColSpan = null; arrCellType = null; return 0; }
+
 		/// <summary>Questions whose shortcut or caption holds the text (or is it, for an exact match).</summary>
 		public void FindString(object strString, object nWhere, object isExactMatch, object isCaseSensitive, object nIn, object nQuestionClass, object nVersion, out object arrQuestions)
 		{
@@ -115,6 +132,7 @@ namespace DorreVan
 			object[] found = Data.Questions.Where(q => matches(q.Shortcut) || matches(q.Caption)).Select(q => (object)q.Index).ToArray();
 			arrQuestions = found.Length == 0 ? null : found;
 		}
+
 		public int SaveSubPopulation(SubPopulation iPop)
 		{
 			lock (Data)
@@ -124,27 +142,37 @@ namespace DorreVan
 				return iPop.lId;
 			}
 		}
+
 		public short ReadSubPopulation(object nCode, out SubPopulation iiPop)
 		{
 			SubPopulation pop;
 			iiPop = Data.SubPopulations.TryGetValue(Convert.ToInt32(nCode), out pop) ? Copy(pop) : null;
 			return iiPop == null ? Fail("No sub-population " + nCode) : (short)0;
 		}
+
 		public int UserId { get; set; }
+
 		public string GetQuestionCaption(object nQuestion)
 		{
 			SurveyQuestion q = Question(nQuestion);
 			return q == null ? string.Empty : q.Caption;
 		}
+
 		public string DataDirectory { get; set; }
+
 		public int IsShowNR { get; set; }
+
 		public int IsShowNA { get; set; }
+
 		public short DeleteSubPopulation(object nCode)
 		{
 			lock (Data) return Data.SubPopulations.Remove(Convert.ToInt32(nCode)) ? (short)0 : Fail("No sub-population " + nCode);
 		}
+
 		public short DoStats(object nQuestion, object nLevel, object nCodeChamp, object nCodeRedressement, out object arrResults) { arrResults = null; return 0; }
+
 		public void GetMRUQuestions(out object arrQuestions) { arrQuestions = null; }
+
 		/// <summary>The response count, 0 (no list box) and the type of a question.</summary>
 		public short GetQuestionInformation(object varQuestion, out object varCaption, out object varIndent, out object varType)
 		{
@@ -154,8 +182,11 @@ namespace DorreVan
 			varType = q == null ? null : (object)q.Type;
 			return q == null ? Fail("No question " + varQuestion) : (short)0;
 		}
+
 		public int PackageId { get; set; }
+
 		public void GetPackageContent(object nPackageId, out object arrQuestionList, out object arrCaptions, out object arrIndents, out object arrTypes) { arrQuestionList = null; arrCaptions = null; arrIndents = null; arrTypes = null; }
+
 		public void VerifyScript(object strScript, out object nResultType, out object nErrorCode, out object nErrorStart, out object nErrorLength)
 		{
 			LastError = "The analysis stand-in runs no scripts";
@@ -164,6 +195,7 @@ namespace DorreVan
 			nErrorStart = 0;
 			nErrorLength = 0;
 		}
+
 		public void RunScript(object strScript, out object nResultType, out object nErrorCode, out object nErrorStart, out object nErrorLength, out object arrResult)
 		{
 			LastError = "The analysis stand-in runs no scripts";
@@ -173,22 +205,35 @@ namespace DorreVan
 			nErrorLength = 0;
 			arrResult = null;
 		}
+
 		public void GetQuestionClassList(out object nCount, out object arrIds, out object arrNames) { nCount = null; arrIds = null; arrNames = null; }
+
 		public void GetVersionList(out object nCount, out object arrIds, out object arrLongCaptions, out object arrShortCaptions) { nCount = null; arrIds = null; arrLongCaptions = null; arrShortCaptions = null; }
+
 		public short DoTable(object arrProfileLig, object arrProfileCol, object arrProfileEdge, object arrCalculations, object arrCalculationNames, object nBrushingCalculation, object nTotalType, object nMergeType, object nLevel, object nCodeChamp, object nCodeRedressement, out object nLines, out object nColumns, out object arrTable, out object arrBrushingTable, out object arrLigSpan, out object arrColSpan, out object arrCellType) { nLines = null; nColumns = null; arrTable = null; arrBrushingTable = null; arrLigSpan = null; arrColSpan = null; arrCellType = null; return 0; }
+
 		public int SaveProfile(object nId, object strName, object arrProfile, object nApplyTo) { return 0; }
+
 		public void GetProfileList(out object Count, out object arrCodes, out object arrNames, out object arrCreatedBy) { Count = null; arrCodes = null; arrNames = null; arrCreatedBy = null; }
+
 		public short ReadProfile(object nCode, out object strName, out object arrProfile, out object nApplyTo, out object nUserId) { strName = null; arrProfile = null; nApplyTo = null; nUserId = null; return 0; }
+
 		public short DeleteProfile(object nCode) { return 0; }
+
 		public void GetDevelopedQuestions(object nQuestion, object nTargetLevel, out object arrQuestions) { arrQuestions = null; }
+
 		public short ReloadAllSurveys() { return ReloadCurrentSurvey(); }
+
 		public short ReloadCurrentSurvey()
 		{
 			if (_path != null) _data = SurveyData.Load(_path, true);
 			return 0;
 		}
+
 		public short ReloadUserInformation() { return 0; }
+
 		public string IPAddress { get; set; }
+
 		public short DoTables(CrossTabDef iDef, out object arrTables)
 		{
 			string error;
@@ -196,6 +241,7 @@ namespace DorreVan
 			arrTables = tab == null ? null : new object[] { tab };
 			return tab == null ? Fail(error) : (short)0;
 		}
+
 		/// <summary>One level: the interviews.</summary>
 		public void GetLevelList(out object nLevelCount, out object arrNames, out object arrIndents)
 		{
@@ -203,7 +249,9 @@ namespace DorreVan
 			arrNames = new object[] { string.Empty };
 			arrIndents = new object[] { 0 };
 		}
+
 		public int GetQuestionLevel(object nQuestion) { return 0; }
+
 		public void GetCalculatedQuestionList(out object nCount, out object arrCodes, out object arrIndices, out object arrNames, out object arrCreatedBy)
 		{
 			List<CalculatedQuestion> list = Data.CalculatedQuestions.Values.ToList();
@@ -213,6 +261,7 @@ namespace DorreVan
 			arrNames = list.Select(q => (object)q.strShortcut).ToArray();
 			arrCreatedBy = list.Select(q => (object)q.lOwnerId).ToArray();
 		}
+
 		public int SaveCalculatedQuestion(CalculatedQuestion iQuestion)
 		{
 			lock (Data)
@@ -224,6 +273,7 @@ namespace DorreVan
 				return iQuestion.lId;
 			}
 		}
+
 		public short ReadCalculatedQuestion(object nCode, out CalculatedQuestion iiQuestion)
 		{
 			CalculatedQuestion question;
@@ -236,10 +286,12 @@ namespace DorreVan
 			iiQuestion.Responses.AddRange(question.Responses);
 			return 0;
 		}
+
 		public short DeleteCalculatedQuestion(object nCode)
 		{
 			lock (Data) return Data.CalculatedQuestions.Remove(Convert.ToInt32(nCode)) ? (short)0 : Fail("No calculated question " + nCode);
 		}
+
 		/// <summary>Keeps a sub-population under a temporary id (below -10000).</summary>
 		public int CreateTemporarySubPopulation(SubPopulation iPop)
 		{
@@ -251,10 +303,15 @@ namespace DorreVan
 				return pop.lId;
 			}
 		}
+
 		public short LoadNewSurvey(int nSurveyId) { return ReloadCurrentSurvey(); }
+
 		public short GetOpenResponses(object nQuestion, object nLevel, out object ResponseCount, out object arrResponses) { ResponseCount = null; arrResponses = null; return 0; }
+
 		public short GetClosedResponses(object nQuestion, object nLevel, out object pnLines, out object pnColumns, out object arrResponses) { pnLines = null; pnColumns = null; arrResponses = null; return 0; }
+
 		public short GetNumericResponses(object nQuestion, object nLevel, out object pnLines, out object arrResponses) { pnLines = null; arrResponses = null; return 0; }
+
 		public void RunScriptCount(object strScript, out object nResultType, out object nErrorCode, out object nErrorStart, out object nErrorLength, out object arrResult)
 		{
 			LastError = "The analysis stand-in runs no scripts";
@@ -264,12 +321,15 @@ namespace DorreVan
 			nErrorLength = 0;
 			arrResult = null;
 		}
+
 		public string GetQuestionShortcut(object nQuestion)
 		{
 			SurveyQuestion q = Question(nQuestion);
 			return q == null ? string.Empty : q.Shortcut;
 		}
+
 		public int TimeOutDuration { get; set; }
+
 		public void VerifyResponseScript(object strScript, object nQuestion, out object nErrorCode, out object nErrorStart, out object nErrorLength)
 		{
 			LastError = "The analysis stand-in runs no scripts";
@@ -277,8 +337,11 @@ namespace DorreVan
 			nErrorStart = 0;
 			nErrorLength = 0;
 		}
+
 		public void GetWaveList(out object nCount, out object arrIds, out object arrNames, out object arrStarts, out object arrEnds, out object arrMidpoints, out object arrInterviews) { nCount = null; arrIds = null; arrNames = null; arrStarts = null; arrEnds = null; arrMidpoints = null; arrInterviews = null; }
+
 		public string Waves { get; set; }
+
 		public short GetQuestionCaptions(object nQuestion, out string strShorcut, out string strLongCaption, out string strShortCaption)
 		{
 			SurveyQuestion q = Question(nQuestion);
@@ -287,7 +350,9 @@ namespace DorreVan
 			strShortCaption = q == null ? string.Empty : q.ShortCaption;
 			return q == null ? Fail("No question " + nQuestion) : (short)0;
 		}
+
 		public int LanguageId { get; set; }
+
 		/// <summary>The data file has no languages of its own.</summary>
 		public void GetLanguageList(out object nCount, out object arrIds, out object arrNames, out object arrAbbs)
 		{
@@ -296,7 +361,9 @@ namespace DorreVan
 			arrNames = new object[0];
 			arrAbbs = new object[0];
 		}
+
 		public short GetWeights(object varLevel, object varPopulationId, object varWeightingId, out object pvarWeights) { pvarWeights = null; return 0; }
+
 		/// <summary>
 		/// The responses of a question, each valued by its code when that is a number, then the
 		/// engine's "not asked" response (id -2), which takes the interviews without an answer.
@@ -322,30 +389,40 @@ namespace DorreVan
 			arrModalities = modalities.Cast<object>().ToArray();
 			return 0;
 		}
+
 		public short DoTablesFromXML(string strXML, out object arrTables) { arrTables = null; return 0; }
+
 		public int ServerPort { get; set; }
+
 		public short UnloadSurvey(int lSurveyID)
 		{
 			_data = null;
 			return 0;
 		}
+
 		public short ReloadSubPopulation(int lSurveyID, SubPopulation iPop)
 		{
 			SaveSubPopulation(iPop);
 			return 0;
 		}
+
 		public short ReloadCalculatedQuestion(int lSurveyID, CalculatedQuestion iQuestion)
 		{
 			SaveCalculatedQuestion(iQuestion);
 			return 0;
 		}
+
 		public short GetQuestionIntervals(ProfileQuestion iQuestion, short nIntervalCount) { return 0; }
+
 		public short GetPagedOpenResponses(object nQuestion, object nLevel, object nSubPopulationID, object nPageSize, object nPageIndex, out object TotalCount, out object ResponseCount, out object arrResponses) { TotalCount = null; ResponseCount = null; arrResponses = null; return 0; }
+
 		public int GetLevelID(object nLevel) { return 0; }
+
 		public int GetPagedData(object arrQuestions, int lSubPopulationId, int nLevel, int lPageSize, int lPageIndex, out object arrData)
 		{
 			return GetPagedDataEx(arrQuestions, lSubPopulationId, nLevel, lPageSize, lPageIndex, string.Empty, 0, out arrData);
 		}
+
 		/// <summary>
 		/// One page of interviews (rows) by the given questions (columns); returns the interview
 		/// count. A closed answer is the 0-based places of its responses joined by ';' (the "not
@@ -377,6 +454,7 @@ namespace DorreVan
 		{
 			return Convert.ToInt32(nInversionID) > 0 && Convert.ToInt32(nInversionID) <= _inversions ? 101 : Fail("No inversion " + nInversionID);
 		}
+
 		public short GetSurveyInformation(int nSurveyId, Survey pSurvey)
 		{
 			if (_data == null) return Fail("No survey is open");
@@ -389,13 +467,17 @@ namespace DorreVan
 			pSurvey.timLoadSurvey = _data.LoadTime;
 			return 0;
 		}
+
 		public short ReloadSurveyData(int nSurveyId) { return ReloadCurrentSurvey(); }
+
 		public string GetKeyFromShortcut(object nQuestion)
 		{
 			SurveyQuestion q = Data.QuestionByShortcut(Convert.ToString(nQuestion));
 			return q == null ? string.Empty : q.Shortcut;
 		}
+
 		public int CreateTemporarySubPopulationEx(SubPopulation iPop, object lBaseSubPopulations) { return CreateTemporarySubPopulation(iPop); }
+
 		public void VerifyArithmeticScript(object strScript, int nCalcCount, out object nResultType, out object nErrorCode, out object nErrorStart, out object nErrorLength)
 		{
 			LastError = "The analysis stand-in runs no scripts";
@@ -404,8 +486,11 @@ namespace DorreVan
 			nErrorStart = 0;
 			nErrorLength = 0;
 		}
+
 		public int PortfolioQueryID { get; set; }
+
 		public string Scenarios { get; set; }
+
 		public void GetVisibleQuestionList(out object nQuestionCount, out object arrIndexes, out object arrNames, out object arrIndents, out object arrTypes)
 		{
 			List<SurveyQuestion> questions = Data.Questions;
@@ -415,6 +500,7 @@ namespace DorreVan
 			arrIndents = questions.Select(q => (object)q.Indent).ToArray();
 			arrTypes = questions.Select(q => (object)q.Type).ToArray();
 		}
+
 		public void GetVisibleResponseList(object nQuestion, out object nResponseCount, out object arrIndexes, out object arrNames, out object arrCodes)
 		{
 			SurveyQuestion q = Question(nQuestion);
@@ -424,7 +510,9 @@ namespace DorreVan
 			arrNames = responses.Select(r => (object)r[1]).ToArray();
 			arrCodes = responses.Select(r => (object)r[0]).ToArray();
 		}
+
 		public int IsQuestionVisibleByUser(int nQuestion) { return Question(nQuestion) == null ? 0 : 1; }
+
 		public void VerifyScriptByType(object strScript, object strType, out object nResultType, out object nErrorCode, out object nErrorStart, out object nErrorLength)
 		{
 			LastError = "The analysis stand-in runs no scripts";
@@ -433,8 +521,11 @@ namespace DorreVan
 			nErrorStart = 0;
 			nErrorLength = 0;
 		}
+
 		public int SubPopulationID { get; set; }
+
 		public short GetQuestion(int nQuestion, Question pQuestion) { return 0; }
+
 		public void GetTagList(out object nCount, out object arrIds, out object arrCaptions, out object arrDescriptions) { nCount = null; arrIds = null; arrCaptions = null; arrDescriptions = null; }
 	}
 }
