@@ -1,6 +1,7 @@
 // Stand-in for the analysis engine, an outside COM server (DorreVan): runs a cross-tab definition
 // over the interviews of a survey data file. Questions in rows against questions in columns, one
-// page; each calculation is a row under each row response. Edges, weightings, sub-populations and
+// page; each calculation is a row under each row response; responses marked invisible are left
+// out. Edges, weightings, sub-populations and
 // the statistical tests are not applied.
 using System;
 using System.Collections.Generic;
@@ -100,7 +101,7 @@ namespace DorreVan
 						for (int id = 1; id <= q.Responses.Count; id++)
 							lines.Add(ResponseLine(q, new[] { id }, q.Responses[id - 1][1], axis));
 					else
-						foreach (ProfileItem item in pq.Items)
+						foreach (ProfileItem item in pq.Items.List.Where(item => item.isVisible != 0))
 							lines.Add(ResponseLine(q, ResponseIds(item), Text(item.strCaption, q.Responses.Count >= item.lResponseId && item.lResponseId > 0 ? q.Responses[item.lResponseId - 1][1] : string.Empty), axis));
 					if (options.isTotalQuestion != 0 && options.isTotalQuestionBefore == 0) lines.Add(total);
 				}
