@@ -1,8 +1,7 @@
 // Stand-in for the analysis engine, an outside COM server (DorreVan): runs a cross-tab definition
 // over the interviews of a survey data file. Questions in rows against questions in columns, one
 // page; each calculation is a row under each row response; responses marked invisible are left
-// out. Edges, weightings, sub-populations and
-// the statistical tests are not applied.
+// out. Edges, weightings, sub-populations and the statistical tests are not applied.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
