@@ -252,19 +252,47 @@ namespace VelsaTix.DataAccessLayer
             IDbCommand command = GetCommand(sqlQuery);
             try
             {
-                foreach (DictionaryEntry entry in parameters)
-                {
-                    IDbDataParameter parameter = command.CreateParameter();
-                    parameter.ParameterName = entry.Key.ToString();
-                    parameter.Value = entry.Value ?? DBNull.Value;
-                    command.Parameters.Add(parameter);
-                }
+                AddParameters(command, parameters);
                 return command.ExecuteReader(CommandBehavior.Default);
             }
             catch (Exception e)
             {
                 LastException = e;
                 return null;
+            }
+        }
+
+        /// <summary>
+        /// Writes with the values bound as command parameters (keys like "@id").
+        /// </summary>
+        public bool Execute(string sqlQuery, IDictionary parameters)
+        {
+            if (!OpenDatabase())
+                return false;
+
+            IDbCommand command = GetCommand(sqlQuery);
+            try
+            {
+                AddParameters(command, parameters);
+                command.ExecuteNonQuery();
+                return true;
+            }
+            catch (Exception e)
+            {
+                LastException = e;
+                LastException.Data.Add("query", sqlQuery);
+                return false;
+            }
+        }
+
+        static void AddParameters(IDbCommand command, IDictionary parameters)
+        {
+            foreach (DictionaryEntry entry in parameters)
+            {
+                IDbDataParameter parameter = command.CreateParameter();
+                parameter.ParameterName = entry.Key.ToString();
+                parameter.Value = entry.Value ?? DBNull.Value;
+                command.Parameters.Add(parameter);
             }
         }
 
