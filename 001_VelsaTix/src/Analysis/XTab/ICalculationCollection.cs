@@ -4,7 +4,6 @@ using DorreVan;
 
 using MelveZo;
 
-using VelsaTix.Analysis.XTab;
 
 
 namespace Analysis.XTab
@@ -39,5 +38,9 @@ namespace Analysis.XTab
         /// Serializes every calculation in the collection according to the given JSON settings.
         /// </summary>
         string ToJSON(JSONCalculationSettings jsonSettings);
+    }
+
+    public interface ICalculationTransformer : IObjectCollectionTransformer<ICalculation, ICalculationCollection>
+    {
     }
 }

@@ -17,6 +17,7 @@ using VelsaTix.Exchange;
 using VelsaTix.Export;
 using VelsaTix.Layout;
 using VelsaTix.User;
+using MathUsefull = MelveZo.MathUsefull;
 
 
 namespace VelsaTix.Activity
@@ -978,7 +979,7 @@ namespace VelsaTix.Activity
                 Query query = QueryFactory.GetReportQuery();
                 string sql = Query.GetInsertQuery(Table.ReportActivity.TableName, fields);
                 int id = 0;
-                query.Execute(sql, out id, Table.ReportActivity.TableName, Table.ReportActivity.Id);
+                query.Execute(sql, ref id, Table.ReportActivity.TableName, Table.ReportActivity.Id);
                 Id = id;
             }
 
@@ -2942,7 +2943,7 @@ namespace VelsaTix.Activity
                 {
                     cell.CSSStyles.Name = styleName;
                     if (styleName == "DataNumber")
-                        cell.CSSStyles.Font.Align = StyleAlign.right;
+                        cell.CSSStyles.Font.Align = (int)CSSFont.eHorizontalAlign.Right;
                 }
                 cell.CSSStyles.Borders.Left = DefaultBorder;
                 cell.CSSStyles.Borders.Right = DefaultBorder;

@@ -1,5 +1,8 @@
 using System;
+using System.Web.UI.WebControls;
 using VelsaTix.Core;
+using HashList = MelveZo.HashList;
+using MathUsefull = MelveZo.MathUsefull;
 
 namespace VelsaTix.Layout
 {
