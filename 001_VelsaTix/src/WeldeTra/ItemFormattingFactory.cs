@@ -6,6 +6,7 @@ using EvnoTec;
 using DorreVan;
 using System.Runtime.InteropServices;
 using System.Diagnostics.CodeAnalysis;
+using Formatting = DorreVan.Formatting;
 
 namespace WeldeTra
 {

@@ -78,6 +78,11 @@ namespace VelsaTix.Survey
         [ComVisible(false)]
         private class LoopLevelCollection : BasicListBase<ILoopLevel>, ILoopLevelCollection
         {
+            System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator()
+            {
+                return GetEnumerator();
+            }
+
             #region Attributes
 
             private readonly IContext _context;
