@@ -71,6 +71,36 @@ namespace VelsaTix.Survey.UserData
             return new PortfolioExportOptions();
         }
 
+        public static IPortfolioLink GetPortfolioLink(IContext context)
+        {
+            return new PortfolioLink(context, new DbObjectComposite(context, Table.PortfolioLinks, (IDataReader)null));
+        }
+
+        public static IPortfolioLink GetPortfolioLink(IContext context, int portfolioLinkId)
+        {
+            return new PortfolioLink(context, new DbObjectComposite(context, Table.PortfolioLinks, portfolioLinkId));
+        }
+
+        /// <summary>
+        /// The link of a public link id (the one handed out in URLs), or null when no link has it.
+        /// </summary>
+        public static IPortfolioLink GetPortfolioLink(IContext context, string linkId)
+        {
+            Query query = QueryFactory.GetQuery();
+            IDataReader reader = query.GetReader(
+                "SELECT * FROM " + Table.PortfolioLinks.TableName + " WHERE " + Table.PortfolioLinks.LinkId + "=@linkId AND " + Table.PortfolioLinks.IsDeleted + "=0",
+                new Hashtable { { "@linkId", linkId } });
+            if (reader == null) return null;
+            IPortfolioLink link = reader.Read() ? new PortfolioLink(context, new DbObjectComposite(context, Table.PortfolioLinks, reader)) : null;
+            reader.Close();
+            return link;
+        }
+
+        public static IPortfolioLinkLayout GetLayout(IContext context, int layoutId)
+        {
+            return new PortfolioLinkLayout(context, new DbObjectComposite(context, Table.PortfolioLinksLayouts, layoutId));
+        }
+
         private static XmlNode LoadXml(string xml)
         {
             if (string.IsNullOrEmpty(xml)) return null;
@@ -675,6 +705,434 @@ namespace VelsaTix.Survey.UserData
                 return clone;
             }
         }
+
+        #region Links
+
+        /// <summary>
+        /// EntityType codes of the portfolio-link entity rows.
+        /// </summary>
+        private enum ePortfolioLinkEntityType
+        {
+            SubPopulation = 1,
+            Level = 2,
+            Waves = 3,
+            ProfileRows = 4,
+            ProfileColumns = 5,
+            ProfileEdges = 6
+        }
+
+        private sealed class PortfolioLink : DbObjectBase, IPortfolioLink
+        {
+            public PortfolioLink(IContext context, DbObjectComposite dbObject) : base(context, Table.PortfolioLinks)
+            {
+                Init(dbObject);
+                int id = Id;
+                SubPopulationEntity = new PortfolioLinkEntity(ePortfolioLinkEntityType.SubPopulation, id);
+                LevelEntity = new PortfolioLinkEntity(ePortfolioLinkEntityType.Level, id);
+                WavesEntity = new PortfolioLinkEntity(ePortfolioLinkEntityType.Waves, id);
+                ProfileRowsEntity = new PortfolioLinkEntity(ePortfolioLinkEntityType.ProfileRows, id);
+                ProfileColumnsEntity = new PortfolioLinkEntity(ePortfolioLinkEntityType.ProfileColumns, id);
+                ProfileEdgesEntity = new PortfolioLinkEntity(ePortfolioLinkEntityType.ProfileEdges, id);
+                Resources = new PortfolioLinkResourceCollection(id);
+            }
+
+            public string LinkId
+            {
+                get { return MyDbObject[Table.PortfolioLinks.LinkId].ValueAsString; }
+                set { MyDbObject[Table.PortfolioLinks.LinkId].Value = value; }
+            }
+
+            public string Description
+            {
+                get { return MyDbObject[Table.PortfolioLinks.Description].ValueAsString; }
+                set { MyDbObject[Table.PortfolioLinks.Description].Value = value; }
+            }
+
+            public int PortfolioId
+            {
+                get { return MyDbObject[Table.PortfolioLinks.PortfolioId].ValueAsInt; }
+                set { MyDbObject[Table.PortfolioLinks.PortfolioId].Value = value; }
+            }
+
+            public int DefaultPortfolioItemId
+            {
+                get { return MyDbObject[Table.PortfolioLinks.DefaultPortfolioItemId].ValueAsInt; }
+                set { MyDbObject[Table.PortfolioLinks.DefaultPortfolioItemId].Value = value; }
+            }
+
+            public int SurveyId
+            {
+                get { return MyDbObject[Table.PortfolioLinks.SurveyId].ValueAsInt; }
+                set { MyDbObject[Table.PortfolioLinks.SurveyId].Value = value; }
+            }
+
+            public int LayoutId
+            {
+                get { return MyDbObject[Table.PortfolioLinks.LayoutId].ValueAsInt; }
+                set { MyDbObject[Table.PortfolioLinks.LayoutId].Value = value; }
+            }
+
+            public int ThemeId
+            {
+                get { return MyDbObject[Table.PortfolioLinks.ThemeId].ValueAsInt; }
+                set { MyDbObject[Table.PortfolioLinks.ThemeId].Value = value; }
+            }
+
+            public double ExpireAt
+            {
+                get { return MyDbObject[Table.PortfolioLinks.ExpireAt].ValueAsDouble; }
+                set { MyDbObject[Table.PortfolioLinks.ExpireAt].Value = value; }
+            }
+
+            public IPortfolioLinkEntitySingleDefault SubPopulationEntity { get; set; }
+            public IPortfolioLinkEntityStandard LevelEntity { get; set; }
+            public IPortfolioLinkEntityMultipleDefaults WavesEntity { get; set; }
+            public IPortfolioLinkEntityStandard ProfileRowsEntity { get; set; }
+            public IPortfolioLinkEntityStandard ProfileColumnsEntity { get; set; }
+            public IPortfolioLinkEntityStandard ProfileEdgesEntity { get; set; }
+            public IPortfolioLinkResourceCollection Resources { get; set; }
+
+            private IEnumerable<IPortfolioLinkEntityBase> Entities
+            {
+                get { return new IPortfolioLinkEntityBase[] { SubPopulationEntity, LevelEntity, WavesEntity, ProfileRowsEntity, ProfileColumnsEntity, ProfileEdgesEntity }; }
+            }
+
+            public override bool Save()
+            {
+                if (Entities.Any(entity => !entity.CanSave())) return false;
+                if (!base.Save()) return false;
+                foreach (IPortfolioLinkEntityBase entity in Entities)
+                {
+                    if (!entity.Save(Id))
+                    {
+                        SetException(entity.LastException);
+                        return false;
+                    }
+                }
+                return ((PortfolioLinkResourceCollection)Resources).Save(Id);
+            }
+
+            public string ToJSON()
+            {
+                JSONBuilder builder = new JSONBuilder();
+                builder.OpenObject();
+                builder.Append("id", Id);
+                builder.Append("name", Name);
+                builder.Append("linkId", LinkId);
+                builder.Append("description", Description);
+                builder.Append("portfolioId", PortfolioId);
+                builder.Append("defaultPortfolioItemId", DefaultPortfolioItemId);
+                builder.Append("layoutId", LayoutId);
+                builder.Append("themeId", ThemeId);
+                builder.Append("expireAt", ExpireAt);
+                builder.Append("subPopulations", SubPopulationEntity.ToJSON(), false);
+                builder.Append("levels", LevelEntity.ToJSON(), false);
+                builder.Append("waves", WavesEntity.ToJSON(), false);
+                builder.Append("rows", ProfileRowsEntity.ToJSON(), false);
+                builder.Append("columns", ProfileColumnsEntity.ToJSON(), false);
+                builder.Append("edges", ProfileEdgesEntity.ToJSON(), false);
+                builder.Append("resources", Resources.ToJSON(), false);
+                builder.CloseObject();
+                return builder.ToString();
+            }
+
+            public IPortfolioLink Clone()
+            {
+                return new PortfolioLink(Context, MyDbObject.Clone())
+                {
+                    SubPopulationEntity = SubPopulationEntity.Clone(),
+                    LevelEntity = LevelEntity.Clone(),
+                    WavesEntity = WavesEntity.Clone(),
+                    ProfileRowsEntity = ProfileRowsEntity.Clone(),
+                    ProfileColumnsEntity = ProfileColumnsEntity.Clone(),
+                    ProfileEdgesEntity = ProfileEdgesEntity.Clone(),
+                    Resources = Resources.Clone()
+                };
+            }
+        }
+
+        /// <summary>
+        /// What a link lets the viewer pick for one kind of entity: its visibility and selection mode
+        /// (AV_PortfolioLinks_VisibleEntities), the allowed ids (..._AllowedEntities) and the
+        /// default ids (..._DefaultEntities).
+        /// </summary>
+        private sealed class PortfolioLinkEntity : IPortfolioLinkEntityStandard, IPortfolioLinkEntitySingleDefault, IPortfolioLinkEntityMultipleDefaults
+        {
+            private readonly ePortfolioLinkEntityType _type;
+
+            public PortfolioLinkEntity(ePortfolioLinkEntityType type, int portfolioLinkId)
+            {
+                _type = type;
+                Visibility = ePortfolioLinkEntityVisibility.AllOrQuestions;
+                SelectionMode = ePortfolioLinkEntitySelectionMode.Single;
+                AllowedIds = new List<int>();
+                DefaultIds = new List<int>();
+                if (portfolioLinkId > 0) Load(portfolioLinkId);
+            }
+
+            private Hashtable Parameters(int portfolioLinkId)
+            {
+                return new Hashtable { { "@linkId", portfolioLinkId }, { "@type", (int)_type } };
+            }
+
+            private void Load(int portfolioLinkId)
+            {
+                Query query = QueryFactory.GetQuery();
+                IDataReader reader = query.GetReader(
+                    "SELECT * FROM " + Table.PortfolioLinksVisibleEntities.TableName + " WHERE " + Table.PortfolioLinksVisibleEntities.PortfolioLinkId + "=@linkId AND " + Table.PortfolioLinksVisibleEntities.EntityType + "=@type",
+                    Parameters(portfolioLinkId));
+                if (reader == null)
+                {
+                    LastException = query.LastException;
+                    return;
+                }
+                if (reader.Read())
+                {
+                    Visibility = (ePortfolioLinkEntityVisibility)Convert.ToInt32(reader[Table.PortfolioLinksVisibleEntities.Visibility]);
+                    SelectionMode = (ePortfolioLinkEntitySelectionMode)Convert.ToInt32(reader[Table.PortfolioLinksVisibleEntities.SelectionMode]);
+                }
+                reader.Close();
+                AllowedIds = LoadIds(query, Table.PortfolioLinksAllowedEntities.TableName, portfolioLinkId);
+                DefaultIds = LoadIds(query, Table.PortfolioLinksDefaultEntities.TableName, portfolioLinkId);
+            }
+
+            private List<int> LoadIds(Query query, string tableName, int portfolioLinkId)
+            {
+                List<int> ids = new List<int>();
+                IDataReader reader = query.GetReader("SELECT EntityId FROM " + tableName + " WHERE PortfolioLinkId=@linkId AND EntityType=@type", Parameters(portfolioLinkId));
+                if (reader == null) return ids;
+                while (reader.Read())
+                {
+                    ids.Add(Convert.ToInt32(reader["EntityId"]));
+                }
+                reader.Close();
+                return ids;
+            }
+
+            public ePortfolioLinkEntityVisibility Visibility { get; set; }
+            public ePortfolioLinkEntitySelectionMode SelectionMode { get; set; }
+            public List<int> AllowedIds { get; set; }
+            public List<int> DefaultIds { get; set; }
+            public Exception LastException { get; private set; }
+
+            public int DefaultId
+            {
+                get { return DefaultIds.Count > 0 ? DefaultIds[0] : 0; }
+                set { DefaultIds = new List<int> { value }; }
+            }
+
+            public bool IsAllowed(int id)
+            {
+                switch (Visibility)
+                {
+                    case ePortfolioLinkEntityVisibility.None:
+                        return false;
+                    case ePortfolioLinkEntityVisibility.SpecifiedOrProfiles:
+                        return AllowedIds.Contains(id) || DefaultIds.Contains(id);
+                    default:
+                        return true;
+                }
+            }
+
+            /// <summary>
+            /// A single selection takes one default at most, and the defaults must be allowed.
+            /// </summary>
+            public bool CanSave()
+            {
+                if (SelectionMode == ePortfolioLinkEntitySelectionMode.Single && DefaultIds.Count > 1)
+                {
+                    LastException = new Exception("Only one default is allowed for a single selection");
+                    return false;
+                }
+                if (DefaultIds.Any(id => !IsAllowed(id)))
+                {
+                    LastException = new Exception("A default is not among the allowed entities");
+                    return false;
+                }
+                return true;
+            }
+
+            public bool Save(int portfolioLinkId)
+            {
+                if (!CanSave()) return false;
+                Query query = QueryFactory.GetQuery();
+                Hashtable parameters = Parameters(portfolioLinkId);
+                bool done = query.Execute("DELETE FROM " + Table.PortfolioLinksVisibleEntities.TableName + " WHERE PortfolioLinkId=@linkId AND EntityType=@type", parameters)
+                    && query.Execute("DELETE FROM " + Table.PortfolioLinksAllowedEntities.TableName + " WHERE PortfolioLinkId=@linkId AND EntityType=@type", parameters)
+                    && query.Execute("DELETE FROM " + Table.PortfolioLinksDefaultEntities.TableName + " WHERE PortfolioLinkId=@linkId AND EntityType=@type", parameters);
+
+                Hashtable visible = Parameters(portfolioLinkId);
+                visible.Add("@visibility", (int)Visibility);
+                visible.Add("@selectionMode", (int)SelectionMode);
+                done = done && query.Execute("INSERT INTO " + Table.PortfolioLinksVisibleEntities.TableName + " (PortfolioLinkId, EntityType, Visibility, SelectionMode) VALUES (@linkId, @type, @visibility, @selectionMode)", visible);
+                done = done && SaveIds(query, Table.PortfolioLinksAllowedEntities.TableName, portfolioLinkId, AllowedIds)
+                            && SaveIds(query, Table.PortfolioLinksDefaultEntities.TableName, portfolioLinkId, DefaultIds);
+                if (!done) LastException = query.LastException;
+                return done;
+            }
+
+            private bool SaveIds(Query query, string tableName, int portfolioLinkId, IEnumerable<int> ids)
+            {
+                foreach (int id in ids)
+                {
+                    Hashtable parameters = Parameters(portfolioLinkId);
+                    parameters.Add("@id", id);
+                    if (!query.Execute("INSERT INTO " + tableName + " (PortfolioLinkId, EntityType, EntityId) VALUES (@linkId, @type, @id)", parameters)) return false;
+                }
+                return true;
+            }
+
+            public string ToJSON()
+            {
+                JSONBuilder builder = new JSONBuilder();
+                builder.OpenObject();
+                builder.Append("visibility", (int)Visibility);
+                builder.Append("selectionMode", (int)SelectionMode);
+                builder.Append("allowed", "[" + string.Join(",", AllowedIds) + "]", false);
+                builder.Append("defaults", "[" + string.Join(",", DefaultIds) + "]", false);
+                builder.CloseObject();
+                return builder.ToString();
+            }
+
+            private PortfolioLinkEntity Copy()
+            {
+                return new PortfolioLinkEntity(_type, 0)
+                {
+                    Visibility = Visibility,
+                    SelectionMode = SelectionMode,
+                    AllowedIds = new List<int>(AllowedIds),
+                    DefaultIds = new List<int>(DefaultIds)
+                };
+            }
+
+            IPortfolioLinkEntityStandard ICloneable<IPortfolioLinkEntityStandard>.Clone() { return Copy(); }
+            IPortfolioLinkEntitySingleDefault ICloneable<IPortfolioLinkEntitySingleDefault>.Clone() { return Copy(); }
+            IPortfolioLinkEntityMultipleDefaults ICloneable<IPortfolioLinkEntityMultipleDefaults>.Clone() { return Copy(); }
+        }
+
+        private sealed class PortfolioLinkResource : IPortfolioLinkResource
+        {
+            public string Key { get; set; }
+            public int PortfolioLinkId { get; set; }
+            public int ResourceId { get; set; }
+            public string Title { get; set; }
+            public string Action { get; set; }
+
+            public string ToJSON()
+            {
+                JSONBuilder builder = new JSONBuilder();
+                builder.OpenObject();
+                builder.Append("key", Key);
+                builder.Append("resourceId", ResourceId);
+                builder.Append("title", Title);
+                builder.Append("action", Action);
+                builder.CloseObject();
+                return builder.ToString();
+            }
+
+            public IPortfolioLinkResource Clone()
+            {
+                return (IPortfolioLinkResource)MemberwiseClone();
+            }
+        }
+
+        private sealed class PortfolioLinkResourceCollection : BasicListBase<IPortfolioLinkResource>, IPortfolioLinkResourceCollection
+        {
+            public PortfolioLinkResourceCollection(int portfolioLinkId)
+            {
+                if (portfolioLinkId <= 0) return;
+                Query query = QueryFactory.GetQuery();
+                IDataReader reader = query.GetReader(
+                    "SELECT * FROM " + Table.PortfolioLinksResources.TableName + " WHERE " + Table.PortfolioLinksResources.PortfolioLinkId + "=@linkId",
+                    new Hashtable { { "@linkId", portfolioLinkId } });
+                if (reader == null) return;
+                while (reader.Read())
+                {
+                    Add(new PortfolioLinkResource
+                    {
+                        PortfolioLinkId = portfolioLinkId,
+                        Key = reader[Table.PortfolioLinksResources.Key].ToString(),
+                        ResourceId = Convert.ToInt32(reader[Table.PortfolioLinksResources.ResourceId]),
+                        Title = reader[Table.PortfolioLinksResources.Title].ToString(),
+                        Action = reader[Table.PortfolioLinksResources.Action].ToString()
+                    });
+                }
+                reader.Close();
+            }
+
+            public IPortfolioLinkResource GetByKey(string key)
+            {
+                foreach (IPortfolioLinkResource resource in this)
+                {
+                    if (resource.Key == key) return resource;
+                }
+                return null;
+            }
+
+            public bool Save(int portfolioLinkId)
+            {
+                Query query = QueryFactory.GetQuery();
+                if (!query.Execute("DELETE FROM " + Table.PortfolioLinksResources.TableName + " WHERE PortfolioLinkId=@linkId", new Hashtable { { "@linkId", portfolioLinkId } })) return false;
+                foreach (IPortfolioLinkResource resource in this)
+                {
+                    resource.PortfolioLinkId = portfolioLinkId;
+                    Hashtable parameters = new Hashtable
+                    {
+                        { "@linkId", portfolioLinkId }, { "@resourceId", resource.ResourceId },
+                        { "@key", resource.Key }, { "@title", resource.Title }, { "@action", resource.Action }
+                    };
+                    if (!query.Execute("INSERT INTO " + Table.PortfolioLinksResources.TableName + " (PortfolioLinkId, ResourceId, [Key], Title, Action) VALUES (@linkId, @resourceId, @key, @title, @action)", parameters)) return false;
+                }
+                return true;
+            }
+
+            public string ToJSON()
+            {
+                JSONBuilder builder = new JSONBuilder();
+                foreach (IPortfolioLinkResource resource in this)
+                {
+                    builder.Append(resource.ToJSON());
+                }
+                return builder.ToString();
+            }
+
+            public IPortfolioLinkResourceCollection Clone()
+            {
+                PortfolioLinkResourceCollection clone = new PortfolioLinkResourceCollection(0);
+                foreach (IPortfolioLinkResource resource in this)
+                {
+                    clone.Add(resource.Clone());
+                }
+                return clone;
+            }
+        }
+
+        private sealed class PortfolioLinkLayout : DbObjectBase, IPortfolioLinkLayout
+        {
+            public PortfolioLinkLayout(IContext context, DbObjectComposite dbObject) : base(context, Table.PortfolioLinksLayouts)
+            {
+                Init(dbObject);
+            }
+
+            public string PagePath
+            {
+                get { return MyDbObject[Table.PortfolioLinksLayouts.PagePath].ValueAsString; }
+                set { MyDbObject[Table.PortfolioLinksLayouts.PagePath].Value = value; }
+            }
+
+            public string ToJSON()
+            {
+                JSONBuilder builder = new JSONBuilder();
+                builder.OpenObject();
+                builder.Append("id", Id);
+                builder.Append("name", Name);
+                builder.Append("pagePath", PagePath);
+                builder.CloseObject();
+                return builder.ToString();
+            }
+        }
+
+        #endregion
 
         private sealed class PortfolioExportOptions : IPortfolioExportOptions
         {
