@@ -169,6 +169,22 @@ namespace VelsaTix.Survey.UserData
         IPortfolioLinkResourceCollection Resources { get; set; }
     }
 
+    public interface IPortfolioCollection : IBasicList<IPortfolio>, IJSONTransformableVerbosable
+    {
+    }
+
+    public interface IPortfolioLinkCollection : IBasicList<IPortfolioLink>, IJSONTransformable
+    {
+    }
+
+    public interface IPortfolioLinkLayoutCollection : IBasicList<IPortfolioLinkLayout>, IJSONTransformable
+    {
+    }
+
+    public interface IPortfolioLinkThemeCollection : IBasicList<IPortfolioLinkTheme>, IJSONTransformable
+    {
+    }
+
     public interface IPortfolioLinkEntityBase : IJSONTransformable, IExceptionnable
     {
         ePortfolioLinkEntityVisibility Visibility { get; set; }

@@ -101,6 +101,78 @@ namespace VelsaTix.Survey.UserData
             return new PortfolioLinkLayout(context, new DbObjectComposite(context, Table.PortfolioLinksLayouts, layoutId));
         }
 
+        /// <summary>
+        /// The portfolios of the context's survey that its user owns or shares.
+        /// </summary>
+        public static IPortfolioCollection GetCollection(IContext context)
+        {
+            PortfolioCollection portfolios = new PortfolioCollection();
+            if (context == null || context.User == null || context.Survey == null) return portfolios;
+            Read(context, Table.Portfolios, DbObjectCollectionBase.GetSharedSqlString(Table.Portfolios, context.User, context.Survey.Id), null,
+                 dbObject => portfolios.Add(new Portfolio(context, dbObject)));
+            return portfolios;
+        }
+
+        public static IPortfolioLinkCollection GetPortfolioLinkCollection(IContext context)
+        {
+            PortfolioLinkCollection links = new PortfolioLinkCollection();
+            if (context == null || context.Survey == null) return links;
+            Read(context, Table.PortfolioLinks,
+                 "SELECT * FROM " + Table.PortfolioLinks.TableName + " WHERE " + Table.PortfolioLinks.SurveyId + "=@surveyId AND " + Table.PortfolioLinks.IsDeleted + "=0 ORDER BY " + Table.PortfolioLinks.Name,
+                 new Hashtable { { "@surveyId", context.Survey.Id } },
+                 dbObject => links.Add(new PortfolioLink(context, dbObject)));
+            return links;
+        }
+
+        public static IPortfolioLinkLayoutCollection GetLayoutCollection(IContext context)
+        {
+            PortfolioLinkLayoutCollection layouts = new PortfolioLinkLayoutCollection();
+            Read(context, Table.PortfolioLinksLayouts,
+                 "SELECT * FROM " + Table.PortfolioLinksLayouts.TableName + " WHERE " + Table.PortfolioLinksLayouts.IsDeleted + "=0 ORDER BY " + Table.PortfolioLinksLayouts.Name,
+                 new Hashtable(),
+                 dbObject => layouts.Add(new PortfolioLinkLayout(context, dbObject)));
+            return layouts;
+        }
+
+        public static IPortfolioLinkResource GetPortfolioLinkResource(IContext context)
+        {
+            return new PortfolioLinkResource();
+        }
+
+        public static IPortfolioLinkTheme GetTheme(IContext context)
+        {
+            return new PortfolioLinkTheme(context, new DbObjectComposite(context, Table.PortfolioLinksThemes, (IDataReader)null));
+        }
+
+        public static IPortfolioLinkTheme GetTheme(IContext context, int themeId)
+        {
+            return new PortfolioLinkTheme(context, new DbObjectComposite(context, Table.PortfolioLinksThemes, themeId));
+        }
+
+        /// <summary>
+        /// The link themes that the context's user owns or shares.
+        /// </summary>
+        public static IPortfolioLinkThemeCollection GetThemes(IContext context)
+        {
+            PortfolioLinkThemeCollection themes = new PortfolioLinkThemeCollection();
+            if (context == null || context.User == null) return themes;
+            Read(context, Table.PortfolioLinksThemes, DbObjectCollectionBase.GetSharedSqlString(Table.PortfolioLinksThemes, context.User), null,
+                 dbObject => themes.Add(new PortfolioLinkTheme(context, dbObject)));
+            return themes;
+        }
+
+        private static void Read(IContext context, ITableSchemaEntity table, string sql, IDictionary parameters, Action<DbObjectComposite> add)
+        {
+            Query query = QueryFactory.GetQuery();
+            IDataReader reader = parameters == null ? query.GetReader(sql) : query.GetReader(sql, parameters);
+            if (reader == null) return;
+            while (reader.Read())
+            {
+                add(new DbObjectComposite(context, table, reader));
+            }
+            reader.Close();
+        }
+
         private static XmlNode LoadXml(string xml)
         {
             if (string.IsNullOrEmpty(xml)) return null;
@@ -1129,6 +1201,136 @@ namespace VelsaTix.Survey.UserData
                 builder.Append("pagePath", PagePath);
                 builder.CloseObject();
                 return builder.ToString();
+            }
+        }
+
+        #endregion
+
+        #region Collections and themes
+
+        private sealed class PortfolioCollection : BasicListBase<IPortfolio>, IPortfolioCollection
+        {
+            public string ToJSON()
+            {
+                return ToJSON(false);
+            }
+
+            public string ToJSON(bool verbose)
+            {
+                JSONBuilder builder = new JSONBuilder();
+                foreach (IPortfolio portfolio in this)
+                {
+                    builder.Append(portfolio.ToJSON(verbose));
+                }
+                return builder.ToString();
+            }
+        }
+
+        private sealed class PortfolioLinkCollection : BasicListBase<IPortfolioLink>, IPortfolioLinkCollection
+        {
+            public string ToJSON()
+            {
+                JSONBuilder builder = new JSONBuilder();
+                foreach (IPortfolioLink link in this)
+                {
+                    builder.Append(link.ToJSON());
+                }
+                return builder.ToString();
+            }
+        }
+
+        private sealed class PortfolioLinkLayoutCollection : BasicListBase<IPortfolioLinkLayout>, IPortfolioLinkLayoutCollection
+        {
+            public string ToJSON()
+            {
+                JSONBuilder builder = new JSONBuilder();
+                foreach (IPortfolioLinkLayout layout in this)
+                {
+                    builder.Append(layout.ToJSON());
+                }
+                return builder.ToString();
+            }
+        }
+
+        private sealed class PortfolioLinkThemeCollection : BasicListBase<IPortfolioLinkTheme>, IPortfolioLinkThemeCollection
+        {
+            public string ToJSON()
+            {
+                JSONBuilder builder = new JSONBuilder();
+                foreach (IPortfolioLinkTheme theme in this)
+                {
+                    builder.Append(theme.ToJSON());
+                }
+                return builder.ToString();
+            }
+        }
+
+        /// <summary>
+        /// A link theme: its definition is kept as stored text (AV_PortfolioLinks_Themes).
+        /// </summary>
+        private sealed class PortfolioLinkTheme : DbObjectBase, IPortfolioLinkTheme
+        {
+            public PortfolioLinkTheme(IContext context, DbObjectComposite dbObject) : base(context, Table.PortfolioLinksThemes)
+            {
+                Init(dbObject);
+            }
+
+            public string Definition
+            {
+                get { return MyDbObject[Table.PortfolioLinksThemes.Definition].ValueAsString; }
+                set { MyDbObject[Table.PortfolioLinksThemes.Definition].Value = value; }
+            }
+
+            public int Version
+            {
+                get { return MyDbObject[Table.PortfolioLinksThemes.Version].ValueAsInt; }
+                set { MyDbObject[Table.PortfolioLinksThemes.Version].Value = value; }
+            }
+
+            public void Export(System.IO.Stream outputStream)
+            {
+                byte[] bytes = Encoding.UTF8.GetBytes(Definition ?? string.Empty);
+                outputStream.Write(bytes, 0, bytes.Length);
+            }
+
+            public string ToJSON()
+            {
+                JSONBuilder builder = new JSONBuilder();
+                builder.OpenObject();
+                builder.Append("id", Id);
+                builder.Append("name", Name);
+                builder.Append("version", Version);
+                builder.Append("md5", GetMd5());
+                builder.Append("permission", GetPermission());
+                if (!string.IsNullOrEmpty(Definition)) builder.Append("definition", Definition, false);
+                builder.CloseObject();
+                return builder.ToString();
+            }
+
+            public override bool Save()
+            {
+                bool isNew = Id == 0;
+                if (!base.Save()) return false;
+                if (isNew && Context != null && Context.User != null)
+                {
+                    SaveSharing(UserSharingFactory.GetDefaultSharingCollection(Context).ToCollectionBase());
+                }
+                return true;
+            }
+
+            public IUserSharingCollection GetSharings()
+            {
+                return GetSharings(true);
+            }
+
+            public bool SaveSharing(IUserSharingBaseCollection collection)
+            {
+                return SaveSharing(collection, true);
+            }
+
+            public bool DeleteSharing(IUserSharingBaseCollection collection)
+            {
+                return DeleteSharing(collection, true);
             }
         }
 
