@@ -32,7 +32,7 @@ namespace VelsaTix.Exchange
                 }
                 catch (Exception ex)
                 {
-                    VelsaTixApi.TriggerLogEvent(null, new LogEventArgs(ContextFactory.CreateNewContext(), ex));
+                    VelsaTixApi.TriggerLogEvent(null, new LogEventArgs(ContextFactory.CreateNewContext(null), ex));
                     return null;
                 }
             }
@@ -101,7 +101,7 @@ namespace VelsaTix.Exchange
             }
             catch (Exception ex)
             {
-                VelsaTixApi.TriggerLogEvent(null, new LogEventArgs(ContextFactory.CreateNewContext(), ex));
+                VelsaTixApi.TriggerLogEvent(null, new LogEventArgs(ContextFactory.CreateNewContext(null), ex));
                 return false;
             }
         }

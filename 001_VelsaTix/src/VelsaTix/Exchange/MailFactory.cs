@@ -15,6 +15,7 @@ namespace VelsaTix.Exchange {
 
     using DataAccessLayer;
 	using Core;
+	using HashList = global::MelveZo.HashList;
 	using User;
 	using Survey.Scripting;
 	using Exceptions;

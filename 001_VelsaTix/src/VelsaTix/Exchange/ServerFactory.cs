@@ -5,6 +5,9 @@ using System.Globalization;
 using System.Collections;
 using System.Web.Management;
 using VelsaTix.Core;
+using HashList = MelveZo.HashList;
+using MathUsefull = MelveZo.MathUsefull;
+using DbRegistry = MelveZo.DbRegistry;
 using VelsaTix.DataAccessLayer;
 using VelsaTix.DataAccessLayer.Schemas;
 
@@ -700,23 +703,23 @@ namespace VelsaTix.Exchange
 			{
 				eComponentLoadingMode loadingMode;
 
-				// Root servers load their components as Standard, dependent ones as FailoverDown;
-				// components set to Automatic keep that mode.
+				// Root servers load their components as Standard, dependent ones as Mirroring;
+				// components that are not installed stay so.
 				if (ServerReferenceId == 0)
 				{
 					loadingMode = eComponentLoadingMode.Standard;
 				}
 				else
 				{
-					loadingMode = eComponentLoadingMode.FailoverDown;
+					loadingMode = eComponentLoadingMode.Mirroring;
 				}
 
-				if (SyvonixVistaServer.LoadingMode != eComponentLoadingMode.Automatic)
+				if (SyvonixVistaServer.LoadingMode != eComponentLoadingMode.NotInstalled)
 				{
 					SyvonixVistaServer.LoadingMode = loadingMode;
 				}
 
-				if (AvTasksManager.LoadingMode != eComponentLoadingMode.Automatic)
+				if (AvTasksManager.LoadingMode != eComponentLoadingMode.NotInstalled)
 				{
 					AvTasksManager.LoadingMode = loadingMode;
 				}
