@@ -32,6 +32,7 @@ namespace TelneNo
 		private Query.eProvider m_nProvider = Query.eProvider.SQL;
 
 		private IDbConnection m_oDbConnection;
+		private IDataReader m_oReader;
 
 		#endregion attributes
 
@@ -197,7 +198,7 @@ namespace TelneNo
 				return null;
 			}
 
-			oCommand.Connection = this.m_oDbConnection;
+			oCommand.Connection = this.GetFreeConnection();
 			return oCommand;
 		}
 
@@ -209,12 +210,47 @@ namespace TelneNo
 			}
 			else if (this.m_nConnectionType == QueryFactory.eConnectionType.SqlConnection)
 			{
-				return new SqlCommand(SQLQuery, (SqlConnection)this.m_oDbConnection);
+				return new SqlCommand(SQLQuery, (SqlConnection)this.GetFreeConnection());
 			}
 
 			return null;
 		}
 
+
+		/// <summary>
+		/// SqlClient runs one reader at a time on a connection, where OLE DB opened more by itself: while a
+		/// reader is still open on the shared connection, a command gets a pooled connection of its own,
+		/// closed with its reader or after the command.
+		/// </summary>
+		private IDbConnection GetFreeConnection()
+		{
+			if (!(this.m_oDbConnection is SqlConnection) || this.m_oReader == null || this.m_oReader.IsClosed)
+				return this.m_oDbConnection;
+			SqlConnection oConnection = new SqlConnection(this.m_strConnectionString);
+			try
+			{
+				oConnection.Open();
+				return oConnection;
+			}
+			catch (Exception ex)
+			{
+				this.m_oException = ex;
+				return this.m_oDbConnection;
+			}
+		}
+
+		private void Release(IDbCommand oCommand)
+		{
+			if (oCommand != null && oCommand.Connection != this.m_oDbConnection)
+				oCommand.Connection.Close();
+		}
+
+		private IDataReader ExecuteReader(IDbCommand oCommand)
+		{
+			if (oCommand.Connection != this.m_oDbConnection)
+				return oCommand.ExecuteReader(CommandBehavior.CloseConnection);
+			return this.m_oReader = oCommand.ExecuteReader(CommandBehavior.Default);
+		}
 
 		public bool Execute(string SQLQuery)
 		{
@@ -232,6 +268,10 @@ namespace TelneNo
 				this.m_oException = ex;
 				this.m_oException.Data.Add("query", SQLQuery);
 				return false;
+			}
+			finally
+			{
+				this.Release(oCommand);
 			}
 		}
 
@@ -257,6 +297,10 @@ namespace TelneNo
 			{
 				this.m_oException = ex;
 				return false;
+			}
+			finally
+			{
+				this.Release(oCommand);
 			}
 		}
 
@@ -289,6 +333,10 @@ namespace TelneNo
 				this.m_oException.Data.Add("query", Query);
 				return false;
 			}
+			finally
+			{
+				this.Release(oCommand);
+			}
 		}
 		public IDataReader GetReader(string SQLQuery)
 		{
@@ -298,11 +346,12 @@ namespace TelneNo
 			IDbCommand oCommand = GetCommand(SQLQuery);
 			try
 			{
-				return oCommand.ExecuteReader(CommandBehavior.Default);
+				return this.ExecuteReader(oCommand);
 			}
 			catch (Exception ex)
 			{
 				this.m_oException = ex;
+				this.Release(oCommand);
 				return null;
 			}
 		}
@@ -325,11 +374,12 @@ namespace TelneNo
 					oParameter.Value = Entry.Value ?? DBNull.Value;
 					oCommand.Parameters.Add(oParameter);
 				}
-				return oCommand.ExecuteReader(CommandBehavior.Default);
+				return this.ExecuteReader(oCommand);
 			}
 			catch (Exception ex)
 			{
 				this.m_oException = ex;
+				this.Release(oCommand);
 				return null;
 			}
 		}
@@ -376,7 +426,10 @@ namespace TelneNo
 				}
 				else if (this.m_nConnectionType == QueryFactory.eConnectionType.SqlConnection)
 				{
-					oSchemaTable = ((SqlConnection)this.m_oDbConnection).GetSchema("Columns", new string[] { null, null, TableName, null });
+					SqlConnection oConnection = (SqlConnection)this.GetFreeConnection();
+					oSchemaTable = oConnection.GetSchema("Columns", new string[] { null, null, TableName, null });
+					if (oConnection != this.m_oDbConnection)
+						oConnection.Close();
 					// SqlClient names the types; the callers read OLE DB type codes (130 = text)
 					oSchemaTable.Columns[SCHEMA_TABLE_FIELD_TYPE].ColumnName = "TYPE_NAME";
 					oSchemaTable.Columns.Add(SCHEMA_TABLE_FIELD_TYPE, typeof(int));

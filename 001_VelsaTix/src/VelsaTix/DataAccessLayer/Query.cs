@@ -20,6 +20,7 @@ namespace VelsaTix.DataAccessLayer
         }
 
         private IDbConnection _dbConnection;
+        private IDataReader _reader;
         private const string DateTimeOffsetFormat = "yyyy-MM-dd HH:mm:ss.fffffff zzz";
 
         private const string AccessProvider="MICROSOFT.JET.OLEDB";
@@ -145,7 +146,7 @@ namespace VelsaTix.DataAccessLayer
                 default:
                     return null;
             }
-            command.Connection = _dbConnection;
+            command.Connection = GetFreeConnection();
             return command;
         }
 
@@ -154,7 +155,42 @@ namespace VelsaTix.DataAccessLayer
             if(ConnectionType == QueryFactory.eConnectionType.OleDbConnection)
                 return new OleDbCommand(sqlQuery, (OleDbConnection)_dbConnection);
             
-            return ConnectionType == QueryFactory.eConnectionType.SqlConnection ? new SqlCommand(sqlQuery, (SqlConnection)_dbConnection) : null;
+            return ConnectionType == QueryFactory.eConnectionType.SqlConnection ? new SqlCommand(sqlQuery, (SqlConnection)GetFreeConnection()) : null;
+        }
+
+        /// <summary>
+        /// SqlClient runs one reader at a time on a connection, where OLE DB opened more by itself: while a
+        /// reader is still open on the shared connection, a command gets a pooled connection of its own,
+        /// closed with its reader or after the command.
+        /// </summary>
+        IDbConnection GetFreeConnection()
+        {
+            if (!(_dbConnection is SqlConnection) || _reader == null || _reader.IsClosed)
+                return _dbConnection;
+            var connection = new SqlConnection(ConnectionString);
+            try
+            {
+                connection.Open();
+                return connection;
+            }
+            catch (Exception e)
+            {
+                LastException = e;
+                return _dbConnection;
+            }
+        }
+
+        void Release(IDbCommand command)
+        {
+            if (command != null && command.Connection != _dbConnection)
+                command.Connection.Close();
+        }
+
+        IDataReader ExecuteReader(IDbCommand command)
+        {
+            if (command.Connection != _dbConnection)
+                return command.ExecuteReader(CommandBehavior.CloseConnection);
+            return _reader = command.ExecuteReader(CommandBehavior.Default);
         }
 
         public bool Execute(string sqlQuery)
@@ -173,6 +209,10 @@ namespace VelsaTix.DataAccessLayer
                 LastException = e;
                 LastException.Data.Add("query", sqlQuery);
                 return false;
+            }
+            finally
+            {
+                Release(command);
             }
         }
 
@@ -196,6 +236,10 @@ namespace VelsaTix.DataAccessLayer
             {
                 LastException = e;
                 return false;
+            }
+            finally
+            {
+                Release(command);
             }
         }
 
@@ -222,6 +266,10 @@ namespace VelsaTix.DataAccessLayer
                 LastException.Data.Add("query", sql);
                 return false;
             }
+            finally
+            {
+                Release(command);
+            }
         }
 
         public IDataReader GetReader(string sqlQuery)
@@ -232,11 +280,12 @@ namespace VelsaTix.DataAccessLayer
             IDbCommand command = GetCommand(sqlQuery);
             try
             {
-                return command.ExecuteReader(CommandBehavior.Default);
+                return ExecuteReader(command);
             }
             catch (Exception e)
             {
                 LastException = e;
+                Release(command);
                 return null;
             }
         }
@@ -253,11 +302,12 @@ namespace VelsaTix.DataAccessLayer
             try
             {
                 AddParameters(command, parameters);
-                return command.ExecuteReader(CommandBehavior.Default);
+                return ExecuteReader(command);
             }
             catch (Exception e)
             {
                 LastException = e;
+                Release(command);
                 return null;
             }
         }
@@ -282,6 +332,10 @@ namespace VelsaTix.DataAccessLayer
                 LastException = e;
                 LastException.Data.Add("query", sqlQuery);
                 return false;
+            }
+            finally
+            {
+                Release(command);
             }
         }
 
