@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 
 namespace SyneTro
 {
@@ -42,11 +43,12 @@ namespace SyneTro
 			TimeSpan processorTime;
 			try
 			{
-				m_MyProcess.Refresh();
-				processorTime = m_MyProcess.TotalProcessorTime;
+				processorTime = ReadProcessorTime();
 			}
-			catch (InvalidOperationException)
+			catch (Exception ex)
 			{
+				if (!(ex is InvalidOperationException || ex is IOException || ex is FormatException))
+					throw;
 				// the process has exited: the last value stays
 				return;
 			}
@@ -59,6 +61,25 @@ namespace SyneTro
 			}
 			m_LastProcessorTime = processorTime;
 			m_LastRefresh = now;
+		}
+
+		/// <summary>
+		/// Processor time used by the process so far. Mono gives no processor time for another
+		/// process, so on Linux it is read from /proc/[pid]/stat (utime and stime, in 1/100 s).
+		/// </summary>
+		private TimeSpan ReadProcessorTime()
+		{
+			string statFile = "/proc/" + m_MyProcess.Id + "/stat";
+			if (!File.Exists(statFile))
+			{
+				m_MyProcess.Refresh();
+				return m_MyProcess.TotalProcessorTime;
+			}
+			// the fields after the command name, which is in parentheses: state, ppid, ... utime, stime
+			string stat = File.ReadAllText(statFile);
+			string[] fields = stat.Substring(stat.LastIndexOf(')') + 2).Split(' ');
+			long ticks = long.Parse(fields[11]) + long.Parse(fields[12]);
+			return TimeSpan.FromMilliseconds(ticks * 10);
 		}
 	}
 }

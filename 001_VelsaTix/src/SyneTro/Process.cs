@@ -283,6 +283,7 @@ namespace SyneTro
 			m_MyProcess.StartInfo.FileName = m_strFilePath;
 			m_MyProcess.StartInfo.WindowStyle = ProcessWindowStyle.Hidden;
 			m_MyProcess.StartInfo.Arguments = m_strParameters;
+			m_MyProcess.EnableRaisingEvents = true;
 			m_MyProcess.Exited +=new EventHandler(m_MyProcess_Exited);
 		}
 
