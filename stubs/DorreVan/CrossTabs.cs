@@ -1,7 +1,7 @@
 // Stand-in for the analysis engine, an outside COM server (DorreVan): runs a cross-tab definition
 // over the interviews of a survey data file. Questions in rows against questions in columns, one
-// page; each calculation is a row under each row response. Edges, weightings, sub-populations and
-// the statistical tests are not applied.
+// page; each calculation is a row under each row response; responses marked invisible are left
+// out. Edges, weightings, sub-populations and the statistical tests are not applied.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -100,7 +100,7 @@ namespace DorreVan
 						for (int id = 1; id <= q.Responses.Count; id++)
 							lines.Add(ResponseLine(q, new[] { id }, q.Responses[id - 1][1], axis));
 					else
-						foreach (ProfileItem item in pq.Items)
+						foreach (ProfileItem item in pq.Items.List.Where(item => item.isVisible != 0))
 							lines.Add(ResponseLine(q, ResponseIds(item), Text(item.strCaption, q.Responses.Count >= item.lResponseId && item.lResponseId > 0 ? q.Responses[item.lResponseId - 1][1] : string.Empty), axis));
 					if (options.isTotalQuestion != 0 && options.isTotalQuestionBefore == 0) lines.Add(total);
 				}
@@ -116,7 +116,7 @@ namespace DorreVan
 		private static List<int> ResponseIds(ProfileItem item)
 		{
 			var ids = new List<int>();
-			if (item.lResponseId > 0) ids.Add(item.lResponseId);
+			if (item.lResponseId > 0 || item.lResponseId == SurveyQuestion.NotAsked) ids.Add(item.lResponseId);
 			foreach (ProfileItem sub in item.Items) ids.AddRange(ResponseIds(sub));
 			return ids;
 		}
@@ -131,7 +131,7 @@ namespace DorreVan
 				Takes = i =>
 				{
 					string answer = SurveyData.Answer(i, q);
-					return answer != null && q.ResponseIds(answer).Any(ids.Contains);
+					return answer == null ? ids.Contains(SurveyQuestion.NotAsked) : q.ResponseIds(answer).Any(ids.Contains);
 				}
 			};
 		}
