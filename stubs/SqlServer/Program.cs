@@ -77,16 +77,25 @@ namespace SqlServer
 				while (ReadMessage(out type, out message))
 				{
 					var reply = new TdsWriter();
-					switch (type)
+					try
 					{
-						case PreLogin: WritePreLogin(reply); break;
-						case Login7: WriteLoginAck(reply); break;
-						case SqlBatch:
-							_database.Run(Encoding.Unicode.GetString(message, HeadersLength(message), message.Length - HeadersLength(message)), null, reply, false);
-							break;
-						case Rpc: RunRpc(message, reply); break;
-						case Attention: reply.Done(TdsWriter.DoneAttention, 0); break;
-						default: reply.Error("TDS message type " + type + " is not supported"); reply.Done(TdsWriter.DoneError, 0); break;
+						switch (type)
+						{
+							case PreLogin: WritePreLogin(reply); break;
+							case Login7: WriteLoginAck(reply); break;
+							case SqlBatch:
+								_database.Run(Encoding.Unicode.GetString(message, HeadersLength(message), message.Length - HeadersLength(message)), null, reply, false);
+								break;
+							case Rpc: RunRpc(message, reply); break;
+							case Attention: reply.Done(TdsWriter.DoneAttention, 0); break;
+							default: throw new NotSupportedException("TDS message type " + type + " is not supported");
+						}
+					}
+					catch (Exception e) when (!(e is IOException))
+					{
+						reply = new TdsWriter();
+						reply.Error(e.Message);
+						reply.Done(TdsWriter.DoneError, 0);
 					}
 					Send(reply.ToArray());
 				}
@@ -233,7 +242,8 @@ namespace SqlServer
 				case 0x26: case 0x68: case 0x6D: case 0x6F: case 0x24: case 0x6A: case 0x6C: // INTN, BITN, FLTN, DATETIMEN, GUID, DECIMALN, NUMERICN
 				{
 					Byte();
-					if (type == 0x6A || type == 0x6C) { Byte(); Byte(); }
+					int scale = 0;
+					if (type == 0x6A || type == 0x6C) { Byte(); scale = Byte(); }
 					int length = Byte();
 					if (length == 0) return null;
 					byte[] b = Bytes(length);
@@ -250,6 +260,7 @@ namespace SqlServer
 						{
 							decimal value = 0;
 							for (int i = length - 1; i >= 1; i--) value = value * 256 + b[i];
+							for (int i = 0; i < scale; i++) value /= 10;
 							return b[0] == 1 ? value : -value;
 						}
 					}
