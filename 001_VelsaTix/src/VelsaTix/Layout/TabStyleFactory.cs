@@ -296,7 +296,7 @@ namespace VelsaTix.Layout
                 Regex reg = new Regex(@"\.border-table\s*{border\s*:\s*(.*?);\s*}", RegexOptions.IgnoreCase);
                 var matches = reg.Match(lessDefinition);
                 var borderDef = "3px solid #000000";
-                if (matches.Groups.Count > 0)
+                if (matches.Success)
                 {
                     borderDef = matches.Groups[1].Value;
                 }
