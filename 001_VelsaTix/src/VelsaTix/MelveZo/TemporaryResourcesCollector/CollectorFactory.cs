@@ -7,7 +7,7 @@ using System.Web.SessionState;
 
 using MelveZo;
 
-using VelsaTix.DalnoVia;
+using DalnoVia;
 using DorreVan;
 
 namespace VelsaTix.MelveZo.TemporaryResourcesCollector

@@ -46,7 +46,7 @@ namespace VelsaTix.MelveZo.TemporaryResourcesCollector
         private void CleanDirectory(string directoryPath, string cacheFile)
         {
             // Read Cache File
-            Analysis.UserData.ICachePortfolio cCache = new Analysis.UserData.CachePortfolio(cacheFile);
+            global::Analysis.UserData.ICachePortfolio cCache = new global::Analysis.UserData.CachePortfolio(cacheFile);
 
             // A folder is deleted only on the second pass that finds it, so every portfolio folder
             // survives at least one full collection after it is first seen.
@@ -61,7 +61,7 @@ namespace VelsaTix.MelveZo.TemporaryResourcesCollector
             cCache.IsRemovable = true;
 
             // Save file
-            Analysis.UserData.CachePortfolio.SaveToDisk(cCache, cacheFile);
+            global::Analysis.UserData.CachePortfolio.SaveToDisk(cCache, cacheFile);
         }
 
     }
