@@ -844,7 +844,7 @@ namespace WeldeTra
                     IModality OneModality = (IModality)MyList[i];
                     IResponse reponse = new Response();
                     reponse.Id = OneModality.lId;
-                    reponse.BaseType = (eResponseBaseType)OneModality.nBasteType;
+                    reponse.BaseType = (eResponseBaseType)OneModality.nBaseType;
                     // Index is 1-based and is kept even when this response is later skipped, so
                     // indexes can have gaps.
                     reponse.Index = i + 1;
@@ -1929,7 +1929,7 @@ namespace WeldeTra
                 }
                 // Captions are fetched only when the type or the short caption is still unknown,
                 // so a renamed question is not overwritten.
-                if (m_nType == eQuestionType.NONE ||
+                if (m_nType == eQuestionType.Chapter ||
                     m_strShortCaption == string.Empty)
                 {
                     // The long caption and the original short caption fall back to the engine's
@@ -2023,7 +2023,7 @@ namespace WeldeTra
                 Def.MergeOptions.isTotalRow = (short)0;
                 Def.MergeOptions.isTotalQuestion = (short)1; // Only retrieve the total distribution.
                 Def.MergeOptions.isTotalQuestionBefore = (short)1; // Only retrieve the total distribution.
-                ICalculation calc = CalculationFactory.GetCalculation(CalculationFactory.eCalculationType.Count);
+                ICalculation calc = CalculationFactory.GetCalculation((int)eCalculationType.Flat);
                 Def.Calculations.Add(calc.ToAVSCalculation());
                 // Run the XTab.
                 object pDataSet = null;
@@ -2458,7 +2458,7 @@ namespace WeldeTra
                 {
                     caption = Shortcut;
                 }
-                else if (JSONSettings.CaptionType == eCaptionType.Caption)
+                else if (JSONSettings.CaptionType == eCaptionType.ShortCaption)
                 {
                     // Default
                     caption = m_strOriginalShortCaption;
@@ -2483,7 +2483,7 @@ namespace WeldeTra
                 {
                     customCaption = LongCaption;
                 }
-                else if (JSONSettings.DimensionCaptionType == eCaptionType.Caption) // Default
+                else if (JSONSettings.DimensionCaptionType == eCaptionType.ShortCaption) // Default
                 {
                     customCaption = ShortCaption;
                 }

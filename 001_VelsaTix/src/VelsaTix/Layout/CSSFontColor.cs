@@ -1,5 +1,6 @@
 using System;
 using VelsaTix.Core;
+using MathUsefull = MelveZo.MathUsefull;
 
 namespace VelsaTix.Layout
 {

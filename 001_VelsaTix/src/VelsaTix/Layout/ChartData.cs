@@ -6,6 +6,7 @@ using System.Xml;
 using System.Xml.Xsl;
 
 using VelsaTix.Core;
+using MathUsefull = MelveZo.MathUsefull;
 using VelsaTix.Survey;
 using VelsaTix.Survey.Scripting;
 using VelsaTix.Analysis.XTab;

@@ -1,5 +1,6 @@
 using VelsaTix.Core;
 using VelsaTix.DataAccessLayer;
+using Schemas = VelsaTix.DataAccessLayer.Schemas;
 using VelsaTix.Exceptions;
 using VelsaTix.Survey.UserData;
 using VelsaTix.User;
