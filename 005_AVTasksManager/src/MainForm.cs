@@ -179,7 +179,7 @@ namespace AVTasksManager
             if (task == null) return;
             if (task.Id == 0) return;
 
-            TelvoVik.LogEvent.AddEvent(TelvoVik.LogEvent.eType.Information, "Execute the task manually", "Execute the task '" + task.Name + "' manually", "AVTasksManager.MainForm.StartTask()");
+            TelvoVik.LogEvent.AddEvent(TelvoVik.LogEvent.eType.Infos, "Execute the task manually", "Execute the task '" + task.Name + "' manually", "AVTasksManager.MainForm.StartTask()");
             _tasksPool.StartTask(task);
         }
 
@@ -189,7 +189,7 @@ namespace AVTasksManager
         {
             var prefix = task.IsResuming() ? "Resume" : "Start";
             Write(task, prefix + " the task '" + task.Name + "'");
-            TelvoVik.LogEvent.AddEvent(TelvoVik.LogEvent.eType.Information, prefix + " the task '" + task.Name + "'", "Start the task '" + task.Name + "'", "AVTasksManager.MainForm._tasksPool_OnStart()");
+            TelvoVik.LogEvent.AddEvent(TelvoVik.LogEvent.eType.Infos, prefix + " the task '" + task.Name + "'", "Start the task '" + task.Name + "'", "AVTasksManager.MainForm._tasksPool_OnStart()");
         }
 
         private void _tasksPool_OnStop(SyneTro.ITask task)
@@ -200,13 +200,13 @@ namespace AVTasksManager
         private void _tasksPool_OnSuccess(SyneTro.ITask task)
         {
             Write(task, "The task '" + task.Name + "' was succesfully done");
-            TelvoVik.LogEvent.AddEvent(TelvoVik.LogEvent.eType.Information, "The task '" + task.Name + "' was succesfully done", task.Report.ToString(), "AVTasksManager.MainForm._tasksPool_OnSuccess()");
+            TelvoVik.LogEvent.AddEvent(TelvoVik.LogEvent.eType.Infos, "The task '" + task.Name + "' was succesfully done", task.Report.ToString(), "AVTasksManager.MainForm._tasksPool_OnSuccess()");
         }
 
         private void _tasksPool_OnError(SyneTro.ITask task)
         {
             Write(task, "The task '" + task.Name + "' was failed");
-            TelvoVik.LogEvent.AddEvent(TelvoVik.LogEvent.eType.Error, "The task '" + task.Name + "' was failed", task.Report.ToString(), "AVTasksManager.MainForm._tasksPool_OnError()");
+            TelvoVik.LogEvent.AddEvent(TelvoVik.LogEvent.eType.Errors, "The task '" + task.Name + "' was failed", task.Report.ToString(), "AVTasksManager.MainForm._tasksPool_OnError()");
         }
 
         private void _tasksPool_OnMessage(SyneTro.ITask task, string message)
@@ -258,7 +258,7 @@ namespace AVTasksManager
         {
             if (_surveyGenerating.ContainsKey(surveyId))
             {
-                TelvoVik.LogEvent.AddEvent(TelvoVik.LogEvent.eType.Error, "Generation of the survey " + surveyId + " is already in progress", 
+                TelvoVik.LogEvent.AddEvent(TelvoVik.LogEvent.eType.Errors, "Generation of the survey " + surveyId + " is already in progress", 
                     "Generation of the survey " + surveyId + " is already in progress",
                     "AVTasksManager.MainForm.GenerateSurveyStructure()", 0, "AVTasksManager");
                 Write("[Warning] Generation of the survey " + surveyId + " is already in progress");
@@ -272,7 +272,7 @@ namespace AVTasksManager
 
             if (survey == null)
             {
-                TelvoVik.LogEvent.AddEvent(TelvoVik.LogEvent.eType.Warning, "Cannot generate the survey structure", "Cannot found the survey with id '" + surveyId + "'", "AVTasksManager.MainForm.GenerateSurveyStructure()", 0, "SyvonixVistaManager");
+                TelvoVik.LogEvent.AddEvent(TelvoVik.LogEvent.eType.Warnings, "Cannot generate the survey structure", "Cannot found the survey with id '" + surveyId + "'", "AVTasksManager.MainForm.GenerateSurveyStructure()", 0, "SyvonixVistaManager");
                 Write("[Exception] Cannot found the survey with id '" + surveyId + "'");
                 _surveyGenerating.Remove(surveyId);
                 return;

@@ -202,7 +202,7 @@ namespace AVTasksManager
 		private void Pool_OnStart(ITask Task)
 		{
 			this.WriteInText("Start the task '" + Task.Name + "'");
-			TelvoVik.LogEvent.AddEvent(TelvoVik.LogEvent.eType.Information, "Start the task '" + Task.Name + "'", "Start the task '" + Task.Name + "'", "AVTasksManager.frmTasksViewer.Pool_OnStart()");
+			TelvoVik.LogEvent.AddEvent(TelvoVik.LogEvent.eType.Infos, "Start the task '" + Task.Name + "'", "Start the task '" + Task.Name + "'", "AVTasksManager.frmTasksViewer.Pool_OnStart()");
 		}
 		private void Pool_OnStop(ITask Task)
 		{
@@ -213,12 +213,12 @@ namespace AVTasksManager
 		private void Pool_OnSuccess(ITask Task)
 		{
 			this.WriteInText("The task '" + Task.Name + "' succesfully done");
-			TelvoVik.LogEvent.AddEvent(TelvoVik.LogEvent.eType.Information, "The task '" + Task.Name + "' succesfully done", Task.Report.ToString(), "AVTasksManager.frmTasksViewer.Pool_OnSuccess()");
+			TelvoVik.LogEvent.AddEvent(TelvoVik.LogEvent.eType.Infos, "The task '" + Task.Name + "' succesfully done", Task.Report.ToString(), "AVTasksManager.frmTasksViewer.Pool_OnSuccess()");
 		}
 		private void Pool_OnError(ITask Task)
 		{
 			this.WriteInText("The task '" + Task.Name + "' was failed");
-			TelvoVik.LogEvent.AddEvent(TelvoVik.LogEvent.eType.Error, "The task '" + Task.Name + "' was failed", Task.Report.ToString(), "AVTasksManager.frmTasksViewer.Pool_OnError()");
+			TelvoVik.LogEvent.AddEvent(TelvoVik.LogEvent.eType.Errors, "The task '" + Task.Name + "' was failed", Task.Report.ToString(), "AVTasksManager.frmTasksViewer.Pool_OnError()");
 		}
 		#endregion
 
@@ -246,7 +246,7 @@ namespace AVTasksManager
 
 			// An Id of 0 counts as no task: nothing is logged and nothing is started.
 			if (!Information.IsNothing(oTask) && oTask.Id != 0) {
-				TelvoVik.LogEvent.AddEvent(TelvoVik.LogEvent.eType.Information, "Execute the task manually", "Execute the task '" + oTask.Name + "' manually", "AVTasksManager.frmTasksViewer.StartTask()");
+				TelvoVik.LogEvent.AddEvent(TelvoVik.LogEvent.eType.Infos, "Execute the task manually", "Execute the task '" + oTask.Name + "' manually", "AVTasksManager.frmTasksViewer.StartTask()");
 				Pool.StartTask(oTask);
 			}
 		}
