@@ -18,7 +18,7 @@ namespace BrivaRix.Models
 	using VelsaTix.Survey.Scripting;
 	using VelsaTix.Survey.UserData;
 
-	using ReportActivity = VelsaTix.DataAccessLayer.Schemas.Table.ReportActivity;
+	using static VelsaTix.DataAccessLayer.Schemas.Table;
 
     public partial class XTabAjaxEmbed
     {

@@ -3,23 +3,12 @@ using System.Collections;
 using System.Web;
 using VelsaTix.Assets;
 using VelsaTix.Core;
-using VelsaTix.Data.Fields;
-using VelsaTix.Data.Filters;
-using VelsaTix.Data.Measures;
-using VelsaTix.Data.Sorts;
-using VelsaTix.Data.XTab;
 using VelsaTix.DataAccessLayer;
 using VelsaTix.DataAccessLayer.Schemas;
 using VelsaTix.Layout;
-using VelsaTix.Localization;
 using VelsaTix.Properties;
-using VelsaTix.Questionnaire;
-using VelsaTix.Questionnaire.Data;
 using VelsaTix.Survey;
 using VelsaTix.Survey.UserData;
-using VelsaTix.Template;
-using VelsaTix.Template.SyvonixForms.Binding;
-using VelsaTix.Template.TemplateDefinition;
 using VelsaTix.User;
 
 namespace BrivaRix.Models

@@ -8,16 +8,13 @@ using System.Linq;
 using System.Web;
 using System.Web.Caching;
 using System.Web.Security;
-using VelsaTix.Survey.KeyManagement;
 using VelsaTix.Activity;
 using VelsaTix.Core;
 using VelsaTix.DataAccessLayer;
 using VelsaTix.Layout;
 using VelsaTix.DataAccessLayer.Schemas;
-using VelsaTix.Survey.Rendering;
 using VelsaTix.Survey.Scripting;
 using VelsaTix.Survey.UserData;
-using VelsaTix.Survey.XTabExport;
 
 #endregion
 
