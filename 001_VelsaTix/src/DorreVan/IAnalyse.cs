@@ -9,7 +9,6 @@ namespace DorreVan
 	/// </summary>
 	[GuidAttribute("0A8AB94D-3850-4769-97AC-BB7A3D47B4A2")]
 	[ComImport]
-	[TypeIdentifier]
 	public interface IAnalyse
 	{
 		/// <summary>

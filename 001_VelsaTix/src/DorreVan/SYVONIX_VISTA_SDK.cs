@@ -12,7 +12,7 @@ namespace DorreVan
     /// COM interop view of the analysis control's modality object; the DispId on each member, not
     /// its position, picks the call made through IDispatch.
     /// </summary>
-    [ComImport, Guid("40EF4EAA-6500-4680-B6A0-DDE3FBC8D1A4"), TypeIdentifier]
+    [ComImport, Guid("40EF4EAA-6500-4680-B6A0-DDE3FBC8D1A4")]
     public interface IModality
     {
         /// <summary>
@@ -52,7 +52,7 @@ namespace DorreVan
     /// Number display options from the control; the "is" members are int flags, not bool, because
     /// the COM signature is integer-typed.
     /// </summary>
-    [ComImport, TypeIdentifier, Guid("548C3DB5-D46D-4AD4-B808-63266DCF055F")]
+    [ComImport, Guid("548C3DB5-D46D-4AD4-B808-63266DCF055F")]
     public interface _NumberFormatting
     {
         [DispId(1)]
@@ -94,7 +94,7 @@ namespace DorreVan
     /// DefaultMember "Item" lets late-bound callers index the collection; enumeration comes through
     /// IEnumerable.
     /// </summary>
-    [DefaultMember("Item"), ComImport, Guid("EA505EB5-9897-4DA9-8DB7-26272E959088"), TypeIdentifier]
+    [DefaultMember("Item"), ComImport, Guid("EA505EB5-9897-4DA9-8DB7-26272E959088")]
     public interface _ProfileQuestions : IEnumerable
     {
         [DispId(1), MethodImpl(MethodImplOptions.InternalCall)]
@@ -105,7 +105,7 @@ namespace DorreVan
     /// CopyObject takes the coclass SubCalculation rather than this interface, so callers pass the
     /// control's object.
     /// </summary>
-    [Guid("8D446042-E1AD-4D6F-B068-F8F9FE771F05"), ComImport, TypeIdentifier]
+    [Guid("8D446042-E1AD-4D6F-B068-F8F9FE771F05"), ComImport]
     public interface _SubCalculation
     {
         [DispId(1)]
@@ -125,7 +125,7 @@ namespace DorreVan
     /// Sub-population as described by the control; lId is the key used by IXTabDefinitionContext
     /// lookups.
     /// </summary>
-    [Guid("EDC7638F-B301-48BB-87C5-86DCF28DECF6"), ComImport, TypeIdentifier]
+    [Guid("EDC7638F-B301-48BB-87C5-86DCF28DECF6"), ComImport]
     public interface _SubPopulation
     {
         [DispId(1)]
@@ -154,7 +154,7 @@ namespace DorreVan
     /// Read-only survey state from the control; every member is get-only, so this interface cannot
     /// change it.
     /// </summary>
-    [Guid("B77642AA-43EB-41F3-BC16-8C7F4D3F15EC"), TypeIdentifier, ComImport]
+    [Guid("B77642AA-43EB-41F3-BC16-8C7F4D3F15EC"), ComImport]
     public interface _Survey
     {
         [DispId(1)]

@@ -5,11 +5,10 @@ namespace xlsgen
     using System.Runtime.InteropServices;
 
     /// <summary>
-    /// TypeIdentifier marks an embedded interop type, which the runtime matches to the library's
-    /// type by this Guid. The Guid and DispIds must stay as the COM library defines them, or calls
-    /// fail at run time.
+    /// The runtime matches this interface to the library's type by this Guid. The Guid and DispIds
+    /// must stay as the COM library defines them, or calls fail at run time.
     /// </summary>
-    [TypeIdentifier, Guid("6A3E0242-0A6C-40CA-9136-356955976376")]
+    [Guid("6A3E0242-0A6C-40CA-9136-356955976376")]
     [ComImport]
     public interface IXlsStyle
     {
@@ -55,7 +54,7 @@ namespace xlsgen
         void Apply();
     }
 
-    [TypeIdentifier, Guid("12B7B224-C026-4EB6-BA94-C49B916F7740")]
+    [Guid("12B7B224-C026-4EB6-BA94-C49B916F7740")]
     [ComImport]
     public interface IXlsWorkbook
     {
@@ -90,7 +89,6 @@ namespace xlsgen
     /// Members take implicit values from 0 upward, so their order fixes the numbers sent to COM.
     /// Inserting or reordering members changes what the library receives.
     /// </summary>
-    [TypeIdentifier("2bdea919-2489-4ed2-8f55-c12d74dad9b8", "xlsgen.enumBorderStyle")]
     public enum enumBorderStyle
     {
         border_none,
@@ -109,7 +107,6 @@ namespace xlsgen
         border_slantedmediumdashdotted
     }
 
-    [TypeIdentifier("2bdea919-2489-4ed2-8f55-c12d74dad9b8", "xlsgen.enumChartType")]
     public enum enumChartType
     {
         charttype_bar2D,
@@ -147,7 +144,6 @@ namespace xlsgen
         charttype_histogram
     }
 
-    [TypeIdentifier("2bdea919-2489-4ed2-8f55-c12d74dad9b8", "xlsgen.enumExcelTargetVersion")]
     public enum enumExcelTargetVersion
     {
         excelversion_97,
@@ -164,7 +160,6 @@ namespace xlsgen
         excelversion_XPS = 6
     }
 
-    [TypeIdentifier("2bdea919-2489-4ed2-8f55-c12d74dad9b8", "xlsgen.enumHorizontalAlignment")]
     public enum enumHorizontalAlignment
     {
         halign_normal,
@@ -176,7 +171,6 @@ namespace xlsgen
         halign_centerselection
     }
 
-    [TypeIdentifier("2bdea919-2489-4ed2-8f55-c12d74dad9b8", "xlsgen.enumUnderline")]
     public enum enumUnderline
     {
         fontunderline_none,
@@ -186,7 +180,6 @@ namespace xlsgen
         fontunderline_doubleaccounting
     }
 
-    [TypeIdentifier("2bdea919-2489-4ed2-8f55-c12d74dad9b8", "xlsgen.enumVerticalAlignment")]
     public enum enumVerticalAlignment
     {
         /// <summary>
@@ -200,14 +193,13 @@ namespace xlsgen
         valign_justify = 3
     }
 
-    [TypeIdentifier("2bdea919-2489-4ed2-8f55-c12d74dad9b8", "xlsgen.enumWorkbookTheme")]
     public enum enumWorkbookTheme
     {
         workbooktheme_classic,
         workbooktheme_modern
     }
 
-    [TypeIdentifier, Guid("B150D9DA-1F10-4850-9ABB-76D9954796EE")]
+    [Guid("B150D9DA-1F10-4850-9ABB-76D9954796EE")]
     [ComImport]
     public interface IXlsWorksheet
     {
@@ -281,7 +273,7 @@ namespace xlsgen
     /// <summary>
     /// Column group obtained through get_Columns on a worksheet.
     /// </summary>
-    [Guid("CEA990B2-A9DC-4181-8692-511C0771C2FD"), TypeIdentifier]
+    [Guid("CEA990B2-A9DC-4181-8692-511C0771C2FD")]
     [ComImport]
     public interface IXlsWorksheetColumns : IXlsWsFormat
     {
