@@ -1,0 +1,35 @@
+using System.IO;
+using NPOI.XSSF.UserModel;
+using VelsaTix.Export;
+using Xunit;
+
+namespace Tests
+{
+    // The Excel export job: a data table goes through the xlsgen engine into a real .xlsx.
+    public class EnginesTests
+    {
+        [Fact]
+        public void Export_writes_the_table_into_an_xlsx_stream()
+        {
+            IExportDataTable table = ExportDataTableFactory.GetDataTable("Counts");
+            IExportDataRow header = table.NewRow();
+            IExportDataCell title = ExportDataTableFactory.GetCell("Gender");
+            title.Colspan = 2;
+            header.Add(title);
+            IExportDataRow row = table.NewRow();
+            row.Add(ExportDataTableFactory.GetCell("Man"));
+            row.Add(ExportDataTableFactory.GetCell(12));
+
+            var output = new MemoryStream();
+            var export = new ExportToXlsGen(null, output);
+            Assert.True(export.AddSheet(table));
+            export.Close();
+
+            var sheet = new XSSFWorkbook(new MemoryStream(output.ToArray())).GetSheet("Counts");
+            Assert.Equal("Gender", sheet.GetRow(0).GetCell(0).StringCellValue);
+            Assert.Equal("A1:B1", sheet.GetMergedRegion(0).FormatAsString());
+            Assert.Equal("Man", sheet.GetRow(1).GetCell(0).StringCellValue);
+            Assert.Equal(12, sheet.GetRow(1).GetCell(1).NumericCellValue);
+        }
+    }
+}
