@@ -237,9 +237,9 @@ namespace DorreVan
 		public short DoTables(CrossTabDef iDef, out object arrTables)
 		{
 			string error;
-			CrossTab tab = CrossTabEngine.Run(Data, iDef, out error);
-			arrTables = tab == null ? null : new object[] { tab };
-			return tab == null ? Fail(error) : (short)0;
+			List<CrossTab> tables = CrossTabEngine.Run(Data, iDef, out error);
+			arrTables = tables == null ? null : tables.Cast<object>().ToArray();
+			return tables == null ? Fail(error) : (short)0;
 		}
 
 		/// <summary>One level: the interviews.</summary>

@@ -1,7 +1,8 @@
 // Stand-in for the analysis engine, an outside COM server (DorreVan): runs a cross-tab definition
 // over the interviews of a survey data file. Questions in rows against questions in columns, one
-// page; each calculation is a row under each row response; responses marked invisible are left
-// out. Edges, weightings, sub-populations and the statistical tests are not applied.
+// table for each response of the edges; each calculation is a row under each row response;
+// responses marked invisible are left out. Weightings, sub-populations and the statistical tests
+// are not applied.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -22,23 +23,31 @@ namespace DorreVan
 
 	internal static class CrossTabEngine
 	{
-		/// <summary>Computes the table of a definition; null with an error when a question is unknown.</summary>
-		public static CrossTab Run(SurveyData data, CrossTabDef def, out string error)
+		/// <summary>
+		/// Computes the tables of a definition, one for each line of the edges (one when there are
+		/// none); null with an error when a question is unknown.
+		/// </summary>
+		public static List<CrossTab> Run(SurveyData data, CrossTabDef def, out string error)
 		{
 			error = null;
 			MergeOptions options = def.MergeOptions ?? new MergeOptions();
-			List<TableLine> rows = Lines(data, def.Rows, options, true, ref error);
-			List<TableLine> cols = Lines(data, def.Columns, options, false, ref error);
+			List<TableLine> rows = Lines(data, def.Rows, options, "x", ref error);
+			List<TableLine> cols = Lines(data, def.Columns, options, "y", ref error);
+			List<TableLine> edges = def.Edges == null || def.Edges.Questions.Count == 0 ? null : Lines(data, def.Edges, options, "z", ref error);
 			if (error != null) return null;
+			if (edges == null) return new List<CrossTab> { Table(data.Interviews, def, options, rows, cols, def.strTitle ?? string.Empty) };
+			return edges.Select(edge => Table(data.Interviews.Where(edge.Takes).ToList(), def, options, rows, cols, (def.strTitle ?? string.Empty) + " - " + edge.Caption)).ToList();
+		}
+
+		private static CrossTab Table(List<Dictionary<string, string>> interviews, CrossTabDef def, MergeOptions options, List<TableLine> rows, List<TableLine> cols, string title)
+		{
 			List<Calculation> calcs = def.Calculations != null && def.Calculations.Count > 0
 				? def.Calculations.List.Where(c => c.isHidden == 0).ToList()
 				: new List<Calculation> { new Calculation { strCaption = "Count" } };
 			bool flat = def.Columns == null || def.Columns.Questions.Count == 0;
-			if (flat) cols[0].Caption = calcs.Count == 1 ? calcs[0].strCaption : cols[0].Caption;
-
 			var tab = new CrossTab
 			{
-				strTitle = def.strTitle ?? string.Empty,
+				strTitle = title,
 				strLeftHeader = options.strLeftHeader ?? string.Empty,
 				strCenterHeader = options.strCenterHeader ?? string.Empty,
 				strRightHeader = options.strRightHeader ?? string.Empty,
@@ -49,7 +58,7 @@ namespace DorreVan
 				ColumnQuestions = Captions(def.Columns)
 			};
 			var header = new List<CrossTabCell> { Caption(options.strTopLeftCell ?? string.Empty, "title") };
-			header.AddRange(cols.Select(c => Caption(c.Caption, c.ClassName)));
+			header.AddRange(cols.Select(c => Caption(flat && calcs.Count == 1 ? calcs[0].strCaption : c.Caption, c.ClassName)));
 			tab.Cells.Add(header);
 			foreach (TableLine row in rows)
 			{
@@ -57,7 +66,7 @@ namespace DorreVan
 				{
 					string caption = calcs.Count > 1 ? row.Caption + " - " + calc.strCaption : row.Caption;
 					var line = new List<CrossTabCell> { Caption(caption, row.ClassName) };
-					line.AddRange(cols.Select(col => Value(data, row, col, calc, options)));
+					line.AddRange(cols.Select(col => Value(interviews, row, col, calc, options)));
 					tab.Cells.Add(line);
 				}
 			}
@@ -71,10 +80,9 @@ namespace DorreVan
 			return profile == null ? string.Empty : string.Join(", ", profile.Questions.List.Select(q => q.strCaption).ToArray());
 		}
 
-		private static List<TableLine> Lines(SurveyData data, Profile profile, MergeOptions options, bool inRows, ref string error)
+		private static List<TableLine> Lines(SurveyData data, Profile profile, MergeOptions options, string axis, ref string error)
 		{
 			var lines = new List<TableLine>();
-			string axis = inRows ? "x" : "y";
 			if (profile != null)
 			{
 				foreach (ProfileQuestion pq in profile.Questions)
@@ -105,10 +113,12 @@ namespace DorreVan
 					if (options.isTotalQuestion != 0 && options.isTotalQuestionBefore == 0) lines.Add(total);
 				}
 			}
-			var all = new TableLine { Caption = (inRows ? options.strTotalCaptionRow : options.strTotalCaptionColumn) ?? "Total", ClassName = "tot" + axis, Takes = i => true };
+			string totalCaption = axis == "x" ? options.strTotalCaptionRow : axis == "y" ? options.strTotalCaptionColumn : options.strTotalCaptionEdge;
+			int withTotal = axis == "x" ? options.isTotalRow : axis == "y" ? options.isTotalColumn : options.isTotalEdge;
+			int totalBefore = axis == "x" ? options.isTotalRowBefore : axis == "y" ? options.isTotalColumnBefore : options.isTotalEdgeBefore;
+			var all = new TableLine { Caption = totalCaption ?? "Total", ClassName = "tot" + axis, Takes = i => true };
 			if (lines.Count == 0) lines.Add(all);
-			else if (inRows ? options.isTotalRow != 0 : options.isTotalColumn != 0)
-				lines.Insert((inRows ? options.isTotalRowBefore : options.isTotalColumnBefore) != 0 ? 0 : lines.Count, all);
+			else if (withTotal != 0) lines.Insert(totalBefore != 0 ? 0 : lines.Count, all);
 			return lines;
 		}
 
@@ -152,9 +162,9 @@ namespace DorreVan
 		}
 
 		/// <summary>The cell of one row, one column and one calculation.</summary>
-		private static CrossTabCell Value(SurveyData data, TableLine row, TableLine col, Calculation calc, MergeOptions options)
+		private static CrossTabCell Value(List<Dictionary<string, string>> interviews, TableLine row, TableLine col, Calculation calc, MergeOptions options)
 		{
-			var taken = data.Interviews.Where(i => row.Takes(i) && col.Takes(i)).ToList();
+			var taken = interviews.Where(i => row.Takes(i) && col.Takes(i)).ToList();
 			SurveyQuestion numeric = new[] { row.Question, col.Question }.FirstOrDefault(q => q != null && q.Type == 1);
 			var values = new List<double>();
 			double number;
@@ -178,13 +188,13 @@ namespace DorreVan
 					kind = numeric == null ? 0 : 2;
 					break;
 				case 1: case 102: // percentage of the column's interviews that answered the row question
-					value = Percent(count, data.Interviews.Count(i => col.Takes(i) && rowAnswered(i)));
+					value = Percent(count, interviews.Count(i => col.Takes(i) && rowAnswered(i)));
 					break;
 				case 101: // percentage across: of the row's interviews that answered the column question
-					value = Percent(count, data.Interviews.Count(i => row.Takes(i) && colAnswered(i)));
+					value = Percent(count, interviews.Count(i => row.Takes(i) && colAnswered(i)));
 					break;
 				case 103: // percentage of the whole table
-					value = Percent(count, data.Interviews.Count(i => rowAnswered(i) && colAnswered(i)));
+					value = Percent(count, interviews.Count(i => rowAnswered(i) && colAnswered(i)));
 					break;
 				default:
 					value = Statistic(CalcCode(calc) % 100 + 200, values);
