@@ -19,6 +19,9 @@ namespace DorreVan
 		public string ClassName;
 		public SurveyQuestion Question;
 		public Func<Dictionary<string, string>, bool> Takes;
+
+		/// <summary>The interviews that percentages of this line count from.</summary>
+		public Func<Dictionary<string, string>, bool> Base = i => true;
 	}
 
 	internal static class CrossTabEngine
@@ -87,6 +90,7 @@ namespace DorreVan
 			{
 				foreach (ProfileQuestion pq in profile.Questions)
 				{
+					int first = lines.Count;
 					SurveyQuestion q = data.Question(pq.nQuestion);
 					if (q == null)
 					{
@@ -111,6 +115,10 @@ namespace DorreVan
 						foreach (ProfileItem item in pq.Items.List.Where(item => item.isVisible != 0))
 							lines.Add(ResponseLine(q, ResponseIds(item), Text(item.strCaption, q.Responses.Count >= item.lResponseId && item.lResponseId > 0 ? q.Responses[item.lResponseId - 1][1] : string.Empty), axis));
 					if (options.isTotalQuestion != 0 && options.isTotalQuestionBefore == 0) lines.Add(total);
+					// The base is the question's answers, and its unanswered interviews too when a line shows them.
+					List<TableLine> own = lines.Skip(first).ToList();
+					foreach (TableLine line in own)
+						line.Base = i => own.Any(l => l.Takes(i)) || total.Takes(i);
 				}
 			}
 			string totalCaption = axis == "x" ? options.strTotalCaptionRow : axis == "y" ? options.strTotalCaptionColumn : options.strTotalCaptionEdge;
@@ -172,8 +180,6 @@ namespace DorreVan
 				foreach (var interview in taken)
 					if (double.TryParse(SurveyData.Answer(interview, numeric), NumberStyles.Float, CultureInfo.InvariantCulture, out number))
 						values.Add(number);
-			Func<Dictionary<string, string>, bool> rowAnswered = i => row.Question == null || SurveyData.Answer(i, row.Question) != null;
-			Func<Dictionary<string, string>, bool> colAnswered = i => col.Question == null || SurveyData.Answer(i, col.Question) != null;
 			double count = taken.Count;
 			double? value;
 			int kind = 1;
@@ -187,14 +193,14 @@ namespace DorreVan
 					value = numeric == null ? count : values.Sum();
 					kind = numeric == null ? 0 : 2;
 					break;
-				case 1: case 102: // percentage of the column's interviews that answered the row question
-					value = Percent(count, interviews.Count(i => col.Takes(i) && rowAnswered(i)));
+				case 1: case 102: // percentage down: of the column's interviews in the row question's base
+					value = Percent(count, interviews.Count(i => col.Takes(i) && row.Base(i)));
 					break;
-				case 101: // percentage across: of the row's interviews that answered the column question
-					value = Percent(count, interviews.Count(i => row.Takes(i) && colAnswered(i)));
+				case 101: // percentage across: of the row's interviews in the column question's base
+					value = Percent(count, interviews.Count(i => row.Takes(i) && col.Base(i)));
 					break;
 				case 103: // percentage of the whole table
-					value = Percent(count, interviews.Count(i => rowAnswered(i) && colAnswered(i)));
+					value = Percent(count, interviews.Count(i => row.Base(i) && col.Base(i)));
 					break;
 				default:
 					value = Statistic(CalcCode(calc) % 100 + 200, values);
