@@ -4,12 +4,14 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using Xunit;
 
 namespace Tests
 {
     // Starts the SQL Server stand-in (stubs/SqlServer, built with the solution) on a free loopback port,
-    // in memory, with 001_VelsaTix/Database/schema.sql loaded; stops it at the end. Share it with
-    // IClassFixture<SqlServerFixture> and open the Query classes on ConnectionString.
+    // in memory, with 001_VelsaTix/Database/schema.sql loaded; stops it at the end. Share one server with
+    // [Collection("Database")] (classes that reach the programs' static default queries need the same one),
+    // or take one per class with IClassFixture<SqlServerFixture>; open the Query classes on ConnectionString.
     public sealed class SqlServerFixture : IDisposable
     {
         private readonly Process _server;
@@ -49,5 +51,10 @@ namespace Tests
             _server.WaitForExit(5000);
             _server.Dispose();
         }
+    }
+
+    [CollectionDefinition("Database")]
+    public class DatabaseCollection : ICollectionFixture<SqlServerFixture>
+    {
     }
 }

@@ -1,0 +1,97 @@
+using System;
+using System.Collections;
+using System.Data;
+using System.Data.SqlClient;
+using Xunit;
+
+namespace Tests
+{
+    // Both data layers on a connection string without Provider= (SqlClient), against the SQL Server stand-in.
+    [Collection("Database")]
+    public class DatabaseTests
+    {
+        private readonly SqlServerFixture _server;
+
+        public DatabaseTests(SqlServerFixture server)
+        {
+            _server = server;
+        }
+
+        [Fact]
+        public void Old_layer_inserts_a_group_and_finds_it_by_name_whatever_the_case()
+        {
+            TelneNo.Query query = TelneNo.QueryFactory.GetQuery(_server.ConnectionString);
+            int id = 0;
+            string insert = "INSERT INTO [AV_Groups] ([GroupName],[IsDeleted]) VALUES ('" + TelneNo.Query.FormatString("Sales'Team") + "', "
+                            + TelneNo.Query.FormatBoolean(false) + ")";
+
+            Assert.True(query.Execute(insert, ref id, "AV_Groups", "GroupId"), "" + query.LastException);
+            IDataReader reader = query.GetReader("SELECT TOP 1 * FROM AV_Groups WHERE GroupName = 'SALES''TEAM' AND IsDeleted = 0;");
+            Assert.True(reader.Read());
+            Assert.Equal(id, (int)reader["GroupId"]);
+            Assert.Equal("Sales'Team", reader["GroupName"]);
+            reader.Close();
+        }
+
+        [Fact]
+        public void Old_layer_loads_a_row_and_its_field_types_while_the_row_reader_is_open()
+        {
+            TelneNo.Query query = TelneNo.QueryFactory.GetQuery(_server.ConnectionString);
+            int id = 0;
+            Assert.True(query.Execute("INSERT INTO [AV_Groups] ([GroupName],[CompanyId]) VALUES ('Board', 7)", ref id, "AV_Groups", "GroupId"));
+
+            // reads the row, then the table's schema with the row's reader still open
+            var group = new TelneNo.DbObjectComposite(_server.ConnectionString, "AV_Groups", "GroupId", "GroupName", id);
+
+            Assert.Null(group.LastException);
+            Assert.Equal("Board", group["GroupName"].Value);
+            Assert.Equal(TelneNo.DbObjectFactory.eFieldType.TEXT, group["GroupName"].Type);
+            Assert.Equal(TelneNo.DbObjectFactory.eFieldType.NUMBER, group["CompanyId"].Type);
+            Assert.Equal(7, group["CompanyId"].Value);
+        }
+
+        [Fact]
+        public void New_layer_reads_column_types_from_information_schema()
+        {
+            VelsaTix.DataAccessLayer.Query query = VelsaTix.DataAccessLayer.QueryFactory.GetQuery(_server.ConnectionString);
+
+            Hashtable columns = query.GetSchemaTable("Activity");
+
+            Assert.Equal("int", columns["Id"]);
+            Assert.Equal(VelsaTix.DataAccessLayer.DbObjectFactory.eFieldType.DateTimeOffset,
+                VelsaTix.DataAccessLayer.DbObjectFactory.GetFieldType((string)columns["ServerTimeCreation"]));
+        }
+
+        [Fact]
+        public void New_layer_logs_activity_and_reads_the_newest_row_back()
+        {
+            VelsaTix.DataAccessLayer.Query query = VelsaTix.DataAccessLayer.QueryFactory.GetQuery(_server.ConnectionString);
+            var time = new DateTimeOffset(2024, 3, 5, 14, 30, 0, TimeSpan.FromHours(1));
+            int id = 0;
+            string insert = "INSERT INTO [Activity] ([SessionId],[ServerTimeCreation]) VALUES ('s1', '"
+                            + VelsaTix.DataAccessLayer.Query.FormatDateTimeOffset(time) + "')";
+
+            Assert.True(query.Execute(insert, ref id, "Activity", "Id"), "" + query.LastException);
+            IDataReader reader = query.GetReader("SELECT Top(1) [Id], [ServerTimeCreation], DATEPART(Hour, [ServerTimeCreation]) AS H FROM [Activity] ORDER BY [Id] DESC");
+            Assert.True(reader.Read());
+            Assert.Equal(id, (int)reader["Id"]);
+            Assert.Equal(time, (DateTimeOffset)reader["ServerTimeCreation"]);
+            Assert.Equal(14, reader["H"]);
+            reader.Close();
+        }
+
+        [Fact]
+        public void A_bad_statement_fails_and_leaves_its_error_in_LastException()
+        {
+            // its own connection string, so that no other test's Query is refreshed
+            string connection = _server.ConnectionString + "Application Name=bad;";
+            TelneNo.Query oldQuery = TelneNo.QueryFactory.GetQuery(connection);
+            VelsaTix.DataAccessLayer.Query newQuery = VelsaTix.DataAccessLayer.QueryFactory.GetQuery(connection);
+
+            Assert.False(oldQuery.Execute("DELETE FROM [NoSuchTable]"));
+            Assert.IsType<SqlException>(oldQuery.LastException);
+            Assert.Null(newQuery.GetReader("SELECT * FROM [NoSuchTable]"));
+            Assert.Contains("NoSuchTable", newQuery.LastException.Message);
+        }
+    }
+}
