@@ -23,14 +23,18 @@ namespace VelsaTix.Survey.UserData
 
 		private partial class MergeOptionsAdvancedSort : A.IMergeOptionsAdvancedSort
 		{
-			/// <summary>The top-level code keeps its own item properties (WeldeTra) on the sort.</summary>
+			/// <summary>The top-level code keeps its own item properties (WeldeTra) on the sort, the default ones until it sets them.</summary>
 			private global::WeldeTra.IItemProperties _analysisProperties;
 
-			global::WeldeTra.IItemProperties A.IMergeOptionsAdvancedSort.Properties { get { return _analysisProperties; } set { _analysisProperties = value; } }
+			global::WeldeTra.IItemProperties A.IMergeOptionsAdvancedSort.Properties
+			{
+				get { return _analysisProperties ?? (_analysisProperties = global::WeldeTra.ItemPropertiesFactory.GetDefault()); }
+				set { _analysisProperties = value; }
+			}
 			A.IMergeOptionsAdvancedSort global::MelveZo.ICloneable<A.IMergeOptionsAdvancedSort>.Clone()
 			{
 				MergeOptionsAdvancedSort clone = (MergeOptionsAdvancedSort)Clone();
-				clone._analysisProperties = _analysisProperties;
+				clone._analysisProperties = _analysisProperties != null ? _analysisProperties.Clone() : null;
 				return clone;
 			}
 		}
