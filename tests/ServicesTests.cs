@@ -43,3 +43,86 @@ namespace Tests
         }
     }
 }
+
+namespace Tests
+{
+    // The remote calls between the services (DalnoVia.RemoteFactory): what a caller sends to the
+    // tasks manager's listener arrives there with its command and parameters.
+    public class RemoteCallTests : Xunit.IClassFixture<SqlServerFixture>
+    {
+        private readonly SqlServerFixture _db;
+
+        public RemoteCallTests(SqlServerFixture db)
+        {
+            _db = db;
+        }
+
+        private static int FreePort()
+        {
+            var probe = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+            probe.Start();
+            int port = ((System.Net.IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+            return port;
+        }
+
+        [Fact]
+        public void A_call_arrives_at_the_listener_with_its_parameters()
+        {
+            // a server row (AV_Servers) of this machine, as the tasks manager reads it
+            var row = new TelneNo.DbObjectComposite(_db.ConnectionString, "AV_Servers", "ServerId", "ServerName");
+            DalnoVia.IServer server = DalnoVia.ServerFactory.GetServer(row);
+            server.IPAddress = "127.0.0.1";
+            int port = FreePort();
+            server.AVTasksManager.Port = port;
+
+            string message = null;
+            MelveZo.HashList parameters = null;
+            var arrived = new System.Threading.ManualResetEvent(false);
+            DalnoVia.IRemoteListener listener = DalnoVia.RemoteFactory.GetRemoteListener(DalnoVia.eRemoteService.AVTasksManager, server);
+            listener.OnReceipt += (socket, m, p) => { message = m; parameters = p; arrived.Set(); };
+            Assert.True(listener.Start(), listener.LastException == null ? "" : listener.LastException.Message);
+            try
+            {
+                var sent = new MelveZo.HashList();
+                sent.Add(DalnoVia.RemoteTasksCommand.PARAM_TASK_ID, "12");
+                DalnoVia.RemoteFactory.GetRemoteCall(DalnoVia.eRemoteService.AVTasksManager)
+                    .Call(server, DalnoVia.RemoteTasksCommand.START_TASK, sent);
+
+                Assert.True(arrived.WaitOne(10000), "nothing arrived");
+                Assert.Equal("StartTask", message);
+                Assert.Equal("12", parameters["taskId"].ToString());
+            }
+            finally
+            {
+                listener.Stop();
+            }
+
+            // stopped, it takes no more calls
+            System.Threading.Thread.Sleep(500);
+            Assert.Throws<System.Net.Sockets.SocketException>(() => new System.Net.Sockets.TcpClient().Connect("127.0.0.1", port));
+        }
+
+        [Fact]
+        public void A_listener_on_a_port_in_use_does_not_start_and_says_why()
+        {
+            var row = new TelneNo.DbObjectComposite(_db.ConnectionString, "AV_Servers", "ServerId", "ServerName");
+            DalnoVia.IServer server = DalnoVia.ServerFactory.GetServer(row);
+            server.IPAddress = "127.0.0.1";
+            var taken = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+            taken.Start();
+            try
+            {
+                server.AVTasksManager.Port = ((System.Net.IPEndPoint)taken.LocalEndpoint).Port;
+                DalnoVia.IRemoteListener listener = DalnoVia.RemoteFactory.GetRemoteListener(DalnoVia.eRemoteService.AVTasksManager, server);
+
+                Assert.False(listener.Start());
+                Assert.IsType<System.Net.Sockets.SocketException>(listener.LastException);
+            }
+            finally
+            {
+                taken.Stop();
+            }
+        }
+    }
+}

@@ -73,13 +73,10 @@ namespace DalnoVia
 				m_MyLastException = ex;
 				RaiseEventError();
 			}
+			// After StopListen there is no listener left: the service stays stopped
 			if (m_SocketListener != null)
 			{
 				m_SocketListener.BeginAccept(new AsyncCallback(ConnectionAcceptCallback),m_SocketListener);
-			}
-			else
-			{
-				Listen();
 			}
 	
 		}
