@@ -1,7 +1,7 @@
 namespace MelveZo
 {
     /// <summary>
-    /// The Converter methods as extension methods: "0".ToDouble(), "1".ToBoolean(), "#ff0000".HexToUInt().
+    /// The Converter methods as extension methods: "0".ToDouble(), "1".ToBoolean(), "12".IsNumber(), "#ff0000".HexToUInt().
     /// </summary>
     public static class ConverterExtensions
     {
@@ -12,6 +12,10 @@ namespace MelveZo
         public static int ToInt(this string Value)
         {
             return Converter.ToInt(Value);
+        }
+        public static bool IsNumber(this string Value)
+        {
+            return MathUsefull.IsNumber(Value);
         }
         public static double ToDouble(this string Value)
         {

@@ -25,7 +25,7 @@ namespace BrivaRix
             }
             var guid = Request["guid"];
 
-            var context = ContextFactory.CreateNewContext("BrivaRix.Resources");
+            var context = ContextFactory.CreateNewContext("BrivaRix.Resources", null);
             var resource = ResourceFactory.GetResource(context, guid);
 
             if(resource == null || resource.Id == 0)
@@ -38,7 +38,7 @@ namespace BrivaRix
             }
 
             // Textual content of the resource
-            if (resource.Type == eResourceType.Inline)
+            if (resource.Type == eResourceType.Text)
             {
                 Response.Clear();
                 Response.Write(resource.Content);

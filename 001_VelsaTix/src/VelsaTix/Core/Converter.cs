@@ -5,5 +5,13 @@ namespace VelsaTix.Core
     /// </summary>
     public class Converter : global::MelveZo.Converter
     {
+        /// <summary>
+        /// Reads an ISO 8601 date ("2016-03-31", "2016-03-31T14:05:00", with a "Z" or an offset).
+        /// </summary>
+        public static bool TryFromIsoDate(string value, out System.DateTime date)
+        {
+            return System.DateTime.TryParse(value, System.Globalization.CultureInfo.InvariantCulture,
+                System.Globalization.DateTimeStyles.RoundtripKind, out date);
+        }
     }
 }

@@ -206,7 +206,7 @@ namespace BrivaRix.Models
 			{
 				string strId = _request[ParamId].ToString();
 
-				if (!MathUsefull.IsNumber(strId))
+				if (!MelveZo.MathUsefull.IsNumber(strId))
 				{
 					SetException("error.invalidThemeId");
 					return false;
@@ -297,7 +297,7 @@ namespace BrivaRix.Models
 			{
 				string strId = _request[ParamId].ToString();
 
-				if (!MathUsefull.IsNumber(strId))
+				if (!MelveZo.MathUsefull.IsNumber(strId))
 				{
 					SetException("error.invalidThemeId");
 					return false;
@@ -392,7 +392,7 @@ namespace BrivaRix.Models
             if (_request.Contains(ParamId))
             {
                 string strId = _request[ParamId].ToString();
-                if (!MathUsefull.IsNumber(strId))
+                if (!MelveZo.MathUsefull.IsNumber(strId))
                 {
                     result.Exception = new Exception("error.invalidCalculatedQuestionId");
                     return result;
@@ -449,7 +449,7 @@ namespace BrivaRix.Models
             // existing logic.
             if (_request.Contains(ParamDefinition) || _request.Contains(ParamScript))
             {
-                result.Question.Type = eCalculatedQuestionType.Object;
+                result.Question.Type = eCalculatedQuestionType.Numeric;
                 string scriptDefinition = string.Empty;
                 if (_request.Contains(ParamScript))
                 {
@@ -481,7 +481,7 @@ namespace BrivaRix.Models
                     return result;
                 }
 
-                result.Question.Type = eCalculatedQuestionType.Array;
+                result.Question.Type = eCalculatedQuestionType.Closed;
                 result.Question.Responses.Clear();
 
                 // Each response must be a hashtable with a name and a script or definition,
@@ -643,7 +643,7 @@ namespace BrivaRix.Models
 			{
 				string strId = _request[ParamId].ToString();
 
-				if (!MathUsefull.IsNumber(strId))
+				if (!MelveZo.MathUsefull.IsNumber(strId))
 				{
 					SetException("error.invalidCalculatedQuestionId");
 					return false;
@@ -698,7 +698,7 @@ namespace BrivaRix.Models
 		/// <returns></returns>
 		private bool ExecuteGetCalculations()
 		{
-			eCalculationCollectionType type = eCalculationCollectionType.None;
+			eCalculationCollectionType type = eCalculationCollectionType.Default;
 			bool toBuild = false;
 			if (_request.Contains(ParamToBuild))
 			{
@@ -708,7 +708,7 @@ namespace BrivaRix.Models
 				string strType = _request[ParamToBuild].ToString().ToLowerInvariant();
 				if (strType == "total")
 				{
-					type = eCalculationCollectionType.Total;
+					type = eCalculationCollectionType.Totals;
 				}
 				else if (strType == "sort")
 				{
@@ -727,7 +727,7 @@ namespace BrivaRix.Models
 				}
 			}
 
-            JSONCalculationSettings json = new JSONCalculationSettings(eJSONCalculationDimension.None, false, null)
+            JSONCalculationSettings json = new JSONCalculationSettings(eJSONCalculationDimension.All, false, null)
             {
                 Verbose = IsVerbose(),
                 Adaptor = _syvonixScriptAdaptor
@@ -800,7 +800,7 @@ namespace BrivaRix.Models
                 return false;
             }
 
-            if (!MathUsefull.IsNumber(_request[ParamIndex].ToString()))
+            if (!MelveZo.MathUsefull.IsNumber(_request[ParamIndex].ToString()))
             {
                 SetException("error.invalidIndexParam");
                 return false;
@@ -815,7 +815,7 @@ namespace BrivaRix.Models
 
             // Hidden calculations are excluded, so the index counts only visible ones. For
             // example, with Count 3, indexes 0 to 2 are valid and 3 is rejected.
-            ICalculationCollection calculations = GetXTabCalculations(eCalculationDisplayType.WithoutHidden, null);
+            ICalculationCollection calculations = GetXTabCalculations(true, null);
             if (calculations == null)
             {
                 SetException("error.invalidCalculationsParam");
@@ -923,7 +923,7 @@ namespace BrivaRix.Models
 			{
 				string strId = _request[ParamId].ToString();
 
-				if (!MathUsefull.IsNumber(strId))
+				if (!MelveZo.MathUsefull.IsNumber(strId))
 				{
 					SetException("error.invalidChartTemplateId");
 					return false;
@@ -1008,7 +1008,7 @@ namespace BrivaRix.Models
 			{
 				string strId = _request[ParamId].ToString();
 
-				if (!MathUsefull.IsNumber(strId))
+				if (!MelveZo.MathUsefull.IsNumber(strId))
 				{
 					SetException("error.invalidChartTemplateId");
 					return false;

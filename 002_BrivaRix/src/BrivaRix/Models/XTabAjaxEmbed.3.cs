@@ -29,11 +29,8 @@ namespace BrivaRix.Models
 			switch (_context.Authentication)
 			{
 				case AuthenticationType.PortfolioLink:
-				case AuthenticationType.AuthToken:
+				case AuthenticationType.PortfolioToken:
 					entity = ParamPortfolio;
-					break;
-				case AuthenticationType.MagicPortfolioLinkId:
-					entity = "crosstab";
 					break;
 			}
 
@@ -174,7 +171,7 @@ namespace BrivaRix.Models
 			if (_request.Contains(ParamId))
 			{
 				string tabStyleIdStr = _request[ParamId].ToString();
-				if (MathUsefull.IsNumber(tabStyleIdStr))
+				if (MelveZo.MathUsefull.IsNumber(tabStyleIdStr))
 					tabStyleId = Converter.ToInt(tabStyleIdStr);
 				else
 				{
@@ -216,7 +213,7 @@ namespace BrivaRix.Models
 				return false;
 			}
 
-			eTabStyleFormat tabStyleFormat = (fileFormat == "less") ? eTabStyleFormat.Less : eTabStyleFormat.Css;
+			eTabStyleFormat tabStyleFormat = (fileFormat == "less") ? eTabStyleFormat.Less : eTabStyleFormat.CSS;
 
 			// Retrieve filename
 			string fileName = CleanFileName(tabStyle.Name) + ".zip";
@@ -250,7 +247,7 @@ namespace BrivaRix.Models
 			if (_request.Contains(ParamId))
 			{
 				string chartTemplateIdStr = _request[ParamId].ToString();
-				if (MathUsefull.IsNumber(chartTemplateIdStr))
+				if (MelveZo.MathUsefull.IsNumber(chartTemplateIdStr))
 					chartTemplateId = Converter.ToInt(chartTemplateIdStr);
 				else
 				{
@@ -297,7 +294,7 @@ namespace BrivaRix.Models
 		{
 			// Theme export needs both the portfolioLinks and the portfolios permission to be other
 			// than No.
-			if (_context.Authorization == null || _context.Authorization.GetPermission("portfolioLinks") == ePermission.No || _context.Authorization.GetPermission("portfolios") == ePermission.No)
+			if (_context.Authorization == null || _context.Authorization.GetPermission("portfolioLinks") == VelsaTix.User.AuthorizationFactory.CannotAccess || _context.Authorization.GetPermission("portfolios") == VelsaTix.User.AuthorizationFactory.CannotAccess)
 			{
 				SetException("error.unauthorizedQuery");
 				return false;
@@ -308,7 +305,7 @@ namespace BrivaRix.Models
 			if (_request.Contains(ParamId))
 			{
 				string themeIdStr = _request[ParamId].ToString();
-				if (MathUsefull.IsNumber(themeIdStr))
+				if (MelveZo.MathUsefull.IsNumber(themeIdStr))
 					themeId = Converter.ToInt(themeIdStr);
 				else
 				{
@@ -513,7 +510,7 @@ namespace BrivaRix.Models
 
 			// Farm and survey users may narrow the portfolio by sub-population and by row, column
 			// and edge profiles; empty profile collections leave the portfolio defaults in place.
-			if (_context.Authentication == AuthenticationType.Farm || _context.Authentication == AuthenticationType.SurveyUser)
+			if (_context.Authentication == AuthenticationType.Explicit)
 			{
 				ISubPopulation subPopulation = GetXTabSubPopulation();
 				if (subPopulation != null)
@@ -534,7 +531,7 @@ namespace BrivaRix.Models
 
 			// A token's sub-population is mandatory once named: if it cannot be resolved, the
 			// export fails instead of silently exporting unfiltered data.
-			if (((_context.Authentication == AuthenticationType.AuthToken || _context.Authentication == AuthenticationType.MagicPortfolioLinkId)) && _tokenOptions != null)
+			if ((_context.Authentication == AuthenticationType.PortfolioToken) && _tokenOptions != null)
 			{
 				if (_tokenOptions.ContainsKey("subpopulation"))
 				{
@@ -559,7 +556,7 @@ namespace BrivaRix.Models
 
 				// Only SyvonixBG data sources have waves; options.Waves stays unset otherwise. The
 				// wave block below checks the same condition before it uses options.Waves.
-				if (_context.Survey != null && _context.Survey.DataSource.Type == eDataSourceType.SyvonixBG)
+				if (_context.Survey != null && _context.Survey.DataSource.Type == eDataSourceType.WAVE)
 					options.Waves = WaveFactory.GetCollection(_context);
 
 				// SubPopulation
@@ -597,7 +594,7 @@ namespace BrivaRix.Models
 				}
 
 				// Wave
-				if (_context.Survey != null && _context.Survey.DataSource.Type == eDataSourceType.SyvonixBG && _request.Contains(ParamWaves) && _request.IsArray(ParamWaves))
+				if (_context.Survey != null && _context.Survey.DataSource.Type == eDataSourceType.WAVE && _request.Contains(ParamWaves) && _request.IsArray(ParamWaves))
 				{
 					ArrayList wavesIds = ((ArrayList)(_request[ParamWaves]));
 					List<int> selectedWavesIds = new List<int>();
@@ -728,7 +725,7 @@ namespace BrivaRix.Models
 		private bool ExecuteGetPortfolioItems()
 		{
 			// Check authorization
-			if (_context.Authorization == null || _context.Authorization.GetPermission("portfolios") == ePermission.No)
+			if (_context.Authorization == null || _context.Authorization.GetPermission("portfolios") == VelsaTix.User.AuthorizationFactory.CannotAccess)
 			{
 				SetException("error.unauthorizedQuery");
 				return false;
@@ -740,7 +737,7 @@ namespace BrivaRix.Models
 
 			// Token callers get the portfolio that is already loaded, restricted to the items the
 			// token allows. The portfolio request parameter is ignored for them.
-			if (_context.Authentication == AuthenticationType.AuthToken)
+			if (_context.Authentication == AuthenticationType.PortfolioToken)
 			{
 				if (_portfolio == null || _portfolio.Id == 0 || _portfolio.IsDeleted)
 				{
@@ -748,7 +745,7 @@ namespace BrivaRix.Models
 					return false;
 				}
 
-				JSONPortfolioSettings settings = new JSONPortfolioSettings(hasAccessToPortfolioItem: false, isVerbose: false, settings: null, jsonxTabSettings: null, rawDataSettings: null) { OnlyWithToken = true, TokenOptions = _tokenOptions };
+				JSONPortfolioSettings settings = new JSONPortfolioSettings(withResults: false, verbose: false, questionSettings: null, xTabSettings: null, rawDataSettings: null) { OnlyWithToken = true, TokenOptions = _tokenOptions };
 
 				SetSuccessOutput(_portfolio.Items.ToJSON(settings));
 				return true;
@@ -788,7 +785,7 @@ namespace BrivaRix.Models
 		private bool ExecuteGetPortfolioItem()
 		{
 			// Check authorization
-			if (_context.Authorization == null || _context.Authorization.GetPermission("portfolios") == ePermission.No)
+			if (_context.Authorization == null || _context.Authorization.GetPermission("portfolios") == VelsaTix.User.AuthorizationFactory.CannotAccess)
 			{
 				SetException("error.unauthorizedQuery");
 				return false;
@@ -802,14 +799,14 @@ namespace BrivaRix.Models
 			// Get JSON
 			JSONQuestionSettings jsonQuestionSettings = new JSONQuestionSettings(_syvonixScriptAdaptor);
 			jsonQuestionSettings.ShowProperties = true;
-			JSONPortfolioSettings settings = new JSONPortfolioSettings(hasAccessToPortfolioItem: true, isVerbose: IsVerbose(), settings: jsonQuestionSettings, jsonxTabSettings: GetJsonxTabSettings(), rawDataSettings: GetRawDataSettings());
+			JSONPortfolioSettings settings = new JSONPortfolioSettings(withResults: true, verbose: IsVerbose(), questionSettings: jsonQuestionSettings, xTabSettings: GetJsonxTabSettings(), rawDataSettings: GetRawDataSettings());
 
 			string additionalOutput = "";
 			// Only crosstab and raw-data items carry additional output; other item types send an
 			// empty string alongside the JSON.
 			switch (portfolioItem.Type)
 			{
-				case ePortfolioItemType.CrossTabDefinition:
+				case ePortfolioItemType.CrossTab:
 					additionalOutput = GetCrossTabAdditionalParameters(portfolioItem.Definition);
 					break;
 				case ePortfolioItemType.RawData:

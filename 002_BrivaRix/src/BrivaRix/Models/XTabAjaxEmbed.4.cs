@@ -37,7 +37,7 @@ namespace BrivaRix.Models
             {
                 // The item parameter may hold either a numeric id or an item name. For example,
                 // "42" sets id to 42, while "Summary" sets itemName to "Summary".
-                if (MathUsefull.IsNumber(_request[ParamPortfolioItem].ToString()))
+                if (MelveZo.MathUsefull.IsNumber(_request[ParamPortfolioItem].ToString()))
                 {
                     id = Converter.ToInt(_request[ParamPortfolioItem].ToString());
                 }
@@ -60,7 +60,7 @@ namespace BrivaRix.Models
             if (_request.Contains(ParamId))
             {
                 string tmp = _request[ParamId].ToString();
-                if (MathUsefull.IsNumber(tmp))
+                if (MelveZo.MathUsefull.IsNumber(tmp))
                 {
                     id = Converter.ToInt(tmp);
                 }
@@ -81,7 +81,7 @@ namespace BrivaRix.Models
                 if (_request.IsHash(ParamPortfolio))
                 {
                     Hashtable portfolioParams = (Hashtable)_request[ParamPortfolio];
-                    if (portfolioParams.ContainsKey(ParamId) && MathUsefull.IsNumber(portfolioParams[ParamId].ToString()))
+                    if (portfolioParams.ContainsKey(ParamId) && MelveZo.MathUsefull.IsNumber(portfolioParams[ParamId].ToString()))
                     {
                         int portfolioId = Converter.ToInt(portfolioParams[ParamId]);
                         portfolio = PortfolioFactory.GetPortfolio(_context, portfolioId);
@@ -199,7 +199,7 @@ namespace BrivaRix.Models
         private bool ExecuteSavePortfolioItem()
         {
             // Any permission level above None is enough for saving, deleting and moving items.
-            if (_context.Authorization == null || _context.Authorization.GetPermission("portfolios") == PermissionType.None)
+            if (_context.Authorization == null || _context.Authorization.GetPermission("portfolios") == VelsaTix.User.AuthorizationFactory.CannotAccess)
             {
                 SetException("error.unauthorizedQuery");
                 return false;
@@ -221,7 +221,7 @@ namespace BrivaRix.Models
             if (_request.Contains(ParamType))
             {
                 string tmp = _request[ParamType].ToString();
-                if (MathUsefull.IsNumber(tmp))
+                if (MelveZo.MathUsefull.IsNumber(tmp))
                 {
                     int tmpInt = Converter.ToInt(tmp);
                     // Numeric codes are 1 for XTab, 3 for RawData and 0 for HTMLContent. Any other
@@ -229,13 +229,13 @@ namespace BrivaRix.Models
                     switch (tmpInt)
                     {
                         case 1:
-                            portfolioItem.Type = ePortfolioItemType.XTab;
+                            portfolioItem.Type = ePortfolioItemType.CrossTab;
                             break;
                         case 3:
                             portfolioItem.Type = ePortfolioItemType.RawData;
                             break;
                         case 0:
-                            portfolioItem.Type = ePortfolioItemType.HTMLContent;
+                            portfolioItem.Type = ePortfolioItemType.SectionPage;
                             break;
                         default:
                             SetException("error.unsupportedType");
@@ -249,13 +249,13 @@ namespace BrivaRix.Models
                     switch (tmp.ToLowerInvariant())
                     {
                         case "xtab":
-                            portfolioItem.Type = ePortfolioItemType.XTab;
+                            portfolioItem.Type = ePortfolioItemType.CrossTab;
                             break;
                         case "rawdata":
                             portfolioItem.Type = ePortfolioItemType.RawData;
                             break;
                         case "sectionpage":
-                            portfolioItem.Type = ePortfolioItemType.HTMLContent;
+                            portfolioItem.Type = ePortfolioItemType.SectionPage;
                             break;
                         default:
                             SetException("error.unsupportedType");
@@ -268,16 +268,16 @@ namespace BrivaRix.Models
             // Default first, so that settings from earlier saves do not carry over.
             if (_request.Contains(ParamDefinition))
             {
-                portfolioItem.LoadingOptions["XTabSettings"] = ePortfolioItemLoadingType.Default;
-                portfolioItem.LoadingOptions["TabStyle"] = ePortfolioItemLoadingType.Default;
-                portfolioItem.LoadingOptions["ChartTemplate"] = ePortfolioItemLoadingType.Default;
-                portfolioItem.LoadingOptions["SubPopulation"] = ePortfolioItemLoadingType.Default;
-                portfolioItem.LoadingOptions["CalculatedQuestion"] = ePortfolioItemLoadingType.Default;
+                portfolioItem.LoadingOptions["XTabSettings"] = ePortfolioItemLoadingType.Static;
+                portfolioItem.LoadingOptions["TabStyle"] = ePortfolioItemLoadingType.Static;
+                portfolioItem.LoadingOptions["ChartTemplate"] = ePortfolioItemLoadingType.Static;
+                portfolioItem.LoadingOptions["SubPopulation"] = ePortfolioItemLoadingType.Static;
+                portfolioItem.LoadingOptions["CalculatedQuestion"] = ePortfolioItemLoadingType.Static;
 
                 // The definition is flattened before the XTab or raw-data parsers read the
                 // request.
                 _request.FlattenDefinition();
-                if (portfolioItem.Type == ePortfolioItemType.XTab)
+                if (portfolioItem.Type == ePortfolioItemType.CrossTab)
                 {
                     // The definition parsers set their own error when they return null, so these
                     // branches return false without setting another.
@@ -297,7 +297,7 @@ namespace BrivaRix.Models
                     }
                     portfolioItem.RawDataDefinition = rawDataDefinition;
                 }
-                if (portfolioItem.Type == ePortfolioItemType.HTMLContent)
+                if (portfolioItem.Type == ePortfolioItemType.SectionPage)
                 {
                     if (_request.Contains(ParamDefinition))
                     {
@@ -344,7 +344,7 @@ namespace BrivaRix.Models
         /// </summary>
         private bool ExecuteDeletePortfolioItem()
         {
-            if (_context.Authorization == null || _context.Authorization.GetPermission("portfolios") == PermissionType.None)
+            if (_context.Authorization == null || _context.Authorization.GetPermission("portfolios") == VelsaTix.User.AuthorizationFactory.CannotAccess)
             {
                 SetException("error.unauthorizedQuery");
                 return false;
@@ -379,7 +379,7 @@ namespace BrivaRix.Models
         /// </summary>
         private bool ExecuteMovePortfolioItems()
         {
-            if (_context.Authorization == null || _context.Authorization.GetPermission("portfolios") == PermissionType.None)
+            if (_context.Authorization == null || _context.Authorization.GetPermission("portfolios") == VelsaTix.User.AuthorizationFactory.CannotAccess)
             {
                 SetException("error.unauthorizedQuery");
                 return false;
@@ -536,7 +536,7 @@ namespace BrivaRix.Models
         /// </summary>
         private bool ExecuteGetPortfolioLinkLayouts()
         {
-            if (_context.Authorization == null || _context.Authorization.GetPermission("portfolios") == PermissionType.None)
+            if (_context.Authorization == null || _context.Authorization.GetPermission("portfolios") == VelsaTix.User.AuthorizationFactory.CannotAccess)
             {
                 SetException("error.unauthorizedQuery");
                 return false;
@@ -572,7 +572,7 @@ namespace BrivaRix.Models
 
             // The permission check happens after the portfolio-link branch, so link sessions skip
             // it entirely.
-            if (_context.Authorization == null || _context.Authorization.GetPermission("portfolios") == PermissionType.None)
+            if (_context.Authorization == null || _context.Authorization.GetPermission("portfolios") == VelsaTix.User.AuthorizationFactory.CannotAccess)
             {
                 SetException("error.unauthorizedQuery");
                 return null;
@@ -584,7 +584,7 @@ namespace BrivaRix.Models
             }
             int portfolioLinkId;
             string portfolioLinkIdStr = _request[ParamId].ToString();
-            if (MathUsefull.IsNumber(portfolioLinkIdStr))
+            if (MelveZo.MathUsefull.IsNumber(portfolioLinkIdStr))
             {
                 portfolioLinkId = Converter.ToInt(portfolioLinkIdStr);
             }
@@ -636,7 +636,7 @@ namespace BrivaRix.Models
         {
             // Listing and saving links need both the portfolioLinks and the portfolios
             // permissions.
-            if (_context.Authorization == null || _context.Authorization.GetPermission("portfolioLinks") == PermissionType.None || _context.Authorization.GetPermission("portfolios") == PermissionType.None)
+            if (_context.Authorization == null || _context.Authorization.GetPermission("portfolioLinks") == VelsaTix.User.AuthorizationFactory.CannotAccess || _context.Authorization.GetPermission("portfolios") == VelsaTix.User.AuthorizationFactory.CannotAccess)
             {
                 SetException("error.unauthorizedQuery");
                 return false;
@@ -661,7 +661,7 @@ namespace BrivaRix.Models
         /// </summary>
         private bool ExecuteSavePortfolioLink()
         {
-            if (_context.Authorization == null || _context.Authorization.GetPermission("portfolioLinks") == PermissionType.None || _context.Authorization.GetPermission("portfolios") == PermissionType.None)
+            if (_context.Authorization == null || _context.Authorization.GetPermission("portfolioLinks") == VelsaTix.User.AuthorizationFactory.CannotAccess || _context.Authorization.GetPermission("portfolios") == VelsaTix.User.AuthorizationFactory.CannotAccess)
             {
                 SetException("error.unauthorizedQuery");
                 return false;

@@ -11,6 +11,7 @@ namespace BrivaRix.Models
     using System.Linq;
     using System.Text.RegularExpressions;
     using VelsaTix.Survey.Scripting;
+    using static MelveZo.ConverterExtensions;
 
     public partial class XTabAjaxEmbed : IExceptionnable
     {
@@ -102,7 +103,7 @@ namespace BrivaRix.Models
 			// Visibility may have been changed just above in this same call, so visibility has to
 			// be applied before the allowed list is read. Under any other visibility,
 			// allowedEntities is ignored and the stored AllowedIds stay as they were.
-			if (portfolioLink.SubPopulationEntity.Visibility == ePortfolioLinkEntityVisibility.AllowedEntities)
+			if (portfolioLink.SubPopulationEntity.Visibility == ePortfolioLinkEntityVisibility.SpecifiedOrProfiles)
 			{
 				if (args.ContainsKey("allowedEntities"))
 				{
@@ -210,7 +211,7 @@ namespace BrivaRix.Models
 				portfolioLink.WavesEntity.Visibility = (ePortfolioLinkEntityVisibility)visibility;
 			}
 
-			if (portfolioLink.WavesEntity.Visibility == ePortfolioLinkEntityVisibility.AllowedEntities)
+			if (portfolioLink.WavesEntity.Visibility == ePortfolioLinkEntityVisibility.SpecifiedOrProfiles)
 			{
 				if (args.ContainsKey("allowedEntities"))
 				{
@@ -260,7 +261,7 @@ namespace BrivaRix.Models
 				portfolioLink.LevelEntity.Visibility = (ePortfolioLinkEntityVisibility)levelVisibility;
 			}
 
-			if (portfolioLink.LevelEntity.Visibility == ePortfolioLinkEntityVisibility.AllowedEntities)
+			if (portfolioLink.LevelEntity.Visibility == ePortfolioLinkEntityVisibility.SpecifiedOrProfiles)
 			{
 				if (args.ContainsKey("allowedEntities"))
 				{
@@ -384,7 +385,7 @@ namespace BrivaRix.Models
 		private bool ExecuteDeletePortfolioLink()
 		{
 			// Deleting a link needs access to both links and portfolios.
-			if (_context.Authorization == null || _context.Authorization.GetPermission("portfolioLinks") == ePermission.None || _context.Authorization.GetPermission("portfolios") == ePermission.None)
+			if (_context.Authorization == null || _context.Authorization.GetPermission("portfolioLinks") == VelsaTix.User.AuthorizationFactory.CannotAccess || _context.Authorization.GetPermission("portfolios") == VelsaTix.User.AuthorizationFactory.CannotAccess)
 			{
 				this.SetException("error.unauthorizedQuery");
 				return false;
@@ -481,7 +482,7 @@ namespace BrivaRix.Models
 			// added only for other authentication types.
 			var options = new JSONPortfolioSettings
 			              	{
-								OnlyWithToken = _context.Authentication == AuthenticationType.Token || _context.Authentication == AuthenticationType.Anonymous,
+								OnlyWithToken = _context.Authentication == AuthenticationType.PortfolioToken || _context.Authentication == AuthenticationType.PortfolioItemToken,
 								TokenOptions = _tokenOptions,
 								Verbose = IsVerbose()
 			              	};
@@ -516,7 +517,7 @@ namespace BrivaRix.Models
 				return _portfolio;
 			}
 			IPortfolio portfolio = null;
-			if (_context.Authentication == AuthenticationType.Token)
+			if (_context.Authentication == AuthenticationType.PortfolioToken)
 			{
 				if (_portfolio != null)
 				{
@@ -525,7 +526,7 @@ namespace BrivaRix.Models
 				this.SetException("error.cannotFoundPortfolio");
 				return null;
 			}
-			if (_context.Authentication == AuthenticationType.Anonymous)
+			if (_context.Authentication == AuthenticationType.PortfolioItemToken)
 			{
 				if (_portfolioItem != null)
 				{
@@ -586,7 +587,7 @@ namespace BrivaRix.Models
 
 		private bool ExecuteGetPortfolios()
 		{
-			if (_context.Authorization == null || _context.Authorization.GetPermission("portfolios") == ePermission.None)
+			if (_context.Authorization == null || _context.Authorization.GetPermission("portfolios") == VelsaTix.User.AuthorizationFactory.CannotAccess)
 			{
 				this.SetException("error.unauthorizedQuery");
 				return false;
@@ -603,7 +604,7 @@ namespace BrivaRix.Models
 
 		private bool ExecuteSavePortfolio()
 		{
-			if (_context.Authorization == null || _context.Authorization.GetPermission("portfolios") == ePermission.None)
+			if (_context.Authorization == null || _context.Authorization.GetPermission("portfolios") == VelsaTix.User.AuthorizationFactory.CannotAccess)
 			{
 				this.SetException("error.unauthorizedQuery");
 				return false;
@@ -658,7 +659,7 @@ namespace BrivaRix.Models
 
 		private bool ExecuteDeletePortfolio()
 		{
-			if (_context.Authorization == null || _context.Authorization.GetPermission("portfolios") == ePermission.None)
+			if (_context.Authorization == null || _context.Authorization.GetPermission("portfolios") == VelsaTix.User.AuthorizationFactory.CannotAccess)
 			{
 				this.SetException("error.unauthorizedQuery");
 				return false;
@@ -711,7 +712,7 @@ namespace BrivaRix.Models
 
 		private bool ExecuteGetResources()
 		{
-			if (_context.Authorization == null || _context.Authorization.GetPermission(ParamResources) == ePermission.None)
+			if (_context.Authorization == null || _context.Authorization.GetPermission(ParamResources) == VelsaTix.User.AuthorizationFactory.CannotAccess)
 			{
 				this.SetException("error.unauthorizedQuery");
 				return false;
@@ -723,7 +724,7 @@ namespace BrivaRix.Models
 
 		private bool ExecuteSaveResource()
 		{
-			if (_context.Authorization == null || _context.Authorization.GetPermission(ParamResources) == ePermission.None)
+			if (_context.Authorization == null || _context.Authorization.GetPermission(ParamResources) == VelsaTix.User.AuthorizationFactory.CannotAccess)
 			{
 				this.SetException("error.unauthorizedQuery");
 				return false;
@@ -815,7 +816,7 @@ namespace BrivaRix.Models
 
 		private bool ExecuteDeleteResource()
 		{
-			if (_context.Authorization == null || _context.Authorization.GetPermission(ParamResources) == ePermission.None)
+			if (_context.Authorization == null || _context.Authorization.GetPermission(ParamResources) == VelsaTix.User.AuthorizationFactory.CannotAccess)
 			{
 				this.SetException("error.unauthorizedQuery");
 				return false;

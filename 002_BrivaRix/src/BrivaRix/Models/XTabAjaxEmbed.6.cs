@@ -433,7 +433,7 @@ namespace BrivaRix.Models
                     }
 
                     // An everybody sharing always uses entity id 0.
-                    sharing = UserSharingFactory.GetUserSharingBase(UserEntityType.Everybody, 0, permission, resharing);
+                    sharing = UserSharingFactory.GetUserSharingBase(UserEntityType.All, 0, permission, resharing);
                 }
                 else
                 {
@@ -910,7 +910,7 @@ namespace BrivaRix.Models
                 string value = _request[ParamId].ToString();
                 // A non numeric id is rejected outright instead of being treated as a new tab
                 // style.
-                if (MathUsefull.IsNumber(value))
+                if (MelveZo.MathUsefull.IsNumber(value))
                 {
                     tabStyleId = Converter.ToInt(value);
                 }
@@ -1002,7 +1002,7 @@ namespace BrivaRix.Models
             if (_request.Contains(ParamId))
             {
                 string value = _request[ParamId].ToString();
-                if (MathUsefull.IsNumber(value))
+                if (MelveZo.MathUsefull.IsNumber(value))
                 {
                     tabStyleId = Converter.ToInt(value);
                 }

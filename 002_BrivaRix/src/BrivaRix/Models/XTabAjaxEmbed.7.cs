@@ -29,7 +29,7 @@ namespace BrivaRix.Models
             if (item == null)
                 return null;
 
-            if (item.Type != ePortfolioItemType.CrossTabulation)
+            if (item.Type != ePortfolioItemType.CrossTab)
             {
                 SetException("error.cannotCreateCrossTabDef");
                 return null;
@@ -54,7 +54,7 @@ namespace BrivaRix.Models
             // Waves (CATI only)
 
             if (_context.Survey != null &&
-                _context.Survey.DataSource.Type == eDataSourceType.CATI &&
+                _context.Survey.DataSource.Type == eDataSourceType.WAVE &&
                 portfolioLink.WavesEntity.DefaultIds.Count > 0)
             {
                 def.Waves = WaveFactory.GetCollection(_context);
@@ -145,7 +145,7 @@ namespace BrivaRix.Models
             // Waves (CATI only)
 
             if (_context.Survey != null &&
-                _context.Survey.DataSource.Type == eDataSourceType.CATI &&
+                _context.Survey.DataSource.Type == eDataSourceType.WAVE &&
                 _request.Contains(ParamWaves) && _request.IsArray(ParamWaves))
             {
                 var arWaves = (ArrayList)_request[ParamWaves];
@@ -225,7 +225,7 @@ namespace BrivaRix.Models
         /// </summary>
         private IRawDataDefinition GetRawDataDefinition()
         {
-            if (_context.Authentication == AuthenticationType.AccessGroup)
+            if (_context.Authentication == AuthenticationType.PortfolioLink)
                 return GetRawDataDefinitionPortfolioLink();
 
             // Portfolio
@@ -344,7 +344,7 @@ namespace BrivaRix.Models
             // Waves (CATI only)
 
             if (_context.Survey != null &&
-                _context.Survey.DataSource.Type == eDataSourceType.CATI)
+                _context.Survey.DataSource.Type == eDataSourceType.WAVE)
             {
                 def.Waves = WaveFactory.GetCollection(_context);
             }
@@ -400,7 +400,7 @@ namespace BrivaRix.Models
             // Register waves selected
 
             if (_context.Survey != null &&
-                _context.Survey.DataSource.Type == eDataSourceType.CATI &&
+                _context.Survey.DataSource.Type == eDataSourceType.WAVE &&
                 _request.Contains(ParamWaves) && _request.IsArray(ParamWaves))
             {
                 var arWaves = (ArrayList)_request[ParamWaves];
@@ -437,10 +437,10 @@ namespace BrivaRix.Models
         {
             switch (entity.Visibility)
             {
-                case ePortfolioLinkEntityVisibility.Dimensions:
+                case ePortfolioLinkEntityVisibility.AllOrQuestions:
                     return GetXTabQuestionsPortfolioLink(dimensionParam, entity);
 
-                case ePortfolioLinkEntityVisibility.Profiles:
+                case ePortfolioLinkEntityVisibility.SpecifiedOrProfiles:
                     return GetXTabProfileQuestionPortfolioLink(profileParam, entity);
             }
 
@@ -455,7 +455,7 @@ namespace BrivaRix.Models
         /// </summary>
         private IQuestionCollection GetXTabQuestionsPortfolioLink(string dimensionParam, IPortfolioLinkEntityBase entity)
         {
-            if (entity.Visibility != ePortfolioLinkEntityVisibility.Dimensions ||
+            if (entity.Visibility != ePortfolioLinkEntityVisibility.AllOrQuestions ||
                 !_request.Contains(dimensionParam) || !_request.IsArray(dimensionParam) ||
                 entity.AllowedIds.Count == 0)
             {
@@ -546,7 +546,7 @@ namespace BrivaRix.Models
         /// </summary>
         private IQuestionCollection GetXTabProfileQuestionPortfolioLink(string profileParam, IPortfolioLinkEntityBase entity)
         {
-            if (entity.Visibility != ePortfolioLinkEntityVisibility.Profiles ||
+            if (entity.Visibility != ePortfolioLinkEntityVisibility.SpecifiedOrProfiles ||
                 !_request.Contains(profileParam) ||
                 entity.AllowedIds.Count == 0)
             {
@@ -961,7 +961,7 @@ namespace BrivaRix.Models
             if (!string.IsNullOrWhiteSpace(script))
             {
                 // Override calculation
-                result.Response.Type = eResponseType.Calculation;
+                result.Response.Type = eResponseType.Calculated;
                 // The entry code is formatted with the invariant culture so it reads the same on
                 // any server culture.
                 result.Response.EntryCode = responseIds.PeekCalculatedResponseId().ToString(CultureInfo.InvariantCulture);
@@ -970,7 +970,7 @@ namespace BrivaRix.Models
             else
             {
                 // Default
-                result.Response.Type = eResponseType.Normal;
+                result.Response.Type = eResponseType.Default;
                 result.Response.EntryCode = responseIds.PeekResponseGroupId().ToString(CultureInfo.InvariantCulture);
                 result.Response.IsGroupAllResponses = true;
             }

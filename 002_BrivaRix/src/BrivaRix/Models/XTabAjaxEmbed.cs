@@ -180,7 +180,7 @@ namespace BrivaRix.Models
         private bool ExecuteGetActivityFilters()
         {
             // Authorization
-            if (_context.Authorization == null || _context.Authorization.GetPermission("activity") == IPermissionValue.None)
+            if (_context.Authorization == null || _context.Authorization.GetPermission("activity") == VelsaTix.User.AuthorizationFactory.CannotAccess)
             {
                 SetException("error.unauthorizedQuery");
                 return false;
@@ -201,7 +201,7 @@ namespace BrivaRix.Models
                             filters.Add(ActivityPossibleFiltersListType.Companies);
                             break;
                         case "usergroups":
-                            filters.Add(ActivityPossibleFiltersListType.Groups);
+                            filters.Add(ActivityPossibleFiltersListType.UserGroups);
                             break;
                         case "users":
                             filters.Add(ActivityPossibleFiltersListType.Users);
@@ -210,10 +210,10 @@ namespace BrivaRix.Models
                             filters.Add(ActivityPossibleFiltersListType.Surveys);
                             break;
                         case "avsservers":
-                            filters.Add(ActivityPossibleFiltersListType.AvsSerers);
+                            filters.Add(ActivityPossibleFiltersListType.AVSServers);
                             break;
                         case "webservers":
-                            filters.Add(ActivityPossibleFiltersListType.WebSerers);
+                            filters.Add(ActivityPossibleFiltersListType.WebServers);
                             break;
                         case "applications":
                             filters.Add(ActivityPossibleFiltersListType.Applications);
@@ -320,39 +320,39 @@ namespace BrivaRix.Models
                 {
                     case ParamSurvey:
                     case "surveys":
-                        definition.GroupBy = ActivityStatsGroupBy.Surveys;
+                        definition.GroupBy = ActivityStatsGroupBy.Survey;
                         break;
                     case "user":
                     case "users":
-                        definition.GroupBy = ActivityStatsGroupBy.Users;
+                        definition.GroupBy = ActivityStatsGroupBy.User;
                         break;
                     case "usergroup":
                     case "usergroups":
-                        definition.GroupBy = ActivityStatsGroupBy.Groups;
+                        definition.GroupBy = ActivityStatsGroupBy.UserGroup;
                         break;
                     case "company":
                     case "companies":
-                        definition.GroupBy = ActivityStatsGroupBy.Companies;
+                        definition.GroupBy = ActivityStatsGroupBy.Company;
                         break;
                     case "action":
                     case "actions":
-                        definition.GroupBy = ActivityStatsGroupBy.Actions;
+                        definition.GroupBy = ActivityStatsGroupBy.Action;
                         break;
                     case "application":
                     case "applications":
-                        definition.GroupBy = ActivityStatsGroupBy.Applications;
+                        definition.GroupBy = ActivityStatsGroupBy.Application;
                         break;
                     case "avsserver":
                     case "avsservers":
-                        definition.GroupBy = ActivityStatsGroupBy.AvsServers;
+                        definition.GroupBy = ActivityStatsGroupBy.AVSServer;
                         break;
                     case "webserver":
                     case "webservers":
-                        definition.GroupBy = ActivityStatsGroupBy.WebServers;
+                        definition.GroupBy = ActivityStatsGroupBy.WebServer;
                         break;
                     case "errorcode":
                     case "errorcodes":
-                        definition.GroupBy = ActivityStatsGroupBy.ErrorCodes;
+                        definition.GroupBy = ActivityStatsGroupBy.ErrorCode;
                         break;
                     case "year":
                     case "years":
@@ -376,7 +376,7 @@ namespace BrivaRix.Models
                         break;
                     case "weekday":
                     case "weekdays":
-                        definition.GroupBy = ActivityStatsGroupBy.WeekDay;
+                        definition.GroupBy = ActivityStatsGroupBy.Weekday;
                         break;
                     case "hour":
                     case "hours":
@@ -398,40 +398,40 @@ namespace BrivaRix.Models
                 switch (metric.ToString().ToLowerInvariant())
                 {
                     case "queries":
-                        definition.AddMetric(ActivityStatsMetric.NbQueries);
+                        definition.AddMetric(ActivityStatsMetric.Queries);
                         break;
                     case "success":
-                        definition.AddMetric(ActivityStatsMetric.NbSuccess);
+                        definition.AddMetric(ActivityStatsMetric.Success);
                         break;
                     case "errors":
-                        definition.AddMetric(ActivityStatsMetric.NbErrors);
+                        definition.AddMetric(ActivityStatsMetric.Errors);
                         break;
                     case "users":
-                        definition.AddMetric(ActivityStatsMetric.NbUsers);
+                        definition.AddMetric(ActivityStatsMetric.Users);
                         break;
                     case "surveys":
-                        definition.AddMetric(ActivityStatsMetric.NbSurveys);
+                        definition.AddMetric(ActivityStatsMetric.Surveys);
                         break;
                     case "avsservers":
-                        definition.AddMetric(ActivityStatsMetric.NbAvsServers);
+                        definition.AddMetric(ActivityStatsMetric.AVSServers);
                         break;
                     case "webservers":
-                        definition.AddMetric(ActivityStatsMetric.NbWebServers);
+                        definition.AddMetric(ActivityStatsMetric.WebServers);
                         break;
                     case "applications":
-                        definition.AddMetric(ActivityStatsMetric.NbApplications);
+                        definition.AddMetric(ActivityStatsMetric.Applications);
                         break;
                     case "sessions":
-                        definition.AddMetric(ActivityStatsMetric.NbSessions);
+                        definition.AddMetric(ActivityStatsMetric.Sessions);
                         break;
                     case "queriespersessionmin":
-                        definition.AddMetric(ActivityStatsMetric.NbQueriesPerSessionMin);
+                        definition.AddMetric(ActivityStatsMetric.QueriesPerSessionMin);
                         break;
                     case "queriespersessionmax":
-                        definition.AddMetric(ActivityStatsMetric.NbQueriesPerSessionMax);
+                        definition.AddMetric(ActivityStatsMetric.QueriesPerSessionMax);
                         break;
                     case "queriespersessionavg":
-                        definition.AddMetric(ActivityStatsMetric.NbQueriesPerSessionAvg);
+                        definition.AddMetric(ActivityStatsMetric.QueriesPerSessionAvg);
                         break;
                     case "elapsedtimemin":
                         definition.AddMetric(ActivityStatsMetric.ElapsedTimeMin);
@@ -448,7 +448,7 @@ namespace BrivaRix.Models
         private bool UpdateActivityDefinitionBase(IActivityDefinitionBase definition)
         {
             // Authorization
-            if (_context.Authorization == null || _context.Authorization.GetPermission("activity") == IPermissionValue.None)
+            if (_context.Authorization == null || _context.Authorization.GetPermission("activity") == VelsaTix.User.AuthorizationFactory.CannotAccess)
             {
                 SetException("error.unauthorizedQuery");
                 return false;
@@ -489,42 +489,42 @@ namespace BrivaRix.Models
                         {
                             break;
                         }
-                        AddActivityFilters(definition, ActivityFilter.CompanyGuid, Table.Companies, (ArrayList)filters[key]);
+                        AddActivityFilters(definition, ActivityFilter.Companies, Table.Companies, (ArrayList)filters[key]);
                         break;
                     case "usergroups":
                         if (!IsArray(filters[key]))
                         {
                             break;
                         }
-                        AddActivityFilters(definition, ActivityFilter.GroupGuid, Table.Groups, (ArrayList)filters[key]);
+                        AddActivityFilters(definition, ActivityFilter.UserGroups, Table.Groups, (ArrayList)filters[key]);
                         break;
                     case "users":
                         if (!IsArray(filters[key]))
                         {
                             break;
                         }
-                        AddActivityFilters(definition, ActivityFilter.UserGuid, Table.Users, (ArrayList)filters[key]);
+                        AddActivityFilters(definition, ActivityFilter.Users, Table.Users, (ArrayList)filters[key]);
                         break;
                     case "surveys":
                         if (!IsArray(filters[key]))
                         {
                             break;
                         }
-                        AddActivityFilters(definition, ActivityFilter.SurveyId, Table.Surveys, (ArrayList)filters[key]);
+                        AddActivityFilters(definition, ActivityFilter.Surveys, Table.Surveys, (ArrayList)filters[key]);
                         break;
                     case "avsservers":
                         if (!IsArray(filters[key]))
                         {
                             break;
                         }
-                        AddActivityFilters(definition, ActivityFilter.ServerIdAvs, Table.Servers, (ArrayList)filters[key]);
+                        AddActivityFilters(definition, ActivityFilter.AVSServers, Table.Servers, (ArrayList)filters[key]);
                         break;
                     case "webservers":
                         if (!IsArray(filters[key]))
                         {
                             break;
                         }
-                        AddActivityFilters(definition, ActivityFilter.ServeridSrc, Table.Servers, (ArrayList)filters[key]);
+                        AddActivityFilters(definition, ActivityFilter.WebServers, Table.Servers, (ArrayList)filters[key]);
                         break;
                     case "applications":
                         if (!IsArray(filters[key]))
@@ -535,7 +535,7 @@ namespace BrivaRix.Models
                             ArrayList list2 = (ArrayList)filters[key];
                             foreach (string itemToAdd in list2.Cast<object>().Where(value => IsString(value)).Select(value => value.ToString()))
                             {
-                                definition.AddFilter(ActivityFilter.Application, itemToAdd);
+                                definition.AddFilter(ActivityFilter.Applications, itemToAdd);
                             }
                         }
                         break;
@@ -548,7 +548,7 @@ namespace BrivaRix.Models
                             ArrayList list1 = (ArrayList)filters[key];
                             foreach (string itemToAdd in list1.Cast<object>().Where(value => IsString(value)).Select(value => value.ToString()))
                             {
-                                definition.AddFilter(ActivityFilter.Action, itemToAdd);
+                                definition.AddFilter(ActivityFilter.Actions, itemToAdd);
                             }
                         }
                         break;
@@ -561,7 +561,7 @@ namespace BrivaRix.Models
                             ArrayList list1 = (ArrayList)filters[key];
                             foreach (int itemToAdd in list1.Cast<object>().Where(value => IsNumber(value)).Select(value => Convert.ToInt32((double)value)))
                             {
-                                definition.AddFilter(ActivityFilter.ErrorCode, itemToAdd);
+                                definition.AddFilter(ActivityFilter.ErrorCodes, itemToAdd);
                             }
                         }
                         break;
@@ -577,7 +577,7 @@ namespace BrivaRix.Models
 							DateTime minDate;
 							if (Converter.TryFromIsoDate(dateRange["min"].ToString(), out minDate))
 							{
-								definition.AddFilter(ActivityFilter.EventTimeMin, minDate);
+								definition.AddFilter(ActivityFilter.DateMin, minDate);
 							}
 							else
 							{
@@ -591,7 +591,7 @@ namespace BrivaRix.Models
 							DateTime maxDate;
 							if (Converter.TryFromIsoDate(dateRange["max"].ToString(), out maxDate))
 							{
-								definition.AddFilter(ActivityFilter.EventTimeMax, maxDate);
+								definition.AddFilter(ActivityFilter.DateMax, maxDate);
 							}
 							else
 							{
@@ -617,24 +617,24 @@ namespace BrivaRix.Models
                     if (entityNames != "") entityNames += ",";
                     entityNames += "'" + Query.FormatString(val.ToString()) + "'";
                 }
-                else if (((filterType == ActivityFilter.SurveyId
-                    || filterType == ActivityFilter.ServerIdAvs
-                    || filterType == ActivityFilter.ServeridSrc))
+                else if (((filterType == ActivityFilter.Surveys
+                    || filterType == ActivityFilter.AVSServers
+                    || filterType == ActivityFilter.WebServers))
                     && IsNumber(val))
                 {
                     definition.AddFilter(filterType, (Convert.ToInt32((double)val)));
                 }
             }
             string query = "SELECT " + entity.Id + " FROM " + entity.TableName + " WHERE ([" + entity.Name + "] IN ({0}))";
-            if (filterType == ActivityFilter.UserGuid)
+            if (filterType == ActivityFilter.Users)
             {
                 query += " OR ([" + Table.Users.Guid + "] IN ({0}))";
             }
-            else if (filterType == ActivityFilter.GroupGuid)
+            else if (filterType == ActivityFilter.UserGroups)
             {
                 query += " OR ([" + Table.Groups.Guid + "] IN ({0}))";
             }
-            else if (filterType == ActivityFilter.CompanyGuid)
+            else if (filterType == ActivityFilter.Companies)
             {
                 query += " OR ([" + Table.Companies.Guid + "] IN ({0}))";
             }
@@ -710,7 +710,7 @@ namespace BrivaRix.Models
             // Last created
             if (_request.Contains(ParamBefore))
             {
-                if (MathUsefull.IsNumber(_request[ParamBefore].ToString()))
+                if (MelveZo.MathUsefull.IsNumber(_request[ParamBefore].ToString()))
                 {
                     int fieldId = Convert.ToInt32(_request[ParamBefore].ToString());
                     if (fieldId != 0)
@@ -721,7 +721,7 @@ namespace BrivaRix.Models
             }
             if (_request.Contains(ParamAfter))
             {
-                if (MathUsefull.IsNumber(_request[ParamAfter].ToString()))
+                if (MelveZo.MathUsefull.IsNumber(_request[ParamAfter].ToString()))
                 {
                     int fieldId = Convert.ToInt32(_request[ParamAfter].ToString());
                     if (fieldId != 0)
@@ -733,7 +733,7 @@ namespace BrivaRix.Models
             // Max per page
             if (_request.Contains(ParamMaxPerPage))
             {
-                if (MathUsefull.IsNumber(_request[ParamMaxPerPage].ToString()))
+                if (MelveZo.MathUsefull.IsNumber(_request[ParamMaxPerPage].ToString()))
                 {
                     definition.PageSize = Convert.ToInt32(_request[ParamMaxPerPage].ToString());
                 }

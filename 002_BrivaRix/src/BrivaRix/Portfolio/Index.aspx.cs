@@ -28,7 +28,7 @@ namespace BrivaRix.Portfolio
                 throw new HttpException(400, "The `linkId` parameter is missing");
             }
             var linkId = Request["linkId"];
-            var context = ContextFactory.CreateNewContext("BrivaRix.Portfolio");
+            var context = ContextFactory.CreateNewContext("BrivaRix.Portfolio", null);
             var portfolioLink = VelsaTix.Survey.UserData.PortfolioFactory.GetPortfolioLink(context, linkId);
 
             if (portfolioLink == null)

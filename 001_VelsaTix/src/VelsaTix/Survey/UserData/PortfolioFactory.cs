@@ -11,6 +11,7 @@ using VelsaTix.Core;
 using VelsaTix.DataAccessLayer;
 using VelsaTix.DataAccessLayer.Schemas;
 using VelsaTix.Exceptions;
+using VelsaTix.Security.Cryptography;
 using VelsaTix.Export;
 using VelsaTix.Survey.Scripting;
 using VelsaTix.User;
@@ -1343,6 +1344,33 @@ namespace VelsaTix.Survey.UserData
             public IQuestionCollection Edges { get; set; }
             public IList<int> SubPopulationIds { get; set; }
             public IWaveCollection Waves { get; set; }
+        }
+
+        #endregion
+    
+
+        #region Token
+
+        private const string TokenEncryptionKey = "<encryption-key>";
+
+        /// <summary>
+        /// A portfolio token: the options (portfolio id, sub-population, ...) as JSON, encrypted so
+        /// that they can travel in a link; GetTokenOptions reverses it.
+        /// </summary>
+        public static string GetToken(Hashtable options)
+        {
+            var engine = new CryptographyEngine(CryptographyEngine.AlgorithmType.Rijndael);
+            return engine.Encrypt(JSON.JsonEncode(options), TokenEncryptionKey);
+        }
+
+        /// <summary>
+        /// The options of a token, or null when it doesn't decrypt to a JSON object.
+        /// </summary>
+        public static Hashtable GetTokenOptions(string token)
+        {
+            var engine = new CryptographyEngine(CryptographyEngine.AlgorithmType.Rijndael);
+            string value = engine.Decrypt(token, TokenEncryptionKey);
+            return value == string.Empty ? null : JSON.JsonDecode(value) as Hashtable;
         }
 
         #endregion
