@@ -82,10 +82,10 @@ namespace Tests
             var key = Directory.CreateDirectory(Path.Combine(dir, "registry/LocalMachine/software/jordan example/syvonixvistaserver/settings"));
             File.WriteAllText(Path.Combine(key.FullName, "values.xml"),
                 "<values><value name=\"SyvonixConfigPath\" type=\"string\">" + Path.Combine(dir, "Syvonix.config") + "</value></values>");
-            Server = new SiteServer(Path.Combine(dir, "site"), Path.Combine(dir, "registry"));
+            Server = new SiteServer(Path.Combine(dir, "site"), new System.Collections.Generic.Dictionary<string, string> { { "MONO_REGISTRY_PATH", Path.Combine(dir, "registry") } });
         }
 
-        private static void Copy(string from, string to)
+        public static void Copy(string from, string to)
         {
             foreach (var d in Directory.GetDirectories(from, "*", SearchOption.AllDirectories))
                 Directory.CreateDirectory(d.Replace(from, to));

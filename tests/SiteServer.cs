@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Net;
@@ -15,14 +16,15 @@ namespace Tests
         private readonly Process process;
         public readonly HttpClient Client;
 
-        public SiteServer(string siteDir, string registryPath = null)
+        public SiteServer(string siteDir, IDictionary<string, string> environment = null)
         {
             var listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();
             int port = ((IPEndPoint)listener.LocalEndpoint).Port;
             listener.Stop();
             var info = new ProcessStartInfo("bash", $"\"{Path.Combine(Root, "serve-site.sh")}\" \"{siteDir}\" {port}") { UseShellExecute = false };
-            if (registryPath != null) info.EnvironmentVariables["MONO_REGISTRY_PATH"] = registryPath;
+            if (environment != null)
+                foreach (var variable in environment) info.EnvironmentVariables[variable.Key] = variable.Value;
             process = Process.Start(info);
             Client = new HttpClient(new HttpClientHandler { AllowAutoRedirect = false, UseCookies = false })
             {

@@ -23,7 +23,8 @@ namespace BrivaRix
 
         protected void Application_Error(object sender, EventArgs e)
         {
-            var ex = Server.GetLastError();
+            // Mono hands the error over wrapped in an HttpUnhandledException
+            var ex = Server.GetLastError().GetBaseException();
             if (!(ex is HttpRequestValidationException))
                 return;
             

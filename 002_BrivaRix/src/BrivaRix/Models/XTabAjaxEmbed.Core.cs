@@ -48,7 +48,50 @@ namespace BrivaRix.Models
             Server = server;
             _user = user;
             _cache = new RequestCache();
-            _context = ContextFactory.CreateNewContext("BrivaRix", null);
+            string appName = _request.Contains(ParamAppName) ? _request[ParamAppName].ToString() : "BrivaRix";
+            _context = ContextFactory.CreateNewContext(appName, null);
+            _context.IpAddress = request.UserHostAddress;
+            _syvonixScriptAdaptor = SyvonixScriptAdaptorFactory.GetAdaptor(_context);
+            if (_request.Contains(ParamAuthenticityToken))
+            {
+                IUser authenticated = FindByAuthenticityToken(_request[ParamAuthenticityToken].ToString());
+                if (authenticated != null)
+                {
+                    _context.SetCurrentUser(authenticated);
+                    _context.Authentication = AuthenticationType.AuthenticityToken;
+                }
+            }
+            else if (_request.Contains(ParamPortfolioToken))
+            {
+                _tokenOptions = PortfolioFactory.GetTokenOptions(_request[ParamPortfolioToken].ToString());
+                if (_tokenOptions != null && _tokenOptions.ContainsKey(ParamPortfolio))
+                {
+                    _portfolio = PortfolioFactory.GetPortfolio(_context, Convert.ToInt32(_tokenOptions[ParamPortfolio], CultureInfo.InvariantCulture));
+                    _context.Authentication = AuthenticationType.PortfolioToken;
+                }
+            }
+            else if (_request.Contains(ParamLinkId))
+            {
+                IPortfolioLink link = PortfolioFactory.GetPortfolioLink(_context, _request[ParamLinkId].ToString());
+                if (link != null)
+                {
+                    _context.SetPortfolioLink(link);
+                    _context.Authentication = AuthenticationType.PortfolioLink;
+                }
+            }
+            if (_request.Contains(ParamSurvey))
+            {
+                int surveyId = GetId(Table.Surveys, _request[ParamSurvey].ToString());
+                TalraRel survey = surveyId > 0 ? SurveyFactory.GetSurvey(_context, surveyId) : null;
+                if (survey != null && survey.Id == surveyId)
+                    _context.SetCurrentSurvey(survey);
+            }
+            else if (_context.PortfolioLink != null)
+            {
+                _context.SetCurrentSurvey(SurveyFactory.GetSurvey(_context, _context.PortfolioLink.SurveyId));
+            }
+            if (_request.Contains(ParamFormat))
+                _tableFormat = _chartFormat = _request[ParamFormat].ToString().ToLowerInvariant();
         }
 
         /// <summary>The text the page writes back.</summary>
