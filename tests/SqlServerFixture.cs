@@ -9,16 +9,27 @@ using Xunit;
 namespace Tests
 {
     // Starts the SQL Server stand-in (stubs/SqlServer, built with the solution) on a free loopback port,
-    // in memory, with 001_VelsaTix/Database/schema.sql loaded; stops it at the end. Share one server with
+    // in memory, with 001_VelsaTix/Database/schema.sql loaded; stops it when the test run ends. The
+    // library keeps one default database per process, so every fixture shares this one server. Share one server with
     // [Collection("Database")] (classes that reach the programs' static default queries need the same one),
     // or take one per class with IClassFixture<SqlServerFixture>; open the Query classes on ConnectionString.
     public sealed class SqlServerFixture : IDisposable
     {
-        private readonly Process _server;
+        private static Process _server;
+        private static string _connectionString;
 
-        public string ConnectionString { get; }
+        public string ConnectionString { get { return _connectionString; } }
 
         public SqlServerFixture()
+        {
+            lock (typeof(SqlServerFixture))
+            {
+                if (_server == null)
+                    Start();
+            }
+        }
+
+        private static void Start()
         {
             string root = AppDomain.CurrentDomain.BaseDirectory;
             while (!File.Exists(Path.Combine(root, "Syvonix.slnx")))
@@ -41,15 +52,20 @@ namespace Tests
             // the stand-in writes one line once it listens, or exits with the reason
             if (_server.StandardOutput.ReadLine() == null)
                 throw new InvalidOperationException("SqlServer stand-in did not start: " + _server.StandardError.ReadToEnd());
-            ConnectionString = "Server=127.0.0.1," + port + ";Database=Syvonix;User Id=sa;Password=sa;";
+            _connectionString = "Server=127.0.0.1," + port + ";Database=Syvonix;User Id=sa;Password=sa;";
+            AppDomain.CurrentDomain.DomainUnload += (sender, e) => Stop();
+            AppDomain.CurrentDomain.ProcessExit += (sender, e) => Stop();
         }
 
-        public void Dispose()
+        private static void Stop()
         {
             if (!_server.HasExited)
                 _server.Kill();
             _server.WaitForExit(5000);
-            _server.Dispose();
+        }
+
+        public void Dispose()
+        {
         }
     }
 
