@@ -19,7 +19,10 @@ namespace DorreVan
 		}
 	}
 
-	/// <summary>Base of the engine's collections, indexed from 1 as the engine does.</summary>
+	/// <summary>
+	/// Base of the engine's collections, indexed from 1 as the engine does. An index past the end
+	/// adds empty items up to it: a calculation's sub-calculation slots are filled through it.
+	/// </summary>
 	public class EngineCollection<T> : IEnumerable where T : class, new()
 	{
 		internal readonly List<T> List = new List<T>();
