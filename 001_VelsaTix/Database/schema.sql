@@ -42,8 +42,8 @@ CREATE TABLE [AV_ChartTemplates] (
 	[ImageFormat] nvarchar(255),
 	[isDeleted] smallint,
 	[Name] nvarchar(255),
-	[Source] nvarchar(255),
-	[SourceEngine] nvarchar(255),
+	[Source] int,
+	[SourceEngine] int,
 	[UpdateDate] float,
 	[UpdatedBy] int,
 	[UserId] int
@@ -65,11 +65,11 @@ CREATE TABLE [AV_Companies] (
 CREATE TABLE [AV_DatabaseVersion] (
 	[ChartLibraryRevision] nvarchar(255),
 	[CompanyName] nvarchar(255),
-	[DateLastModified] nvarchar(255),
-	[DateOfUpdate] nvarchar(255),
+	[DateLastModified] float,
+	[DateOfUpdate] float,
 	[GUID] nvarchar(255),
 	[License] ntext,
-	[Version] int
+	[Version] nvarchar(255)
 );
 CREATE TABLE [AV_EmailContent] (
 	[Attachments] ntext,
@@ -127,7 +127,7 @@ CREATE TABLE [AV_Folders] (
 );
 CREATE TABLE [AV_Groups] (
 	[GroupId] int IDENTITY(1,1) PRIMARY KEY,
-	[AlertLicenceEmail] nvarchar(255),
+	[AlertLicenceEmail] smallint,
 	[CompanyId] int,
 	[CreationDate] float,
 	[dateOfExpiration] float,
@@ -150,8 +150,8 @@ CREATE TABLE [AV_Groups] (
 CREATE TABLE [AV_GroupSurveyPackages] (
 	[AllowedWaveIds] ntext,
 	[AllowedWeighting] ntext,
-	[CaptionInProfile] nvarchar(255),
-	[CaptionInTree] nvarchar(255),
+	[CaptionInProfile] int,
+	[CaptionInTree] int,
 	[ChartTemplateId] int,
 	[DefaultQuestionsInColumn] ntext,
 	[DefaultQuestionsInEdge] ntext,
@@ -346,8 +346,8 @@ CREATE TABLE [AV_Servers] (
 	[AVTasksManagerMode] int,
 	[AVTasksManagerPort] int,
 	[CreationDate] float,
-	[DateLastModified] nvarchar(255),
-	[DateOfUpdate] nvarchar(255),
+	[DateLastModified] float,
+	[DateOfUpdate] float,
 	[DeletedBy] int,
 	[DeletionDate] float,
 	[Description] ntext,
@@ -367,7 +367,7 @@ CREATE TABLE [AV_Servers] (
 	[UpdatedBy] int,
 	[UrlOfConnection] nvarchar(255),
 	[UserId] int,
-	[Version] int
+	[Version] nvarchar(255)
 );
 CREATE TABLE [AV_Settings] (
 	[SettingsId] int IDENTITY(1,1) PRIMARY KEY,
@@ -427,9 +427,9 @@ CREATE TABLE [AV_Survey_SubPopulations] (
 	[DeletionDate] float,
 	[Description] ntext,
 	[isDeleted] smallint,
-	[Logic12] ntext,
-	[Logic14] ntext,
-	[Logic34] ntext,
+	[Logic12] int,
+	[Logic14] int,
+	[Logic34] int,
 	[QuestionId1] int,
 	[QuestionId2] int,
 	[QuestionId3] int,
@@ -488,8 +488,8 @@ CREATE TABLE [AV_Survey_Weightings] (
 );
 CREATE TABLE [AV_Surveys] (
 	[SurveyID] int IDENTITY(1,1) PRIMARY KEY,
-	[CaptionInProfile] nvarchar(255),
-	[CaptionInTree] nvarchar(255),
+	[CaptionInProfile] int,
+	[CaptionInTree] int,
 	[CCAServerId] int,
 	[CCASurveyId] int,
 	[CreationDate] float,
@@ -545,7 +545,7 @@ CREATE TABLE [AV_Tasks] (
 	[Name] nvarchar(255),
 	[NextExecution] float,
 	[Parameters] ntext,
-	[Periodicity] int,
+	[Periodicity] ntext,
 	[PID] int,
 	[ProgramPath] nvarchar(255),
 	[SurveyId] int,
@@ -643,14 +643,14 @@ CREATE TABLE [Activity] (
 	[Action] nvarchar(255),
 	[AjaxFrameworkVersion] nvarchar(255),
 	[AuthContext] int,
-	[AVSLogId] nvarchar(255),
+	[AVSLogId] int,
 	[AVSServerId] int,
 	[ClientAppName] nvarchar(255),
 	[ClientAppVersion] nvarchar(255),
 	[ClientTimeCreation] datetimeoffset,
 	[ElapsedTimeMs] int,
 	[EntityId] int,
-	[EntityType] int,
+	[EntityType] nvarchar(255),
 	[ErrorCode] int,
 	[HostAppName] nvarchar(255),
 	[HostAppVersion] nvarchar(255),
