@@ -399,10 +399,8 @@ namespace EvnoTec
 				Regex oTableClass = new Regex(@"\.border-table\s*{border\s*:\s*(.*?);\s*}", RegexOptions.IgnoreCase);
 				Match m = oTableClass.Match(sDefinition);
 				string sBorderProperty = "3px solid #000000";
-				// Match never returns null and Groups always holds group 0, so this branch always
-				// runs; with no match Groups[1].Value is empty and the default border is replaced
-				// by an empty value.
-				if (m != null && m.Groups.Count > 0)
+				// The default border stays when the definition has no border-table rule.
+				if (m.Success)
 				{
 					sBorderProperty = m.Groups[1].Value;
 				}
