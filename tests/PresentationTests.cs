@@ -1,0 +1,105 @@
+using System.Collections.Generic;
+using System.IO;
+using ICSharpCode.SharpZipLib.Zip;
+using NPOI.SS.UserModel;
+using VelsaTix.Core;
+using VelsaTix.DataAccessLayer;
+using VelsaTix.Export;
+using VelsaTix.Layout;
+using Xunit;
+
+namespace Tests
+{
+    // Tab styles (LESS compiled to CSS, exported as a zip), chart template exports and the export
+    // of tables to Excel.
+    [Collection("Database")]
+    public class PresentationTests
+    {
+        public PresentationTests(SqlServerFixture server)
+        {
+            // the tab style's record reads its columns from the main database, as at the start
+            // of the programs (VelsaTixApi.Initialize)
+            AppSettings.GetInstance()[AppSettings.eKey.DbMain] = server.ConnectionString;
+            QueryFactory.InitializeSyvonixVistaDatabase();
+        }
+
+        private static ITabStyle NewStyle(string definition)
+        {
+            ITabStyle style = TabStyleFactory.GetTabStyle((IContext)null);
+            style.RootClassName = "blue";
+            style.Definition = definition;
+            return style;
+        }
+
+        private static Dictionary<string, string> ReadZip(MemoryStream zip)
+        {
+            var files = new Dictionary<string, string>();
+            using (var input = new ZipInputStream(new MemoryStream(zip.ToArray())))
+            {
+                ZipEntry entry;
+                while ((entry = input.GetNextEntry()) != null)
+                    files[entry.Name] = new StreamReader(input).ReadToEnd();
+            }
+            return files;
+        }
+
+        [Fact]
+        public void TabStyleCompilesItsLegacyClassesIntoCssUnderItsRootClass()
+        {
+            string css = NewStyle(".NBR {color:#0000FF;} .title { font-weight:bold; }").GetCompiledDefinition();
+
+            Assert.Contains("table.askiatable.blue{table-layout:fixed;border:3px solid #000000}", css);
+            Assert.Contains("table.askiatable.blue td,table.askiatable.blue th{padding:5px}", css);
+            Assert.Contains("table.askiatable.blue .number{color:#0000ff}", css);
+            Assert.Contains("table.askiatable.blue .first-cell{font-weight:bold}", css);
+        }
+
+        [Fact]
+        public void TabStyleExportsASamplePageAndItsCssAsAZip()
+        {
+            var zip = new MemoryStream();
+            NewStyle("table.askiatable { td.number { color:red; } }").Export(eTabStyleFormat.CSS, zip);
+
+            var files = ReadZip(zip);
+            Assert.Contains("<link rel=\"stylesheet\" href=\"blue.css\" />", files["blue/index.html"]);
+            Assert.Contains("table.askiatable td.number {\n  color: red;\n}", files["blue/blue.css"]);
+        }
+
+        [Fact]
+        public void ChartTemplateExportsAPageWithTheScriptLibrariesAndItsDefinition()
+        {
+            IChartTemplate template = ChartTemplateFactory.GetDefaultTemplate();
+            template.Name = "Sales (Q1)";
+            var zip = new MemoryStream();
+            template.Export(zip);
+
+            var files = ReadZip(zip);
+            Assert.Contains("<title>Sales (Q1)</title>", files["salesq1/index.html"]);
+            Assert.StartsWith("/*! jQuery v1.12.4", files["salesq1/jquery.js"]);
+            Assert.Contains("Highcharts JS v4.2.7", files["salesq1/highcharts.js"]);
+            Assert.Contains("\"chartType\"", files["salesq1/chart.json"]);
+        }
+
+        [Fact]
+        public void ExportWritesEachTableAsAWorksheetOfTheWorkbookSentToTheStream()
+        {
+            // as the web site sends an export to its response stream
+            var output = new MemoryStream();
+            var export = new ExportToXlsGen(null, output);
+            IExportDataTable table = ExportDataTableFactory.GetDataTable("Brands: 2024");
+            IExportDataRow row = table.NewRow();
+            row.Add(ExportDataTableFactory.GetCell("Brand"));
+            row.Add(ExportDataTableFactory.GetCell("Share"));
+            row = table.NewRow();
+            row.Add(ExportDataTableFactory.GetCell("Alpha"));
+            row.Add(ExportDataTableFactory.GetCell("12.5"));
+            Assert.True(export.AddSheet(table));
+            export.Close();
+
+            ISheet sheet = WorkbookFactory.Create(new MemoryStream(output.ToArray())).GetSheet("Brands  2024");
+            Assert.Equal("Brand", sheet.GetRow(0).GetCell(0).StringCellValue);
+            Assert.Equal("Alpha", sheet.GetRow(1).GetCell(0).StringCellValue);
+            Assert.Equal(12.5, sheet.GetRow(1).GetCell(1).NumericCellValue);
+        }
+    }
+}
