@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.IO;
 using ICSharpCode.SharpZipLib.Zip;
 using NPOI.SS.UserModel;
+using VelsaTix.Activity;
 using VelsaTix.Core;
 using VelsaTix.DataAccessLayer;
 using VelsaTix.Export;
@@ -10,8 +11,8 @@ using Xunit;
 
 namespace Tests
 {
-    // Tab styles (LESS compiled to CSS, exported as a zip), chart template exports and the export
-    // of tables to Excel.
+    // Tab styles (LESS compiled to CSS, exported as a zip), chart template exports, the export of
+    // tables to Excel and the activity log of the requests.
     [Collection("Database")]
     public class PresentationTests
     {
@@ -100,6 +101,23 @@ namespace Tests
             Assert.Equal("Brand", sheet.GetRow(0).GetCell(0).StringCellValue);
             Assert.Equal("Alpha", sheet.GetRow(1).GetCell(0).StringCellValue);
             Assert.Equal(12.5, sheet.GetRow(1).GetCell(1).NumericCellValue);
+        }
+
+        [Fact]
+        public void EachRequestIsLoggedAsAnActivityEventInTheReportDatabase()
+        {
+            AppSettings.GetInstance()[AppSettings.eKey.DbReport] = AppSettings.GetInstance()[AppSettings.eKey.DbMain];
+            VelsaTixApi.Initialize();
+            IContext context = ContextFactory.CreateNewContext("AjaxEmbed", null);
+
+            IActivityEvent activity = ActivityFactory.CreateNewActivityEvent(context, "AjaxEmbedHandler", "getTabStyles", "/AjaxEmbed.ashx?action=getTabStyles");
+
+            Assert.True(activity.Id > 0);
+            var reader = QueryFactory.GetReportQuery().GetReader("SELECT [Source], [Action] FROM [Activity] WHERE [Id] = " + activity.Id);
+            Assert.True(reader.Read());
+            Assert.Equal("AjaxEmbedHandler", reader["Source"]);
+            Assert.Equal("getTabStyles", reader["Action"]);
+            reader.Close();
         }
     }
 }
