@@ -5,6 +5,7 @@ using NPOI.SS.UserModel;
 using VelsaTix.Activity;
 using VelsaTix.Core;
 using VelsaTix.DataAccessLayer;
+using VelsaTix.Exceptions;
 using VelsaTix.Export;
 using VelsaTix.Layout;
 using Xunit;
@@ -79,6 +80,17 @@ namespace Tests
             Assert.StartsWith("/*! jQuery v1.12.4", files["salesq1/jquery.js"]);
             Assert.Contains("Highcharts JS v4.2.7", files["salesq1/highcharts.js"]);
             Assert.Contains("\"chartType\"", files["salesq1/chart.json"]);
+        }
+
+        [Fact]
+        public void ChartTemplateWithAMalformedDefinitionIsNotSaved()
+        {
+            IChartTemplate template = ChartTemplateFactory.GetChartTemplate((IContext)null);
+            template.Name = "Broken";
+            template.Definition = "{\"name\":\"Highcharts\",\"options\":";
+
+            Assert.False(template.Save());
+            Assert.IsType<InvalidJSONFormatException>(template.LastException);
         }
 
         [Fact]
