@@ -8,6 +8,7 @@ using VelsaTix.DataAccessLayer;
 using VelsaTix.Exceptions;
 using VelsaTix.Export;
 using VelsaTix.Layout;
+using VelsaTix.User;
 using Xunit;
 
 namespace Tests
@@ -31,6 +32,13 @@ namespace Tests
             style.RootClassName = "blue";
             style.Definition = definition;
             return style;
+        }
+
+        // the activity goes to the report database: here the same server, as the programs start
+        private static void StartWithReportDatabase()
+        {
+            AppSettings.GetInstance()[AppSettings.eKey.DbReport] = AppSettings.GetInstance()[AppSettings.eKey.DbMain];
+            VelsaTixApi.Initialize();
         }
 
         private static Dictionary<string, string> ReadZip(MemoryStream zip)
@@ -118,8 +126,7 @@ namespace Tests
         [Fact]
         public void EachRequestIsLoggedAsAnActivityEventInTheReportDatabase()
         {
-            AppSettings.GetInstance()[AppSettings.eKey.DbReport] = AppSettings.GetInstance()[AppSettings.eKey.DbMain];
-            VelsaTixApi.Initialize();
+            StartWithReportDatabase();
             IContext context = ContextFactory.CreateNewContext("AjaxEmbed", null);
 
             IActivityEvent activity = ActivityFactory.CreateNewActivityEvent(context, "AjaxEmbedHandler", "getTabStyles", "/AjaxEmbed.ashx?action=getTabStyles");
@@ -130,6 +137,34 @@ namespace Tests
             Assert.Equal("AjaxEmbedHandler", reader["Source"]);
             Assert.Equal("getTabStyles", reader["Action"]);
             reader.Close();
+        }
+
+        [Fact]
+        public void ActivityStatsCountTheQueriesOfTheUserPerAction()
+        {
+            StartWithReportDatabase();
+            Query query = QueryFactory.GetQuery();
+            int rightId = 0, userId = 0;
+            query.Execute("INSERT INTO AV_Rights (RightName, Authorizations, Version, isDeleted) VALUES ('Own activity', '{\"permissions\":{\"activity\":1}}', 102, 0)", ref rightId, "AV_Rights", "RightId");
+            query.Execute("INSERT INTO AV_Users (UserName, UserLogin, UserPassword, RightId, CompanyId, GroupId, isDeleted) VALUES ('Reporter', 'reporter', 'x', " + rightId + ", 1, 1, 0)", ref userId, "AV_Users", "UserId");
+            IContext context = ContextFactory.CreateNewContext(UserFactory.GetUser(null, userId));
+            ActivityFactory.CreateNewActivityEvent(context, "AjaxEmbedHandler", "getTabStyles", "/a");
+            ActivityFactory.CreateNewActivityEvent(context, "AjaxEmbedHandler", "getTabStyles", "/b");
+            ActivityFactory.CreateNewActivityEvent(context, "AjaxEmbedHandler", "getChartTemplates", "/c");
+            // a query of nobody in particular, which this user may not see
+            ActivityFactory.CreateNewActivityEvent(ContextFactory.CreateNewContext("AjaxEmbed", null), "AjaxEmbedHandler", "getTabStyles", "/d");
+
+            IActivityStatsDefinition definition = ActivityFactory.GetStatsDefinition();
+            definition.GroupBy = ActivityStatsGroupBy.Action;
+            definition.AddMetric(ActivityStatsMetric.Queries);
+            IActivityStats stats = ActivityFactory.GetStats(context, definition);
+
+            Assert.True(stats.Execute(), stats.LastException == null ? "" : stats.LastException.ToString());
+            // the user's right lets them see their own queries only
+            string json = stats.Result.ResultToJSON();
+            Assert.Contains("{\"name\":\"Total\", \"queries\":3}", json);
+            Assert.Contains("{\"name\":\"getTabStyles\", \"queries\":2}", json);
+            Assert.Contains("{\"name\":\"getChartTemplates\", \"queries\":1}", json);
         }
     }
 }
