@@ -13,8 +13,8 @@ using Xunit;
 
 namespace Tests
 {
-    // Tab styles (LESS compiled to CSS, exported as a zip), chart template exports, the export of
-    // tables to Excel and the activity log of the requests.
+    // Tab styles (LESS compiled to CSS, saved, exported as a zip), chart templates (exported,
+    // refused when malformed), the export of tables to Excel and the activity log of the requests.
     [Collection("Database")]
     public class PresentationTests
     {
@@ -34,8 +34,8 @@ namespace Tests
             return style;
         }
 
-        // the activity goes to the report database: here the same server, as the programs start
-        private static void StartWithReportDatabase()
+        // as the programs start (VelsaTixApi.Initialize); the report database is the same server here
+        private static void StartLikeThePrograms()
         {
             AppSettings.GetInstance()[AppSettings.eKey.DbReport] = AppSettings.GetInstance()[AppSettings.eKey.DbMain];
             VelsaTixApi.Initialize();
@@ -126,7 +126,7 @@ namespace Tests
         [Fact]
         public void EachRequestIsLoggedAsAnActivityEventInTheReportDatabase()
         {
-            StartWithReportDatabase();
+            StartLikeThePrograms();
             IContext context = ContextFactory.CreateNewContext("AjaxEmbed", null);
 
             IActivityEvent activity = ActivityFactory.CreateNewActivityEvent(context, "AjaxEmbedHandler", "getTabStyles", "/AjaxEmbed.ashx?action=getTabStyles");
@@ -142,7 +142,7 @@ namespace Tests
         [Fact]
         public void ActivityStatsCountTheQueriesOfTheUserPerAction()
         {
-            StartWithReportDatabase();
+            StartLikeThePrograms();
             Query query = QueryFactory.GetQuery();
             int rightId = 0, userId = 0;
             query.Execute("INSERT INTO AV_Rights (RightName, Authorizations, Version, isDeleted) VALUES ('Own activity', '{\"permissions\":{\"activity\":1}}', 102, 0)", ref rightId, "AV_Rights", "RightId");
@@ -165,6 +165,29 @@ namespace Tests
             Assert.Contains("{\"name\":\"Total\", \"queries\":3}", json);
             Assert.Contains("{\"name\":\"getTabStyles\", \"queries\":2}", json);
             Assert.Contains("{\"name\":\"getChartTemplates\", \"queries\":1}", json);
+        }
+
+        [Fact]
+        public void TabStyleIsSavedOnlyWhenAllItsSelectorsStartWithTheTable()
+        {
+            StartLikeThePrograms();
+            Query query = QueryFactory.GetQuery();
+            int rightId = 0, userId = 0;
+            query.Execute("INSERT INTO AV_Rights (RightName, Authorizations, Version, isDeleted) VALUES ('Styles', '{\"permissions\":{\"tabStyles\":2}}', 102, 0)", ref rightId, "AV_Rights", "RightId");
+            query.Execute("INSERT INTO AV_Users (UserName, UserLogin, UserPassword, RightId, CompanyId, GroupId, isDeleted) VALUES ('Designer', 'designer', 'x', " + rightId + ", 1, 1, 0)", ref userId, "AV_Users", "UserId");
+            IContext context = ContextFactory.CreateNewContext(UserFactory.GetUser(null, userId));
+
+            ITabStyle style = TabStyleFactory.GetTabStyle(context);
+            style.Name = "My Style #2";
+            style.Definition = "table.askiatable { td { color:red; } } td.number { color:blue; }";
+            Assert.False(style.Save());
+            Assert.IsType<InvalidDefinitionException>(style.LastException);
+
+            style.Definition = "table.askiatable { td { color:red; } td.number { color:blue; } }";
+            Assert.True(style.Save(), style.LastException == null ? "" : style.LastException.ToString());
+            ITabStyle saved = TabStyleFactory.GetTabStyle(context, style.Id);
+            Assert.Equal("mystyle2", saved.RootClassName);
+            Assert.Contains("table.askiatable.mystyle2 td.number{color:blue}", saved.GetCompiledDefinition());
         }
     }
 }
