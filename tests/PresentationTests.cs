@@ -1,0 +1,193 @@
+using System.Collections.Generic;
+using System.IO;
+using ICSharpCode.SharpZipLib.Zip;
+using NPOI.SS.UserModel;
+using VelsaTix.Activity;
+using VelsaTix.Core;
+using VelsaTix.DataAccessLayer;
+using VelsaTix.Exceptions;
+using VelsaTix.Export;
+using VelsaTix.Layout;
+using VelsaTix.User;
+using Xunit;
+
+namespace Tests
+{
+    // Tab styles (LESS compiled to CSS, saved, exported as a zip), chart templates (exported,
+    // refused when malformed), the export of tables to Excel and the activity log of the requests.
+    [Collection("Database")]
+    public class PresentationTests
+    {
+        public PresentationTests(SqlServerFixture server)
+        {
+            // the tab style's record reads its columns from the main database, as at the start
+            // of the programs (VelsaTixApi.Initialize)
+            AppSettings.GetInstance()[AppSettings.eKey.DbMain] = server.ConnectionString;
+            QueryFactory.InitializeSyvonixVistaDatabase();
+        }
+
+        private static ITabStyle NewStyle(string definition)
+        {
+            ITabStyle style = TabStyleFactory.GetTabStyle((IContext)null);
+            style.RootClassName = "blue";
+            style.Definition = definition;
+            return style;
+        }
+
+        // as the programs start (VelsaTixApi.Initialize); the report database is the same server here
+        private static void StartLikeThePrograms()
+        {
+            AppSettings.GetInstance()[AppSettings.eKey.DbReport] = AppSettings.GetInstance()[AppSettings.eKey.DbMain];
+            VelsaTixApi.Initialize();
+        }
+
+        private static Dictionary<string, string> ReadZip(MemoryStream zip)
+        {
+            var files = new Dictionary<string, string>();
+            using (var input = new ZipInputStream(new MemoryStream(zip.ToArray())))
+            {
+                ZipEntry entry;
+                while ((entry = input.GetNextEntry()) != null)
+                    files[entry.Name] = new StreamReader(input).ReadToEnd();
+            }
+            return files;
+        }
+
+        [Fact]
+        public void TabStyleCompilesItsLegacyClassesIntoCssUnderItsRootClass()
+        {
+            string css = NewStyle(".NBR {color:#0000FF;} .title { font-weight:bold; }").GetCompiledDefinition();
+
+            Assert.Contains("table.askiatable.blue{table-layout:fixed;border:3px solid #000000}", css);
+            Assert.Contains("table.askiatable.blue td,table.askiatable.blue th{padding:5px}", css);
+            Assert.Contains("table.askiatable.blue .number{color:#0000ff}", css);
+            Assert.Contains("table.askiatable.blue .first-cell{font-weight:bold}", css);
+        }
+
+        [Fact]
+        public void TabStyleExportsASamplePageAndItsCssAsAZip()
+        {
+            var zip = new MemoryStream();
+            NewStyle("table.askiatable { td.number { color:red; } }").Export(eTabStyleFormat.CSS, zip);
+
+            var files = ReadZip(zip);
+            Assert.Contains("<link rel=\"stylesheet\" href=\"blue.css\" />", files["blue/index.html"]);
+            Assert.Contains("table.askiatable td.number {\n  color: red;\n}", files["blue/blue.css"]);
+        }
+
+        [Fact]
+        public void ChartTemplateExportsAPageWithTheScriptLibrariesAndItsDefinition()
+        {
+            IChartTemplate template = ChartTemplateFactory.GetDefaultTemplate();
+            template.Name = "Sales (Q1)";
+            var zip = new MemoryStream();
+            template.Export(zip);
+
+            var files = ReadZip(zip);
+            Assert.Contains("<title>Sales (Q1)</title>", files["salesq1/index.html"]);
+            Assert.StartsWith("/*! jQuery v1.12.4", files["salesq1/jquery.js"]);
+            Assert.Contains("Highcharts JS v4.2.7", files["salesq1/highcharts.js"]);
+            Assert.Contains("\"chartType\"", files["salesq1/chart.json"]);
+        }
+
+        [Fact]
+        public void ChartTemplateWithAMalformedDefinitionIsNotSaved()
+        {
+            IChartTemplate template = ChartTemplateFactory.GetChartTemplate((IContext)null);
+            template.Name = "Broken";
+            template.Definition = "{\"name\":\"Highcharts\",\"options\":";
+
+            Assert.False(template.Save());
+            Assert.IsType<InvalidJSONFormatException>(template.LastException);
+        }
+
+        [Fact]
+        public void ExportWritesEachTableAsAWorksheetOfTheWorkbookSentToTheStream()
+        {
+            // as the web site sends an export to its response stream
+            var output = new MemoryStream();
+            var export = new ExportToXlsGen(null, output);
+            IExportDataTable table = ExportDataTableFactory.GetDataTable("Brands: 2024");
+            IExportDataRow row = table.NewRow();
+            row.Add(ExportDataTableFactory.GetCell("Brand"));
+            row.Add(ExportDataTableFactory.GetCell("Share"));
+            row = table.NewRow();
+            row.Add(ExportDataTableFactory.GetCell("Alpha"));
+            row.Add(ExportDataTableFactory.GetCell("12.5"));
+            Assert.True(export.AddSheet(table));
+            export.Close();
+
+            ISheet sheet = WorkbookFactory.Create(new MemoryStream(output.ToArray())).GetSheet("Brands  2024");
+            Assert.Equal("Brand", sheet.GetRow(0).GetCell(0).StringCellValue);
+            Assert.Equal("Alpha", sheet.GetRow(1).GetCell(0).StringCellValue);
+            Assert.Equal(12.5, sheet.GetRow(1).GetCell(1).NumericCellValue);
+        }
+
+        [Fact]
+        public void EachRequestIsLoggedAsAnActivityEventInTheReportDatabase()
+        {
+            StartLikeThePrograms();
+            IContext context = ContextFactory.CreateNewContext("AjaxEmbed", null);
+
+            IActivityEvent activity = ActivityFactory.CreateNewActivityEvent(context, "AjaxEmbedHandler", "getTabStyles", "/AjaxEmbed.ashx?action=getTabStyles");
+
+            Assert.True(activity.Id > 0);
+            var reader = QueryFactory.GetReportQuery().GetReader("SELECT [Source], [Action] FROM [Activity] WHERE [Id] = " + activity.Id);
+            Assert.True(reader.Read());
+            Assert.Equal("AjaxEmbedHandler", reader["Source"]);
+            Assert.Equal("getTabStyles", reader["Action"]);
+            reader.Close();
+        }
+
+        [Fact]
+        public void ActivityStatsCountTheQueriesOfTheUserPerAction()
+        {
+            StartLikeThePrograms();
+            Query query = QueryFactory.GetQuery();
+            int rightId = 0, userId = 0;
+            query.Execute("INSERT INTO AV_Rights (RightName, Authorizations, Version, isDeleted) VALUES ('Own activity', '{\"permissions\":{\"activity\":1}}', 102, 0)", ref rightId, "AV_Rights", "RightId");
+            query.Execute("INSERT INTO AV_Users (UserName, UserLogin, UserPassword, RightId, CompanyId, GroupId, isDeleted) VALUES ('Reporter', 'reporter', 'x', " + rightId + ", 1, 1, 0)", ref userId, "AV_Users", "UserId");
+            IContext context = ContextFactory.CreateNewContext(UserFactory.GetUser(null, userId));
+            ActivityFactory.CreateNewActivityEvent(context, "AjaxEmbedHandler", "getTabStyles", "/a");
+            ActivityFactory.CreateNewActivityEvent(context, "AjaxEmbedHandler", "getTabStyles", "/b");
+            ActivityFactory.CreateNewActivityEvent(context, "AjaxEmbedHandler", "getChartTemplates", "/c");
+            // a query of nobody in particular, which this user may not see
+            ActivityFactory.CreateNewActivityEvent(ContextFactory.CreateNewContext("AjaxEmbed", null), "AjaxEmbedHandler", "getTabStyles", "/d");
+
+            IActivityStatsDefinition definition = ActivityFactory.GetStatsDefinition();
+            definition.GroupBy = ActivityStatsGroupBy.Action;
+            definition.AddMetric(ActivityStatsMetric.Queries);
+            IActivityStats stats = ActivityFactory.GetStats(context, definition);
+
+            Assert.True(stats.Execute(), stats.LastException == null ? "" : stats.LastException.ToString());
+            // the user's right lets them see their own queries only
+            string json = stats.Result.ResultToJSON();
+            Assert.Contains("{\"name\":\"Total\", \"queries\":3}", json);
+            Assert.Contains("{\"name\":\"getTabStyles\", \"queries\":2}", json);
+            Assert.Contains("{\"name\":\"getChartTemplates\", \"queries\":1}", json);
+        }
+
+        [Fact]
+        public void TabStyleIsSavedOnlyWhenAllItsSelectorsStartWithTheTable()
+        {
+            StartLikeThePrograms();
+            Query query = QueryFactory.GetQuery();
+            int rightId = 0, userId = 0;
+            query.Execute("INSERT INTO AV_Rights (RightName, Authorizations, Version, isDeleted) VALUES ('Styles', '{\"permissions\":{\"tabStyles\":2}}', 102, 0)", ref rightId, "AV_Rights", "RightId");
+            query.Execute("INSERT INTO AV_Users (UserName, UserLogin, UserPassword, RightId, CompanyId, GroupId, isDeleted) VALUES ('Designer', 'designer', 'x', " + rightId + ", 1, 1, 0)", ref userId, "AV_Users", "UserId");
+            IContext context = ContextFactory.CreateNewContext(UserFactory.GetUser(null, userId));
+
+            ITabStyle style = TabStyleFactory.GetTabStyle(context);
+            style.Name = "My Style #2";
+            style.Definition = "table.askiatable { td { color:red; } } td.number { color:blue; }";
+            Assert.False(style.Save());
+            Assert.IsType<InvalidDefinitionException>(style.LastException);
+
+            style.Definition = "table.askiatable { td { color:red; } td.number { color:blue; } }";
+            Assert.True(style.Save(), style.LastException == null ? "" : style.LastException.ToString());
+            ITabStyle saved = TabStyleFactory.GetTabStyle(context, style.Id);
+            Assert.Equal("mystyle2", saved.RootClassName);
+            Assert.Contains("table.askiatable.mystyle2 td.number{color:blue}", saved.GetCompiledDefinition());
+        }
+    }
+}
