@@ -4,13 +4,11 @@ using System.Linq;
 using System.Xml;
 
 using VelsaTix.Core;
-using VelsaTix.Core.SmartQuery;
 using System.Data;
 using VelsaTix.DataAccessLayer;
 using VelsaTix.DataAccessLayer.Schemas;
 using VelsaTix.User;
 using VelsaTix.Survey;
-using VelsaTix.QGTransfert;
 
 namespace VelsaTix.Exchange
 {

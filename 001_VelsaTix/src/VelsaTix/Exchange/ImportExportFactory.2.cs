@@ -5,7 +5,6 @@ using VelsaTix.Core;
 using VelsaTix.DataAccessLayer;
 using VelsaTix.DataAccessLayer.Schemas;
 using VelsaTix.User;
-using VelsaTix.Resources;
 using System.Web.Script.Serialization;
 using System.Data;
 using ICSharpCode.SharpZipLib.Zip;

@@ -59,25 +59,25 @@ namespace VelsaTix.Exchange
 
                         // Each table must appear once: Add throws ArgumentException if two entries
                         // share an internal entity name.
-                        Add("package", KeyPackages, Table.SurveyPackages);
-                        Add("schedule task", KeyScheduledTasks, Table.Tasks);
-                        Add("user", KeyUsers, Table.Users);
-                        Add("group", KeyGroups, Table.Groups);
-                        Add("company", KeyCompanies, Table.Companies);
-                        Add("right", KeyRights, Table.Rights);
-                        Add("table style", KeyTabStyles, Table.TabStyles);
-                        Add("chart templates", KeyChartTemplates, Table.ChartTemplates);
-                        Add("portfolio link theme", KeyPortfolioLinkThemes, Table.PortfolioLinksThemes);
-                        Add("resource", KeyResources, Table.Resources);
-                        Add("cross-tab settings", KeyXTabSettings, Table.XTabSettings);
-                        Add("calculated question", KeyCalculatedQuestions, Table.CalculatedQuestions);
-                        Add("sub-population", KeySubPopulations, Table.SubPopulations);
-                        Add("weighting", KeyWeightings, Table.Weightings);
-                        Add("profile of questions", KeyProfileQuestions, Table.ProfileQuestions);
-                        Add("portfolio", KeyPortfolios, Table.Portfolios);
-                        Add("portfolio item", KeyPortfolioItems, Table.PortfolioItems);
-                        Add("portfolio link", KeyPortfolioLinks, Table.PortfolioLinks);
-                        Add("sharing", KeyUserSharing, Table.UsersSharing);
+                        Add("package", KeyPackages, DataAccessLayer.Schemas.Table.SurveyPackages);
+                        Add("schedule task", KeyScheduledTasks, DataAccessLayer.Schemas.Table.Tasks);
+                        Add("user", KeyUsers, DataAccessLayer.Schemas.Table.Users);
+                        Add("group", KeyGroups, DataAccessLayer.Schemas.Table.Groups);
+                        Add("company", KeyCompanies, DataAccessLayer.Schemas.Table.Companies);
+                        Add("right", KeyRights, DataAccessLayer.Schemas.Table.Rights);
+                        Add("table style", KeyTabStyles, DataAccessLayer.Schemas.Table.TabStyles);
+                        Add("chart templates", KeyChartTemplates, DataAccessLayer.Schemas.Table.ChartTemplates);
+                        Add("portfolio link theme", KeyPortfolioLinkThemes, DataAccessLayer.Schemas.Table.PortfolioLinksThemes);
+                        Add("resource", KeyResources, DataAccessLayer.Schemas.Table.Resources);
+                        Add("cross-tab settings", KeyXTabSettings, DataAccessLayer.Schemas.Table.XTabSettings);
+                        Add("calculated question", KeyCalculatedQuestions, DataAccessLayer.Schemas.Table.CalculatedQuestions);
+                        Add("sub-population", KeySubPopulations, DataAccessLayer.Schemas.Table.SubPopulations);
+                        Add("weighting", KeyWeightings, DataAccessLayer.Schemas.Table.Weightings);
+                        Add("profile of questions", KeyProfileQuestions, DataAccessLayer.Schemas.Table.ProfileQuestions);
+                        Add("portfolio", KeyPortfolios, DataAccessLayer.Schemas.Table.Portfolios);
+                        Add("portfolio item", KeyPortfolioItems, DataAccessLayer.Schemas.Table.PortfolioItems);
+                        Add("portfolio link", KeyPortfolioLinks, DataAccessLayer.Schemas.Table.PortfolioLinks);
+                        Add("sharing", KeyUserSharing, DataAccessLayer.Schemas.Table.UsersSharing);
                     }
 
                     public EntitiesFinder(string friendlyName, string keyFile, ITableSchemaEntity table)
@@ -329,7 +329,7 @@ namespace VelsaTix.Exchange
                 }
 
                 return
-                    "<exportOptions calcualtedQuestions=\"" + (CalculatedQuestions ? 1 : 0) + "\" chartTemplates=\"" + (ChartTemplates ? 1 : 0) +
+                    "<exportOptions calculatedQuestions=\"" + (CalculatedQuestions ? 1 : 0) + "\" chartTemplates=\"" + (ChartTemplates ? 1 : 0) +
                     "\" packages =\"" + (Packages ? 1 : 0) + "\" portfolios=\"" + (Portfolios ? 1 : 0) +
                     "\" profileQuestions=\"" + (ProfileQuestions ? 1 : 0) + "\" scheduledTasks=\"" + (ScheduledTasks ? 1 : 0) +
                     "\" subPopulations=\"" + (SubPopulations ? 1 : 0) + "\" surveySettings=\"" + (SurveySettings ? 1 : 0) +
