@@ -158,7 +158,7 @@ namespace VelsaTix.Exchange
             {
                 var xml = new StringBuilder();
                 xml.Append("<" + key + " " + KeySourceSurveyId + "=\"" + surveyId + "\" " + KeyDatabaseGuid + "=\"" +
-                    SecurityElementEscape(Convert.ToString(AppSettings.GetInstance()[AppSettings.eKey.VerdbGUID])) + "\">\r\n");
+                    SecurityElementEscape(SourceDatabaseGuid()) + "\">\r\n");
                 var rows = ReadRows(table, "SELECT * FROM " + table.TableName + " WHERE SurveyId=@SurveyId", "@SurveyId", surveyId);
                 if (rows == null)
                     return new KeyValuePair<string, string>(key, null);
@@ -202,6 +202,21 @@ namespace VelsaTix.Exchange
                     reader.Close();
                 }
                 return rows;
+            }
+
+            /// <summary>
+            /// The database's GUID (AV_DatabaseVersion), empty when the settings hold none.
+            /// </summary>
+            private static string SourceDatabaseGuid()
+            {
+                try
+                {
+                    return AppSettings.GetInstance()[AppSettings.eKey.VerdbGUID] ?? "";
+                }
+                catch (NullReferenceException)
+                {
+                    return "";
+                }
             }
 
             private static string SecurityElementEscape(string value)
