@@ -6,7 +6,8 @@ using Xunit;
 
 namespace Tests
 {
-    // Both data layers on a connection string without Provider= (SqlClient), against the SQL Server stand-in.
+    // Both data layers on a connection string without Provider= (SqlClient), against the SQL Server stand-in
+    // that the other classes share: each test removes the rows it adds.
     [Collection("Database")]
     public class DatabaseTests
     {
@@ -31,6 +32,7 @@ namespace Tests
             Assert.Equal(id, (int)reader["GroupId"]);
             Assert.Equal("Sales'Team", reader["GroupName"]);
             reader.Close();
+            query.Execute("DELETE FROM [AV_Groups] WHERE [GroupId]=" + id);
         }
 
         [Fact]
@@ -48,6 +50,7 @@ namespace Tests
             Assert.Equal(TelneNo.DbObjectFactory.eFieldType.TEXT, group["GroupName"].Type);
             Assert.Equal(TelneNo.DbObjectFactory.eFieldType.NUMBER, group["CompanyId"].Type);
             Assert.Equal(7, group["CompanyId"].Value);
+            query.Execute("DELETE FROM [AV_Groups] WHERE [GroupId]=" + id);
         }
 
         [Fact]
@@ -78,6 +81,7 @@ namespace Tests
             Assert.Equal(time, (DateTimeOffset)reader["ServerTimeCreation"]);
             Assert.Equal(14, reader["H"]);
             reader.Close();
+            query.Execute("DELETE FROM [Activity] WHERE [Id]=" + id);
         }
 
         [Fact]

@@ -10,9 +10,8 @@ namespace Tests
 {
     // Starts the SQL Server stand-in (stubs/SqlServer, built with the solution) on a free loopback port,
     // in memory, with 001_VelsaTix/Database/schema.sql loaded; stops it when the test run ends. The
-    // library keeps one default database per process, so every fixture shares this one server. Share one server with
-    // [Collection("Database")] (classes that reach the programs' static default queries need the same one),
-    // or take one per class with IClassFixture<SqlServerFixture>; open the Query classes on ConnectionString.
+    // library keeps one default database per process, so every fixture shares this one server (take it
+    // with [Collection("Database")]): a test looks its rows up by id or name, not by table order.
     public sealed class SqlServerFixture : IDisposable
     {
         private static Process _server;
