@@ -42,9 +42,10 @@ namespace Tests
             int port = ((IPEndPoint)probe.LocalEndpoint).Port;
             probe.Stop();
 
-            _server = Process.Start(new ProcessStartInfo("mono", "\"" + exe + "\" " + port + " :memory: --init \"" + schema + "\"")
+            _server = Process.Start(new ProcessStartInfo("mono", "\"" + exe + "\" " + port + " :memory: --init \"" + schema + "\" --until-stdin-closes")
             {
                 UseShellExecute = false,
+                RedirectStandardInput = true, // the stand-in ends when this process does
                 RedirectStandardOutput = true,
                 RedirectStandardError = true
             });

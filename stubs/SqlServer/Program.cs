@@ -3,7 +3,9 @@
 // and RPC sp_executesql with parameters. Statements run on SQLite (Mono.Data.Sqlite) after the T-SQL
 // rewrites of Dialect.cs; results go back as COLMETADATA/ROW/DONE, failures as ERROR tokens.
 //
-//   mono SqlServer.exe PORT [DATABASE_FILE|:memory:] [--init SCHEMA.sql]   (the schema loads into an empty database)
+//   mono SqlServer.exe PORT [DATABASE_FILE|:memory:] [--init SCHEMA.sql] [--until-stdin-closes]
+// The schema loads into an empty database. With --until-stdin-closes it ends when its standard input does
+// (a test that started it has ended).
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -25,12 +27,14 @@ namespace SqlServer
 			for (int i = 0; i < args.Length; i++)
 			{
 				if (args[i] == "--init" && i + 1 < args.Length) init = args[++i];
+				else if (args[i] == "--until-stdin-closes")
+					new Thread(() => { while (Console.In.Read() != -1) { } Environment.Exit(0); }) { IsBackground = true }.Start();
 				else if (port == 0 && int.TryParse(args[i], out port)) { }
 				else file = args[i];
 			}
 			if (port == 0)
 			{
-				Console.Error.WriteLine("usage: mono SqlServer.exe PORT [DATABASE_FILE|:memory:] [--init SCHEMA.sql]");
+				Console.Error.WriteLine("usage: mono SqlServer.exe PORT [DATABASE_FILE|:memory:] [--init SCHEMA.sql] [--until-stdin-closes]");
 				return 2;
 			}
 
