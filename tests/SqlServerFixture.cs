@@ -10,9 +10,8 @@ namespace Tests
 {
     // Starts the SQL Server stand-in (stubs/SqlServer, built with the solution) on a free loopback port,
     // in memory, with 001_VelsaTix/Database/schema.sql loaded; stops it when the test run ends. The
-    // library keeps one default database per process, so every fixture shares this one server. Share one server with
-    // [Collection("Database")] (classes that reach the programs' static default queries need the same one),
-    // or take one per class with IClassFixture<SqlServerFixture>; open the Query classes on ConnectionString.
+    // library keeps one default database per process, so every fixture shares this one server (take it
+    // with [Collection("Database")]): a test looks its rows up by id or name, not by table order.
     public sealed class SqlServerFixture : IDisposable
     {
         private static Process _server;
@@ -43,9 +42,10 @@ namespace Tests
             int port = ((IPEndPoint)probe.LocalEndpoint).Port;
             probe.Stop();
 
-            _server = Process.Start(new ProcessStartInfo("mono", "\"" + exe + "\" " + port + " :memory: --init \"" + schema + "\"")
+            _server = Process.Start(new ProcessStartInfo("mono", "\"" + exe + "\" " + port + " :memory: --init \"" + schema + "\" --until-stdin-closes")
             {
                 UseShellExecute = false,
+                RedirectStandardInput = true, // the stand-in ends when this process does
                 RedirectStandardOutput = true,
                 RedirectStandardError = true
             });
