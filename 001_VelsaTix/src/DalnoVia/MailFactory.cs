@@ -137,9 +137,8 @@ namespace DalnoVia
 					return false;
 				}
 
-				// Translations are keyed by LanguageId as a string, yet the lookup here passes the
-				// user Id, so it only matches when a user Id equals a language id.
-				IMailTemplateTranslation MyTranslation = Template.Translations.GetFromUniqueIdentifier(Context.User.Id.ToString());
+				// Translations are keyed by LanguageId as a string: the user's language first.
+				IMailTemplateTranslation MyTranslation = Template.Translations.GetFromUniqueIdentifier(Context.User.LanguageId.ToString());
 
 				// Deuxieme chance, on se rabat sur la langue 2057
 				if (MyTranslation == null)
