@@ -153,7 +153,9 @@ namespace PelnoTro
             // Less than or equal to 0 covers both the placeholder (0) and no selection (-1).
             if (cmbUsers.SelectedIndex <= 0)
             {
-                cmbSurveys.SelectedIndex = 0;
+                // The survey list is empty until a first user is chosen.
+                if (cmbSurveys.Items.Count > 0)
+                    cmbSurveys.SelectedIndex = 0;
                 cmbSurveys.Enabled = false;
                 ValidateActionState();
                 return;
