@@ -124,8 +124,9 @@ namespace VelsaTix.Exchange
                 if (options.ScheduledTasks) entries.Add(ExportTable(KeyScheduledTasks, Table.Tasks, surveyId));
                 if (options.SurveySettings) entries.Add(ExportTable(KeySurveySettings, Table.GroupSurveyPackages, surveyId));
                 if (options.Portfolios) entries.Add(ExportTable(KeyPortfolios, Table.Portfolios, surveyId, Table.Portfolios, Table.PortfolioItems, Table.PortfolioItems.PortfolioId));
-                if (options.TabStyles) entries.Add(ExportTable(KeyTabStyles, Table.TabStyles, surveyId));
-                if (options.ChartTemplates) entries.Add(ExportTable(KeyChartTemplates, Table.ChartTemplates, surveyId));
+                // table styles and chart templates belong to users, not surveys: those of the exporting user
+                if (options.TabStyles) entries.Add(ExportTable(KeyTabStyles, Table.TabStyles, surveyId, ownerField: "UserId", ownerId: _context.User.Id));
+                if (options.ChartTemplates) entries.Add(ExportTable(KeyChartTemplates, Table.ChartTemplates, surveyId, ownerField: "UserId", ownerId: _context.User.Id));
                 if (options.XTabSettings) entries.Add(ExportTable(KeyXTabSettings, Table.XTabSettings, surveyId));
 
                 foreach (var entry in entries)
@@ -154,12 +155,13 @@ namespace VelsaTix.Exchange
             /// parent's collection.
             /// </summary>
             private KeyValuePair<string, string> ExportTable(string key, ITableSchemaBase table, int surveyId,
-                ITableSchemaEntity belongingParent = null, ITableSchemaBase belongingTable = null, string belongingParentField = null)
+                ITableSchemaEntity belongingParent = null, ITableSchemaBase belongingTable = null, string belongingParentField = null,
+                string ownerField = "SurveyId", int? ownerId = null)
             {
                 var xml = new StringBuilder();
                 xml.Append("<" + key + " " + KeySourceSurveyId + "=\"" + surveyId + "\" " + KeyDatabaseGuid + "=\"" +
                     SecurityElementEscape(SourceDatabaseGuid()) + "\">\r\n");
-                var rows = ReadRows(table, "SELECT * FROM " + table.TableName + " WHERE SurveyId=@SurveyId", "@SurveyId", surveyId);
+                var rows = ReadRows(table, "SELECT * FROM " + table.TableName + " WHERE " + ownerField + "=@OwnerId", "@OwnerId", ownerId ?? surveyId);
                 if (rows == null)
                     return new KeyValuePair<string, string>(key, null);
                 foreach (IDbFieldCollection row in rows)
