@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.Data;
 using System.IO;
 using System.Text;
+using System.Text.RegularExpressions;
 using System.Xml;
 using ICSharpCode.SharpZipLib.Zip;
 using VelsaTix.Core;
@@ -371,14 +372,29 @@ namespace VelsaTix.Exchange
                     return script;
                 }
 
+                /// <summary>
+                /// The LSWU keys of a definition ("level;sub-population;weighting;universe", as
+                /// ItemProperties writes them) are pointed at the sub-populations and weightings
+                /// imported into the target survey; ids with no counterpart stay.
+                /// </summary>
                 private string AdaptLSWU(string value)
                 {
-                    return value;
+                    return Regex.Replace(value, "(<LSWU\\b[^>]*\\bKey=\")(-?\\d+);(-?\\d+);(-?\\d+);(-?\\d+)", match =>
+                        match.Groups[1].Value + match.Groups[2].Value
+                        + ";" + GetTargetId(Table.SubPopulations, match.Groups[3].Value)
+                        + ";" + GetTargetId(Table.Weightings, match.Groups[4].Value)
+                        + ";" + GetTargetId(Table.SubPopulations, match.Groups[5].Value));
+                }
+
+                private static int GetTargetId(ITableSchemaEntity table, string sourceId)
+                {
+                    int id = int.Parse(sourceId);
+                    return EntitiesFinder.All[table.InternalEntityName].GetTargetId(id) ?? id;
                 }
 
                 private string AdaptPortfolioItem(string definition)
                 {
-                    return definition;
+                    return AdaptLSWU(definition);
                 }
 
                 private string UpdateCategoryInScript(string script)
