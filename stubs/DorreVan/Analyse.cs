@@ -164,8 +164,10 @@ namespace DorreVan
 
 		public int IsShowNA { get; set; }
 
+		/// <summary>Says so on the trace (MONO_TRACE_LISTENER=Console.Out shows it), for another process to see.</summary>
 		public short DeleteSubPopulation(object nCode)
 		{
+			System.Diagnostics.Trace.WriteLine("DorreVan stand-in: DeleteSubPopulation " + nCode);
 			lock (Data) return Data.SubPopulations.Remove(Convert.ToInt32(nCode)) ? (short)0 : Fail("No sub-population " + nCode);
 		}
 
