@@ -12,16 +12,24 @@ namespace Tests
     /// <summary>Serves a site folder through the repository's serve-site.sh (nginx + Mono FastCGI) on loopback.</summary>
     public sealed class SiteServer : IDisposable
     {
+        /// <summary>The repository's root, above the test binaries (tests/bin/Debug/net472).</summary>
         public static readonly string Root = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../.."));
         private readonly Process process;
         public readonly HttpClient Client;
 
-        public SiteServer(string siteDir, IDictionary<string, string> environment = null)
+        /// <summary>A loopback port that nothing listens on now.</summary>
+        public static int FreePort()
         {
             var listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();
             int port = ((IPEndPoint)listener.LocalEndpoint).Port;
             listener.Stop();
+            return port;
+        }
+
+        public SiteServer(string siteDir, IDictionary<string, string> environment = null)
+        {
+            int port = FreePort();
             var info = new ProcessStartInfo("bash", $"\"{Path.Combine(Root, "serve-site.sh")}\" \"{siteDir}\" {port}") { UseShellExecute = false };
             if (environment != null)
                 foreach (var variable in environment) info.EnvironmentVariables[variable.Key] = variable.Value;

@@ -2,8 +2,6 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
 using Xunit;
 
 namespace Tests
@@ -30,18 +28,10 @@ namespace Tests
 
         private static void Start()
         {
-            string root = AppDomain.CurrentDomain.BaseDirectory;
-            while (!File.Exists(Path.Combine(root, "Syvonix.slnx")))
-                root = Path.GetDirectoryName(root.TrimEnd(Path.DirectorySeparatorChar));
-            string exe = Directory.GetFiles(Path.Combine(root, "stubs", "SqlServer", "bin"), "SqlServer.exe", SearchOption.AllDirectories)
+            string exe = Directory.GetFiles(Path.Combine(SiteServer.Root, "stubs", "SqlServer", "bin"), "SqlServer.exe", SearchOption.AllDirectories)
                 .OrderByDescending(File.GetLastWriteTimeUtc).First();
-            string schema = Path.Combine(root, "001_VelsaTix", "Database", "schema.sql");
-
-            var probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
-            probe.Stop();
-
+            string schema = Path.Combine(SiteServer.Root, "001_VelsaTix", "Database", "schema.sql");
+            int port = SiteServer.FreePort();
             _server = Process.Start(new ProcessStartInfo("mono", "\"" + exe + "\" " + port + " :memory: --init \"" + schema + "\" --until-stdin-closes")
             {
                 UseShellExecute = false,
