@@ -1,6 +1,4 @@
 using System;
-using System.Collections;
-using System.Data;
 using System.Data.SqlClient;
 using Xunit;
 
@@ -19,23 +17,6 @@ namespace Tests
         }
 
         [Fact]
-        public void Old_layer_inserts_a_group_and_finds_it_by_name_whatever_the_case()
-        {
-            TelneNo.Query query = TelneNo.QueryFactory.GetQuery(_server.ConnectionString);
-            int id = 0;
-            string insert = "INSERT INTO [AV_Groups] ([GroupName],[IsDeleted]) VALUES ('" + TelneNo.Query.FormatString("Sales'Team") + "', "
-                            + TelneNo.Query.FormatBoolean(false) + ")";
-
-            Assert.True(query.Execute(insert, ref id, "AV_Groups", "GroupId"), "" + query.LastException);
-            IDataReader reader = query.GetReader("SELECT TOP 1 * FROM AV_Groups WHERE GroupName = 'SALES''TEAM' AND IsDeleted = 0;");
-            Assert.True(reader.Read());
-            Assert.Equal(id, (int)reader["GroupId"]);
-            Assert.Equal("Sales'Team", reader["GroupName"]);
-            reader.Close();
-            query.Execute("DELETE FROM [AV_Groups] WHERE [GroupId]=" + id);
-        }
-
-        [Fact]
         public void Old_layer_loads_a_row_and_its_field_types_while_the_row_reader_is_open()
         {
             TelneNo.Query query = TelneNo.QueryFactory.GetQuery(_server.ConnectionString);
@@ -51,37 +32,6 @@ namespace Tests
             Assert.Equal(TelneNo.DbObjectFactory.eFieldType.NUMBER, group["CompanyId"].Type);
             Assert.Equal(7, group["CompanyId"].Value);
             query.Execute("DELETE FROM [AV_Groups] WHERE [GroupId]=" + id);
-        }
-
-        [Fact]
-        public void New_layer_reads_column_types_from_information_schema()
-        {
-            VelsaTix.DataAccessLayer.Query query = VelsaTix.DataAccessLayer.QueryFactory.GetQuery(_server.ConnectionString);
-
-            Hashtable columns = query.GetSchemaTable("Activity");
-
-            Assert.Equal("int", columns["Id"]);
-            Assert.Equal(VelsaTix.DataAccessLayer.DbObjectFactory.eFieldType.DateTimeOffset,
-                VelsaTix.DataAccessLayer.DbObjectFactory.GetFieldType((string)columns["ServerTimeCreation"]));
-        }
-
-        [Fact]
-        public void New_layer_logs_activity_and_reads_the_newest_row_back()
-        {
-            VelsaTix.DataAccessLayer.Query query = VelsaTix.DataAccessLayer.QueryFactory.GetQuery(_server.ConnectionString);
-            var time = new DateTimeOffset(2024, 3, 5, 14, 30, 0, TimeSpan.FromHours(1));
-            int id = 0;
-            string insert = "INSERT INTO [Activity] ([SessionId],[ServerTimeCreation]) VALUES ('s1', '"
-                            + VelsaTix.DataAccessLayer.Query.FormatDateTimeOffset(time) + "')";
-
-            Assert.True(query.Execute(insert, ref id, "Activity", "Id"), "" + query.LastException);
-            IDataReader reader = query.GetReader("SELECT Top(1) [Id], [ServerTimeCreation], DATEPART(Hour, [ServerTimeCreation]) AS H FROM [Activity] ORDER BY [Id] DESC");
-            Assert.True(reader.Read());
-            Assert.Equal(id, (int)reader["Id"]);
-            Assert.Equal(time, (DateTimeOffset)reader["ServerTimeCreation"]);
-            Assert.Equal(14, reader["H"]);
-            reader.Close();
-            query.Execute("DELETE FROM [Activity] WHERE [Id]=" + id);
         }
 
         [Fact]

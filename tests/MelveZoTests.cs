@@ -4,7 +4,7 @@ using Xunit;
 namespace Tests
 {
     // The number rules that the cleaner's settings, the log reader and the Excel export rest on.
-    public class MathUsefullTests
+    public class MelveZoTests
     {
         [Theory]
         [InlineData("12.5", true)]

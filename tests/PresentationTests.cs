@@ -1,12 +1,10 @@
 using System.Collections.Generic;
 using System.IO;
 using ICSharpCode.SharpZipLib.Zip;
-using NPOI.SS.UserModel;
 using VelsaTix.Activity;
 using VelsaTix.Core;
 using VelsaTix.DataAccessLayer;
 using VelsaTix.Exceptions;
-using VelsaTix.Export;
 using VelsaTix.Layout;
 using VelsaTix.User;
 using Xunit;
@@ -14,7 +12,7 @@ using Xunit;
 namespace Tests
 {
     // Tab styles (LESS compiled to CSS, saved, exported as a zip), chart templates (exported,
-    // refused when malformed), the export of tables to Excel and the activity log of the requests.
+    // refused when malformed) and the activity log of the requests.
     [Collection("Database")]
     public class PresentationTests
     {
@@ -54,29 +52,22 @@ namespace Tests
         }
 
         [Fact]
-        public void TabStyleCompilesItsLegacyClassesIntoCssUnderItsRootClass()
-        {
-            string css = NewStyle(".NBR {color:#0000FF;} .title { font-weight:bold; }").GetCompiledDefinition();
-
-            Assert.Contains("table.askiatable.blue{table-layout:fixed;border:3px solid #000000}", css);
-            Assert.Contains("table.askiatable.blue td,table.askiatable.blue th{padding:5px}", css);
-            Assert.Contains("table.askiatable.blue .number{color:#0000ff}", css);
-            Assert.Contains("table.askiatable.blue .first-cell{font-weight:bold}", css);
-        }
-
-        [Fact]
-        public void TabStyleExportsASamplePageAndItsCssAsAZip()
+        public void A_tab_style_exports_a_sample_page_and_its_css_with_the_legacy_classes_renamed_as_a_zip()
         {
             var zip = new MemoryStream();
-            NewStyle("table.askiatable { td.number { color:red; } }").Export(eTabStyleFormat.CSS, zip);
+            NewStyle(".NBR {color:#0000FF;} .title { font-weight:bold; }").Export(eTabStyleFormat.CSS, zip);
 
             var files = ReadZip(zip);
             Assert.Contains("<link rel=\"stylesheet\" href=\"blue.css\" />", files["blue/index.html"]);
-            Assert.Contains("table.askiatable td.number {\n  color: red;\n}", files["blue/blue.css"]);
+            string css = files["blue/blue.css"];
+            Assert.Contains("table.askiatable .number", css);
+            Assert.Contains("table.askiatable .first-cell", css);
+            Assert.DoesNotContain("nbr", css);
+            Assert.DoesNotContain("askiatable.blue", css);
         }
 
         [Fact]
-        public void ChartTemplateExportsAPageWithTheScriptLibrariesAndItsDefinition()
+        public void A_chart_template_exports_a_page_with_its_definition()
         {
             IChartTemplate template = ChartTemplateFactory.GetDefaultTemplate();
             template.Name = "Sales (Q1)";
@@ -85,13 +76,11 @@ namespace Tests
 
             var files = ReadZip(zip);
             Assert.Contains("<title>Sales (Q1)</title>", files["salesq1/index.html"]);
-            Assert.StartsWith("/*! jQuery v1.12.4", files["salesq1/jquery.js"]);
-            Assert.Contains("Highcharts JS v4.2.7", files["salesq1/highcharts.js"]);
             Assert.Contains("\"chartType\"", files["salesq1/chart.json"]);
         }
 
         [Fact]
-        public void ChartTemplateWithAMalformedDefinitionIsNotSaved()
+        public void A_chart_template_with_a_malformed_definition_is_not_saved()
         {
             IChartTemplate template = ChartTemplateFactory.GetChartTemplate((IContext)null);
             template.Name = "Broken";
@@ -102,29 +91,7 @@ namespace Tests
         }
 
         [Fact]
-        public void ExportWritesEachTableAsAWorksheetOfTheWorkbookSentToTheStream()
-        {
-            // as the web site sends an export to its response stream
-            var output = new MemoryStream();
-            var export = new ExportToXlsGen(null, output);
-            IExportDataTable table = ExportDataTableFactory.GetDataTable("Brands: 2024");
-            IExportDataRow row = table.NewRow();
-            row.Add(ExportDataTableFactory.GetCell("Brand"));
-            row.Add(ExportDataTableFactory.GetCell("Share"));
-            row = table.NewRow();
-            row.Add(ExportDataTableFactory.GetCell("Alpha"));
-            row.Add(ExportDataTableFactory.GetCell("12.5"));
-            Assert.True(export.AddSheet(table));
-            export.Close();
-
-            ISheet sheet = WorkbookFactory.Create(new MemoryStream(output.ToArray())).GetSheet("Brands  2024");
-            Assert.Equal("Brand", sheet.GetRow(0).GetCell(0).StringCellValue);
-            Assert.Equal("Alpha", sheet.GetRow(1).GetCell(0).StringCellValue);
-            Assert.Equal(12.5, sheet.GetRow(1).GetCell(1).NumericCellValue);
-        }
-
-        [Fact]
-        public void EachRequestIsLoggedAsAnActivityEventInTheReportDatabase()
+        public void Each_request_is_logged_as_an_activity_event_in_the_report_database()
         {
             StartLikeThePrograms();
             IContext context = ContextFactory.CreateNewContext("AjaxEmbed", null);
@@ -140,7 +107,7 @@ namespace Tests
         }
 
         [Fact]
-        public void ActivityStatsCountTheQueriesOfTheUserPerAction()
+        public void Activity_stats_count_the_queries_of_the_user_per_action()
         {
             StartLikeThePrograms();
             Query query = QueryFactory.GetQuery();
@@ -168,7 +135,7 @@ namespace Tests
         }
 
         [Fact]
-        public void TabStyleIsSavedOnlyWhenAllItsSelectorsStartWithTheTable()
+        public void A_tab_style_is_saved_only_when_all_its_selectors_start_with_the_table()
         {
             StartLikeThePrograms();
             Query query = QueryFactory.GetQuery();

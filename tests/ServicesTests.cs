@@ -5,9 +5,18 @@ using Xunit;
 namespace Tests
 {
     // The "start a program" task of the tasks manager (SyneTro.Process): waiting for the program,
-    // and the watchdog that kills a program that stays idle when it may not sleep.
-    public class StartProgramTests
+    // and the watchdog that kills a program that stays idle when it may not sleep; the remote calls
+    // between the services (DalnoVia.RemoteFactory): what a caller sends to the tasks manager's
+    // listener arrives there with its command and parameters.
+    public class ServicesTests : IClassFixture<SqlServerFixture>
     {
+        private readonly SqlServerFixture _db;
+
+        public ServicesTests(SqlServerFixture db)
+        {
+            _db = db;
+        }
+
         [Fact]
         public void Start_with_wait_returns_once_the_program_has_ended()
         {
@@ -41,30 +50,6 @@ namespace Tests
                 busy.Stop();
             }
         }
-    }
-}
-
-namespace Tests
-{
-    // The remote calls between the services (DalnoVia.RemoteFactory): what a caller sends to the
-    // tasks manager's listener arrives there with its command and parameters.
-    public class RemoteCallTests : Xunit.IClassFixture<SqlServerFixture>
-    {
-        private readonly SqlServerFixture _db;
-
-        public RemoteCallTests(SqlServerFixture db)
-        {
-            _db = db;
-        }
-
-        private static int FreePort()
-        {
-            var probe = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
-            probe.Start();
-            int port = ((System.Net.IPEndPoint)probe.LocalEndpoint).Port;
-            probe.Stop();
-            return port;
-        }
 
         [Fact]
         public void A_call_arrives_at_the_listener_with_its_parameters()
@@ -73,7 +58,7 @@ namespace Tests
             var row = new TelneNo.DbObjectComposite(_db.ConnectionString, "AV_Servers", "ServerId", "ServerName");
             DalnoVia.IServer server = DalnoVia.ServerFactory.GetServer(row);
             server.IPAddress = "127.0.0.1";
-            int port = FreePort();
+            int port = SiteServer.FreePort();
             server.AVTasksManager.Port = port;
 
             string message = null;
