@@ -39,6 +39,17 @@ namespace Tests
             VelsaTixApi.Initialize();
         }
 
+        // a user whose right has these permissions, as the programs start
+        private static IContext UserContext(string permissions, string login)
+        {
+            StartLikeThePrograms();
+            Query query = QueryFactory.GetQuery();
+            int rightId = 0, userId = 0;
+            query.Execute("INSERT INTO AV_Rights (RightName, Authorizations, Version, isDeleted) VALUES ('" + login + "', '{\"permissions\":" + permissions + "}', 102, 0)", ref rightId, "AV_Rights", "RightId");
+            query.Execute("INSERT INTO AV_Users (UserName, UserLogin, UserPassword, RightId, CompanyId, GroupId, isDeleted) VALUES ('" + login + "', '" + login + "', 'x', " + rightId + ", 1, 1, 0)", ref userId, "AV_Users", "UserId");
+            return ContextFactory.CreateNewContext(UserFactory.GetUser(null, userId));
+        }
+
         private static Dictionary<string, string> ReadZip(MemoryStream zip)
         {
             var files = new Dictionary<string, string>();
@@ -109,12 +120,7 @@ namespace Tests
         [Fact]
         public void Activity_stats_count_the_queries_of_the_user_per_action()
         {
-            StartLikeThePrograms();
-            Query query = QueryFactory.GetQuery();
-            int rightId = 0, userId = 0;
-            query.Execute("INSERT INTO AV_Rights (RightName, Authorizations, Version, isDeleted) VALUES ('Own activity', '{\"permissions\":{\"activity\":1}}', 102, 0)", ref rightId, "AV_Rights", "RightId");
-            query.Execute("INSERT INTO AV_Users (UserName, UserLogin, UserPassword, RightId, CompanyId, GroupId, isDeleted) VALUES ('Reporter', 'reporter', 'x', " + rightId + ", 1, 1, 0)", ref userId, "AV_Users", "UserId");
-            IContext context = ContextFactory.CreateNewContext(UserFactory.GetUser(null, userId));
+            IContext context = UserContext("{\"activity\":1}", "reporter");
             ActivityFactory.CreateNewActivityEvent(context, "AjaxEmbedHandler", "getTabStyles", "/a");
             ActivityFactory.CreateNewActivityEvent(context, "AjaxEmbedHandler", "getTabStyles", "/b");
             ActivityFactory.CreateNewActivityEvent(context, "AjaxEmbedHandler", "getChartTemplates", "/c");
@@ -137,12 +143,7 @@ namespace Tests
         [Fact]
         public void A_tab_style_is_saved_only_when_all_its_selectors_start_with_the_table()
         {
-            StartLikeThePrograms();
-            Query query = QueryFactory.GetQuery();
-            int rightId = 0, userId = 0;
-            query.Execute("INSERT INTO AV_Rights (RightName, Authorizations, Version, isDeleted) VALUES ('Styles', '{\"permissions\":{\"tabStyles\":2}}', 102, 0)", ref rightId, "AV_Rights", "RightId");
-            query.Execute("INSERT INTO AV_Users (UserName, UserLogin, UserPassword, RightId, CompanyId, GroupId, isDeleted) VALUES ('Designer', 'designer', 'x', " + rightId + ", 1, 1, 0)", ref userId, "AV_Users", "UserId");
-            IContext context = ContextFactory.CreateNewContext(UserFactory.GetUser(null, userId));
+            IContext context = UserContext("{\"tabStyles\":2}", "designer");
 
             ITabStyle style = TabStyleFactory.GetTabStyle(context);
             style.Name = "My Style #2";
