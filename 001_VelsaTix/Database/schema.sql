@@ -189,7 +189,7 @@ CREATE TABLE [AV_ImportationMap] (
 	[CurrentSurveyId] int DEFAULT 0,
 	[CurrentUserId] int DEFAULT 0,
 	[DatabaseGuid] nvarchar(255),
-	[EntityType] int DEFAULT 0,
+	[EntityType] nvarchar(255),
 	[SourceEntityId] int DEFAULT 0,
 	[SourceSurveyId] int DEFAULT 0,
 	[SourceUserId] int DEFAULT 0

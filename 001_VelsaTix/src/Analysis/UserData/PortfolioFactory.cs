@@ -377,7 +377,14 @@ namespace Analysis.UserData
                 copy.SurveyId = Map.Target.Id;
                 copy.LoadingOptions = LoadingOptions.Clone();
                 IXTabDefinitionContext context = XTabFactory.GetDefinitionContext(copy.SurveyId);
-                XmlNode node = LoadXml(m_MyDbObject["FolderContentDefinition"].ValueAsString);
+                // the definition's question keys are those of the target survey; an empty translation failed
+                string definition = Adaptor.ToTargetSurvey(m_MyDbObject["FolderContentDefinition"].ValueAsString);
+                if (definition == string.Empty && Adaptor.LastException != null)
+                {
+                    Report.Append("Error during the definition translation: " + Adaptor.LastException.Message);
+                    return null;
+                }
+                XmlNode node = LoadXml(definition);
                 if (node != null)
                 {
                     copy.Definition = XTabFactory.GetDefinition(node, LoadingOptions, ref context, ref Report);
@@ -420,54 +427,48 @@ namespace Analysis.UserData
             }
         }
 
+        /// <summary>
+        /// The loading options of VelsaTix.Survey.UserData.PortfolioFactory, under this module's types.
+        /// </summary>
         private sealed class PortfolioItemLoadingOptions : IPortfolioItemLoadingOptions
         {
-            private readonly Dictionary<string, ePortfolioItemLoadingType> m_MyOptions = new Dictionary<string, ePortfolioItemLoadingType>
-            {
-                { ePortfolioItemLoadingTypeItem.SUBPOPULATION, ePortfolioItemLoadingType.Dynamic },
-                { ePortfolioItemLoadingTypeItem.CALCULATED_QUESTION, ePortfolioItemLoadingType.Dynamic },
-                { ePortfolioItemLoadingTypeItem.XTAB_SETTINGS, ePortfolioItemLoadingType.Dynamic },
-                { ePortfolioItemLoadingTypeItem.TAB_STYLE, ePortfolioItemLoadingType.Dynamic },
-                { ePortfolioItemLoadingTypeItem.CHART_TEMPLATE, ePortfolioItemLoadingType.Dynamic }
-            };
+            private readonly VelsaTix.Survey.UserData.IPortfolioItemLoadingOptions m_MyOptions;
 
-            public PortfolioItemLoadingOptions()
+            public PortfolioItemLoadingOptions() : this(VelsaTix.Survey.UserData.PortfolioFactory.GetPortfolioItemLoadingOptions())
             {
             }
 
-            public PortfolioItemLoadingOptions(XmlNode Node)
+            public PortfolioItemLoadingOptions(XmlNode Node) : this(VelsaTix.Survey.UserData.PortfolioFactory.GetPortfolioItemLoadingOptions(Node))
             {
-                if (Node == null) return;
-                foreach (XmlAttribute attribute in Node.Attributes)
-                {
-                    ePortfolioItemLoadingType value;
-                    if (Enum.TryParse(attribute.Value, out value)) m_MyOptions[attribute.Name] = value;
-                }
+            }
+
+            private PortfolioItemLoadingOptions(VelsaTix.Survey.UserData.IPortfolioItemLoadingOptions Options)
+            {
+                m_MyOptions = Options;
             }
 
             public ePortfolioItemLoadingType this[string PortfolioItemLoadingTypeItem]
             {
-                get
-                {
-                    ePortfolioItemLoadingType value;
-                    return m_MyOptions.TryGetValue(PortfolioItemLoadingTypeItem, out value) ? value : ePortfolioItemLoadingType.Dynamic;
-                }
-                set { m_MyOptions[PortfolioItemLoadingTypeItem] = value; }
+                get { return (ePortfolioItemLoadingType)m_MyOptions[PortfolioItemLoadingTypeItem]; }
+                set { m_MyOptions[PortfolioItemLoadingTypeItem] = (VelsaTix.Survey.UserData.ePortfolioItemLoadingType)value; }
             }
 
             public bool Contains(string PortfolioItemLoadingTypeItem)
             {
-                return m_MyOptions.ContainsKey(PortfolioItemLoadingTypeItem);
+                return m_MyOptions.Contains(PortfolioItemLoadingTypeItem);
             }
 
             public void Update(string Key, ePortfolioItemLoadingType Value)
             {
-                m_MyOptions[Key] = Value;
+                this[Key] = Value;
             }
 
             public IEnumerator<KeyValuePair<string, ePortfolioItemLoadingType>> GetEnumerator()
             {
-                return m_MyOptions.GetEnumerator();
+                foreach (KeyValuePair<string, VelsaTix.Survey.UserData.ePortfolioItemLoadingType> option in m_MyOptions)
+                {
+                    yield return new KeyValuePair<string, ePortfolioItemLoadingType>(option.Key, (ePortfolioItemLoadingType)option.Value);
+                }
             }
 
             IEnumerator IEnumerable.GetEnumerator()
@@ -477,22 +478,12 @@ namespace Analysis.UserData
 
             public string ToXml()
             {
-                StringBuilder sb = new StringBuilder("<LoadingOptions");
-                foreach (KeyValuePair<string, ePortfolioItemLoadingType> option in m_MyOptions)
-                {
-                    sb.Append(" " + option.Key + "=\"" + option.Value + "\"");
-                }
-                return sb.Append("/>").ToString();
+                return m_MyOptions.ToXml();
             }
 
             public IPortfolioItemLoadingOptions Clone()
             {
-                PortfolioItemLoadingOptions clone = new PortfolioItemLoadingOptions();
-                foreach (KeyValuePair<string, ePortfolioItemLoadingType> option in m_MyOptions)
-                {
-                    clone.m_MyOptions[option.Key] = option.Value;
-                }
-                return clone;
+                return new PortfolioItemLoadingOptions(m_MyOptions.Clone());
             }
         }
 

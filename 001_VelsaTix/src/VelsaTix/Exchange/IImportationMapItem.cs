@@ -3,7 +3,7 @@ namespace VelsaTix.Exchange
   /// <summary>
   /// Links an entity id in the source database, identified by DatabaseGuid, to the id the entity
   /// got in the current database. Later imports use this link to remap references.
-  /// GetSqlQueryToSave builds SQL text for writing the map into the XML import file.
+  /// GetSqlQueryToSave and GetSqlParametersToSave give the SQL that writes the item into the map.
   /// </summary>
   public interface IImportationMapItem
   {
@@ -64,5 +64,10 @@ namespace VelsaTix.Exchange
     /// </summary>
     /// <returns></returns>
     string GetSqlQueryToSave();
+
+    /// <summary>
+    /// Gets the values of the SQL request, as parameters.
+    /// </summary>
+    System.Collections.Hashtable GetSqlParametersToSave();
   }
 }

@@ -591,7 +591,7 @@ namespace VelsaTix.Exchange
                         IImportationMapItem item = CreateNewMapItem(table.InternalEntityName, fields[table.Id].ValueAsInt, id);
                         // The result of saving the map item is not checked. A failure here leaves
                         // the weighting inserted, but with no persisted mapping.
-                        dbQuery.Execute(item.GetSqlQueryToSave());
+                        dbQuery.Execute(item.GetSqlQueryToSave(), item.GetSqlParametersToSave());
                         
                         _parentProcess.WriteMessage(string.Format( "Create a new weighting (Source id:{0}, name: `{1}`)", fields[table.Id].ValueAsInt, fields[table.Name].ValueAsString ) );    
                     }

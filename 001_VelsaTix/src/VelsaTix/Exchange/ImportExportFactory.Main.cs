@@ -10,6 +10,7 @@ using ICSharpCode.SharpZipLib.Zip;
 using VelsaTix.Core;
 using VelsaTix.DataAccessLayer;
 using VelsaTix.DataAccessLayer.Schemas;
+using VelsaTix.Survey;
 
 namespace VelsaTix.Exchange
 {
@@ -83,17 +84,20 @@ namespace VelsaTix.Exchange
 
             private void WriteMessage(string message)
             {
-                OnMessage?.Invoke(this, message);
+                if (OnMessage != null)
+                    OnMessage(this, message);
             }
 
             private void WriteError(string message)
             {
-                OnError?.Invoke(this, message);
+                if (OnError != null)
+                    OnError(this, message);
             }
 
             private void WriteWarning(string message)
             {
-                OnWarning?.Invoke(this, message);
+                if (OnWarning != null)
+                    OnWarning(this, message);
             }
 
             private bool Fail(string message)
@@ -109,26 +113,28 @@ namespace VelsaTix.Exchange
             public bool Export(Stream outputStream, IExportOptions options)
             {
                 if (options == null || !options.ValidateOptions())
-                    return Fail(options?.LastException?.Message ?? "No export options");
-                if (_context?.Survey == null)
+                    return Fail(options != null && options.LastException != null ? options.LastException.Message : "No export options");
+                if (_context == null || _context.Survey == null)
                     return Fail("No survey selected");
 
                 int surveyId = _context.Survey.Id;
                 var entries = new List<KeyValuePair<string, string>>();
                 entries.Add(new KeyValuePair<string, string>(KeyExportOptions, options.ToXml()));
+                // the survey's own properties, which the import's "Survey" rule reads
+                entries.Add(ExportTable(ImportProcess.KeySurvey, Table.Surveys, "SurveyId", surveyId));
 
-                if (options.CalculatedQuestions) entries.Add(ExportTable(KeyCalculatedQuestions, Table.CalculatedQuestions, surveyId));
-                if (options.SubPopulations) entries.Add(ExportTable(KeySubPopulations, Table.SubPopulations, surveyId));
-                if (options.Weightings) entries.Add(ExportTable(KeyWeightings, Table.Weightings, surveyId));
-                if (options.ProfileQuestions) entries.Add(ExportTable(KeyProfileQuestions, Table.ProfileQuestions, surveyId));
-                if (options.Packages) entries.Add(ExportTable(KeyPackages, Table.SurveyPackages, surveyId, Table.SurveyPackages, Table.SurveyPackageRemovedItems, Table.SurveyPackageRemovedItems.PackageId));
-                if (options.ScheduledTasks) entries.Add(ExportTable(KeyScheduledTasks, Table.Tasks, surveyId));
-                if (options.SurveySettings) entries.Add(ExportTable(KeySurveySettings, Table.GroupSurveyPackages, surveyId));
-                if (options.Portfolios) entries.Add(ExportTable(KeyPortfolios, Table.Portfolios, surveyId, Table.Portfolios, Table.PortfolioItems, Table.PortfolioItems.PortfolioId));
+                if (options.CalculatedQuestions) entries.Add(ExportTable(KeyCalculatedQuestions, Table.CalculatedQuestions, "SurveyId", surveyId));
+                if (options.SubPopulations) entries.Add(ExportTable(KeySubPopulations, Table.SubPopulations, "SurveyId", surveyId));
+                if (options.Weightings) entries.Add(ExportTable(KeyWeightings, Table.Weightings, "SurveyId", surveyId));
+                if (options.ProfileQuestions) entries.Add(ExportTable(KeyProfileQuestions, Table.ProfileQuestions, "SurveyId", surveyId));
+                if (options.Packages) entries.Add(ExportTable(KeyPackages, Table.SurveyPackages, "SurveyId", surveyId, Table.SurveyPackages, Table.SurveyPackageRemovedItems, Table.SurveyPackageRemovedItems.PackageId));
+                if (options.ScheduledTasks) entries.Add(ExportTable(KeyScheduledTasks, Table.Tasks, "SurveyId", surveyId));
+                if (options.SurveySettings) entries.Add(ExportTable(KeySurveySettings, Table.GroupSurveyPackages, "SurveyId", surveyId));
+                if (options.Portfolios) entries.Add(ExportTable(KeyPortfolios, Table.Portfolios, "SurveyId", surveyId, Table.Portfolios, Table.PortfolioItems, Table.PortfolioItems.PortfolioId));
                 // table styles and chart templates belong to users, not surveys: those of the exporting user
-                if (options.TabStyles) entries.Add(ExportTable(KeyTabStyles, Table.TabStyles, surveyId, ownerField: "UserId", ownerId: _context.User.Id));
-                if (options.ChartTemplates) entries.Add(ExportTable(KeyChartTemplates, Table.ChartTemplates, surveyId, ownerField: "UserId", ownerId: _context.User.Id));
-                if (options.XTabSettings) entries.Add(ExportTable(KeyXTabSettings, Table.XTabSettings, surveyId));
+                if (options.TabStyles) entries.Add(ExportTable(KeyTabStyles, Table.TabStyles, "UserId", _context.User.Id));
+                if (options.ChartTemplates) entries.Add(ExportTable(KeyChartTemplates, Table.ChartTemplates, "UserId", _context.User.Id));
+                if (options.XTabSettings) entries.Add(ExportTable(KeyXTabSettings, Table.XTabSettings, "SurveyId", surveyId));
 
                 foreach (var entry in entries)
                     if (entry.Value == null)
@@ -150,19 +156,23 @@ namespace VelsaTix.Exchange
                 return true;
             }
 
+            private KeyValuePair<string, string> ExportTable(string key, ITableSchemaBase table, string ownerField, int ownerId)
+            {
+                return ExportTable(key, table, ownerField, ownerId, null, null, null);
+            }
+
             /// <summary>
-            /// One entity: its root element holds one iDbFieldCollection a row of the survey; the
-            /// rows of a belonging table (package removed items, portfolio items) go inside their
-            /// parent's collection.
+            /// One entity: its root element holds one iDbFieldCollection a row whose owner field
+            /// (the survey, or the user) is the given id; the rows of a belonging table (package
+            /// removed items, portfolio items) go inside their parent's collection.
             /// </summary>
-            private KeyValuePair<string, string> ExportTable(string key, ITableSchemaBase table, int surveyId,
-                ITableSchemaEntity belongingParent = null, ITableSchemaBase belongingTable = null, string belongingParentField = null,
-                string ownerField = "SurveyId", int? ownerId = null)
+            private KeyValuePair<string, string> ExportTable(string key, ITableSchemaBase table, string ownerField, int ownerId,
+                ITableSchemaEntity belongingParent, ITableSchemaBase belongingTable, string belongingParentField)
             {
                 var xml = new StringBuilder();
-                xml.Append("<" + key + " " + KeySourceSurveyId + "=\"" + surveyId + "\" " + KeyDatabaseGuid + "=\"" +
+                xml.Append("<" + key + " " + KeySourceSurveyId + "=\"" + _context.Survey.Id + "\" " + KeyDatabaseGuid + "=\"" +
                     SecurityElementEscape(SourceDatabaseGuid()) + "\">\r\n");
-                var rows = ReadRows(table, "SELECT * FROM " + table.TableName + " WHERE " + ownerField + "=@OwnerId", "@OwnerId", ownerId ?? surveyId);
+                var rows = ReadRows(table, "SELECT * FROM " + table.TableName + " WHERE " + ownerField + "=@OwnerId", "@OwnerId", ownerId);
                 if (rows == null)
                     return new KeyValuePair<string, string>(key, null);
                 foreach (IDbFieldCollection row in rows)
@@ -191,7 +201,7 @@ namespace VelsaTix.Exchange
                 IDataReader reader = query.GetReader(sql, new Hashtable { { parameterName, value } });
                 if (reader == null)
                 {
-                    Fail("Could not read " + table.TableName + ": " + query.LastException?.Message);
+                    Fail("Could not read " + table.TableName + ": " + (query.LastException != null ? query.LastException.Message : ""));
                     return null;
                 }
                 var rows = new List<IDbFieldCollection>();
@@ -233,8 +243,8 @@ namespace VelsaTix.Exchange
             public bool Import(Stream inputStream, IImportOptions options)
             {
                 if (options == null || !options.ValidateOptions())
-                    return Fail(options?.LastException?.Message ?? "No import options");
-                if (_context?.Survey == null)
+                    return Fail(options != null && options.LastException != null ? options.LastException.Message : "No import options");
+                if (_context == null || _context.Survey == null)
                     return Fail("No survey selected");
 
                 var entries = new Dictionary<string, XmlDocument>(StringComparer.OrdinalIgnoreCase);
@@ -279,7 +289,7 @@ namespace VelsaTix.Exchange
                 private readonly IExportOptions _sourceExportOptions;
                 private readonly Dictionary<string, XmlDocument> _entries;
                 private readonly int _sourceSurveyId;
-                private readonly string _sourceDatabaseGuid;
+                private readonly string _sourceDatabaseGuid = "";
                 private readonly IImportationMap _importationMap;
                 private readonly List<int> _importedPortfolioLinksSourceId = new List<int>();
                 private readonly int _currentCategoryId;
@@ -293,13 +303,16 @@ namespace VelsaTix.Exchange
                     _sourceExportOptions = new ExportOptions(entries[KeyExportOptions].DocumentElement);
                     foreach (XmlDocument doc in entries.Values)
                     {
-                        XmlAttribute attribute = doc.DocumentElement?.Attributes?[KeySourceSurveyId];
-                        if (attribute == null) continue;
-                        int.TryParse(attribute.Value, out _sourceSurveyId);
-                        _sourceDatabaseGuid = doc.DocumentElement.Attributes[KeyDatabaseGuid]?.Value ?? "";
+                        XmlElement root = doc.DocumentElement;
+                        if (root == null || !root.HasAttribute(KeySourceSurveyId)) continue;
+                        int.TryParse(root.GetAttribute(KeySourceSurveyId), out _sourceSurveyId);
+                        _sourceDatabaseGuid = root.GetAttribute(KeyDatabaseGuid);
                         break;
                     }
-                    _importationMap = new ImportationMap(_sourceDatabaseGuid ?? "", _sourceSurveyId, context.Survey.Id);
+                    // the target survey's category (its first data source), which imported weightings and script keys take
+                    TalraRelDataSource category = context.Survey.DataSource;
+                    _currentCategoryId = category != null ? category.Id : 0;
+                    _importationMap = new ImportationMap(_sourceDatabaseGuid, _sourceSurveyId, context.Survey.Id);
                     EntitiesFinder.Init(_importationMap);
                     foreach (EntitiesFinder finder in EntitiesFinder.All.Values)
                         finder.Map.Clear();
@@ -310,20 +323,13 @@ namespace VelsaTix.Exchange
                 /// </summary>
                 public bool Run()
                 {
-                    Func<bool>[] steps =
-                    {
-                        ImportRights, ImportCompanies, ImportGroups, ImportUsers, ImportUsersContacts,
-                        ImportUserSurveySettings, ImportCalculatedQuestions, ImportSubPopulations, ImportWeightings,
-                        ImportProfilesQuestions, ImportPackages, ImportTasks, ImportTabStyles, ImportChartTemplates,
-                        ImportXTabSettings, ImportPortfolios, ImportPortfolioItems, ImportResources,
-                        ImportPortfolioLinkThemes, ImportPortfolioLinks, ImportPortfolioLinkAllowedEntities,
-                        ImportPortfolioLinkDefaultEntities, ImportPortfolioLinkVisibleEntities,
-                        ImportPortfolioLinkResources, ImportUsersSharing, ImportDefaultUsersSharing
-                    };
-                    foreach (Func<bool> step in steps)
-                        if (!step())
-                            return false;
-                    return true;
+                    return ImportSurveyProperties() && ImportRights() && ImportCompanies() && ImportGroups() && ImportUsers()
+                        && ImportUsersContacts() && ImportUserSurveySettings() && ImportCalculatedQuestions() && ImportSubPopulations()
+                        && ImportWeightings() && ImportProfilesQuestions() && ImportPackages() && ImportTasks() && ImportTabStyles()
+                        && ImportChartTemplates() && ImportXTabSettings() && ImportPortfolios() && ImportPortfolioItems()
+                        && ImportResources() && ImportPortfolioLinkThemes() && ImportPortfolioLinks() && ImportPortfolioLinkAllowedEntities()
+                        && ImportPortfolioLinkDefaultEntities() && ImportPortfolioLinkVisibleEntities() && ImportPortfolioLinkResources()
+                        && ImportUsersSharing() && ImportDefaultUsersSharing();
                 }
 
                 private XmlNode GetXmlNodeByEntity(string keyFile, string friendlyName)
@@ -367,10 +373,20 @@ namespace VelsaTix.Exchange
                     };
                 }
 
+                /// <summary>
+                /// A script (or a question key) of the source survey is pointed at the target survey:
+                /// its category and calculated question keys alike.
+                /// </summary>
                 private string AdaptSyvonixScript(string script)
                 {
-                    return script;
+                    return UpdateCalculatedQuestionInScript(UpdateCategoryInScript(script));
                 }
+
+                /// <summary>
+                /// Question keys as the script adaptor reads them ("category|question", then an optional
+                /// "@...@n" or ":n"); calculated questions have the category -1.
+                /// </summary>
+                private static readonly Regex QuestionKey = new Regex(@"(?<![\w|-])(-?\d+)\|(-?\d+)");
 
                 /// <summary>
                 /// The LSWU keys of a definition ("level;sub-population;weighting;universe", as
@@ -394,24 +410,33 @@ namespace VelsaTix.Exchange
 
                 private string AdaptPortfolioItem(string definition)
                 {
-                    return AdaptLSWU(definition);
+                    return AdaptSyvonixScript(AdaptLSWU(definition));
                 }
 
+                /// <summary>
+                /// The keys of questions of a category name the target survey's category instead.
+                /// </summary>
                 private string UpdateCategoryInScript(string script)
                 {
-                    return script;
+                    return QuestionKey.Replace(script, match => match.Groups[1].Value.StartsWith("-")
+                        ? match.Value : _currentCategoryId + "|" + match.Groups[2].Value);
                 }
 
+                /// <summary>
+                /// The keys of calculated questions name those imported into the target survey; ids
+                /// with no counterpart stay.
+                /// </summary>
                 private string UpdateCalculatedQuestionInScript(string script)
                 {
-                    return script;
+                    return QuestionKey.Replace(script, match => match.Groups[1].Value != "-1"
+                        ? match.Value : "-1|" + GetTargetId(Table.CalculatedQuestions, match.Groups[2].Value));
                 }
 
                 private IImportationMapItem CreateNewMapItem(string entityType, int sourceEntityId, int currentEntityId)
                 {
                     return new ImportationMapItem
                     {
-                        DatabaseGuid = _sourceDatabaseGuid ?? "",
+                        DatabaseGuid = _sourceDatabaseGuid,
                         SourceSurveyId = _sourceSurveyId,
                         CurrentSurveyId = _context.Survey.Id,
                         SourceUserId = _context.User.Id,
@@ -422,11 +447,14 @@ namespace VelsaTix.Exchange
                     };
                 }
 
-                private bool ImportItems(EntitiesFinder finder, IImportOptionsRuleBase rule, bool sourceExported,
-                    Func<IDbFieldCollection, IDbFieldCollection, ImportAction> callback = null)
+                private bool ImportItems(EntitiesFinder finder, IImportOptionsRuleBase rule, bool sourceExported)
                 {
-                    if (!rule.Allowed || !sourceExported)
-                        return true;
+                    return ImportItems(finder, rule, sourceExported, null);
+                }
+
+                private bool ImportItems(EntitiesFinder finder, IImportOptionsRuleBase rule, bool sourceExported,
+                    Func<IDbFieldCollection, IDbFieldCollection, ImportAction> callback)
+                {
                     return ImportItems(finder, rule, sourceExported,
                         fields => fields.Clone(), (fields, item) => fields.Clone(), null, callback) != null;
                 }
@@ -457,7 +485,8 @@ namespace VelsaTix.Exchange
                         return null;
 
                     ITableSchemaEntity table = finder.Table;
-                    ImportMode mode = (rule as IImportOptionsRule)?.Mode ?? ImportMode.Skip;
+                    IImportOptionsRule modeRule = rule as IImportOptionsRule;
+                    ImportMode mode = modeRule != null ? modeRule.Mode : ImportMode.Skip;
                     foreach (XmlNode node in root.ChildNodes)
                     {
                         if (node.NodeType != XmlNodeType.Element) continue;
@@ -488,7 +517,8 @@ namespace VelsaTix.Exchange
                             continue;
                         }
 
-                        manageBelongings?.Invoke(record, node[KeyBelongingRecords]);
+                        if (manageBelongings != null)
+                            manageBelongings(record, node[KeyBelongingRecords]);
                         written.Add(record);
                     }
                     return written;
@@ -497,12 +527,27 @@ namespace VelsaTix.Exchange
                 private bool _stopped;
 
                 /// <summary>
+                /// A failed write stops the step, as a callback's Stop does.
+                /// </summary>
+                private IDbFieldCollection Stop(string message)
+                {
+                    SetException(message);
+                    _stopped = true;
+                    return null;
+                }
+
+                private IDbFieldCollection ImportNewItem(EntitiesFinder finder, IDbFieldCollection fields, CreateNewRecord createNew)
+                {
+                    return ImportNewItem(finder, fields, createNew, null);
+                }
+
+                /// <summary>
                 /// Inserts a row as a new item of the target survey, maps it and, outside a
                 /// survey-and-users import, shares it with the chosen permissions. Null when the
-                /// callback skips or stops it, or when the insert fails.
+                /// callback skips or stops it, or when the insert or the sharing fails.
                 /// </summary>
                 private IDbFieldCollection ImportNewItem(EntitiesFinder finder, IDbFieldCollection fields, CreateNewRecord createNew,
-                    Func<IDbFieldCollection, IDbFieldCollection, ImportAction> callback = null)
+                    Func<IDbFieldCollection, IDbFieldCollection, ImportAction> callback)
                 {
                     ITableSchemaEntity table = finder.Table;
                     int sourceId = fields[table.Id].ValueAsInt;
@@ -522,25 +567,29 @@ namespace VelsaTix.Exchange
                     string sql = Query.GetInsertQuery(table.TableName, record);
                     int targetId = -1;
                     if (!query.Execute(sql, ref targetId, table.TableName, table.Id) || targetId == -1)
-                    {
-                        SetException("An error occurred during the importation of the " + finder.FriendlyName + "\r\nSQL:\r\n" + sql + "\r\n" + query.LastException?.Message);
-                        return null;
-                    }
+                        return Stop("An error occurred during the importation of the " + finder.FriendlyName + "\r\nSQL:\r\n" + sql + "\r\n" + ErrorOf(query));
                     record[table.Id].Value = targetId;
-                    query.Execute(CreateNewMapItem(table.InternalEntityName, sourceId, targetId).GetSqlQueryToSave());
-                    if (!_options.ImportSurveyAndUsers)
-                        ShareImportedItem(query, table.InternalEntityName, targetId);
+                    IImportationMapItem mapItem = CreateNewMapItem(table.InternalEntityName, sourceId, targetId);
+                    query.Execute(mapItem.GetSqlQueryToSave(), mapItem.GetSqlParametersToSave());
+                    if (!_options.ImportSurveyAndUsers && !ShareImportedItem(query, table.InternalEntityName, targetId))
+                        return Stop("An error occurred during the sharing of the " + finder.FriendlyName + " (Target id:" + targetId + ")\r\n" + ErrorOf(query));
                     if (!finder.Map.ContainsKey(sourceId))
                         finder.Map.Add(sourceId, targetId);
-                    _parentProcess.WriteMessage($"Create a new {finder.FriendlyName} (Source id:{sourceId}, Target id:{targetId})");
+                    _parentProcess.WriteMessage(string.Format("Create a new {0} (Source id:{1}, Target id:{2})", finder.FriendlyName, sourceId, targetId));
                     return record;
+                }
+
+                private IDbFieldCollection OverrideItem(EntitiesFinder finder, IDbFieldCollection fields, IList<IImportationMapItem> existingItems,
+                    UpdateExistingRecord updateExisting)
+                {
+                    return OverrideItem(finder, fields, existingItems, updateExisting, null);
                 }
 
                 /// <summary>
                 /// Overwrites the item that an earlier import of the same row created.
                 /// </summary>
                 private IDbFieldCollection OverrideItem(EntitiesFinder finder, IDbFieldCollection fields, IList<IImportationMapItem> existingItems,
-                    UpdateExistingRecord updateExisting, Func<IDbFieldCollection, IDbFieldCollection, ImportAction> callback = null)
+                    UpdateExistingRecord updateExisting, Func<IDbFieldCollection, IDbFieldCollection, ImportAction> callback)
                 {
                     ITableSchemaEntity table = finder.Table;
                     int sourceId = fields[table.Id].ValueAsInt;
@@ -554,16 +603,18 @@ namespace VelsaTix.Exchange
                         return null;
 
                     Query query = QueryFactory.GetQuery();
-                    string sql = Query.GetUpdateQuery(table.TableName, record, " WHERE " + table.Id + "=" + item.CurrentEntityId);
-                    if (!query.Execute(sql))
-                    {
-                        SetException("An error occurred during the importation of the " + finder.FriendlyName + "\r\nSQL:\r\n" + sql + "\r\n" + query.LastException?.Message);
-                        return null;
-                    }
+                    string sql = Query.GetUpdateQuery(table.TableName, record, " WHERE " + table.Id + "=@Id");
+                    if (!query.Execute(sql, new Hashtable { { "@Id", item.CurrentEntityId } }))
+                        return Stop("An error occurred during the importation of the " + finder.FriendlyName + "\r\nSQL:\r\n" + sql + "\r\n" + ErrorOf(query));
                     if (!finder.Map.ContainsKey(sourceId))
                         finder.Map.Add(sourceId, item.CurrentEntityId);
-                    _parentProcess.WriteMessage($"Override the existing {finder.FriendlyName} (Source id:{sourceId}, Target id:{item.CurrentEntityId})");
+                    _parentProcess.WriteMessage(string.Format("Override the existing {0} (Source id:{1}, Target id:{2})", finder.FriendlyName, sourceId, item.CurrentEntityId));
                     return record;
+                }
+
+                private static string ErrorOf(Query query)
+                {
+                    return query.LastException != null ? query.LastException.Message : "";
                 }
 
                 private bool Accept(Func<IDbFieldCollection, IDbFieldCollection, ImportAction> callback, IDbFieldCollection record, IDbFieldCollection fields)
@@ -578,13 +629,13 @@ namespace VelsaTix.Exchange
                 /// Shares an imported item with all the users of the survey, with the sharing and
                 /// resharing permissions chosen for the import.
                 /// </summary>
-                private void ShareImportedItem(Query query, string entityType, int itemId)
+                private bool ShareImportedItem(Query query, string entityType, int itemId)
                 {
                     IUsersSharingTable table = Table.UsersSharing;
                     string sql = "INSERT INTO " + table.TableName + " (" + table.ObjectType + ", " + table.ObjectId + ", " + table.ContactType + ", " +
                         table.ContactId + ", " + table.Permission + ", " + table.ResharingPermission + ", " + table.SurveyId + ", IsDeleted) " +
                         "VALUES (@ObjectType, @ObjectId, @ContactType, 0, @Permission, @Resharing, @SurveyId, 0)";
-                    query.Execute(sql, new Hashtable
+                    return query.Execute(sql, new Hashtable
                     {
                         { "@ObjectType", entityType }, { "@ObjectId", itemId }, { "@ContactType", (int)User.UserEntityType.All },
                         { "@Permission", _options.SharingPermission }, { "@Resharing", _options.ResharingPermission },
@@ -613,8 +664,17 @@ namespace VelsaTix.Exchange
                 IImportationMapTable table = Table.ImportationMap;
                 return "INSERT INTO " + table.TableName + " (" + table.DatabaseGuid + ", " + table.SourceSurveyId + ", " + table.CurrentSurveyId + ", " +
                     table.SourceUserId + ", " + table.CurrentUserId + ", " + table.EntityType + ", " + table.SourceEntityId + ", " + table.CurrentEntityId +
-                    ") VALUES ('" + Query.FormatString(DatabaseGuid) + "', " + SourceSurveyId + ", " + CurrentSurveyId + ", " + SourceUserId + ", " +
-                    CurrentUserId + ", '" + Query.FormatString(EntityType) + "', " + SourceEntityId + ", " + CurrentEntityId + ")";
+                    ") VALUES (@DatabaseGuid, @SourceSurveyId, @CurrentSurveyId, @SourceUserId, @CurrentUserId, @EntityType, @SourceEntityId, @CurrentEntityId)";
+            }
+
+            public Hashtable GetSqlParametersToSave()
+            {
+                return new Hashtable
+                {
+                    { "@DatabaseGuid", DatabaseGuid }, { "@SourceSurveyId", SourceSurveyId }, { "@CurrentSurveyId", CurrentSurveyId },
+                    { "@SourceUserId", SourceUserId }, { "@CurrentUserId", CurrentUserId }, { "@EntityType", EntityType },
+                    { "@SourceEntityId", SourceEntityId }, { "@CurrentEntityId", CurrentEntityId }
+                };
             }
         }
 
@@ -688,7 +748,7 @@ namespace VelsaTix.Exchange
             {
                 Query query = QueryFactory.GetQuery();
                 foreach (IImportationMapItem item in _added)
-                    if (!query.Execute(item.GetSqlQueryToSave()))
+                    if (!query.Execute(item.GetSqlQueryToSave(), item.GetSqlParametersToSave()))
                     {
                         LastException = query.LastException;
                         return false;

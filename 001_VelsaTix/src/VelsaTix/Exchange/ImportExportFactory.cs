@@ -429,7 +429,7 @@ namespace VelsaTix.Exchange
                         // The map entry links the source id to the new target id, so a later
                         // import of the same file can find this item. The result of this query is
                         // not checked.
-                        query.Execute(mapItem.GetSqlQueryToSave());
+                        query.Execute(mapItem.GetSqlQueryToSave(), mapItem.GetSqlParametersToSave());
 
                         _parentProcess.WriteMessage(string.Format("Create a new {0} (Source id:{1}, name: `{2}`)",
                             friendlyName, fields[table.Id].ValueAsInt, fields[table.Name].ValueAsString));
