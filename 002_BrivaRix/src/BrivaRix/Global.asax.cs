@@ -25,6 +25,16 @@ namespace BrivaRix
         {
             // Mono hands the error over wrapped in an HttpUnhandledException
             var ex = Server.GetLastError().GetBaseException();
+            var httpException = ex as HttpException;
+            if (httpException != null && !(ex is HttpRequestValidationException))
+            {
+                // the pages' own refusals (400, 404, 410) reach the client with their code and message
+                Server.ClearError();
+                Response.Clear();
+                Response.StatusCode = httpException.GetHttpCode();
+                Response.Write(httpException.Message);
+                Response.End();
+            }
             if (!(ex is HttpRequestValidationException))
                 return;
             

@@ -1923,8 +1923,9 @@ namespace VelsaTix.Activity
                     if (rdCountAll.Read())
                     {
                         _count = (int)rdCountAll["Total"];
-                        _firstId = (int)rdCountAll["FirstId"];
-                        _lastId = (int)rdCountAll["LastId"];
+                        // no row before the newest: MIN and MAX are NULL
+                        _firstId = rdCountAll["FirstId"] as int? ?? 0;
+                        _lastId = rdCountAll["LastId"] as int? ?? 0;
                     }
                     rdCountAll.Close();
                     if (_count == -1)

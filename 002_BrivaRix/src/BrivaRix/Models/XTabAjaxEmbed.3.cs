@@ -735,9 +735,9 @@ namespace BrivaRix.Models
 			int id;
 			IPortfolio portfolio;
 
-			// Token callers get the portfolio that is already loaded, restricted to the items the
+			// Token and link callers get the portfolio that is already loaded, restricted to the items the
 			// token allows. The portfolio request parameter is ignored for them.
-			if (_context.Authentication == AuthenticationType.PortfolioToken)
+			if (_context.Authentication == AuthenticationType.PortfolioToken || _context.Authentication == AuthenticationType.PortfolioLink)
 			{
 				if (_portfolio == null || _portfolio.Id == 0 || _portfolio.IsDeleted)
 				{

@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Globalization;
-using System.Reflection;
 using System.Security.Principal;
 using System.Web;
 using System.IO;
@@ -77,18 +76,21 @@ namespace BrivaRix.Models
                 {
                     _context.SetPortfolioLink(link);
                     _context.Authentication = AuthenticationType.PortfolioLink;
+                    _portfolio = PortfolioFactory.GetPortfolio(_context, link.PortfolioId);
                 }
             }
-            if (_request.Contains(ParamSurvey))
+            if (_portfolio != null && _portfolio.Id > 0)
+            {
+                // a link or token caller works as the portfolio's owner, in the portfolio's survey
+                _context.SetCurrentUser(UserFactory.GetUser(_context, _portfolio.CreatedBy));
+                _context.SetCurrentSurvey(SurveyFactory.GetSurvey(_context, _portfolio.SurveyId));
+            }
+            else if (_request.Contains(ParamSurvey))
             {
                 int surveyId = GetId(Table.Surveys, _request[ParamSurvey].ToString());
                 TalraRel survey = surveyId > 0 ? SurveyFactory.GetSurvey(_context, surveyId) : null;
                 if (survey != null && survey.Id == surveyId)
                     _context.SetCurrentSurvey(survey);
-            }
-            else if (_context.PortfolioLink != null)
-            {
-                _context.SetCurrentSurvey(SurveyFactory.GetSurvey(_context, _context.PortfolioLink.SurveyId));
             }
             if (_request.Contains(ParamFormat))
                 _tableFormat = _chartFormat = _request[ParamFormat].ToString().ToLowerInvariant();
@@ -115,35 +117,98 @@ namespace BrivaRix.Models
         public Exception LastException { get; set; }
 
         /// <summary>
-        /// Runs the action the request names; an action without a handler answers as an unknown one.
+        /// Runs the action the request names, logged as one activity event that is closed with the
+        /// outcome; an action without a handler answers as an unknown one.
         /// </summary>
         public bool Execute()
         {
             string action = _request.Contains(ParamAction) ? _request[ParamAction].ToString() : string.Empty;
-            MethodInfo handler = null;
-            foreach (FieldInfo field in typeof(Action).GetFields())
-            {
-                if ((string)field.GetValue(null) == action)
-                {
-                    handler = typeof(XTabAjaxEmbed).GetMethod("Execute" + field.Name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public, null, Type.EmptyTypes, null);
-                    break;
-                }
-            }
-            if (handler == null || handler.ReturnType != typeof(bool))
-            {
-                SetException("error.unknownAction");
-                return false;
-            }
+            bool done = false;
+            InitActivityEvent();
             try
             {
-                return (bool)handler.Invoke(this, null);
+                if (_request.Contains(ParamAuthenticityToken) && _context.User == null)
+                    SetException("error.invalidAuthenticityToken", ExceptionLevel.InvalidAuthenticityToken);
+                else
+                    done = Execute(action);
             }
-            catch (TargetInvocationException ex)
+            catch (ThreadAbortException)
             {
-                if (ex.InnerException is ThreadAbortException)
-                    throw ex.InnerException;
-                ThrowException(ex.InnerException, ExceptionLevel.Normal);
+                done = true;
+                throw;
+            }
+            catch (Exception ex)
+            {
+                ThrowException(ex, ExceptionLevel.Normal);
+            }
+            finally
+            {
+                _activityEvent.Close(done ? 0 : 1);
+            }
+            return done;
+        }
+
+        private bool Execute(string action)
+        {
+            // a link or token caller reaches its own portfolio only, through the actions that read it
+            if ((_context.Authentication == AuthenticationType.PortfolioLink || _context.Authentication == AuthenticationType.PortfolioToken) &&
+                action != Action.Display && action != Action.ExportTo && action != Action.GetPortfolio && action != Action.GetPortfolioItems && action != Action.GetPortfolioLink)
+            {
+                SetException("error.unauthorizedQuery");
                 return false;
+            }
+            switch (action)
+            {
+                case Action.Logout: return ExecuteLogout();
+                case Action.Display: return ExecuteDisplay();
+                case Action.GetSurveyStatus: return ExecuteGetSurveyStatus();
+                case Action.GetLevels: return ExecuteGetLevels();
+                case Action.GetChartTemplates: return ExecuteGetChartTemplates();
+                case Action.SaveChartTemplate: return ExecuteSaveChartTemplate();
+                case Action.DeleteChartTemplate: return ExecuteDeleteChartTemplate();
+                case Action.GetTabStyles: return ExecuteGetTabStyles();
+                case Action.SaveTabStyle: return ExecuteSaveTabStyle();
+                case Action.DeleteTabStyle: return ExecuteDeleteTabStyle();
+                case Action.GetPortfolios: return ExecuteGetPortfolios();
+                case Action.GetPortfolioToken: return ExecuteGetPortfolioToken();
+                case Action.GetPortfolio: return ExecuteGetPortfolio();
+                case Action.SavePortfolio: return ExecuteSavePortfolio();
+                case Action.DeletePortfolio: return ExecuteDeletePortfolio();
+                case Action.GetPortfolioLinks: return ExecuteGetPortfolioLinks();
+                case Action.GetPortfolioLink: return ExecuteGetPortfolioLink();
+                case Action.SavePortfolioLink: return ExecuteSavePortfolioLink();
+                case Action.DeletePortfolioLink: return ExecuteDeletePortfolioLink();
+                case Action.GetPortfolioLinkLayouts: return ExecuteGetPortfolioLinkLayouts();
+                case Action.GetPortfolioLinkThemes: return ExecuteGetPortfolioLinkThemes();
+                case Action.SavePortfolioLinkTheme: return ExecuteSavePortfolioLinkTheme();
+                case Action.DeletePortfolioLinkTheme: return ExecuteDeletePortfolioLinkTheme();
+                case Action.GetPortfolioItems: return ExecuteGetPortfolioItems();
+                case Action.GetPortfolioItem: return ExecuteGetPortfolioItem();
+                case Action.SavePortfolioItem: return ExecuteSavePortfolioItem();
+                case Action.DeletePortfolioItem: return ExecuteDeletePortfolioItem();
+                case Action.MovePortfolioItems: return ExecuteMovePortfolioItems();
+                case Action.GetCalculatedQuestions: return ExecuteGetCalculatedQuestions();
+                case Action.SaveCalculatedQuestion: return ExecuteSaveCalculatedQuestion();
+                case Action.ValidateCalculatedQuestion: return ExecuteValidateCalculatedQuestion();
+                case Action.DeleteCalculatedQuestion: return ExecuteDeleteCalculatedQuestion();
+                case Action.GetCalculations: return ExecuteGetCalculations();
+                case Action.ValidateCalculation: return ExecuteValidateCalculation();
+                case Action.Search: return ExecuteSearch();
+                case Action.GetUserInfo: return ExecuteGetUserInfo();
+                case Action.GetLanguages: return ExecuteGetLanguages();
+                case Action.ExportTo: return ExecuteExportTo();
+                case Action.GetSharings: return ExecuteGetSharings();
+                case Action.SaveSharing: return ExecuteSaveSharing();
+                case Action.DeleteSharing: return ExecuteDeleteSharing();
+                case Action.GetResources: return ExecuteGetResources();
+                case Action.SaveResource: return ExecuteSaveResource();
+                case Action.DeleteResource: return ExecuteDeleteResource();
+                case Action.GetActivity: return ExecuteGetActivity();
+                case Action.GetActivityStats: return ExecuteGetActivityStats();
+                case Action.GetActivityFilters: return ExecuteGetActivityFilters();
+                default:
+                    SetException("error.unknownAction");
+                    return false;
             }
         }
 
@@ -314,6 +379,11 @@ namespace BrivaRix.Models
             }
 
             IPortfolioItem item = GetXTabPortfolio();
+            if (item == null && _context.Authentication == AuthenticationType.PortfolioToken)
+            {
+                SetException("error.cannotFoundPortfolioItem");
+                return null;
+            }
             IXTabDefinition def = item != null && item.Definition != null ? item.Definition : XTabFactory.GetDefinition(_context);
 
             IQuestionCollection rows = GetProfile(ParamProfileRows, ParamRows);
@@ -369,7 +439,7 @@ namespace BrivaRix.Models
                 return _portfolioItem;
             int id = GetId(Table.PortfolioItems, _request[ParamPortfolioItem].ToString());
             IPortfolioItem item = id > 0 ? PortfolioFactory.GetPortfolioItem(_context, id) : null;
-            if (item != null && item.Id == id && !item.IsDeleted)
+            if (item != null && item.Id == id && !item.IsDeleted && (_portfolio == null || item.PortfolioId == _portfolio.Id))
                 _portfolioItem = item;
             return _portfolioItem;
         }
@@ -729,8 +799,8 @@ namespace BrivaRix.Models
         #endregion
 
         /// <summary>
-        /// The parameters of the request: query string and form, a value written as JSON decoded to
-        /// Hashtable (object), ArrayList (array), string, double or bool.
+        /// The parameters of the request: query string and form, a JSON object, array or number decoded
+        /// to Hashtable, ArrayList or double; anything else stays the string sent.
         /// </summary>
         private class FakeHttpRequest
         {
@@ -751,11 +821,8 @@ namespace BrivaRix.Models
                     if (key == null)
                         continue;
                     string value = values[key];
-                    string trimmed = value.Trim();
-                    object decoded = null;
-                    if (trimmed.StartsWith("{") || trimmed.StartsWith("["))
-                        decoded = JSON.JsonDecode(trimmed);
-                    _parameters[key] = decoded ?? value;
+                    object decoded = JSON.JsonDecode(value.Trim());
+                    _parameters[key] = decoded is Hashtable || decoded is ArrayList || decoded is double ? decoded : value;
                 }
             }
 

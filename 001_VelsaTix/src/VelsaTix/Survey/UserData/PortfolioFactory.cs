@@ -188,6 +188,7 @@ namespace VelsaTix.Survey.UserData
         {
             public Portfolio(IContext context) : base(context, Table.Portfolios)
             {
+                PermissionKey = "portfolios";
                 Init();
                 Items = new PortfolioItemCollection();
                 Settings = new PortfolioSettings(null);
@@ -195,12 +196,14 @@ namespace VelsaTix.Survey.UserData
 
             public Portfolio(IContext context, int portfolioId) : base(context, Table.Portfolios)
             {
+                PermissionKey = "portfolios";
                 Init(portfolioId);
                 Load();
             }
 
             public Portfolio(IContext context, DbObjectComposite dbObject) : base(context, Table.Portfolios)
             {
+                PermissionKey = "portfolios";
                 Init(dbObject);
                 Load();
             }
@@ -1342,7 +1345,7 @@ namespace VelsaTix.Survey.UserData
             public IQuestionCollection Rows { get; set; }
             public IQuestionCollection Columns { get; set; }
             public IQuestionCollection Edges { get; set; }
-            public IList<int> SubPopulationIds { get; set; }
+            public IList<int> SubPopulationIds { get; set; } = new List<int>();
             public IWaveCollection Waves { get; set; }
         }
 
