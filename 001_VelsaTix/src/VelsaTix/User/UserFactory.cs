@@ -385,12 +385,13 @@ namespace VelsaTix.User
             /// </summary>
             public bool ReAssignData(int userId, int surveyId)
             {
-                QueryTransaction transaction = new QueryTransaction();
+                List<string> queries = new List<string>();
                 foreach (ITableSchemaEntityBelongsToSurvey table in GetSurveyDataTables())
                 {
-                    transaction.Add("UPDATE " + table.TableName + " SET " + table.CreatedBy + "=" + userId + " WHERE " + table.CreatedBy + "=" + Id + " AND " + table.SurveyId + "=" + surveyId);
+                    queries.Add("UPDATE " + table.TableName + " SET " + table.CreatedBy + "=@userId WHERE " + table.CreatedBy + "=@id AND " + table.SurveyId + "=@surveyId");
                 }
-                return ReAssignDataExecution(userId, transaction);
+                Hashtable parameters = new Hashtable { { "@userId", userId }, { "@id", Id }, { "@surveyId", surveyId } };
+                return ReAssignDataExecution(userId, queries, parameters);
             }
 
             /// <summary>
@@ -398,12 +399,13 @@ namespace VelsaTix.User
             /// </summary>
             public bool ReAssignData(int userId)
             {
-                QueryTransaction transaction = new QueryTransaction();
+                List<string> queries = new List<string>();
                 foreach (ITableSchemaEntity table in GetAllDataTables())
                 {
-                    transaction.Add("UPDATE " + table.TableName + " SET " + table.CreatedBy + "=" + userId + " WHERE " + table.CreatedBy + "=" + Id);
+                    queries.Add("UPDATE " + table.TableName + " SET " + table.CreatedBy + "=@userId WHERE " + table.CreatedBy + "=@id");
                 }
-                return ReAssignDataExecution(userId, transaction);
+                Hashtable parameters = new Hashtable { { "@userId", userId }, { "@id", Id } };
+                return ReAssignDataExecution(userId, queries, parameters);
             }
 
             /// <summary>
@@ -492,15 +494,15 @@ namespace VelsaTix.User
             /// </summary>
             public override bool Remove()
             {
-                QueryTransaction transaction = new QueryTransaction();
+                List<string> queries = new List<string>();
                 foreach (ITableSchemaEntity table in GetAllDataTables())
                 {
-                    transaction.Add("DELETE FROM " + table.TableName + " WHERE " + table.CreatedBy + "=" + Id);
+                    queries.Add("DELETE FROM " + table.TableName + " WHERE " + table.CreatedBy + "=@id");
                 }
-                transaction.Add("DELETE FROM " + Table.UsersAdmin.TableName + " WHERE " + Table.UsersAdmin.UserId + "=" + Id);
-                transaction.Add("DELETE FROM " + Table.UsersAdmin.TableName + " WHERE " + Table.UsersAdmin.Id + "=" + Id + " AND " + Table.UsersAdmin.Type + "=" + (int)AdministrateEntity.eEntityType.User);
-                transaction.Add("DELETE FROM " + Table.GroupSurveyPackages.TableName + " WHERE " + Table.GroupSurveyPackages.UserId + "=" + Id);
-                QueryFactory.GetQuery().Execute(transaction);
+                queries.Add("DELETE FROM " + Table.UsersAdmin.TableName + " WHERE " + Table.UsersAdmin.UserId + "=@id");
+                queries.Add("DELETE FROM " + Table.UsersAdmin.TableName + " WHERE " + Table.UsersAdmin.Id + "=@id AND " + Table.UsersAdmin.Type + "=@type");
+                queries.Add("DELETE FROM " + Table.GroupSurveyPackages.TableName + " WHERE " + Table.GroupSurveyPackages.UserId + "=@id");
+                Execute(QueryFactory.GetQuery(), queries, new Hashtable { { "@id", Id }, { "@type", (int)AdministrateEntity.eEntityType.User } });
 
                 return base.Remove();
             }
@@ -562,17 +564,27 @@ namespace VelsaTix.User
             /// </summary>
             protected override bool IsRiskOfDuplicate()
             {
-                string sql = "SELECT [" + Table.Users.Id + "] FROM [" + Table.Users.TableName + "] WHERE ([" + Table.Users.Name + "]='" + Query.FormatString(Name) + "' OR [" + Table.Users.Login + "]='" + Query.FormatString(Login) + "') AND ([" + Table.Users.Id + "]<>" + Id + ")";
-                if (IsRiskOfDuplicate(sql))
-                {
-                    return true;
-                }
+                string sql = "SELECT [" + Table.Users.Id + "] FROM [" + Table.Users.TableName + "] WHERE ([" + Table.Users.Name + "]=@name OR [" + Table.Users.Login + "]=@login";
                 if (SAMAccountName != string.Empty)
                 {
-                    sql = "SELECT [" + Table.Users.Id + "] FROM [" + Table.Users.TableName + "] WHERE [" + Table.Users.SAMAccountName + "]='" + Query.FormatString(SAMAccountName) + "' AND [" + Table.Users.Id + "]<>" + Id;
-                    return IsRiskOfDuplicate(sql);
+                    sql += " OR [" + Table.Users.SAMAccountName + "]=@samAccountName";
                 }
-                return false;
+                sql += ") AND ([" + Table.Users.Id + "]<>@id)";
+                Hashtable parameters = new Hashtable { { "@name", Name }, { "@login", Login }, { "@samAccountName", SAMAccountName }, { "@id", Id } };
+                Query query = QueryFactory.GetQuery();
+                IDataReader reader = query.GetReader(sql, parameters);
+                if (reader == null)
+                {
+                    SetException(query.LastException, false);
+                    return true;
+                }
+                bool found = reader.Read();
+                reader.Close();
+                if (found)
+                {
+                    SetException(new RiskDuplicate(this));
+                }
+                return found;
             }
 
             protected override bool CanDelete()
@@ -639,10 +651,9 @@ namespace VelsaTix.User
             }
 
             /// <summary>
-            /// All table updates run in one transaction, so the data is moved completely or not at
-            /// all.
+            /// The table updates run one after another; the first that fails stops the rest.
             /// </summary>
-            private bool ReAssignDataExecution(int userId, QueryTransaction transaction)
+            private bool ReAssignDataExecution(int userId, List<string> queries, Hashtable parameters)
             {
                 if (userId == Id)
                 {
@@ -656,7 +667,7 @@ namespace VelsaTix.User
                     return false;
                 }
                 Query query = QueryFactory.GetQuery();
-                if (!query.Execute(transaction))
+                if (!Execute(query, queries, parameters))
                 {
                     SetException(new CouldNotReassignDataException(query.LastException));
                     return false;
@@ -672,13 +683,25 @@ namespace VelsaTix.User
             {
                 MyDbObject[column].Value = value;
                 if (Id == 0) return true;
-                IDbFieldCollection fields = DbObjectFactory.GetDbFieldCollection();
-                fields.Add(MyDbObject[column]);
                 Query query = QueryFactory.GetQuery();
-                if (!query.Execute(Query.GetUpdateQuery(Table.Users.TableName, fields, " WHERE [" + Table.Users.Id + "]=" + Id)))
+                string sql = "UPDATE [" + Table.Users.TableName + "] SET [" + column + "]=@value WHERE [" + Table.Users.Id + "]=@id";
+                if (!query.Execute(sql, new Hashtable { { "@value", value }, { "@id", Id } }))
                 {
                     SetException(query.LastException, false);
                     return false;
+                }
+                return true;
+            }
+
+            /// <summary>
+            /// Runs the queries one after another with the same parameters; the first that fails
+            /// stops the rest and leaves its exception in query.LastException.
+            /// </summary>
+            private static bool Execute(Query query, List<string> queries, Hashtable parameters)
+            {
+                foreach (string sql in queries)
+                {
+                    if (!query.Execute(sql, parameters)) return false;
                 }
                 return true;
             }
