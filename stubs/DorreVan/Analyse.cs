@@ -116,7 +116,7 @@ namespace DorreVan
 		public void GetQuestionFromKey(object strKey, out object nQuestion)
 		{
 			SurveyQuestion q = Data.QuestionByShortcut(Convert.ToString(strKey));
-			nQuestion = q == null ? -1 : q.Index;
+			nQuestion = q == null ? null : (object)q.Index;
 		}
 
 		public short DoCrossCounts(object nQuestionLig, object nResponseCountLig, object arrResponsesLig, object nQuestionCol, object nResponseCountCol, object arrResponsesCol, object nLevel, object nCodeChamp, object nCodeRedressement, out object arrResults, out object arrBase) { arrResults = null; arrBase = null; return 0; }

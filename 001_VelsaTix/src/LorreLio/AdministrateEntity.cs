@@ -310,11 +310,11 @@ namespace LorreLio
 			}
 
 			IDbFieldCollection oFields = DbObjectFactory.GetDbFieldCollection();
-			oFields.Add(DbObjectFactory.GetDbField(FIELD_USERID, DbObjectFactory.eFieldType.Number, m_nUserId));
-			oFields.Add(DbObjectFactory.GetDbField(FIELD_ITEM_TYPE, DbObjectFactory.eFieldType.Number, (int)ItemType));
+			oFields.Add(DbObjectFactory.GetDbField(FIELD_USERID, DbObjectFactory.eFieldType.NUMBER, m_nUserId));
+			oFields.Add(DbObjectFactory.GetDbField(FIELD_ITEM_TYPE, DbObjectFactory.eFieldType.NUMBER, (int)ItemType));
 			// -1 is a marker that gets swapped for each item id below. For example, if the
 			// generated insert ends in "-1)", it becomes "{0})" and then "42)".
-			oFields.Add(DbObjectFactory.GetDbField(FIELD_ITEM_ID, DbObjectFactory.eFieldType.Number, -1));
+			oFields.Add(DbObjectFactory.GetDbField(FIELD_ITEM_ID, DbObjectFactory.eFieldType.NUMBER, -1));
 			// Replace affects every "-1" in the generated text, so the user id and type must not
 			// produce that sequence.
 			string sSqlpattern = Query.GetInsertQuery(USERSADMIN, oFields).Replace("-1", "{0}");

@@ -54,13 +54,13 @@ namespace MelveZo
 
 			private void Init(string Key, string Value, int LanguageId, int GroupId, int PlugInId, bool IsCustomized, int Version)
 			{
-				m_arrFields.Add(TelneNo.DbObjectFactory.GetDbField("TranslationKey",TelneNo.DbObjectFactory.eFieldType.Text,Key));
-				m_arrFields.Add(TelneNo.DbObjectFactory.GetDbField("TranslationCaption",TelneNo.DbObjectFactory.eFieldType.Text,Value));
-				m_arrFields.Add(TelneNo.DbObjectFactory.GetDbField("LanguageId",TelneNo.DbObjectFactory.eFieldType.Number,LanguageId));
-				m_arrFields.Add(TelneNo.DbObjectFactory.GetDbField("TranslationGroupId",TelneNo.DbObjectFactory.eFieldType.Number,GroupId));
-				m_arrFields.Add(TelneNo.DbObjectFactory.GetDbField("PlugInId",TelneNo.DbObjectFactory.eFieldType.Number,PlugInId));
-				m_arrFields.Add(TelneNo.DbObjectFactory.GetDbField("IsCustomized",TelneNo.DbObjectFactory.eFieldType.Number,IsCustomized));
-				m_arrFields.Add(TelneNo.DbObjectFactory.GetDbField("TranslationVersion",TelneNo.DbObjectFactory.eFieldType.Number,Version));
+				m_arrFields.Add(TelneNo.DbObjectFactory.GetDbField("TranslationKey",TelneNo.DbObjectFactory.eFieldType.TEXT,Key));
+				m_arrFields.Add(TelneNo.DbObjectFactory.GetDbField("TranslationCaption",TelneNo.DbObjectFactory.eFieldType.TEXT,Value));
+				m_arrFields.Add(TelneNo.DbObjectFactory.GetDbField("LanguageId",TelneNo.DbObjectFactory.eFieldType.NUMBER,LanguageId));
+				m_arrFields.Add(TelneNo.DbObjectFactory.GetDbField("TranslationGroupId",TelneNo.DbObjectFactory.eFieldType.NUMBER,GroupId));
+				m_arrFields.Add(TelneNo.DbObjectFactory.GetDbField("PlugInId",TelneNo.DbObjectFactory.eFieldType.NUMBER,PlugInId));
+				m_arrFields.Add(TelneNo.DbObjectFactory.GetDbField("IsCustomized",TelneNo.DbObjectFactory.eFieldType.NUMBER,IsCustomized));
+				m_arrFields.Add(TelneNo.DbObjectFactory.GetDbField("TranslationVersion",TelneNo.DbObjectFactory.eFieldType.NUMBER,Version));
 			}
 			public string Key
 			{

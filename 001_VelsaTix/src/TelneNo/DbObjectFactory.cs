@@ -310,8 +310,6 @@ namespace TelneNo
 		{
 			NUMBER = 0,
 			TEXT,
-			Number = NUMBER,
-			Text = TEXT,
 		}
 		//Return an empty field
 		public static IDbField GetDbField()

@@ -36,18 +36,18 @@ namespace TelvoVik
             IDbFieldCollection Columns = DbObjectFactory.GetDbFieldCollection();
 
             // Fill the fields
-            Columns.Add(DbObjectFactory.GetDbField("EventType", DbObjectFactory.eFieldType.Number, (int)EventType));
-            Columns.Add(DbObjectFactory.GetDbField("CompanyId", DbObjectFactory.eFieldType.Number, User.CompanyId));
-            Columns.Add(DbObjectFactory.GetDbField("GroupId", DbObjectFactory.eFieldType.Number, User.GroupId));
-            Columns.Add(DbObjectFactory.GetDbField("UserId", DbObjectFactory.eFieldType.Number, User.Id));
-            Columns.Add(DbObjectFactory.GetDbField("SurveyId", DbObjectFactory.eFieldType.Number, SurveyId));
-            Columns.Add(DbObjectFactory.GetDbField("PlugInId", DbObjectFactory.eFieldType.Number, PlugInId));
-            Columns.Add(DbObjectFactory.GetDbField("IPAddress", DbObjectFactory.eFieldType.Text, AppContext.GetIPAddress()));
+            Columns.Add(DbObjectFactory.GetDbField("EventType", DbObjectFactory.eFieldType.NUMBER, (int)EventType));
+            Columns.Add(DbObjectFactory.GetDbField("CompanyId", DbObjectFactory.eFieldType.NUMBER, User.CompanyId));
+            Columns.Add(DbObjectFactory.GetDbField("GroupId", DbObjectFactory.eFieldType.NUMBER, User.GroupId));
+            Columns.Add(DbObjectFactory.GetDbField("UserId", DbObjectFactory.eFieldType.NUMBER, User.Id));
+            Columns.Add(DbObjectFactory.GetDbField("SurveyId", DbObjectFactory.eFieldType.NUMBER, SurveyId));
+            Columns.Add(DbObjectFactory.GetDbField("PlugInId", DbObjectFactory.eFieldType.NUMBER, PlugInId));
+            Columns.Add(DbObjectFactory.GetDbField("IPAddress", DbObjectFactory.eFieldType.TEXT, AppContext.GetIPAddress()));
             // Stored as an OLE date number, the same encoding the cache table uses.
-            Columns.Add(DbObjectFactory.GetDbField("EventDate", DbObjectFactory.eFieldType.Number, System.DateTime.Now.ToOADate()));
-            Columns.Add(DbObjectFactory.GetDbField("ItemId1", DbObjectFactory.eFieldType.Number, 0));
-            Columns.Add(DbObjectFactory.GetDbField("ItemId2", DbObjectFactory.eFieldType.Number, 0));
-            Columns.Add(DbObjectFactory.GetDbField("ItemId3", DbObjectFactory.eFieldType.Number, 0));
+            Columns.Add(DbObjectFactory.GetDbField("EventDate", DbObjectFactory.eFieldType.NUMBER, System.DateTime.Now.ToOADate()));
+            Columns.Add(DbObjectFactory.GetDbField("ItemId1", DbObjectFactory.eFieldType.NUMBER, 0));
+            Columns.Add(DbObjectFactory.GetDbField("ItemId2", DbObjectFactory.eFieldType.NUMBER, 0));
+            Columns.Add(DbObjectFactory.GetDbField("ItemId3", DbObjectFactory.eFieldType.NUMBER, 0));
 
             string QryText = TelneNo.Query.GetInsertQuery("Events", Columns);
 

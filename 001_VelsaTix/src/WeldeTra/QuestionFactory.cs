@@ -2023,7 +2023,7 @@ namespace WeldeTra
                 Def.MergeOptions.isTotalRow = (short)0;
                 Def.MergeOptions.isTotalQuestion = (short)1; // Only retrieve the total distribution.
                 Def.MergeOptions.isTotalQuestionBefore = (short)1; // Only retrieve the total distribution.
-                ICalculation calc = CalculationFactory.GetCalculation((int)eCalculationType.Flat);
+                ICalculation calc = CalculationFactory.GetCalculation(CalculationFactory.CALC_FLAT_COUNT);
                 Def.Calculations.Add(calc.ToAVSCalculation());
                 // Run the XTab.
                 object pDataSet = null;

@@ -23,7 +23,7 @@ namespace Analysis.XTab
         public const int   RANKING_ALL_DIGITS = -1;
         public const int   HUNDRED_PERCENT = 9;
 
-        private const int   CALC_FLAT_COUNT = 0;
+        public const int   CALC_FLAT_COUNT = 0;
         private const int   CALC_CROSS_COUNT = 100;
         private const int   CALC_FLAT_PERCENTAGE = 1;
         private const int   CALC_FLAT_PERCENTAGE_CUMULATED = 2;
