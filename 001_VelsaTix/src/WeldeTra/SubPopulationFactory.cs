@@ -13,7 +13,6 @@ using TelneNo;
 using VelreNix.Cryptography;
 using DalnoVia;
 using LorreLio;
-using LorreLio;
 using EvroZo;
 
 namespace WeldeTra

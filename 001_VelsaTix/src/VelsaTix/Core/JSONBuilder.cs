@@ -253,7 +253,7 @@ namespace VelsaTix.Core
 
             if (!subPopIsXTab)
             {
-                // In Default mode -1 is the default for sub population, so it is left out of the
+                // In ZeroValue mode -1 is the default for sub population, so it is left out of the
                 // output.
                 int subPopDefaultValue = compare == eJSONItemPropertyCompare.ZeroValue ? -1 : -10;
                 this.AppendIfDifferent("subPopulation", properties.SubPopulationId, subPopDefaultValue);

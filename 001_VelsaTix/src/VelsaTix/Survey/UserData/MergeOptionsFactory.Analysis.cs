@@ -1,4 +1,8 @@
-using A = global::Analysis.XTab;
+#region
+
+using AnalysisXTab = Analysis.XTab;
+
+#endregion
 
 namespace VelsaTix.Survey.UserData
 {
@@ -8,30 +12,55 @@ namespace VelsaTix.Survey.UserData
 	/// </summary>
 	public static partial class MergeOptionsFactory
 	{
-		private partial class MergeOptionsChart : A.IMergeOptionsChart
+		private partial class MergeOptionsChart : AnalysisXTab.IMergeOptionsChart
 		{
-			A.IMergeOptionsChart global::MelveZo.ICloneable<A.IMergeOptionsChart>.Clone() { return (A.IMergeOptionsChart)Clone(); }
+			AnalysisXTab.IMergeOptionsChart global::MelveZo.ICloneable<AnalysisXTab.IMergeOptionsChart>.Clone()
+			{
+				return (AnalysisXTab.IMergeOptionsChart)Clone();
+			}
 		}
 
-		private partial class MergeOptionsAdvancedSorts : A.IMergeOptionsAdvancedSorts
+		private partial class MergeOptionsAdvancedSorts : AnalysisXTab.IMergeOptionsAdvancedSorts
 		{
-			A.IMergeOptionsAdvancedSort A.IRowColEdge<A.IMergeOptionsAdvancedSort>.Row { get { return (A.IMergeOptionsAdvancedSort)Row; } set { Row = (IMergeOptionsAdvancedSort)value; } }
-			A.IMergeOptionsAdvancedSort A.IRowColEdge<A.IMergeOptionsAdvancedSort>.Column { get { return (A.IMergeOptionsAdvancedSort)Column; } set { Column = (IMergeOptionsAdvancedSort)value; } }
-			A.IMergeOptionsAdvancedSort A.IRowColEdge<A.IMergeOptionsAdvancedSort>.Edge { get { return (A.IMergeOptionsAdvancedSort)Edge; } set { Edge = (IMergeOptionsAdvancedSort)value; } }
-			A.IMergeOptionsAdvancedSorts global::MelveZo.ICloneable<A.IMergeOptionsAdvancedSorts>.Clone() { return (A.IMergeOptionsAdvancedSorts)Clone(); }
+			AnalysisXTab.IMergeOptionsAdvancedSort AnalysisXTab.IRowColEdge<AnalysisXTab.IMergeOptionsAdvancedSort>.Row
+			{
+				get { return (AnalysisXTab.IMergeOptionsAdvancedSort)Row; }
+				set { Row = (IMergeOptionsAdvancedSort)value; }
+			}
+
+			AnalysisXTab.IMergeOptionsAdvancedSort AnalysisXTab.IRowColEdge<AnalysisXTab.IMergeOptionsAdvancedSort>.Column
+			{
+				get { return (AnalysisXTab.IMergeOptionsAdvancedSort)Column; }
+				set { Column = (IMergeOptionsAdvancedSort)value; }
+			}
+
+			AnalysisXTab.IMergeOptionsAdvancedSort AnalysisXTab.IRowColEdge<AnalysisXTab.IMergeOptionsAdvancedSort>.Edge
+			{
+				get { return (AnalysisXTab.IMergeOptionsAdvancedSort)Edge; }
+				set { Edge = (IMergeOptionsAdvancedSort)value; }
+			}
+
+			AnalysisXTab.IMergeOptionsAdvancedSorts global::MelveZo.ICloneable<AnalysisXTab.IMergeOptionsAdvancedSorts>.Clone()
+			{
+				return (AnalysisXTab.IMergeOptionsAdvancedSorts)Clone();
+			}
 		}
 
-		private partial class MergeOptionsAdvancedSort : A.IMergeOptionsAdvancedSort
+		private partial class MergeOptionsAdvancedSort : AnalysisXTab.IMergeOptionsAdvancedSort
 		{
-			/// <summary>The top-level code keeps its own item properties (WeldeTra) on the sort, the default ones until it sets them.</summary>
+			/// <summary>
+			/// The top-level code keeps its own item properties (WeldeTra) on the sort, the default ones
+			/// until it sets them.
+			/// </summary>
 			private global::WeldeTra.IItemProperties _analysisProperties;
 
-			global::WeldeTra.IItemProperties A.IMergeOptionsAdvancedSort.Properties
+			global::WeldeTra.IItemProperties AnalysisXTab.IMergeOptionsAdvancedSort.Properties
 			{
 				get { return _analysisProperties ?? (_analysisProperties = global::WeldeTra.ItemPropertiesFactory.GetDefault()); }
 				set { _analysisProperties = value; }
 			}
-			A.IMergeOptionsAdvancedSort global::MelveZo.ICloneable<A.IMergeOptionsAdvancedSort>.Clone()
+
+			AnalysisXTab.IMergeOptionsAdvancedSort global::MelveZo.ICloneable<AnalysisXTab.IMergeOptionsAdvancedSort>.Clone()
 			{
 				MergeOptionsAdvancedSort clone = (MergeOptionsAdvancedSort)Clone();
 				clone._analysisProperties = _analysisProperties != null ? _analysisProperties.Clone() : null;
@@ -39,120 +68,326 @@ namespace VelsaTix.Survey.UserData
 			}
 		}
 
-		private partial class MergeOptionsBreaks : A.IMergeOptionsBreaks
+		private partial class MergeOptionsBreaks : AnalysisXTab.IMergeOptionsBreaks
 		{
-			bool A.IMergeOptionsBreaks.OverwriteSubPopulation { get { return OverrideSubPopulations; } set { OverrideSubPopulations = value; } }
-			A.IMergeOptionsBreaks global::MelveZo.ICloneable<A.IMergeOptionsBreaks>.Clone() { return (A.IMergeOptionsBreaks)Clone(); }
+			bool AnalysisXTab.IMergeOptionsBreaks.OverwriteSubPopulation
+			{
+				get { return OverrideSubPopulations; }
+				set { OverrideSubPopulations = value; }
+			}
+
+			AnalysisXTab.IMergeOptionsBreaks global::MelveZo.ICloneable<AnalysisXTab.IMergeOptionsBreaks>.Clone()
+			{
+				return (AnalysisXTab.IMergeOptionsBreaks)Clone();
+			}
 		}
 
-		private partial class MergeOptionsCaptions : A.IMergeOptionsCaptions
+		private partial class MergeOptionsCaptions : AnalysisXTab.IMergeOptionsCaptions
 		{
-			A.IMergeOptionsCaptions global::MelveZo.ICloneable<A.IMergeOptionsCaptions>.Clone() { return (A.IMergeOptionsCaptions)Clone(); }
+			AnalysisXTab.IMergeOptionsCaptions global::MelveZo.ICloneable<AnalysisXTab.IMergeOptionsCaptions>.Clone()
+			{
+				return (AnalysisXTab.IMergeOptionsCaptions)Clone();
+			}
 		}
 
-		private partial class MergeOptionsExport : A.IMergeOptionsExport
+		private partial class MergeOptionsExport : AnalysisXTab.IMergeOptionsExport
 		{
-			A.eMergeOptionsExportImage A.IMergeOptionsExport.ImageType { get { return (A.eMergeOptionsExportImage)ImageType; } set { ImageType = (eMergeOptionsExportImage)value; } }
-			A.IMergeOptionsHeader A.IMergeOptionsExport.SummaryHeader { get { return (A.IMergeOptionsHeader)SummaryHeader; } set { SummaryHeader = (IMergeOptionsHeader)value; } }
-			A.IMergeOptionsHeader A.IMergeOptionsExport.SummaryFooter { get { return (A.IMergeOptionsHeader)SummaryFooter; } set { SummaryFooter = (IMergeOptionsHeader)value; } }
-			A.IMergeOptionsExport global::MelveZo.ICloneable<A.IMergeOptionsExport>.Clone() { return (A.IMergeOptionsExport)Clone(); }
+			AnalysisXTab.eMergeOptionsExportImage AnalysisXTab.IMergeOptionsExport.ImageType
+			{
+				get { return (AnalysisXTab.eMergeOptionsExportImage)ImageType; }
+				set { ImageType = (eMergeOptionsExportImage)value; }
+			}
+
+			AnalysisXTab.IMergeOptionsHeader AnalysisXTab.IMergeOptionsExport.SummaryHeader
+			{
+				get { return (AnalysisXTab.IMergeOptionsHeader)SummaryHeader; }
+				set { SummaryHeader = (IMergeOptionsHeader)value; }
+			}
+
+			AnalysisXTab.IMergeOptionsHeader AnalysisXTab.IMergeOptionsExport.SummaryFooter
+			{
+				get { return (AnalysisXTab.IMergeOptionsHeader)SummaryFooter; }
+				set { SummaryFooter = (IMergeOptionsHeader)value; }
+			}
+
+			AnalysisXTab.IMergeOptionsExport global::MelveZo.ICloneable<AnalysisXTab.IMergeOptionsExport>.Clone()
+			{
+				return (AnalysisXTab.IMergeOptionsExport)Clone();
+			}
 		}
 
-		private partial class MergeOptionsHeaders : A.IMergeOptionsHeaders
+		private partial class MergeOptionsHeaders : AnalysisXTab.IMergeOptionsHeaders
 		{
-			A.IMergeOptionsHeader A.IMergeOptionsHeaders.Headers { get { return (A.IMergeOptionsHeader)Headers; } set { Headers = (IMergeOptionsHeader)value; } }
-			A.IMergeOptionsHeader A.IMergeOptionsHeaders.Footers { get { return (A.IMergeOptionsHeader)Footers; } set { Footers = (IMergeOptionsHeader)value; } }
-			A.IMergeOptionsHeaders global::MelveZo.ICloneable<A.IMergeOptionsHeaders>.Clone() { return (A.IMergeOptionsHeaders)Clone(); }
+			AnalysisXTab.IMergeOptionsHeader AnalysisXTab.IMergeOptionsHeaders.Headers
+			{
+				get { return (AnalysisXTab.IMergeOptionsHeader)Headers; }
+				set { Headers = (IMergeOptionsHeader)value; }
+			}
+
+			AnalysisXTab.IMergeOptionsHeader AnalysisXTab.IMergeOptionsHeaders.Footers
+			{
+				get { return (AnalysisXTab.IMergeOptionsHeader)Footers; }
+				set { Footers = (IMergeOptionsHeader)value; }
+			}
+
+			AnalysisXTab.IMergeOptionsHeaders global::MelveZo.ICloneable<AnalysisXTab.IMergeOptionsHeaders>.Clone()
+			{
+				return (AnalysisXTab.IMergeOptionsHeaders)Clone();
+			}
 		}
 
-		private partial class MergeOptionsHeader : A.IMergeOptionsHeader
+		private partial class MergeOptionsHeader : AnalysisXTab.IMergeOptionsHeader
 		{
-			A.IMergeOptionsHeader global::MelveZo.ICloneable<A.IMergeOptionsHeader>.Clone() { return (A.IMergeOptionsHeader)Clone(); }
+			AnalysisXTab.IMergeOptionsHeader global::MelveZo.ICloneable<AnalysisXTab.IMergeOptionsHeader>.Clone()
+			{
+				return (AnalysisXTab.IMergeOptionsHeader)Clone();
+			}
 		}
 
-		private partial class MergeOptionsNumberFormattings : A.IMergeOptionsNumberFormattings
+		private partial class MergeOptionsNumberFormattings : AnalysisXTab.IMergeOptionsNumberFormattings
 		{
-			A.IMergeOptionsNumberFormatting A.IMergeOptionsNumberFormattings.Count { get { return (A.IMergeOptionsNumberFormatting)Count; } set { Count = (IMergeOptionsNumberFormatting)value; } }
-			A.IMergeOptionsNumberFormatting A.IMergeOptionsNumberFormattings.Percentage { get { return (A.IMergeOptionsNumberFormatting)Percentage; } set { Percentage = (IMergeOptionsNumberFormatting)value; } }
-			A.IMergeOptionsNumberFormatting A.IMergeOptionsNumberFormattings.Other { get { return (A.IMergeOptionsNumberFormatting)Other; } set { Other = (IMergeOptionsNumberFormatting)value; } }
-			A.IMergeOptionsNumberFormattings global::MelveZo.ICloneable<A.IMergeOptionsNumberFormattings>.Clone() { return (A.IMergeOptionsNumberFormattings)Clone(); }
+			AnalysisXTab.IMergeOptionsNumberFormatting AnalysisXTab.IMergeOptionsNumberFormattings.Count
+			{
+				get { return (AnalysisXTab.IMergeOptionsNumberFormatting)Count; }
+				set { Count = (IMergeOptionsNumberFormatting)value; }
+			}
+
+			AnalysisXTab.IMergeOptionsNumberFormatting AnalysisXTab.IMergeOptionsNumberFormattings.Percentage
+			{
+				get { return (AnalysisXTab.IMergeOptionsNumberFormatting)Percentage; }
+				set { Percentage = (IMergeOptionsNumberFormatting)value; }
+			}
+
+			AnalysisXTab.IMergeOptionsNumberFormatting AnalysisXTab.IMergeOptionsNumberFormattings.Other
+			{
+				get { return (AnalysisXTab.IMergeOptionsNumberFormatting)Other; }
+				set { Other = (IMergeOptionsNumberFormatting)value; }
+			}
+
+			AnalysisXTab.IMergeOptionsNumberFormattings global::MelveZo.ICloneable<AnalysisXTab.IMergeOptionsNumberFormattings>.Clone()
+			{
+				return (AnalysisXTab.IMergeOptionsNumberFormattings)Clone();
+			}
 		}
 
-		private partial class MergeOptionsNumberFormatting : A.IMergeOptionsNumberFormatting
+		private partial class MergeOptionsNumberFormatting : AnalysisXTab.IMergeOptionsNumberFormatting
 		{
-			A.IMergeOptionsNumberFormatting global::MelveZo.ICloneable<A.IMergeOptionsNumberFormatting>.Clone() { return (A.IMergeOptionsNumberFormatting)Clone(); }
+			AnalysisXTab.IMergeOptionsNumberFormatting global::MelveZo.ICloneable<AnalysisXTab.IMergeOptionsNumberFormatting>.Clone()
+			{
+				return (AnalysisXTab.IMergeOptionsNumberFormatting)Clone();
+			}
 		}
 
-		private partial class MergeOptionsSizes : A.IMergeOptionsSizes
+		private partial class MergeOptionsSizes : AnalysisXTab.IMergeOptionsSizes
 		{
-			A.IMergeOptionsSizeMargins A.IMergeOptionsSizes.Margins { get { return (A.IMergeOptionsSizeMargins)Margins; } set { Margins = (IMergeOptionsSizeMargins)value; } }
-			A.IMergeOptionsSizeTitle A.IMergeOptionsSizes.Title { get { return (A.IMergeOptionsSizeTitle)Title; } set { Title = (IMergeOptionsSizeTitle)value; } }
-			A.IMergeOptionsSizeCell A.IMergeOptionsSizes.DefaultCells { get { return (A.IMergeOptionsSizeCell)DefaultCells; } set { DefaultCells = (IMergeOptionsSizeCell)value; } }
-			A.IMergeOptionsSizeCell A.IMergeOptionsSizes.TitleCells { get { return (A.IMergeOptionsSizeCell)TitleCells; } set { TitleCells = (IMergeOptionsSizeCell)value; } }
-			A.IMergeOptionsSizes global::MelveZo.ICloneable<A.IMergeOptionsSizes>.Clone() { return (A.IMergeOptionsSizes)Clone(); }
+			AnalysisXTab.IMergeOptionsSizeMargins AnalysisXTab.IMergeOptionsSizes.Margins
+			{
+				get { return (AnalysisXTab.IMergeOptionsSizeMargins)Margins; }
+				set { Margins = (IMergeOptionsSizeMargins)value; }
+			}
+
+			AnalysisXTab.IMergeOptionsSizeTitle AnalysisXTab.IMergeOptionsSizes.Title
+			{
+				get { return (AnalysisXTab.IMergeOptionsSizeTitle)Title; }
+				set { Title = (IMergeOptionsSizeTitle)value; }
+			}
+
+			AnalysisXTab.IMergeOptionsSizeCell AnalysisXTab.IMergeOptionsSizes.DefaultCells
+			{
+				get { return (AnalysisXTab.IMergeOptionsSizeCell)DefaultCells; }
+				set { DefaultCells = (IMergeOptionsSizeCell)value; }
+			}
+
+			AnalysisXTab.IMergeOptionsSizeCell AnalysisXTab.IMergeOptionsSizes.TitleCells
+			{
+				get { return (AnalysisXTab.IMergeOptionsSizeCell)TitleCells; }
+				set { TitleCells = (IMergeOptionsSizeCell)value; }
+			}
+
+			AnalysisXTab.IMergeOptionsSizes global::MelveZo.ICloneable<AnalysisXTab.IMergeOptionsSizes>.Clone()
+			{
+				return (AnalysisXTab.IMergeOptionsSizes)Clone();
+			}
 		}
 
-		private partial class MergeOptionsSizeTitle : A.IMergeOptionsSizeTitle
+		private partial class MergeOptionsSizeTitle : AnalysisXTab.IMergeOptionsSizeTitle
 		{
-			A.IMergeOptionsSizeTitle global::MelveZo.ICloneable<A.IMergeOptionsSizeTitle>.Clone() { return (A.IMergeOptionsSizeTitle)Clone(); }
+			AnalysisXTab.IMergeOptionsSizeTitle global::MelveZo.ICloneable<AnalysisXTab.IMergeOptionsSizeTitle>.Clone()
+			{
+				return (AnalysisXTab.IMergeOptionsSizeTitle)Clone();
+			}
 		}
 
-		private partial class MergeOptionsSizeMargins : A.IMergeOptionsSizeMargins
+		private partial class MergeOptionsSizeMargins : AnalysisXTab.IMergeOptionsSizeMargins
 		{
-			A.IMergeOptionsSizeMargins global::MelveZo.ICloneable<A.IMergeOptionsSizeMargins>.Clone() { return (A.IMergeOptionsSizeMargins)Clone(); }
+			AnalysisXTab.IMergeOptionsSizeMargins global::MelveZo.ICloneable<AnalysisXTab.IMergeOptionsSizeMargins>.Clone()
+			{
+				return (AnalysisXTab.IMergeOptionsSizeMargins)Clone();
+			}
 		}
 
-		private partial class MergeOptionsSizeCell : A.IMergeOptionsSizeCell
+		private partial class MergeOptionsSizeCell : AnalysisXTab.IMergeOptionsSizeCell
 		{
-			A.IMergeOptionsSizeCell global::MelveZo.ICloneable<A.IMergeOptionsSizeCell>.Clone() { return (A.IMergeOptionsSizeCell)Clone(); }
+			AnalysisXTab.IMergeOptionsSizeCell global::MelveZo.ICloneable<AnalysisXTab.IMergeOptionsSizeCell>.Clone()
+			{
+				return (AnalysisXTab.IMergeOptionsSizeCell)Clone();
+			}
 		}
 
-		private partial class MergeOptionsSorts : A.IMergeOptionsSorts
+		private partial class MergeOptionsSorts : AnalysisXTab.IMergeOptionsSorts
 		{
-			A.IMergeOptionsSorts global::MelveZo.ICloneable<A.IMergeOptionsSorts>.Clone() { return (A.IMergeOptionsSorts)Clone(); }
+			AnalysisXTab.IMergeOptionsSorts global::MelveZo.ICloneable<AnalysisXTab.IMergeOptionsSorts>.Clone()
+			{
+				return (AnalysisXTab.IMergeOptionsSorts)Clone();
+			}
 		}
 
-		private partial class MergeOptionsSuppressions : A.IMergeOptionsSuppressions
+		private partial class MergeOptionsSuppressions : AnalysisXTab.IMergeOptionsSuppressions
 		{
-			A.IMergeOptionsSuppression A.IRowColEdge<A.IMergeOptionsSuppression>.Row { get { return (A.IMergeOptionsSuppression)Row; } set { Row = (IMergeOptionsSuppression)value; } }
-			A.IMergeOptionsSuppression A.IRowColEdge<A.IMergeOptionsSuppression>.Column { get { return (A.IMergeOptionsSuppression)Column; } set { Column = (IMergeOptionsSuppression)value; } }
-			A.IMergeOptionsSuppression A.IRowColEdge<A.IMergeOptionsSuppression>.Edge { get { return (A.IMergeOptionsSuppression)Edge; } set { Edge = (IMergeOptionsSuppression)value; } }
-			A.IMergeOptionsSuppressions global::MelveZo.ICloneable<A.IMergeOptionsSuppressions>.Clone() { return (A.IMergeOptionsSuppressions)Clone(); }
+			AnalysisXTab.IMergeOptionsSuppression AnalysisXTab.IRowColEdge<AnalysisXTab.IMergeOptionsSuppression>.Row
+			{
+				get { return (AnalysisXTab.IMergeOptionsSuppression)Row; }
+				set { Row = (IMergeOptionsSuppression)value; }
+			}
+
+			AnalysisXTab.IMergeOptionsSuppression AnalysisXTab.IRowColEdge<AnalysisXTab.IMergeOptionsSuppression>.Column
+			{
+				get { return (AnalysisXTab.IMergeOptionsSuppression)Column; }
+				set { Column = (IMergeOptionsSuppression)value; }
+			}
+
+			AnalysisXTab.IMergeOptionsSuppression AnalysisXTab.IRowColEdge<AnalysisXTab.IMergeOptionsSuppression>.Edge
+			{
+				get { return (AnalysisXTab.IMergeOptionsSuppression)Edge; }
+				set { Edge = (IMergeOptionsSuppression)value; }
+			}
+
+			AnalysisXTab.IMergeOptionsSuppressions global::MelveZo.ICloneable<AnalysisXTab.IMergeOptionsSuppressions>.Clone()
+			{
+				return (AnalysisXTab.IMergeOptionsSuppressions)Clone();
+			}
 		}
 
-		private partial class MergeOptionsSuppression : A.IMergeOptionsSuppression
+		private partial class MergeOptionsSuppression : AnalysisXTab.IMergeOptionsSuppression
 		{
-			A.IMergeOptionsSuppression global::MelveZo.ICloneable<A.IMergeOptionsSuppression>.Clone() { return (A.IMergeOptionsSuppression)Clone(); }
+			AnalysisXTab.IMergeOptionsSuppression global::MelveZo.ICloneable<AnalysisXTab.IMergeOptionsSuppression>.Clone()
+			{
+				return (AnalysisXTab.IMergeOptionsSuppression)Clone();
+			}
 		}
 
-		private partial class MergeOptionsTotals : A.IMergeOptionsTotals
+		private partial class MergeOptionsTotals : AnalysisXTab.IMergeOptionsTotals
 		{
-			A.IMergeOptionsTotal A.IRowColEdge<A.IMergeOptionsTotal>.Row { get { return (A.IMergeOptionsTotal)Row; } set { Row = (IMergeOptionsTotal)value; } }
-			A.IMergeOptionsTotal A.IRowColEdge<A.IMergeOptionsTotal>.Column { get { return (A.IMergeOptionsTotal)Column; } set { Column = (IMergeOptionsTotal)value; } }
-			A.IMergeOptionsTotal A.IRowColEdge<A.IMergeOptionsTotal>.Edge { get { return (A.IMergeOptionsTotal)Edge; } set { Edge = (IMergeOptionsTotal)value; } }
-			A.IMergeOptionsTotal A.IMergeOptionsTotals.Question { get { return (A.IMergeOptionsTotal)Question; } set { Question = (IMergeOptionsTotal)value; } }
-			A.IMergeOptionsTotals global::MelveZo.ICloneable<A.IMergeOptionsTotals>.Clone() { return (A.IMergeOptionsTotals)Clone(); }
+			AnalysisXTab.IMergeOptionsTotal AnalysisXTab.IRowColEdge<AnalysisXTab.IMergeOptionsTotal>.Row
+			{
+				get { return (AnalysisXTab.IMergeOptionsTotal)Row; }
+				set { Row = (IMergeOptionsTotal)value; }
+			}
+
+			AnalysisXTab.IMergeOptionsTotal AnalysisXTab.IRowColEdge<AnalysisXTab.IMergeOptionsTotal>.Column
+			{
+				get { return (AnalysisXTab.IMergeOptionsTotal)Column; }
+				set { Column = (IMergeOptionsTotal)value; }
+			}
+
+			AnalysisXTab.IMergeOptionsTotal AnalysisXTab.IRowColEdge<AnalysisXTab.IMergeOptionsTotal>.Edge
+			{
+				get { return (AnalysisXTab.IMergeOptionsTotal)Edge; }
+				set { Edge = (IMergeOptionsTotal)value; }
+			}
+
+			AnalysisXTab.IMergeOptionsTotal AnalysisXTab.IMergeOptionsTotals.Question
+			{
+				get { return (AnalysisXTab.IMergeOptionsTotal)Question; }
+				set { Question = (IMergeOptionsTotal)value; }
+			}
+
+			AnalysisXTab.IMergeOptionsTotals global::MelveZo.ICloneable<AnalysisXTab.IMergeOptionsTotals>.Clone()
+			{
+				return (AnalysisXTab.IMergeOptionsTotals)Clone();
+			}
 		}
 
-		private partial class MergeOptionsTotal : A.IMergeOptionsTotal
+		private partial class MergeOptionsTotal : AnalysisXTab.IMergeOptionsTotal
 		{
-			A.IMergeOptionsTotal global::MelveZo.ICloneable<A.IMergeOptionsTotal>.Clone() { return (A.IMergeOptionsTotal)Clone(); }
+			AnalysisXTab.IMergeOptionsTotal global::MelveZo.ICloneable<AnalysisXTab.IMergeOptionsTotal>.Clone()
+			{
+				return (AnalysisXTab.IMergeOptionsTotal)Clone();
+			}
 		}
 
-		private partial class MergeOptions : A.IMergeOptions
+		private partial class MergeOptions : AnalysisXTab.IMergeOptions
 		{
-			A.IMergeOptionsTotals A.IMergeOptions.Totals { get { return (A.IMergeOptionsTotals)Totals; } set { Totals = (IMergeOptionsTotals)value; } }
-			A.IMergeOptionsCaptions A.IMergeOptions.Captions { get { return (A.IMergeOptionsCaptions)Captions; } set { Captions = (IMergeOptionsCaptions)value; } }
-			A.IMergeOptionsSorts A.IMergeOptions.Sortings { get { return (A.IMergeOptionsSorts)Sortings; } set { Sortings = (IMergeOptionsSorts)value; } }
-			A.IMergeOptionsSuppressions A.IMergeOptions.Suppressions { get { return (A.IMergeOptionsSuppressions)Suppressions; } set { Suppressions = (IMergeOptionsSuppressions)value; } }
-			A.IMergeOptionsBreaks A.IMergeOptions.Breaks { get { return (A.IMergeOptionsBreaks)Breaks; } set { Breaks = (IMergeOptionsBreaks)value; } }
-			A.IMergeOptionsNumberFormattings A.IMergeOptions.NumberFormattings { get { return (A.IMergeOptionsNumberFormattings)NumberFormattings; } set { NumberFormattings = (IMergeOptionsNumberFormattings)value; } }
-			A.IMergeOptionsSizes A.IMergeOptions.Sizes { get { return (A.IMergeOptionsSizes)Sizes; } set { Sizes = (IMergeOptionsSizes)value; } }
-			A.IMergeOptionsHeaders A.IMergeOptions.Headers { get { return (A.IMergeOptionsHeaders)Headers; } set { Headers = (IMergeOptionsHeaders)value; } }
-			A.IMergeOptionsExport A.IMergeOptions.Export { get { return (A.IMergeOptionsExport)Export; } set { Export = (IMergeOptionsExport)value; } }
-			A.IMergeOptionsChart A.IMergeOptions.Chart { get { return (A.IMergeOptionsChart)Chart; } set { Chart = (IMergeOptionsChart)value; } }
-			A.IMergeOptionsAdvancedSorts A.IMergeOptions.AdvancedSorts { get { return (A.IMergeOptionsAdvancedSorts)AdvancedSorts; } set { AdvancedSorts = (IMergeOptionsAdvancedSorts)value; } }
-			A.IMergeOptions global::MelveZo.ICloneable<A.IMergeOptions>.Clone() { return (A.IMergeOptions)Clone(); }
+			AnalysisXTab.IMergeOptionsTotals AnalysisXTab.IMergeOptions.Totals
+			{
+				get { return (AnalysisXTab.IMergeOptionsTotals)Totals; }
+				set { Totals = (IMergeOptionsTotals)value; }
+			}
+
+			AnalysisXTab.IMergeOptionsCaptions AnalysisXTab.IMergeOptions.Captions
+			{
+				get { return (AnalysisXTab.IMergeOptionsCaptions)Captions; }
+				set { Captions = (IMergeOptionsCaptions)value; }
+			}
+
+			AnalysisXTab.IMergeOptionsSorts AnalysisXTab.IMergeOptions.Sortings
+			{
+				get { return (AnalysisXTab.IMergeOptionsSorts)Sortings; }
+				set { Sortings = (IMergeOptionsSorts)value; }
+			}
+
+			AnalysisXTab.IMergeOptionsSuppressions AnalysisXTab.IMergeOptions.Suppressions
+			{
+				get { return (AnalysisXTab.IMergeOptionsSuppressions)Suppressions; }
+				set { Suppressions = (IMergeOptionsSuppressions)value; }
+			}
+
+			AnalysisXTab.IMergeOptionsBreaks AnalysisXTab.IMergeOptions.Breaks
+			{
+				get { return (AnalysisXTab.IMergeOptionsBreaks)Breaks; }
+				set { Breaks = (IMergeOptionsBreaks)value; }
+			}
+
+			AnalysisXTab.IMergeOptionsNumberFormattings AnalysisXTab.IMergeOptions.NumberFormattings
+			{
+				get { return (AnalysisXTab.IMergeOptionsNumberFormattings)NumberFormattings; }
+				set { NumberFormattings = (IMergeOptionsNumberFormattings)value; }
+			}
+
+			AnalysisXTab.IMergeOptionsSizes AnalysisXTab.IMergeOptions.Sizes
+			{
+				get { return (AnalysisXTab.IMergeOptionsSizes)Sizes; }
+				set { Sizes = (IMergeOptionsSizes)value; }
+			}
+
+			AnalysisXTab.IMergeOptionsHeaders AnalysisXTab.IMergeOptions.Headers
+			{
+				get { return (AnalysisXTab.IMergeOptionsHeaders)Headers; }
+				set { Headers = (IMergeOptionsHeaders)value; }
+			}
+
+			AnalysisXTab.IMergeOptionsExport AnalysisXTab.IMergeOptions.Export
+			{
+				get { return (AnalysisXTab.IMergeOptionsExport)Export; }
+				set { Export = (IMergeOptionsExport)value; }
+			}
+
+			AnalysisXTab.IMergeOptionsChart AnalysisXTab.IMergeOptions.Chart
+			{
+				get { return (AnalysisXTab.IMergeOptionsChart)Chart; }
+				set { Chart = (IMergeOptionsChart)value; }
+			}
+
+			AnalysisXTab.IMergeOptionsAdvancedSorts AnalysisXTab.IMergeOptions.AdvancedSorts
+			{
+				get { return (AnalysisXTab.IMergeOptionsAdvancedSorts)AdvancedSorts; }
+				set { AdvancedSorts = (IMergeOptionsAdvancedSorts)value; }
+			}
+
+			AnalysisXTab.IMergeOptions global::MelveZo.ICloneable<AnalysisXTab.IMergeOptions>.Clone()
+			{
+				return (AnalysisXTab.IMergeOptions)Clone();
+			}
 		}
 	}
 }
