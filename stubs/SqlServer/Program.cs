@@ -1,7 +1,7 @@
 // A stand-in for SQL Server, which can't be had here. It listens on 127.0.0.1 and speaks TDS 7.4 as
 // Mono's System.Data.SqlClient does: PRELOGIN (no encryption), LOGIN7 (any user is let in), SQL batches
 // and RPC sp_executesql with parameters. Statements run on SQLite (Mono.Data.Sqlite) after the T-SQL
-// rewrites of Dialect.cs; results go back as COLMETADATA/ROW/DONE, failures as ERROR tokens.
+// rewrites of Database.cs (class Dialect); results go back as COLMETADATA/ROW/DONE, failures as ERROR tokens.
 //
 //   mono SqlServer.exe PORT [DATABASE_FILE|:memory:] [--init SCHEMA.sql] [--until-stdin-closes]
 // The schema loads into an empty database. With --until-stdin-closes it ends when its standard input does

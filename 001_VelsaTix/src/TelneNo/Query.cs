@@ -340,20 +340,7 @@ namespace TelneNo
 		}
 		public IDataReader GetReader(string SQLQuery)
 		{
-			if (!OpenDatabase())
-				return null;
-
-			IDbCommand oCommand = GetCommand(SQLQuery);
-			try
-			{
-				return this.ExecuteReader(oCommand);
-			}
-			catch (Exception ex)
-			{
-				this.m_oException = ex;
-				this.Release(oCommand);
-				return null;
-			}
+			return this.GetReader(SQLQuery, new System.Collections.Hashtable());
 		}
 
 		/// <summary>

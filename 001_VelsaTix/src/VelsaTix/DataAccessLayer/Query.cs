@@ -274,20 +274,7 @@ namespace VelsaTix.DataAccessLayer
 
         public IDataReader GetReader(string sqlQuery)
         {
-            if (!OpenDatabase())
-                return null;
-
-            IDbCommand command = GetCommand(sqlQuery);
-            try
-            {
-                return ExecuteReader(command);
-            }
-            catch (Exception e)
-            {
-                LastException = e;
-                Release(command);
-                return null;
-            }
+            return GetReader(sqlQuery, new Hashtable());
         }
 
         /// <summary>
