@@ -41,6 +41,8 @@ namespace AVTasksManager
         public MainForm()
         {
             InitializeComponent();
+            // The window's handle exists from here, so that Write can hand the label to its thread.
+            CreateHandle();
 
             // The process id goes into every log line to tell which process wrote it.
             _pid = Process.GetCurrentProcess().Id;
@@ -313,8 +315,12 @@ namespace AVTasksManager
 
             // Line format: [yyyy-MM-dd HH:mm:ss][PID:n] text, then CRLF.
             text = "[" + DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss") + "][PID:" + _pid + "] " + text + "\r\n";
-            // The label shows only the latest line. The file keeps them all.
-            output.Text = text;
+            // The label shows only the latest line. The file keeps them all. The label belongs to the
+            // window's thread: the socket, timer and task threads hand the line over to it.
+            if (InvokeRequired)
+                BeginInvoke(new Action(() => output.Text = text));
+            else
+                output.Text = text;
 
             var path = _settings[MelveZo.AppSettings.eKey.User] + "Logs\\";
             // If the Logs folder is missing, the line goes only to the window. The folder is not

@@ -21,10 +21,11 @@ namespace TelneNo
 		#endregion
 		#region Implentation
 		/// <summary>
-		/// One shared default query, created lazily on the DBMain setting. The lazy creation is not
-		/// thread-safe.
+		/// The default query, created lazily on the DBMain setting: one for each thread, as a query
+		/// holds one connection, which only one thread at a time may use.
 		/// </summary>
-		private static Query s_MyQuery = null;
+		[ThreadStatic]
+		private static Query s_MyQuery;
 		private static Hashtable s_arrQueries = new Hashtable();
 		#endregion
 
