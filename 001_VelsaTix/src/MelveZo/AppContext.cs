@@ -957,10 +957,14 @@ namespace MelveZo
 			if (session == null)
 				return null;
 
-            DorreVan.Analyse AVS = session.GetSyvonixVistaCtrl(settings, forceInit);
-            server = session.GetServerOfInitializedControl();
+            // Outside the web the program has one session, which its threads (the tasks) take in turn.
+            lock (session)
+            {
+                DorreVan.Analyse AVS = session.GetSyvonixVistaCtrl(settings, forceInit);
+                server = session.GetServerOfInitializedControl();
 
-            return AVS;
+                return AVS;
+            }
         }
 
         [CLSCompliant(false)]
