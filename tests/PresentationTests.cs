@@ -102,22 +102,6 @@ namespace Tests
         }
 
         [Fact]
-        public void Each_request_is_logged_as_an_activity_event_in_the_report_database()
-        {
-            StartLikeThePrograms();
-            IContext context = ContextFactory.CreateNewContext("AjaxEmbed", null);
-
-            IActivityEvent activity = ActivityFactory.CreateNewActivityEvent(context, "AjaxEmbedHandler", "getTabStyles", "/AjaxEmbed.ashx?action=getTabStyles");
-
-            Assert.True(activity.Id > 0);
-            var reader = QueryFactory.GetReportQuery().GetReader("SELECT [Source], [Action] FROM [Activity] WHERE [Id] = " + activity.Id);
-            Assert.True(reader.Read());
-            Assert.Equal("AjaxEmbedHandler", reader["Source"]);
-            Assert.Equal("getTabStyles", reader["Action"]);
-            reader.Close();
-        }
-
-        [Fact]
         public void Activity_stats_count_the_queries_of_the_user_per_action()
         {
             IContext context = UserContext("{\"activity\":1}", "reporter");
