@@ -422,8 +422,13 @@ namespace VelsaTix.DataAccessLayer
 
         protected virtual bool IsRiskOfDuplicate(string sqlQuery)
         {
+            return IsRiskOfDuplicate(sqlQuery, new Hashtable());
+        }
+
+        protected bool IsRiskOfDuplicate(string sqlQuery, Hashtable parameters)
+        {
             Query query = QueryFactory.GetQuery();
-            IDataReader reader = query.GetReader(sqlQuery);
+            IDataReader reader = query.GetReader(sqlQuery, parameters);
             if (reader == null)
             {
                 SetException(query.LastException, false);

@@ -570,21 +570,7 @@ namespace VelsaTix.User
                     sql += " OR [" + Table.Users.SAMAccountName + "]=@samAccountName";
                 }
                 sql += ") AND ([" + Table.Users.Id + "]<>@id)";
-                Hashtable parameters = new Hashtable { { "@name", Name }, { "@login", Login }, { "@samAccountName", SAMAccountName }, { "@id", Id } };
-                Query query = QueryFactory.GetQuery();
-                IDataReader reader = query.GetReader(sql, parameters);
-                if (reader == null)
-                {
-                    SetException(query.LastException, false);
-                    return true;
-                }
-                bool found = reader.Read();
-                reader.Close();
-                if (found)
-                {
-                    SetException(new RiskDuplicate(this));
-                }
-                return found;
+                return IsRiskOfDuplicate(sql, new Hashtable { { "@name", Name }, { "@login", Login }, { "@samAccountName", SAMAccountName }, { "@id", Id } });
             }
 
             protected override bool CanDelete()
