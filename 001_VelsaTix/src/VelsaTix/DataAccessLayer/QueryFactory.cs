@@ -19,7 +19,11 @@ namespace VelsaTix.DataAccessLayer
             SqlConnection
         }
 
+        // one of each for every thread (a web request, a task): a query holds one connection, which
+        // only one thread at a time may use
+        [ThreadStatic]
         static Query _defaultQuery;
+        [ThreadStatic]
         static Query _reportQuery;
         /// <summary>
         /// Connections are cached per upper-cased connection string, so strings differing only in
