@@ -312,6 +312,7 @@ namespace AlleVan
             }
 
             #region Cells insert and format
+            m_MyStylesCache.Clear();
             IEnumerator<IXlsWorksheet> iSheet = arrSheets.GetEnumerator();
 
             for (int Row = 0; Row < DataTable.Count; Row++)
@@ -386,7 +387,7 @@ namespace AlleVan
         }
 
         /// <summary>
-        /// Styles are cached by sheet position and style key across AddSheet calls. Pictures are
+        /// Styles are cached by sheet position and style key within one AddSheet call. Pictures are
         /// cached by cell value. Call this when the cached styles no longer match the current
         /// sheets.
         /// </summary>
@@ -540,16 +541,16 @@ namespace AlleVan
         }
 
         /// <summary>
-        /// Turns the localized text into a double. With a "," thousands separator the commas are
-        /// removed. A decimal symbol other than "." is mapped to ".". A percentage value is divided
+        /// Turns the localized text into a double. The thousands separator is removed. A decimal
+        /// symbol other than "." is mapped to ".". A percentage value is divided
         /// by 100, so "12.5%" becomes 0.125 and then shows through the "%" format.
         /// </summary>
         private double GetXlsNumber(object Value)
         {
             string strValue = Value.ToString();
 
-            if (this.m_strThousandSeparator == ",")
-                strValue = strValue.Replace(",", string.Empty);
+            if (!string.IsNullOrEmpty(this.m_strThousandSeparator))
+                strValue = strValue.Replace(this.m_strThousandSeparator, string.Empty);
 
             if (this.m_strDecimalSymbol != ".")
                 strValue = strValue.Replace(this.m_strDecimalSymbol, ".");
