@@ -188,7 +188,7 @@ namespace Analysis.Interviews
                 {
                     // A closed answer holds ';'-separated response positions, so "0;2" selects the
                     // first and third responses.
-                    string[] data = _data[interIndex, questionIndex].ToString().Split(new[] { ';' });
+                    string[] data = Convert.ToString(_data[interIndex, questionIndex]).Split(new[] { ';' }, StringSplitOptions.RemoveEmptyEntries);
                     var indexes = from strIndex in data select Convert.ToInt32(strIndex);
 
                     // Positions at or past the response count are dropped rather than throwing.
