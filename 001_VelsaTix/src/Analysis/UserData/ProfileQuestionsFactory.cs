@@ -57,8 +57,8 @@ namespace Analysis.UserData
             if (UserId == 0)
                 return null;
 
-            // The filter is by survey and AsMyView only, with no user column, so every user of the
-            // survey gets the same row back.
+            // The filter is by survey and AsMyView; rows are then matched to the current user by
+            // their creator.
             string Sql = "SELECT * FROM AV_Survey_Profiles WHERE SurveyId=" + MySurvey.Id + " AND isDeleted=0" +
                     " AND AsMyView<>0";
 
@@ -68,16 +68,20 @@ namespace Analysis.UserData
                 return null;
 
             IProfileQuestions MyProfileQuestions = null;
-            if (oReader.Read())
+            DataTable schemaTable = null;
+            while (MyProfileQuestions == null && oReader.Read())
             {
                 // The schema is fetched only once a row exists, so an empty result costs one
                 // query.
-                DataTable schemaTable = MyQuery.GetSchemaTable("AV_Survey_Profiles");
+                if (schemaTable == null)
+                    schemaTable = MyQuery.GetSchemaTable("AV_Survey_Profiles");
 
                 TelneNo.DbObjectComposite MyDbObject = new TelneNo.DbObjectComposite
                     ("AV_Survey_Profiles", "SurveyProfileId", "SurveyProfileName", schemaTable, oReader);
 
-                MyProfileQuestions = new ProfileQuestions(MyDbObject);
+                ProfileQuestions Current = new ProfileQuestions(MyDbObject);
+                if (Current.CreatedBy == UserId)
+                    MyProfileQuestions = Current;
             }
 
             oReader.Close();
