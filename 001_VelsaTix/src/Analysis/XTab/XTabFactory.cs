@@ -4058,6 +4058,11 @@ namespace Analysis.XTab
 
                 protected override void InsertChart(IChartBuilder ChartBuilder)
                 {
+                    if (ChartBuilder == null)
+                    {
+                        this.WriteInFile("No chart builder");
+                        return;
+                    }
                     if (ChartBuilder.CreateGraph())
                     {
                         this.WriteInFile(ChartBuilder.ToHTML(string.Empty));
@@ -4377,6 +4382,8 @@ namespace Analysis.XTab
 
                 protected override void InsertChart(IChartBuilder ChartBuilder)
                 {
+                    if (ChartBuilder == null)
+                        return;
                     eImageFormat format = ChartBuilder.Template.ImageFormat;
                     ChartBuilder.Template.ImageFormat = eImageFormat.Png;
                     if (ChartBuilder.CreateGraph())
@@ -4517,6 +4524,8 @@ namespace Analysis.XTab
 				protected override IChartBuilder GetChartBuilder()
 				{
 					IChartBuilder result = base.GetChartBuilder();
+					if (result == null)
+						return null;
 					if (_nChartWidth != 0)
 						result.ChartWidth = _nChartWidth;
 					if (_nChartHeight != 0)
@@ -4573,6 +4582,7 @@ namespace Analysis.XTab
 						this.WriteHeaderFooter(false);
 						this.WriteInFile("</TABLE>");
 					}
+					this.CloseStream();
 				}
 
 				protected override void WriteInFile(string Text)
@@ -4590,6 +4600,11 @@ namespace Analysis.XTab
 
 				protected override void InsertChart(IChartBuilder ChartBuilder)
 				{
+					if (ChartBuilder == null)
+					{
+						this.WriteInFile("No chart builder");
+						return;
+					}
 					if (ChartBuilder.CreateGraph())
 					{
 						MelveZo.AppSettings settings = MelveZo.AppSettings.GetInstance();
@@ -4678,10 +4693,12 @@ namespace Analysis.XTab
 					}
 					
 					this.WriteInFile("</table>");
+					this.m_isTFoot = false;
 				}
 
 				public override void Close()
 				{
+					this.CloseStream();
 				}
 
 				public override void BuildNode(IXmlNode Node)
@@ -5036,12 +5053,12 @@ namespace Analysis.XTab
                 {
                     if (Node.Name == "qRow")
                     {
-                        _titles.Add("rows", ParseJSONValue(Node.Attributes["c"].Value));
+                        _titles["rows"] = ParseJSONValue(Node.Attributes["c"].Value);
                         return;
                     }
                     if (Node.Name == "qCol")
                     {
-                        _titles.Add("columns", ParseJSONValue(Node.Attributes["c"].Value));
+                        _titles["columns"] = ParseJSONValue(Node.Attributes["c"].Value);
                         return;
                     }
                     if (!this.IsWritingChart)
