@@ -127,7 +127,8 @@ namespace Analysis.XTab
 				}
 				for(int i=0; i<Results.Count; i++)
 				{
-					if(!AddSheet(Results, i, string.Empty, Options))
+					string sPageName = (Options.IsSummaryPage && Options.IsOneTabPerSheet && Results.Count>1) ? string.Format(PAGE_NAME, i+1) : string.Empty;
+					if(!AddSheet(Results, i, sPageName, Options))
 					{
 						m_MyExporter.Close();
 						return string.Empty;
@@ -198,7 +199,11 @@ namespace Analysis.XTab
 						// Page names must match the names given to the sheets here, since summary
 						// hyperlinks target them by name.
 						string sPageName = string.Format(PAGE_NAME, PageNumber+1);
-						AddSheet(EnumResults.Current, i, sPageName, Options);
+						if(!AddSheet(EnumResults.Current, i, sPageName, Options))
+						{
+							m_MyExporter.Close();
+							return string.Empty;
+						}
 						// With one tab per sheet every page gets its own number; otherwise a whole
 						// result shares one merged sheet and one number.
 						if(Options.IsOneTabPerSheet) PageNumber++;
