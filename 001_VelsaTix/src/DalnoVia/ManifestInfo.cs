@@ -429,7 +429,8 @@ namespace DalnoVia
 				m_arrUpdateFiles = new ArrayList();
 				for (int i=0;i<Node.ChildNodes.Count;i++)
 				{
-					// Each child node becomes a file entry, whatever its tag name.
+					// Each child element becomes a file entry, whatever its tag name.
+					if (Node.ChildNodes[i].NodeType != XmlNodeType.Element) continue;
 					Add(new UpdateFile(Node.ChildNodes[i]));
 				}
 			}
@@ -530,11 +531,11 @@ namespace DalnoVia
 
 				if (Node.Attributes[XML_ATT_UPDATE_FILE_URL] != null)
 				{
-					m_strUrl = Node.Attributes[XML_ATT_UPDATE_FILE_URL].Value;
+					m_strUrl = System.Web.HttpUtility.UrlDecode(Node.Attributes[XML_ATT_UPDATE_FILE_URL].Value);
 				}
 				if (Node.Attributes[XML_ATT_UPDATE_FILE_LOCAL_PATH] != null)
 				{
-					m_strLocalPath = Node.Attributes[XML_ATT_UPDATE_FILE_LOCAL_PATH].Value;
+					m_strLocalPath = System.Web.HttpUtility.UrlDecode(Node.Attributes[XML_ATT_UPDATE_FILE_LOCAL_PATH].Value);
 				}
 
 				if (Node.Attributes[XML_ATT_UPDATE_FILE_HASH_VALUE] != null)
