@@ -125,7 +125,11 @@ namespace DalnoVia
 		{
 			get
 			{
-				return (double)m_Definition[PROP_MESSAGE_DATE];
+				object objDate = m_Definition[PROP_MESSAGE_DATE];
+				if (objDate is double)
+					return (double)objDate;
+				double dblDate;
+				return double.TryParse(Convert.ToString(objDate), out dblDate) ? dblDate : 0;
 			}
 			set
 			{
