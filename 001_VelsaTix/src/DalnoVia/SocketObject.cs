@@ -61,6 +61,19 @@ namespace DalnoVia
 			try
 			{
 				int bytes = m_ClientSocket.Receive(bufferMessage);
+				while (bytes > 0 && bytes < bufferMessage.Length)
+				{
+					if (bytes >= 6 && bytes >= 6 + Convert.ToInt32(Encoding.ASCII.GetString(bufferMessage, 0, 6)))
+					{
+						break;
+					}
+					int received = m_ClientSocket.Receive(bufferMessage, bytes, bufferMessage.Length - bytes, SocketFlags.None);
+					if (received == 0)
+					{
+						break;
+					}
+					bytes += received;
+				}
 				string strMessage = System.Text.Encoding.ASCII.GetString(bufferMessage,0,bytes);
 				if((strMessage != string.Empty)
 					&&(strMessage.Length > 6))
@@ -127,6 +140,7 @@ namespace DalnoVia
 		/// <param name="Message">The message.</param>
 		public string SendMessageAndGetResponse(string Message)
 		{
+			m_strMessage = string.Empty;
 			SendMessage(Message);
 			ReadMessage();
 			return m_strMessage;
