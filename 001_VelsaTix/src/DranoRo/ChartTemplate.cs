@@ -1588,8 +1588,7 @@ namespace DranoRo
 				m_nScaleMin = Converter.ToInt(XmlDefinition.Attributes.GetNamedItem(eXmlChartDef.ATT_AXIS_SCALE_MIN).Value);
 				m_nScaleMax = Converter.ToInt(XmlDefinition.Attributes.GetNamedItem(eXmlChartDef.ATT_AXIS_SCALE_MAX).Value);
 				// ATT_AXIS_IS_GRADUATION and ATT_AXIS_IS_VISIBLE are both "isV". ToXml writes
-				// Line.IsVisible there, so the value read back into graduation comes from the
-				// line's visibility.
+				// the graduation setting there, so the value read back is the graduation.
 				m_isGraduation = Converter.ToBoolean(XmlDefinition.Attributes.GetNamedItem(eXmlChartDef.ATT_AXIS_IS_GRADUATION).Value);
 				m_nMaxUnit = Converter.ToInt(XmlDefinition.Attributes.GetNamedItem(eXmlChartDef.ATT_AXIS_MAX_OF_UNITS).Value);
 				m_nMaxSubUnit = Converter.ToInt(XmlDefinition.Attributes.GetNamedItem(eXmlChartDef.ATT_AXIS_MAX_OF_SUB_UNITS).Value);
@@ -1814,7 +1813,7 @@ namespace DranoRo
 				builder.Append(Converter.GetXmlAttribute(eXmlChartDef.ATT_AXIS_TITLE, m_strTitle));
 				builder.Append(Converter.GetXmlAttribute(eXmlChartDef.ATT_AXIS_COLOR, m_MyLine.HexaColor));
 				builder.Append(Converter.GetXmlAttribute(eXmlChartDef.ATT_AXIS_SIZE, m_MyLine.Size));
-				builder.Append(Converter.GetXmlAttribute(eXmlChartDef.ATT_AXIS_IS_VISIBLE, m_MyLine.IsVisible));
+				builder.Append(Converter.GetXmlAttribute(eXmlChartDef.ATT_AXIS_IS_GRADUATION, m_isGraduation));
 				builder.Append(Converter.GetXmlAttribute(eXmlChartDef.ATT_AXIS_AUTO_SCALE, m_isAutoScale));
 				builder.Append(Converter.GetXmlAttribute(eXmlChartDef.ATT_AXIS_SCALE_MIN, m_nScaleMin));
 				builder.Append(Converter.GetXmlAttribute(eXmlChartDef.ATT_AXIS_SCALE_MAX, m_nScaleMax));
@@ -1948,6 +1947,7 @@ namespace DranoRo
 				builder.Append(Converter.GetXmlAttribute(eXmlChartDef.ATT_FONT_SIZE, m_nFontSize));
 				builder.Append(Converter.GetXmlAttribute(eXmlChartDef.ATT_FONT_BOLD, m_isBold));
 				builder.Append(Converter.GetXmlAttribute(eXmlChartDef.ATT_FONT_ITALIC, m_isItalic));
+				builder.Append(Converter.GetXmlAttribute(eXmlChartDef.ATT_FONT_UNDERLINE, m_isUnderline));
 				builder.Append(Converter.GetXmlAttribute(eXmlChartDef.ATT_FONT_COLOR, m_strFontForeColor));
 				builder.Append(Converter.GetXmlAttribute(eXmlChartDef.ATT_FONT_ALIGN, m_nAlign));
 				builder.Append("/>");
