@@ -689,13 +689,15 @@ namespace DranoRo
         /// <returns></returns>
         private int InitLegendDataFillEffect(ref N3DCHARTLib.NLegendData data, int SerieIndex)
         {
+            // With no fill effects the legend mark keeps the chart's own appearance.
+            if (Template.Definition.FillEffects.Count == 0)
+                return SerieIndex;
             N3DCHARTLib.NFillEffect oFx = data.MarkFillEffect();
             InitFillEffect(ref oFx, Template.Definition.FillEffects[SerieIndex]);
             N3DCHARTLib.NLineProperties oLine = data.MarkLineProperties();
             InitLine(ref oLine, Template.Definition.FillEffects[SerieIndex].Border);
             // Fill effects are reused in a cycle: with 3 effects, entries 0,1,2,3,4 get effects
-            // 0,1,2,0,1. An empty FillEffects list makes the indexing above fail, since no count
-            // check is made.
+            // 0,1,2,0,1. An empty FillEffects list is handled by the early return above.
             SerieIndex++;
             if (SerieIndex == Template.Definition.FillEffects.Count)
                 SerieIndex = 0;
