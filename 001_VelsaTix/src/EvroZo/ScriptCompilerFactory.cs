@@ -205,6 +205,7 @@ namespace EvroZo
         private class DefaultSyvonixScript : CompilerBase
 		{
             private bool m_isCountResult = true;
+            private Hashtable m_VisitedQuestions = new Hashtable();
 
             public DefaultSyvonixScript()
             {}
@@ -258,6 +259,7 @@ namespace EvroZo
                     // "(-1|420)" from matching.
                     string MyWord = "(-1|" + QuestionId;
 
+                    m_VisitedQuestions.Clear();
                     if( IsRedudancyError(Script, MyWord) )
                     {
                         return false;
@@ -302,6 +304,10 @@ namespace EvroZo
                 string MyScript;
                 foreach( object KeyObject in MyCalculatedQuestionDefinition.Keys )
                 {
+                    if (m_VisitedQuestions.ContainsKey(KeyObject))
+                        continue;
+                    m_VisitedQuestions.Add(KeyObject, true);
+
                     MyScript = MyCalculatedQuestionDefinition[KeyObject].ToString();
 
                     if ((MyScript.IndexOf(Pattern + ":") != -1) || (MyScript.IndexOf(Pattern + ")") != -1))
@@ -313,8 +319,8 @@ namespace EvroZo
                     else
                     {
                         // The recursion follows each referenced definition in turn. Only a
-                        // reference to Pattern ends it with true; any other reference is expanded
-                        // further.
+                        // reference to Pattern ends it with true; any other reference not yet
+                        // visited is expanded further.
                         if( IsRedudancyError(MyScript, Pattern) )
                             return true;
                     }
@@ -482,6 +488,7 @@ namespace EvroZo
             private string m_strLevelKey = string.Empty;
             private Hashtable m_arrLevel = new Hashtable();
             private Hashtable m_arrItemByLevel = new Hashtable();
+            private Hashtable m_arrOpenTemplates = new Hashtable(StringComparer.OrdinalIgnoreCase);
 
             private HierarchicalRulesKeywords m_MyKeywords = HierarchicalRulesKeywords.GetInstance();
 
@@ -606,6 +613,13 @@ namespace EvroZo
                     return null;
                 }
 
+                if (m_arrOpenTemplates.ContainsKey(Key))
+                {
+                    MyException = new HierarchicalRulesException("The template '" + Key + "' calls itself", TemplateRule);
+
+                    return null;
+                }
+
                 string MySQL = "SELECT Rules FROM RulesTemplate WHERE TemplateKey='" + TelneNo.Query.FormatString(Key) + "'";
 
                 IDataReader MyResultSet = (IDataReader)m_MyQuery.GetReader(MySQL);
@@ -666,7 +680,15 @@ namespace EvroZo
 
                 // The expanded template is itself expanded, which lets templates call other
                 // templates.
-                return GetSyntaxTreeWithTemplates(MySyntaxTree);
+                m_arrOpenTemplates.Add(Key, true);
+                try
+                {
+                    return GetSyntaxTreeWithTemplates(MySyntaxTree);
+                }
+                finally
+                {
+                    m_arrOpenTemplates.Remove(Key);
+                }
             }
 
             /// <summary>
