@@ -214,6 +214,7 @@ namespace EvroZo
 				string gowrk4 = Script;
 
 				// the goal here is to get the associated key of source and replace it to target survey
+				int offset = 0;
 				Regex sourceRegex = new Regex( @"(-?\d+\|-?\d+(?:@(?:[0-9;-]*)@\d+)?):?(\d+)?", RegexOptions.Multiline);
 				MatchCollection matches = sourceRegex.Matches( Script);
 			
@@ -226,10 +227,12 @@ namespace EvroZo
 
 						if (gotargetkey != string.Empty) 
 						{
-							// Replace swaps every copy of the source key. One unmapped key makes
+							// Each matched source key is swapped at its own position. One unmapped key makes
 							// the whole conversion return empty, and the reason is left in
 							// LastException.
-							gowrk4 = gowrk4.Replace( gosourcekey, gotargetkey);
+							int index = aMatch.Groups[ 1].Index + offset;
+							gowrk4 = gowrk4.Remove( index, gosourcekey.Length).Insert( index, gotargetkey);
+							offset += gotargetkey.Length - gosourcekey.Length;
 						}
 						else
 						{
