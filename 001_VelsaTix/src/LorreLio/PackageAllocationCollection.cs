@@ -101,9 +101,9 @@ namespace LorreLio
                 pAlloc.GroupId = (int)reader["GroupId"];
                 pAlloc.UserId = (int)reader["UserId"];
 
-                // A UserId of 0 marks a group allocation, so AllocatedName holds the group name.
-                // Any other value, including a negative one, is treated as a user row.
-                if (pAlloc.UserId == 0)
+                // A UserId of 0 or less marks a group allocation, so AllocatedName holds the group name.
+                // Any positive value is treated as a user row.
+                if (pAlloc.UserId <= 0)
                 {
                     pAlloc.GroupName = reader["AllocatedName"].ToString();
                     pAlloc.UserName = "";
