@@ -113,9 +113,8 @@ namespace LorreLio
         /// <returns></returns>
         public bool ContainsKey(string key)
         {
-            // Checks whole-question exclusions only, so a key that has only response rules returns
-            // false.
-            return m_arrQuestions.ContainsKey(key);
+            // Checks both whole-question and response-level exclusions.
+            return m_arrQuestions.ContainsKey(key) || m_arrResponses.ContainsKey(key);
         }
 
         /// <summary>
