@@ -450,6 +450,9 @@ namespace LorreLio
 			// Users are moved to the standard profile before the row is removed, so no user keeps
 			// an id that points to a deleted profile. If the update fails, the profile is not
 			// deleted.
+			if (!CanDelete())
+				return false;
+
 			String strReassignRights = "UPDATE AV_Users SET RightId="+DEFAULT_RIGHT_USER_ID+" WHERE RightId="+Id;
 
 			Query ReassignRightsQuery = QueryFactory.GetQuery();
