@@ -1060,6 +1060,8 @@ namespace MelveZo
                 }
 
                 short nRet = SyvonixVistaCtrl.LoadNewSurvey(m_nSurveyId);
+                ExecuteCommand();
+
                 if (nRet == 0)
                     return true;
 
@@ -1095,6 +1097,8 @@ namespace MelveZo
                 }
 
                 short nRet = SyvonixVistaCtrl.UnloadSurvey(m_nSurveyId);
+                ExecuteCommand();
+
                 if (nRet == 0)
                     return true;
 
@@ -1248,7 +1252,8 @@ namespace MelveZo
                 if (m_MyServer == null)
                     return;
 
-                IServerCollection col =  ((m_MySurvey != null) ? m_MyServer.GetMirroringServers() : ServerFactory.GetServerCollection());
+                // A survey is loaded or unloaded on the mirrors of its server only, not on every server.
+                IServerCollection col =  ((m_MySurvey != null || m_nCommand == eCommand.LoadNewSurvey || m_nCommand == eCommand.UnloadSurvey) ? m_MyServer.GetMirroringServers() : ServerFactory.GetServerCollection());
                 IEnumerator<IServer> ienumServer = col.GetEnumerator();
 
                 Hashtable Mirrors = new Hashtable();
@@ -1394,10 +1399,13 @@ namespace MelveZo
                 }
                 set
                 {
-                    if (!m_arrItems.ContainsKey(Key))
-                        return;
+                    lock (m_arrItems)
+                    {
+                        if (!m_arrItems.ContainsKey(Key))
+                            return;
 
-                    m_arrItems[Key] = value;
+                        m_arrItems[Key] = value;
+                    }
                 }
             }
 
@@ -1410,16 +1418,19 @@ namespace MelveZo
                     Item.Timeout = ITEM_TIMEOUT_IN_MINUTE;
                 Item.ExpirationDate = DateTime.Now.AddMinutes(Item.Timeout);
 
-                if (m_arrItems.ContainsKey(Item.Key))
+                lock (m_arrItems)
                 {
-                    m_arrItems[Item.Key] = Item;
-                }
-                else
-                {
-                    if (m_arrItems.Count >= m_nMaxSize)
-                        Collect();
+                    if (m_arrItems.ContainsKey(Item.Key))
+                    {
+                        m_arrItems[Item.Key] = Item;
+                    }
+                    else
+                    {
+                        if (m_arrItems.Count >= m_nMaxSize)
+                            Collect();
                     
-                    m_arrItems.Add(Item.Key, Item);
+                        m_arrItems.Add(Item.Key, Item);
+                    }
                 }
             }
 
@@ -1438,29 +1449,38 @@ namespace MelveZo
 
             public void Remove(string SessionId)
             {
-                ArrayList Keys = new ArrayList();
-
-                foreach (object Key in m_arrItems.Keys)
+                lock (m_arrItems)
                 {
-                    ICacheable Item = (ICacheable)m_arrItems[Key];
+                    ArrayList Keys = new ArrayList();
 
-                    if (Item.SessionId == SessionId)
-                        Keys.Add(Key);
+                    foreach (object Key in m_arrItems.Keys)
+                    {
+                        ICacheable Item = (ICacheable)m_arrItems[Key];
+
+                        if (Item.SessionId == SessionId)
+                            Keys.Add(Key);
+                    }
+
+                    for (int nIndex = 0; nIndex < Keys.Count; nIndex++)
+                        m_arrItems.Remove(Keys[nIndex]);
                 }
-
-                for (int nIndex = 0; nIndex < Keys.Count; nIndex++)
-                    m_arrItems.Remove(Keys[nIndex]);
             }
             public void Remove(ICacheable Item)
             {
-                if (!m_arrItems.ContainsKey(Item.Key))
-                    return;
+                lock (m_arrItems)
+                {
+                    if (!m_arrItems.ContainsKey(Item.Key))
+                        return;
 
-                m_arrItems.Remove(Item.Key);
+                    m_arrItems.Remove(Item.Key);
+                }
             }
             public void Clear()
             {
-                m_arrItems.Clear();
+                lock (m_arrItems)
+                {
+                    m_arrItems.Clear();
+                }
             }
 
             private void Collect()
