@@ -54,7 +54,8 @@ namespace MelveZo
         {
             string cleanValue = CleanStringForNumberFormatting(Value);
             double result;
-            if (double.TryParse(cleanValue, out result))
+            if (double.TryParse(cleanValue, System.Globalization.NumberStyles.Float, GetNumberCultureInfo(), out result)
+                || double.TryParse(cleanValue, out result))
             {
                 return result;
             }
