@@ -66,7 +66,7 @@ namespace MelveZo
         public override void Insert(int index, T item)
         {
 			int pos = index;
-			int tmpPos = GetIndex(item);
+			int tmpPos = m_isTransaction ? FindPosition(item.UniqueIdentifier) : GetIndex(item);
 			if (tmpPos != NOT_FOUND)
 			{
 				// Removing an earlier copy shifts later items down by one. Moving an item from 1
@@ -227,16 +227,8 @@ namespace MelveZo
             {
 				// Insert items from the targeted position
                 Insert(intCurrentTargetIndex, (T)objEnum.Current);
-				// Increment current index
-				intCurrentTargetIndex++;
-				// Check if the item already exists but before the targeted index
-				int intCurrentIndex = GetIndex((T)objEnum.Current);
-				// Inside the loop the index is stale, because Insert's rebuild is suppressed by
-				// the flag. This check therefore reads positions from before this bulk call.
-				if ((intCurrentIndex != NOT_FOUND) && (intCurrentIndex < intCurrentTargetIndex))
-				// Since a new items was added previously
-				// that "shift" existing items upwards, decrement target position
-                    intCurrentTargetIndex--;
+				// The next item goes right after this one, wherever an earlier copy of it stood
+				intCurrentTargetIndex = FindPosition(((T)objEnum.Current).UniqueIdentifier) + 1;
             }
 			m_isTransaction = false;
 			// One rebuild after the loop restores the index for all the inserted items.
@@ -285,6 +277,18 @@ namespace MelveZo
 			// UniqueIdentifier matches.
 			string key = Item.UniqueIdentifier;
 			return GetIndex(key);
+		}
+		/// <summary>
+		/// Find the current position of an identifier by scanning the list, without using the index
+		/// </summary>
+		/// <param name="key">unique identifier to search</param>
+		/// <returns>-1 if not found</returns>
+		private int FindPosition(string key)
+		{
+			for (int i=0; i<Count; i++)
+				if (this[i].UniqueIdentifier == key)
+					return i;
+			return NOT_FOUND;
 		}
 	}
 }
