@@ -78,12 +78,12 @@ namespace MelveZo
                 if (!firstVal)
                     array.Append(",");
 
-                // Strings are quoted without escaping, and other types use ToString. A null
+                // Strings are escaped and quoted, and other types use ToString. A null
                 // element throws on GetType.
                 switch (o.GetType().Name)
                 {
                     case "String":
-                        array.Append("\"" + o + "\"");
+                        array.Append("\"" + EscapeJavascript((string)o) + "\"");
                         break;
                     case "Boolean":
                         array.Append(o.ToString().ToLower());
