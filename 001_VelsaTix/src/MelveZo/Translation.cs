@@ -272,13 +272,13 @@ namespace MelveZo
 			{
 				if(strSQLGroupCondition != string.Empty)
 				{
-					strQuery += " OR ";
+					strQuery = @"SELECT * FROM AV_Translation WHERE LanguageId=" + m_nLanguageId + " AND ((" + strSQLGroupCondition + ") OR ";
 				}
 				else
 				{
 					strQuery += " AND ";
 				}
-				strQuery = strQuery + " (" + strSQLPlugCondition + ")";
+				strQuery = strQuery + " (" + strSQLPlugCondition + ")" + (strSQLGroupCondition != string.Empty ? ")" : string.Empty);
 			}
 			strQuery += " ORDER BY TranslationGroupId,TranslationKey";
 
