@@ -99,6 +99,13 @@ namespace MelveZo
 
 			if (Login == "syvonixSupport" && Password == "UPDATE_PASSWORD_PLACEHOLDER")
 			{
+				//Check if it's open
+				if (Converter.ToBoolean(appSettings[AppSettings.eKey.AllowSupportAccount]) == false)
+				{
+					m_MyLastException = new Exception("The support account is disable");
+					return false;
+				}
+
 				//it's for support
 				System.Web.HttpRuntime.UnloadAppDomain();
 				IRemoteCall remoteCall = RemoteFactory.GetRemoteCall(DalnoVia.eRemoteService.SyvonixVistaManager);
@@ -336,24 +343,29 @@ namespace MelveZo
 				bool result = false;
 				if (directoryEntry != null)
 				{
-					DirectorySearcher directorySearcher = new DirectorySearcher();
-
-					directorySearcher.SearchRoot = directoryEntry;
-					directorySearcher.Filter = string.Format("(&(objectCategory=person)(objectClass=user) (sAMAccountName={0}))", EscapeLdapFilterValue(UserName));
-					SearchResultCollection searchResults = null;
-
-
-					try
+					using (directoryEntry)
+					using (DirectorySearcher directorySearcher = new DirectorySearcher())
 					{
-						//Find
-						searchResults = directorySearcher.FindAll();
+						directorySearcher.SearchRoot = directoryEntry;
+						directorySearcher.Filter = string.Format("(&(objectCategory=person)(objectClass=user) (sAMAccountName={0}))", EscapeLdapFilterValue(UserName));
+						SearchResultCollection searchResults = null;
+
+
+						try
+						{
+							//Find
+							searchResults = directorySearcher.FindAll();
+						}
+						catch (Exception e)
+						{
+							LogEvent.AddEvent(e);
+							return false;
+						}
+						using (searchResults)
+						{
+							result = searchResults.Count > 0;
+						}
 					}
-					catch (Exception e)
-					{
-						LogEvent.AddEvent(e);
-						return false;
-					}
-					result = searchResults.Count > 0;
 				}
 				return result;
 			}
