@@ -217,6 +217,10 @@ namespace MelveZo
 
             ZipEntry entry = objUnzip.GetNextEntry();
 
+            if (!dirExtract.EndsWith(Path.DirectorySeparatorChar.ToString()) && !dirExtract.EndsWith(Path.AltDirectorySeparatorChar.ToString()))
+            {
+                dirExtract += Path.DirectorySeparatorChar;
+            }
             Directory.CreateDirectory(dirExtract);
             string baseFullPath = Path.GetFullPath(dirExtract);
 
@@ -261,7 +265,9 @@ namespace MelveZo
                 catch (Exception ex)
                 {
                     this.LastException = ex;
-                    entry = null;
+                    objUnzip.Close();
+                    objFile.Close();
+                    return false;
                 }
             }
 
@@ -273,7 +279,10 @@ namespace MelveZo
 
         private static bool IsInsideDirectory(string baseFullPath, string path)
         {
-            return Path.GetFullPath(path).StartsWith(baseFullPath, StringComparison.OrdinalIgnoreCase);
+            string basePrefix = baseFullPath.EndsWith(Path.DirectorySeparatorChar.ToString())
+                                    ? baseFullPath
+                                    : baseFullPath + Path.DirectorySeparatorChar;
+            return Path.GetFullPath(path).StartsWith(basePrefix, StringComparison.OrdinalIgnoreCase);
         }
 
         public Exception LastException { get; private set; }
