@@ -41,10 +41,11 @@ namespace MelveZo
                 // under 2 GB. This call closes the source stream.
                 int size = (int)stream.Length;
                 byte[] buffer = new byte[size];
-                stream.Read(buffer, 0, (int)size);
+                int read = 0, n;
+                while (read < size && (n = stream.Read(buffer, read, size - read)) > 0) read += n;
                 stream.Close();
 
-                _zipOutputStream.Write(buffer, 0, (int)size);
+                _zipOutputStream.Write(buffer, 0, read);
                 return true;
             }
             catch (Exception ex)
