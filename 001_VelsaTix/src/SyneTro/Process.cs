@@ -295,7 +295,19 @@ namespace SyneTro
 				return false;
 			}
 
-			if (!m_MyProcess.Start())
+			bool isStarted;
+			try
+			{
+				isStarted = m_MyProcess.Start();
+			}
+			catch (Exception ex)
+			{
+				SetException(ex);
+				if (m_MyCheckingTimer != null)
+					m_MyCheckingTimer.Stop();
+				return false;
+			}
+			if (!isStarted)
 			{
 				SetException(new Exception("Cannot start the process"));
 				if (m_MyCheckingTimer != null)
