@@ -474,7 +474,7 @@ namespace SyneTro
 							//set to the first day of month
 							now = now.AddDays(-(now.Day - 1));
 							now = now.AddMonths(1);
-							now = new DateTime(now.Year, now.Month, _mPeriodicity.Day, _mPeriodicity.Hour, _mPeriodicity.Minute, 0);
+							now = new DateTime(now.Year, now.Month, Math.Max(1, Math.Min(_mPeriodicity.Day, DateTime.DaysInMonth(now.Year, now.Month))), _mPeriodicity.Hour, _mPeriodicity.Minute, 0);
 							next = now.ToOADate();
 
 							break;
@@ -932,9 +932,9 @@ namespace SyneTro
 
 				//Then we starting the poll
 				Query q = QueryFactory.GetQuery();
-				// Clears flags left over from a previous process run. Without this, tasks
-				// interrupted by a shutdown would never match the due query.
-				q.Execute("UPDATE AV_Tasks SET IsRunning=0, PID=0");
+				// Clears flags left over from a previous process run on tasks that were not
+				// resumed above, so the resumed ones are not picked up as due again.
+				q.Execute("UPDATE AV_Tasks SET IsRunning=0, PID=0 WHERE isDeleted<>0 OR IsDisabled<>0");
 				_mPoolTimer.Start();
 				// Runs at once so that due tasks do not wait for the first 30 s tick.
 				Execute();
