@@ -290,6 +290,7 @@ namespace TelneNo
 
 			// The list is replaced only after a successful query, so a failed load keeps the
 			// earlier items.
+			this.m_oException		= null;
 			m_Collection			= new HashList();
 			while (Reader.Read())
 			{
@@ -368,6 +369,13 @@ namespace TelneNo
 		{
 			get{return m_Collection;}
 			set{m_Collection = value;}
+		}
+		/// <summary>
+		/// Gets the error of the last failed load, or null if the last load succeeded
+		/// </summary>
+		public Exception LastException
+		{
+			get{return m_oException;}
 		}
 		#endregion
 
