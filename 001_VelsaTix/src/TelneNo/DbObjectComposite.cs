@@ -179,11 +179,11 @@ namespace TelneNo
 			get { return this["isDeleted"].ValueAsBool; }
 		}
 		/// <summary>
-		/// Reads the same UserId column as CreatedBy.
+		/// Reads the DeletedBy column written by Delete.
 		/// </summary>
 		public int DeletedBy	
 		{
-			get { return this["UserId"].ValueAsInt; }
+			get { return this["DeletedBy"].ValueAsInt; }
 		}
 		public double DeletionDate
 		{
