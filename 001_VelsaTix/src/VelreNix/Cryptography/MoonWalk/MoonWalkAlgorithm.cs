@@ -9,6 +9,7 @@ namespace VelreNix.Cryptography.MoonWalk
     public class MoonWalkAlgorithm
     {
         private static Hashtable _EncryptionKeys;
+        private static readonly object _EncryptionKeysLock = new object();
 
         private static void InitEncryptionKeys()
         {
@@ -18,6 +19,8 @@ namespace VelreNix.Cryptography.MoonWalk
 
         private static void SetEncryptionKey(string Key, string Secret)
         {
+            lock (_EncryptionKeysLock)
+            {
             InitEncryptionKeys();
 
             DateTime ExpireDate = DateTime.Now.AddMinutes(1d);
@@ -26,15 +29,20 @@ namespace VelreNix.Cryptography.MoonWalk
                 _EncryptionKeys[Key] = ExpireDate.ToOADate().ToString().Replace(",", ".") + "|" + Secret;
             else
                 _EncryptionKeys.Add(Key, ExpireDate.ToOADate() + "|" + Secret);
+            }
         }
 
         private static string GetSecret(string Key)
         {
+            string SecretAndTimer;
+            lock (_EncryptionKeysLock)
+            {
             InitEncryptionKeys();
             if (!_EncryptionKeys.ContainsKey(Key))
                 return string.Empty;
 
-            string SecretAndTimer = _EncryptionKeys[Key].ToString();
+            SecretAndTimer = _EncryptionKeys[Key].ToString();
+            }
             string[] Datas = SecretAndTimer.Split('|');
             if (Datas.Length != 2)
                 return string.Empty;
@@ -97,7 +105,7 @@ namespace VelreNix.Cryptography.MoonWalk
                                    },
                                 mEnc=[],i,j,r,o,v,f,fn;
                         for(i=0;i<m.length;i++){
-                                r=Math.round(s[i]*s[s.length-(i+1)]);
+                                r=Math.round(s[i%s.length]*s[s.length-((i%s.length)+1)]);
                                 mEnc[i]=m.charCodeAt(i)*r;
                             }
                         o='';
@@ -159,7 +167,7 @@ namespace VelreNix.Cryptography.MoonWalk
 	        int l=sTokens.Length-1;
 	        System.Collections.ArrayList aRed=new System.Collections.ArrayList();
             for (int i=0;i<l;i++){
-		        double drm=(int)aRand[i]*(int)aRand[aRand.Count-(i+1)];
+		        double drm=(int)aRand[i%aRand.Count]*(int)aRand[aRand.Count-((i%aRand.Count)+1)];
 		        double ds=System.Math.Round(drm);
 		        aRed.Add(System.Convert.ToInt64(ds));
             }
