@@ -43,16 +43,22 @@ namespace VelreNix.Cryptography.TwoFish
 
         public override void GenerateIV()
         {
-            this.IV = new byte[16];
+            byte[] iv = new byte[16];
+            using (RandomNumberGenerator rng = RandomNumberGenerator.Create())
+            {
+                rng.GetBytes(iv);
+            }
+            this.IV = iv;
         }
 
         public override void GenerateKey()
         {
-            this.Key = new byte[this.KeySize / 8];
-            for (int count = Key.GetLowerBound(0); count < Key.GetUpperBound(0); count++)
+            byte[] key = new byte[this.KeySize / 8];
+            using (RandomNumberGenerator rng = RandomNumberGenerator.Create())
             {
-                Key[count] = 0;
+                rng.GetBytes(key);
             }
+            this.Key = key;
         }
 
         public override CipherMode Mode
