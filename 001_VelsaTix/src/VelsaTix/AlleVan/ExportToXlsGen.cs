@@ -280,6 +280,7 @@ namespace VelsaTix.AlleVan
             string sheetName = GetSheetName(dataTable.Name);
             foreach (IXlsWorkbook book in _mArrXlsBook)
                 masterSheets.Add(book.AddWorksheet(sheetName));
+            _mMyStylesCache.Clear();
 
             IEnumerator<IXlsWorksheet> sheets = masterSheets.GetEnumerator();
             for (int indexRow = 0; indexRow < dataTable.Count; indexRow++)
@@ -465,10 +466,9 @@ namespace VelsaTix.AlleVan
         private double GetXlsNumber(object value)
         {
             string text = value.ToString();
-            // The thousands separator is only stripped when it is a comma; other separators are
-            // left in the text.
-            if (_mStrThousandSeparator == ",")
-                text = text.Replace(",", string.Empty);
+            // The thousands separator is stripped whenever it differs from the decimal symbol.
+            if (!string.IsNullOrEmpty(_mStrThousandSeparator) && _mStrThousandSeparator != _mStrDecimalSymbol)
+                text = text.Replace(_mStrThousandSeparator, string.Empty);
             if (_mStrDecimalSymbol != ".")
                 text = text.Replace(_mStrDecimalSymbol, ".");
             double number = Converter.ToDouble(text);
@@ -621,10 +621,9 @@ namespace VelsaTix.AlleVan
             nomalstyle.Font.Color = Converter.HexToInt(cell.CSSStyles.Font.HexaForeColor == string.Empty
                                                            ? "#000000"
                                                            : cell.CSSStyles.Font.HexaForeColor);
-            // A missing background color falls back to "#000000".
-            nomalstyle.Pattern.BackgroundColor = Converter.HexToInt(cell.CSSStyles.Font.HexaBackColor == string.Empty
-                                                                        ? "#000000"
-                                                                        : cell.CSSStyles.Font.HexaBackColor);
+            // A background color is only set when one is given.
+            if (cell.CSSStyles.Font.HexaBackColor != string.Empty)
+                nomalstyle.Pattern.BackgroundColor = Converter.HexToInt(cell.CSSStyles.Font.HexaBackColor);
             switch ((CSSFont.eVerticalAlign)cell.CSSStyles.Font.VerticalAlign)
             {
                 case CSSFont.eVerticalAlign.Bottom:
