@@ -135,6 +135,7 @@ namespace VelsaTix.Core {
         }
 
         private static AppSettings _settings;
+        private static readonly object SyncRoot = new object();
         public const string RegistryPath = @"Software\Sample Vendor\SyvonixVistaServer\Settings\";
         public const string RegistryKeySyvonixConfigPath = "SyvonixConfigPath";
 
@@ -245,7 +246,9 @@ namespace VelsaTix.Core {
         /// Initialises this instance.
         /// </summary>
         public void Reload() {
-            Init();
+            lock (SyncRoot) {
+                Init();
+            }
         }
 
         /// <summary>
@@ -402,6 +405,10 @@ namespace VelsaTix.Core {
                         if (curNode.ChildNodes[j].Attributes != null)
                             Add(curNode.Name, curNode.ChildNodes[j].Attributes[XmlAttId].Value, curNode.ChildNodes[j].Attributes["v"].Value);
                     }
+                }
+
+                if (!_configuration.ContainsKey(XmlSettingsNode)) {
+                    _configuration.Add(XmlSettingsNode, new HashList());
                 }
 
                 // Load db server settings
@@ -637,7 +644,7 @@ namespace VelsaTix.Core {
         /// </summary>
         private void LoadWithDatabase() {
             // Queries
-            Query qry = QueryFactory.GetQuery(this[eKey.DbMain]);
+            Query qry = QueryFactory.GetQuery(this[XmlSettingsNode, KeyDbMain]);
 
             string sqlString = "SELECT * FROM AV_Servers where ServerName='" +
                                MachineInfo.GetName().Replace("'", "''") + "'";
@@ -1004,14 +1011,20 @@ namespace VelsaTix.Core {
         /// </summary>
         public string this[eKey key] {
             get {
-                if (DefaultSettings == null) {
-                    return null;
-                }
+                lock (SyncRoot) {
+                    if (DefaultSettings == null) {
+                        return null;
+                    }
 
-                if (!DefaultSettings.ContainsKey(KeyToString(key))) {
-                    Reload();
+                    if (!DefaultSettings.ContainsKey(KeyToString(key))) {
+                        Reload();
+                    }
+                    HashList settings = DefaultSettings;
+                    if (settings == null || !settings.ContainsKey(KeyToString(key))) {
+                        return null;
+                    }
+                    return settings[KeyToString(key)].ToString();
                 }
-                return DefaultSettings[KeyToString(key)].ToString();
             }
             set
             {DefaultSettings[KeyToString(key)]=value;}
@@ -1185,17 +1198,20 @@ namespace VelsaTix.Core {
         /// </summary>
         /// <returns>The shared instance.</returns>
         public static AppSettings GetInstance() {
-            if (_settings == null) {
-                _settings = new AppSettings();
-            }
-            else {
-                // If a reload or an update broke the config
-                if (_settings.DefaultSettings.Count == 0) {
+            lock (SyncRoot) {
+                if (_settings == null) {
                     _settings = new AppSettings();
                 }
-            }
+                else {
+                    // If a reload or an update broke the config
+                    HashList current = _settings.DefaultSettings;
+                    if (current == null || current.Count == 0) {
+                        _settings = new AppSettings();
+                    }
+                }
 
-            return _settings;
+                return _settings;
+            }
         }
 
         #region Config file creation and modification
