@@ -76,8 +76,8 @@ namespace VelsaTix.Core
 		{
 			int newIndex = index;
 			// An item already present is moved rather than duplicated, found by identifier rather
-			// than by reference.
-			int oldIndex = GetIndex(item);
+			// than by reference; inside a batch the index is frozen, so the list is scanned.
+			int oldIndex = _isTransaction ? FindPosition(item) : GetIndex(item);
 
 			// The item already exists.
 			if (oldIndex != NotFound)
@@ -190,10 +190,9 @@ namespace VelsaTix.Core
 
 			while (itemList.MoveNext())
 			{
-				// Goes straight to the base list, so items are neither checked for duplicate
-				// identifiers nor added to the index, and no rebuild follows; they stay unfindable
-				// until a later change rebuilds the index.
-				base.Add(itemList.Current);
+				// Goes through the single-item Add, so duplicate identifiers are dropped and each
+				// item is indexed as it is added.
+				Add(itemList.Current);
 			}
 
 			_isTransaction = false;
@@ -229,9 +228,9 @@ namespace VelsaTix.Core
             if (targetIndex == NotFound)
 				return;
 
-			// Puts the new item at the target's position, ahead of the target, and leaves the
-			// index unrebuilt and duplicates unchecked.
-			base.Insert(targetIndex, itemToInsert);
+			// Puts the new item at the target's position, ahead of the target; the single-item
+			// Insert moves an existing copy and rebuilds the index.
+			Insert(targetIndex, itemToInsert);
 		}
 
 		/// <summary>
@@ -263,19 +262,11 @@ namespace VelsaTix.Core
 			while (itemList.MoveNext())
 			{
                 
-				// The base Insert adds without removing an existing copy, so an item already
-				// present ends up in the list twice.
-				base.Insert(currentIndex, itemList.Current);
-                currentIndex++;
-				// The index is frozen during the batch, so this finds only positions from before
-				// the batch started.
-				int oldIndex = GetIndex(itemList.Current);
-
-				// We had a current index before insertion
-				if (oldIndex != NotFound && oldIndex < currentIndex)
-				{
-					currentIndex--;
-				}
+				// The single-item Insert removes an existing copy first, so an item already
+				// present is moved rather than duplicated.
+				Insert(currentIndex, itemList.Current);
+				// The next item goes right after this one, wherever an earlier copy of it stood.
+				currentIndex = FindPosition(itemList.Current) + 1;
 			}
 
 			_isTransaction = false;
@@ -331,6 +322,23 @@ namespace VelsaTix.Core
 			string uniqueIdentifier = ((IExtendedListItem)item).UniqueIdentifier;
 			
 			return GetIndex(uniqueIdentifier);
+		}
+
+		/// <summary>
+		/// Returns the current position of an item by scanning the list, without the index.
+		/// </summary>
+		/// <param name="item">The item we are looking for in the items.</param>
+		/// <returns>The position of the element, otherwise -1.</returns>
+		private int FindPosition(T item)
+		{
+			string uniqueIdentifier = ((IExtendedListItem)item).UniqueIdentifier;
+
+			for (int index = 0; index < Count; index++)
+			{
+				if (((IExtendedListItem)this[index]).UniqueIdentifier == uniqueIdentifier)
+					return index;
+			}
+			return NotFound;
 		}
 		#endregion
 	}
