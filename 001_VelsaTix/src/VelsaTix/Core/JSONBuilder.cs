@@ -120,9 +120,9 @@ namespace VelsaTix.Core
                 switch (o.GetType().Name)
                 {
                     case "String":
-                        // Strings in an array are quoted but not escaped, unlike single values
+                        // Strings in an array are quoted and escaped, like single values
                         // written through Append with escaping.
-                        builder.Append("\"" + (o == null ? null : o.ToString()) + "\"");
+                        builder.Append("\"" + (o == null ? null : EscapeJavascript(o.ToString())) + "\"");
                         break;
                     case "Boolean":
                         builder.Append(o.ToString().ToLower());
