@@ -121,8 +121,8 @@ namespace VelsaTix.Core
                             // String start (or end) in single quoting
                         case '\'':	// Single quote
                             // A quote preceded by a backslash is treated as escaped and does not
-                            // toggle the string state; only the single previous character is
-                            // checked, so an escaped backslash before a quote is misread.
+                            // toggle the string state; a backslash that is itself escaped does
+                            // not escape the quote.
                             if (!_inDoubleString && _prevChar != '\\')
                             {
                                 _inSingleString = !_inSingleString;
@@ -166,7 +166,7 @@ namespace VelsaTix.Core
                             break;
                     }
 
-                    _prevChar = chars;
+                    _prevChar = (chars == '\\' && _prevChar == '\\') ? '\0' : chars;
                 }
 
                 return output.ToString();
@@ -243,6 +243,9 @@ namespace VelsaTix.Core
                             break;
 
                             // Space can be ignored
+                        case '\r':
+                        case '\n':
+                        case '\t':
                         case ' ':
                             if (InString())
                             {
@@ -255,7 +258,7 @@ namespace VelsaTix.Core
                             break;
                     }
 
-                    _prevChar = chars;
+                    _prevChar = (chars == '\\' && _prevChar == '\\') ? '\0' : chars;
                 }
 
                 return output.ToString();
