@@ -20,8 +20,11 @@ namespace VelsaTix.Core
             {
                 // The handler runs on a thread-pool thread, so Trigger returns before any
                 // subscriber has finished. BeginInvoke works only on a delegate with a single
-                // target; a multicast event throws here.
-                handler.BeginInvoke(sender, args, EndTrigger, null);
+                // target, so each subscriber is invoked separately.
+                foreach (LogEventHandler single in handler.GetInvocationList())
+                {
+                    single.BeginInvoke(sender, args, EndTrigger, null);
+                }
             }
         }
 
