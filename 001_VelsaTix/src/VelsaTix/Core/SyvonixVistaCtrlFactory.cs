@@ -1162,8 +1162,8 @@ namespace VelsaTix.Core
             }
 
             /// <summary>
-            /// Fire-and-forget. One task per mirror runs the same AtomicCommand object, and their
-            /// results and exceptions are never observed by the caller.
+            /// Fire-and-forget. One task runs the same AtomicCommand object on each mirror in turn,
+            /// and its results and exceptions are never observed by the caller.
             /// </summary>
             private void ExecuteAtomicCommandAsync(AtomicCommand atomicCommand)
             {
@@ -1172,10 +1172,13 @@ namespace VelsaTix.Core
 
                 var mirroringServiers = CurrentServer.GetMirroringServers();
 
-                foreach (var server in mirroringServiers)
+                Task.Factory.StartNew(() =>
                 {
-                    Task.Factory.StartNew(() => atomicCommand.Execute(server));
-                }
+                    foreach (var server in mirroringServiers)
+                    {
+                        atomicCommand.Execute(server);
+                    }
+                });
             }
 
             public short ReloadAllSurveysAtomic()
@@ -1380,7 +1383,7 @@ namespace VelsaTix.Core
             {
                 if (server == null) return;
 
-                // The control is shared by every mirror task of this command, and each call
+                // The control is shared by every mirror of this command, and each call
                 // reconfigures it for its own server.
                 var returnValue = InitSyvonixVistaCtrlInServer(ref _syvonixVistaCtrl, server);
 
