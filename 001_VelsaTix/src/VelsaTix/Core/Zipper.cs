@@ -89,7 +89,7 @@ namespace VelsaTix.Core
                     // it with no data.
                     if (!File.Exists(path)) 
                         continue;
-                    var fileStream = new FileStream(path, FileMode.Open);
+                    var fileStream = new FileStream(path, FileMode.Open, FileAccess.Read);
 
                     // The whole file is read into one buffer, and the cast to int limits a file to
                     // int.MaxValue bytes.
@@ -230,57 +230,66 @@ namespace VelsaTix.Core
 
             var fsInput = new FileStream(ZipPath, FileMode.Open, FileAccess.Read);
             var zipInputStream = new ZipInputStream(fsInput);
-            ZipEntry currEntry = zipInputStream.GetNextEntry();
-
-            Directory.CreateDirectory(dirExtract);
-
-            while (currEntry != null)
+            try
             {
-                // An entry that would land outside dirExtract is skipped and recorded in
-                // LastException, and extraction goes on, so true can be returned with entries left
-                // out.
-                if (!IsInsideDirectory(dirExtract, currEntry.Name))
-                    LastException = new Exception(string.Format("The entry '{0}' is outside of the extraction directory", currEntry.Name));
-                else if (currEntry.IsDirectory)
-                    Directory.CreateDirectory(dirExtract + currEntry.Name);
-                else
+                ZipEntry currEntry = zipInputStream.GetNextEntry();
+
+                Directory.CreateDirectory(dirExtract);
+
+                while (currEntry != null)
                 {
-
-                    if (!Directory.Exists(dirExtract + Path.GetDirectoryName(currEntry.Name)))
-                        Directory.CreateDirectory(dirExtract + Path.GetDirectoryName(currEntry.Name));
-
-                    var fsOutput = new FileStream(dirExtract + currEntry.Name, FileMode.Create, FileAccess.Write);
-
-                    const int dwSize = 4096;
-                    var data = new byte[dwSize];
-                    int iSize;
-                    // The final Read of 0 bytes leads to a zero-length Write, which writes
-                    // nothing.
-                    do
+                    // An entry that would land outside dirExtract is skipped and recorded in
+                    // LastException, and extraction goes on, so true can be returned with entries left
+                    // out.
+                    if (!IsInsideDirectory(dirExtract, currEntry.Name))
+                        LastException = new Exception(string.Format("The entry '{0}' is outside of the extraction directory", currEntry.Name));
+                    else if (currEntry.IsDirectory)
+                        Directory.CreateDirectory(dirExtract + currEntry.Name);
+                    else
                     {
-                        iSize = zipInputStream.Read(data, 0, dwSize);
-                        fsOutput.Write(data, 0, iSize);
+
+                        if (!Directory.Exists(dirExtract + Path.GetDirectoryName(currEntry.Name)))
+                            Directory.CreateDirectory(dirExtract + Path.GetDirectoryName(currEntry.Name));
+
+                        var fsOutput = new FileStream(dirExtract + currEntry.Name, FileMode.Create, FileAccess.Write);
+                        try
+                        {
+                            const int dwSize = 4096;
+                            var data = new byte[dwSize];
+                            int iSize;
+                            // The final Read of 0 bytes leads to a zero-length Write, which writes
+                            // nothing.
+                            do
+                            {
+                                iSize = zipInputStream.Read(data, 0, dwSize);
+                                fsOutput.Write(data, 0, iSize);
+                            }
+                            while (iSize > 0);
+                        }
+                        finally
+                        {
+                            fsOutput.Close();
+                        }
                     }
-                    while (iSize > 0);
 
-                    fsOutput.Close();
-                }
-
-                // A broken entry header ends the loop instead of throwing, and earlier entries
-                // stay on disk.
-                try
-                {
-                    currEntry = zipInputStream.GetNextEntry();
-                }
-                catch (Exception ex)
-                {
-                    LastException = ex;
-                    currEntry = null;
+                    // A broken entry header ends the loop instead of throwing, and earlier entries
+                    // stay on disk.
+                    try
+                    {
+                        currEntry = zipInputStream.GetNextEntry();
+                    }
+                    catch (Exception ex)
+                    {
+                        LastException = ex;
+                        currEntry = null;
+                    }
                 }
             }
-
-            zipInputStream.Close();
-            fsInput.Close();
+            finally
+            {
+                zipInputStream.Close();
+                fsInput.Close();
+            }
             return true;
         }
 
