@@ -40,14 +40,19 @@ namespace VelsaTix.Core
             {
                 // The source stream is read whole from its current position and then closed, so
                 // the caller loses it either way.
-                var size = (int) stream.Length;
+                var size = (int) (stream.Length - stream.Position);
                 var buffer = new byte[size];
                 // Fill the buffer with the data from the file
-                stream.Read(buffer, 0, size);
+                var read = 0;
+                int count;
+                while (read < size && (count = stream.Read(buffer, read, size - read)) > 0)
+                {
+                    read += count;
+                }
                 stream.Close();
 
                 // Write the data from the file to the Zip file
-                _zipOutputStream.Write(buffer, 0, size);
+                _zipOutputStream.Write(buffer, 0, read);
                 return true;
             }
             catch (Exception ex)
