@@ -263,11 +263,12 @@ namespace DalnoVia
 				IServerCollection MirroringServers = MyServer.GetMirroringServers();
 				
 				//*** Only where SyvonixVista is installed (not just support files)
+				List<IServer> ExcludedServers = new List<IServer>();
 				if (Command == RemoteTasksCommand.GENERATE_SURVEY_STRUCTURE) {
 					IEnumerator<IServer> itServer = MirroringServers.GetEnumerator();
 					while (itServer.MoveNext()) {
 						if (itServer.Current.SyvonixVistaWebSiteMode != eSyvonixVistaWebSiteMode.Installed) {
-							MirroringServers.Remove(itServer.Current);
+							ExcludedServers.Add(itServer.Current);
 						}
 					}
 				}
@@ -276,6 +277,7 @@ namespace DalnoVia
 				//*** Instanciate the class
 				MirroringRemoteCall AsynchCall = new MirroringRemoteCall(p_Service, MirroringServers,
 					m_strLastMessage);
+				AsynchCall.ExcludedServers = ExcludedServers;
 				//*** Create a new delegate to make the synchromous call
 				ThreadStart BeginCallDegegate = new ThreadStart(AsynchCall.Call);
 				//*** Create a new thread
@@ -345,6 +347,8 @@ namespace DalnoVia
 			private IServerCollection m_MyServers;
 			//*** The last message to send		
 			private string m_strEncryptedMessage = string.Empty; 
+			//*** Servers that must not receive the message
+			public List<IServer> ExcludedServers = new List<IServer>();
 			
 			public MirroringRemoteCall(eRemoteService Service, IServerCollection Servers,
 				string EncryptedMessage) : base() {
@@ -369,6 +373,9 @@ namespace DalnoVia
 				//*** Send to each server that have the corresponding service & is running (leave those stopped)
 				IEnumerator<IServer> itServer = m_MyServers.GetEnumerator();
 				while (itServer.MoveNext()) {
+					if (ExcludedServers.Contains(itServer.Current)) {
+						continue;
+					}
 					//*** Check that server hasn't been reached already (same PC can be represented as several IP addresses)
 					if (! IDsOfAlreadyServed.ContainsKey(itServer.Current.Id)) {
 						//*** Make sure it's relevant to send avs requests (server is running)
