@@ -47,6 +47,7 @@ namespace VelsaTix.DalnoVia
             private readonly HashList _pool = new HashList();
 
             private eState _state = eState.Stopped;
+            private readonly object _stateLock = new object();
 
             enum eState
             {
@@ -64,12 +65,15 @@ namespace VelsaTix.DalnoVia
             {
                 // Guards against re-entry; a call made while a pass is running returns at once,
                 // and the recursive call at the end of the pass picks up anything added meanwhile.
-                if (_state == eState.Running)
-                    return;
-                if (_pool.Count == 0)
-                    return;
+                lock (_stateLock)
+                {
+                    if (_state == eState.Running)
+                        return;
+                    if (_pool.Count == 0)
+                        return;
 
-                _state = eState.Running;
+                    _state = eState.Running;
+                }
 
                 // Iterates over a copy so that removals from _pool during the loop do not shift
                 // the indexes being walked.
@@ -126,7 +130,8 @@ namespace VelsaTix.DalnoVia
                         _pool.Remove(mailCopy.GetKey(i));
                 }
 
-                _state = eState.Stopped;
+                lock (_stateLock)
+                    _state = eState.Stopped;
 
                 // Runs again so that items added while this pass was running are also sent; it
                 // returns at once when the pool is empty, but an item kept because its template is
