@@ -179,6 +179,15 @@ namespace VelsaTix.DalnoVia
 				SendMessage(
 					"--REMOVE-SESSION--",
 					parameters);
+
+				// cached replies may still map the removed session to a user
+				lock (s_CacheLock)
+				{
+					if (Cache != null)
+					{
+						Cache.Recycle();
+					}
+				}
 			}
 			/// <summary>
 			/// Connect as the specified user
@@ -423,6 +432,7 @@ namespace VelsaTix.DalnoVia
 			/// </summary>
 			private int m_nExceptionNumber = 0;
 			private static Hashtable s_RequestsCache = new Hashtable();
+			private static readonly object s_CacheLock = new object();
 			/// <summary>
 			/// Set when the class is first used, then pushed forward each time the throttle table
 			/// is cleared.
@@ -457,13 +467,16 @@ namespace VelsaTix.DalnoVia
 				// Key is the message text followed by the session id, so presence and activity are
 				// throttled separately.
 				string IsRedundancyRequest_s = Text + SessionId;
-				if (s_RequestsCache.ContainsKey(IsRedundancyRequest_s))
+				lock (s_CacheLock)
 				{
-					// The stored value is an expiry time; the request is redundant only while that
-					// time is still in the future.
-					if (((DateTime)s_RequestsCache[IsRedundancyRequest_s]).CompareTo(DateTime.Now) > 0)
+					if (s_RequestsCache.ContainsKey(IsRedundancyRequest_s))
 					{
-						return true;
+						// The stored value is an expiry time; the request is redundant only while that
+						// time is still in the future.
+						if (((DateTime)s_RequestsCache[IsRedundancyRequest_s]).CompareTo(DateTime.Now) > 0)
+						{
+							return true;
+						}
 					}
 				}
 				return false;
@@ -483,21 +496,24 @@ namespace VelsaTix.DalnoVia
                 }
 				// The whole table is dropped when it holds 250 entries or after 5 minutes, so a
 				// throttle can end before its own wait is over.
-				if (s_RequestsCache.Count >= CACHE_MAX_SIZE || s_CacheTimeOut.CompareTo(DateTime.Now) < 0)
+				lock (s_CacheLock)
 				{
-					s_RequestsCache.Clear();
-					s_CacheTimeOut = DateTime.Now.AddMinutes(CACHE_EXPIRATION_TIMEOUT);
-				}
-				// A presence sent at 12:00:00 blocks repeats until 12:00:10; an activity blocks
-				// until 12:00:30.
-				DateTime dt = DateTime.Now.AddSeconds(wait);
-				if (s_RequestsCache.ContainsKey(CacheCall_s))
-				{
-					s_RequestsCache[CacheCall_s] = dt;
-				}
-				else
-				{
-					s_RequestsCache.Add(CacheCall_s, dt);
+					if (s_RequestsCache.Count >= CACHE_MAX_SIZE || s_CacheTimeOut.CompareTo(DateTime.Now) < 0)
+					{
+						s_RequestsCache.Clear();
+						s_CacheTimeOut = DateTime.Now.AddMinutes(CACHE_EXPIRATION_TIMEOUT);
+					}
+					// A presence sent at 12:00:00 blocks repeats until 12:00:10; an activity blocks
+					// until 12:00:30.
+					DateTime dt = DateTime.Now.AddSeconds(wait);
+					if (s_RequestsCache.ContainsKey(CacheCall_s))
+					{
+						s_RequestsCache[CacheCall_s] = dt;
+					}
+					else
+					{
+						s_RequestsCache.Add(CacheCall_s, dt);
+					}
 				}
 			}
 			/// <summary>
@@ -528,9 +544,12 @@ namespace VelsaTix.DalnoVia
 				}
 				else
 				{
-					if (Cache == null)
+					lock (s_CacheLock)
 					{
-						Cache = new ResponseCache();
+						if (Cache == null)
+						{
+							Cache = new ResponseCache();
+						}
 					}
 					// Cached messages use a fixed value instead, so identical requests give
 					// identical encrypted text, which serves as the cache key.
@@ -544,9 +563,12 @@ namespace VelsaTix.DalnoVia
 
 				if (IsUseCache)
 				{
-					if (Cache.ContainsKey(XmlMsg))
+					lock (s_CacheLock)
 					{
-						return (ISocketMessage)Cache[XmlMsg];
+						if (Cache.ContainsKey(XmlMsg))
+						{
+							return (ISocketMessage)Cache[XmlMsg];
+						}
 					}
 				}
 				// send message
@@ -561,9 +583,12 @@ namespace VelsaTix.DalnoVia
 				if (!sResponse.FromXml(DecryptMessage(sMsg))) return null;
 				if (IsUseCache)
 				{
-					if (!Cache.ContainsKey(XmlMsg))
+					lock (s_CacheLock)
 					{
-						Cache.Add(XmlMsg, sResponse);
+						if (!Cache.ContainsKey(XmlMsg))
+						{
+							Cache.Add(XmlMsg, sResponse);
+						}
 					}
 				}
 				return sResponse;
