@@ -58,10 +58,9 @@ namespace VelsaTix.DalnoVia
         public string ServerName { get { return m_Definition[PROP_SERVER_NAME].ToString(); } set { m_Definition[PROP_SERVER_NAME] = value; } }
         public string IPAddress { get { return m_Definition[PROP_IP_ADDRESS].ToString(); } set { m_Definition[PROP_IP_ADDRESS] = value; } }
         /// <summary>
-        /// Read only after a date has been set through this setter, because the default entry is an
-        /// empty string, not a double.
+        /// Returns 0 when no date has been set or the stored text cannot be read as a number.
         /// </summary>
-        public double DateOfMessage { get { return (double)m_Definition[PROP_MESSAGE_DATE]; } set { m_Definition[PROP_MESSAGE_DATE] = value; } }
+        public double DateOfMessage { get { object o = m_Definition[PROP_MESSAGE_DATE]; if (o is double) return (double)o; double d; return double.TryParse(Convert.ToString(o), out d) ? d : 0; } set { m_Definition[PROP_MESSAGE_DATE] = value; } }
         public string Message { get { return m_Definition[PROP_MESSAGE].ToString(); } set { m_Definition[PROP_MESSAGE] = value; } }
         /// <summary>
         /// Must not be set to null, because ToXml and FromXml call into this list.
