@@ -170,11 +170,15 @@ namespace VelsaTix.DataAccessLayer
 
                     //Doing this to avoid simulating default value of a field type via the Query class. So we can only use DbField to contain database value
 					object value = 0;
-					// Number columns default to 0 and all others to an empty string, so reading a
-					// new record never meets a null value.
+					// Number columns default to 0, DateTimeOffset columns to DateTimeOffset.MinValue
+					// and all others to an empty string, so reading a new record never meets a null value.
 					if (GetFieldType(tableSchema[key].ToString()) != eFieldType.Number)
 					{
 						value = string.Empty;
+					}
+					if (GetFieldType(tableSchema[key].ToString()) == eFieldType.DateTimeOffset)
+					{
+						value = DateTimeOffset.MinValue;
 					}
 
 		            if (record != null)
