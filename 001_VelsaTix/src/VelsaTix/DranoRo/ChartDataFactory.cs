@@ -256,6 +256,7 @@ namespace VelsaTix.DranoRo
 					// when the next row id begins.
 					if(m_arrRow != null)
 						AddRow(m_arrRow);
+					m_arrRow = null;
 					m_IsWritingChartData = false;
 				}
 			}
