@@ -147,13 +147,15 @@ namespace VelsaTix.EvnoTec {
                 
 				//Add System Table Styles
 				IDataReader reader = query.GetReader(sqlQuery);
-				while (reader.Read()) {
+				while (reader != null && reader.Read()) {
 					// Rows below Version 300 are skipped. A null Version would fail this cast.
 					if ((int)reader["Version"] >= 300) {
 						Add(new TabStyle(new DbObjectComposite(_tableName, _key, _name, schema, reader)));
 					}
 				}
-                reader.Close();
+                if (reader != null) {
+                    reader.Close();
+                }
 				//Add virtual if no default user table style
 				bool defaultUserFound = false;
 				foreach (ITabStyle style in this) {
