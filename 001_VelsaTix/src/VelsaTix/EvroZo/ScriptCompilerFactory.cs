@@ -352,6 +352,11 @@ namespace VelsaTix.EvroZo
             /// </summary>
             private readonly bool _mIsCountResult = true;
 
+            /// <summary>
+            /// Calculated variable ids already examined during the current self-reference check.
+            /// </summary>
+            private readonly Hashtable _mHtbVisitedIds = new Hashtable();
+
             //********************************************************************
             /// <summary>
             /// Default constructor
@@ -423,6 +428,7 @@ namespace VelsaTix.EvroZo
                     // "(-1|12)", so a reference to 123 does not match.
                     string pattern = "(-1|" + QuestionId;
 
+                    _mHtbVisitedIds.Clear();
                     if (IsRedudancyError(Script, pattern))
                         return false;
                 }
@@ -469,6 +475,10 @@ namespace VelsaTix.EvroZo
 
                 foreach (Object key in _mHtbCalculatedIds.Keys)
                 {
+                    if (_mHtbVisitedIds.ContainsKey(key))
+                        continue;
+                    _mHtbVisitedIds.Add(key, key);
+
                     string def = _mHtbCalculatedIds[key].ToString();
 
                     if (def.IndexOf(pattern + ":", StringComparison.Ordinal) != -1 || def.IndexOf(pattern + ")", StringComparison.Ordinal) != -1)
