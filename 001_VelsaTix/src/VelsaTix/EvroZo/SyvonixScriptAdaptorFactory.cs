@@ -244,6 +244,7 @@ namespace VelsaTix.EvroZo
                 string strPattern = @"(-?\d+\|-?\d+(?:@(?:[0-9;-]*)@\d+)?):?(\d+)?";
                 System.Text.RegularExpressions.Regex re = new System.Text.RegularExpressions.Regex(strPattern, System.Text.RegularExpressions.RegexOptions.Multiline);
                 System.Text.RegularExpressions.MatchCollection matches = re.Matches(script);
+                int offset = 0;
 
                 foreach (System.Text.RegularExpressions.Match m in matches)
                 {
@@ -257,7 +258,9 @@ namespace VelsaTix.EvroZo
                     if (targetPath == string.Empty)
                         return string.Empty;
 
-                    strBuffer = strBuffer.Replace(sourcePath, targetPath);
+                    int start = m.Groups[1].Index + offset;
+                    strBuffer = strBuffer.Substring(0, start) + targetPath + strBuffer.Substring(start + sourcePath.Length);
+                    offset += targetPath.Length - sourcePath.Length;
                 }
 
                 return strBuffer;
