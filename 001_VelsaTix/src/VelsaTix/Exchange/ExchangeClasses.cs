@@ -53,12 +53,18 @@ namespace VelsaTix.Exchange
 
         private void ReadMessage()
         {
-            // One Receive call takes only what has arrived so far, up to 128000 bytes. A message
-            // split across packets or longer than the buffer is not reassembled.
+            // Receive is repeated until the length header and the stated payload have arrived,
+            // up to 128000 bytes. A message longer than the buffer is not reassembled.
             byte[] b = new byte[128000];                        // FIRST - READ THE REQUEST
             try
             {
                 int n = m_ClientSocket.Receive(b);              // Read the message
+                int nMore = n;
+                while (nMore > 0 && n < b.Length && (n < 6 || n < 6 + Convert.ToInt32(Encoding.ASCII.GetString(b, 0, 6))))
+                {
+                    nMore = m_ClientSocket.Receive(b, n, b.Length - n, SocketFlags.None);
+                    n += nMore;
+                }
                 string MessageReceived = Encoding.ASCII.GetString(b, 0, n); // convert the message to an ASCII-compliant string
                 
                 // A message of six characters or fewer, meaning an empty payload, is ignored and
@@ -183,6 +189,7 @@ namespace VelsaTix.Exchange
         private const int DEFAULT_QUEUE_SIZE = 15;
         private SocketConfiguration m_MyConfig = null;
         private Socket m_SocketListener = null;
+        private bool m_bStopped = false;
         private int m_nQueueSize = DEFAULT_QUEUE_SIZE;
         private Exception m_MyLastException = null;
 
@@ -204,6 +211,8 @@ namespace VelsaTix.Exchange
         /// </summary>
         public void Listen()
         {
+            m_bStopped = false;
+
             // shutdown any currently-listening interface
             if (m_SocketListener != null)
             {
@@ -262,7 +271,7 @@ namespace VelsaTix.Exchange
                 m_SocketListener.BeginAccept(new AsyncCallback(ConnectionAcceptCallback), 
                     m_SocketListener);
             }
-            else
+            else if (!m_bStopped)
             {
                 Listen();
             }
@@ -272,6 +281,7 @@ namespace VelsaTix.Exchange
 
         public void StopListen()
         {
+            m_bStopped = true;
             if (m_SocketListener != null)
             {
                 if (m_SocketListener.Handle.ToInt32() != -1)
