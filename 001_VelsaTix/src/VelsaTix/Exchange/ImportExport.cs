@@ -90,10 +90,14 @@ namespace VelsaTix.Exchange
                     }
 
                     var query = QueryFactory.GetQuery();
-                    // The batch runs only after every node has passed the checks. The result of
-                    // Execute is not checked here, so true is returned even if the transaction
-                    // itself fails.
-                    query.Execute(queryTransaction);
+                    // The batch runs only after every node has passed the checks. A failed
+                    // transaction is reported and returns false.
+                    if (!query.Execute(queryTransaction))
+                    {
+                        string exceptionMessage = query.LastException != null ? query.LastException.Message : "";
+                        SetException("An error occurred during the importation of the " + friendlyName + "\r\n" + exceptionMessage);
+                        return false;
+                    }
                     return true;
                 }
 
@@ -169,14 +173,12 @@ namespace VelsaTix.Exchange
                                                                                                     groupSurveyId = _context.Survey.Id;
                                                                                                 }
 
-                                                                                                // Because groupSurveyId is always 0 whenever this
-                                                                                                // condition holds, a default survey pointing at
-                                                                                                // another survey is cleared to 0. A matching source
-                                                                                                // survey keeps its source value. For example, with
-                                                                                                // source survey 12 and target survey 40, a group
-                                                                                                // whose DefaultSurvey is 12 still holds 12 after
-                                                                                                // this step.
-                                                                                                if(groupSurveyId == 0 &&  sourceGroupSurveyId != 0 &&  newRecord[Table.Groups.Id].ValueAsInt != 0)
+                                                                                                // A default survey pointing at another survey is
+                                                                                                // cleared to 0. A matching source survey becomes the
+                                                                                                // target survey. For example, with source survey 12
+                                                                                                // and target survey 40, a group whose DefaultSurvey
+                                                                                                // is 12 holds 40 after this step.
+                                                                                                if(sourceGroupSurveyId != 0 &&  newRecord[Table.Groups.Id].ValueAsInt != 0)
                                                                                                 {
                                                                                                     newRecord[Table.Groups.DefaultSurvey].Value = groupSurveyId;
                                                                                                 }
