@@ -109,7 +109,13 @@ namespace VelsaTix.Exchange
                     }
 
                     Query query = QueryFactory.GetQuery();
-                    query.Execute(queryT);
+                    if (!query.Execute(queryT))
+                    {
+                        string strException = query.LastException != null ? query.LastException.Message : "";
+                        SetException(
+                            "An error occcured during the imporatation of the package removed items\r\n" +
+                            strException);
+                    }
 
                     return;
                 }
@@ -664,7 +670,14 @@ namespace VelsaTix.Exchange
                     }
 
                     Query query0 = QueryFactory.GetQuery();
-                    query0.Execute(queryT);
+                    if (!query0.Execute(queryT))
+                    {
+                        string strException = query0.LastException != null ? query0.LastException.Message : "";
+                        SetException(
+                            "An error occcured during the update of the " + finder.FriendlyName + " links\r\n" +
+                            strException);
+                        return false;
+                    }
                     return true;
                 }
 
