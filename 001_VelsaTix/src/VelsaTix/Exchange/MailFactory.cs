@@ -496,8 +496,10 @@ namespace VelsaTix.Exchange {
                 // The key is "userId-emailId", e.g. user 12 and template 3 give "12-3". A
                 // duplicate pair queued before sending is ignored, so each user gets a given
                 // template at most once per pass.
-                if (!_pool.ContainsKey(key)) {
-                    _pool.Add(key, new PoolItem { UserId = userId, EmailId = emailId});
+                lock (_pool) {
+                    if (!_pool.ContainsKey(key)) {
+                        _pool.Add(key, new PoolItem { UserId = userId, EmailId = emailId});
+                    }
                 }
             }
 
@@ -526,58 +528,71 @@ namespace VelsaTix.Exchange {
             private void Execute() {
                 // Re-entry guard. A call made while a pass runs returns at once; the running
                 // pass's final recursive call will handle the new items.
-                if (_state == eState.Running || _pool.Count == 0) {  // Already running or nothing to do
-                    return;
+                HashList pool;
+                lock (_pool) {
+                    if (_state == eState.Running || _pool.Count == 0) {  // Already running or nothing to do
+                        return;
+                    }
+
+                    _state = eState.Running;
+
+                    // Iterate the copy, not _pool itself, because _pool shrinks as items are removed
+                    // below.
+                    pool = _pool.GetCopy();
                 }
+                try {
+                    Hashtable templates = new Hashtable();
+                    IUserCollection users = UserFactory.GetUserCollection(_context);
 
-                _state = eState.Running;
+                    for (Int32 i = 0, l = pool.Count; i < l; ++i) {
+                        PoolItem item = (PoolItem) pool[i];
 
-                // Iterate the copy, not _pool itself, because _pool shrinks as items are removed
-                // below.
-                HashList pool = _pool.GetCopy();
-                Hashtable templates = new Hashtable();
-                IUserCollection users = UserFactory.GetUserCollection(_context);
+                        IUser user = users.GetById(item.UserId);
+                        if (user == null) {
+                            // Items whose user no longer exists are discarded rather than retried.
+                            lock (_pool) {
+                                _pool.Remove(pool.GetKey(i));
+                            }
+                            continue;
+                        }
 
-                for (Int32 i = 0, l = pool.Count; i < l; ++i) {
-                    PoolItem item = (PoolItem) pool[i];
+                        // A null result is cached too, so a missing template is looked up once per
+                        // pass and every later item for it is dropped.
+                        if (!templates.ContainsKey(item.EmailId)) {  // Put the template in cache if we didn't load it
+                            templates.Add(item.EmailId, GetMailTemplate(_context, item.EmailId));
+                        }
 
-                    IUser user = users.GetById(item.UserId);
-                    if (user == null) {
-                        // Items whose user no longer exists are discarded rather than retried.
-                        _pool.Remove(pool.GetKey(i));
-                        continue;
+                        IMailTemplate template = (IMailTemplate) templates[item.EmailId];
+                        if (template == null) {
+                            lock (_pool) {
+                                _pool.Remove(pool.GetKey(i));
+                            }
+                            continue;
+                        }
+
+                        if (_mailSender.Send(template, user)) {
+                            String logMessage = "Email '" + template.Name + "'  successfully sent to " + user.Name;
+                            String logTechMessage = logMessage + "{" + user.Email + "}";
+                            VelsaTixApi.TriggerLogEvent(this, new LogEventArgs(_context, logMessage, logTechMessage, EventLogEntryType.Information));
+                        } else {
+                            String logMessage = "Cannot send the email '" + template.Name + "' to " + user.Name;
+                            String logTechMessage = logMessage + "{" + user.Email + "}";
+                            VelsaTixApi.TriggerLogEvent(this, new LogEventArgs(_context, _mailSender.LastException, logMessage, logTechMessage, EventLogEntryType.Error));
+                        }
+
+                        // Removed whether or not sending succeeded. A failed send is logged, not
+                        // retried.
+                        lock (_pool) {
+                            _pool.Remove(pool.GetKey(i));  // Remove the processed item
+                        }
                     }
-
-                    // A null result is cached too, so a missing template is looked up once per
-                    // pass and every later item for it is dropped.
-                    if (!templates.ContainsKey(item.EmailId)) {  // Put the template in cache if we didn't load it
-                        templates.Add(item.EmailId, GetMailTemplate(_context, item.EmailId));
+                } finally {
+                    // Reset before the recursive call; otherwise the guard above would make it return
+                    // at once.
+                    lock (_pool) {
+                        _state = eState.Stopped;
                     }
-
-                    IMailTemplate template = (IMailTemplate) templates[item.EmailId];
-                    if (template == null) {
-                        _pool.Remove(pool.GetKey(i));
-                        continue;
-                    }
-
-                    if (_mailSender.Send(template, user)) {
-                        String logMessage = "Email '" + template.Name + "'  successfully sent to " + user.Name;
-                        String logTechMessage = logMessage + "{" + user.Email + "}";
-                        VelsaTixApi.TriggerLogEvent(this, new LogEventArgs(_context, logMessage, logTechMessage, EventLogEntryType.Information));
-                    } else {
-                        String logMessage = "Cannot send the email '" + template.Name + "' to " + user.Name;
-                        String logTechMessage = logMessage + "{" + user.Email + "}";
-                        VelsaTixApi.TriggerLogEvent(this, new LogEventArgs(_context, _mailSender.LastException, logMessage, logTechMessage, EventLogEntryType.Error));
-                    }
-
-                    // Removed whether or not sending succeeded. A failed send is logged, not
-                    // retried.
-                    _pool.Remove(pool.GetKey(i));  // Remove the processed item
                 }
-
-                // Reset before the recursive call; otherwise the guard above would make it return
-                // at once.
-                _state = eState.Stopped;
 
                 Execute();  // Check if there are new pool items to handle meanwhile.
             }
