@@ -318,11 +318,11 @@ namespace VelsaTix.Exchange
 
 				if (Node.Attributes[XML_ATT_UPDATE_FILE_URL] != null)
 				{
-					m_strUrl = Node.Attributes[XML_ATT_UPDATE_FILE_URL].Value;
+					m_strUrl = HttpUtility.UrlDecode(Node.Attributes[XML_ATT_UPDATE_FILE_URL].Value);
 				}
 				if (Node.Attributes[XML_ATT_UPDATE_FILE_LOCAL_PATH] != null)
 				{
-					m_strLocalPath = Node.Attributes[XML_ATT_UPDATE_FILE_LOCAL_PATH].Value;
+					m_strLocalPath = HttpUtility.UrlDecode(Node.Attributes[XML_ATT_UPDATE_FILE_LOCAL_PATH].Value);
 				}
 				if (Node.Attributes[XML_ATT_UPDATE_FILE_HASH_VALUE] != null)
 				{
