@@ -643,9 +643,10 @@ namespace VelsaTix.Exchange
 					if (socketPort == 0) socketPort = DefaultAskiavistaserverPort;
 
 					// we do not need to save this property into database
-					DbRegistry.WriteKey(RegistryPath, "SocketPort",
-										socketPort.ToString(
-											CultureInfo.InvariantCulture), RegistryValueKind.DWord);
+					if (string.Equals(MyDbObject[Table.Servers.Name].ValueAsString, MachineInfo.GetName(), StringComparison.OrdinalIgnoreCase))
+						DbRegistry.WriteKey(RegistryPath, "SocketPort",
+											socketPort.ToString(
+												CultureInfo.InvariantCulture), RegistryValueKind.DWord);
 					return true;
 				}
 
