@@ -151,7 +151,7 @@ namespace VelsaTix.Exchange
 				arrParameters.Add("-SESSION-ID-", SessionId);
 
 				//	Send request and get the response
-				ISocketMessage RecMessage = SendMessageAndGetResponse("--GET-USER-ID--", arrParameters, true);
+				ISocketMessage RecMessage = SendMessageAndGetResponse("--GET-USER-ID--", arrParameters, false);
 				if (RecMessage == null) return 0;
 
 				return Converter.ToInt(RecMessage.Message);
@@ -316,19 +316,22 @@ namespace VelsaTix.Exchange
 				{
 					nTimeOut = SET_ACTIVITY_CACHE_CALL;
 				}	
-				if (s_RequestsCache.Count >= CACHE_MAX_SIZE || s_CacheTimeOut.CompareTo(DateTime.Now) < 0)
+				lock (s_RequestsCache)
 				{
-					s_RequestsCache.Clear();
-					s_CacheTimeOut = DateTime.Now.AddMinutes(CACHE_EXPIRATION_TIMEOUT);
-				}
-				DateTime dtTimeOut = DateTime.Now.AddSeconds(nTimeOut);
-				if (s_RequestsCache.ContainsKey(Key))
-				{
-					s_RequestsCache[Key] = dtTimeOut;
-				}
-				else
-				{
-					s_RequestsCache.Add(Key, dtTimeOut);
+					if (s_RequestsCache.Count >= CACHE_MAX_SIZE || s_CacheTimeOut.CompareTo(DateTime.Now) < 0)
+					{
+						s_RequestsCache.Clear();
+						s_CacheTimeOut = DateTime.Now.AddMinutes(CACHE_EXPIRATION_TIMEOUT);
+					}
+					DateTime dtTimeOut = DateTime.Now.AddSeconds(nTimeOut);
+					if (s_RequestsCache.ContainsKey(Key))
+					{
+						s_RequestsCache[Key] = dtTimeOut;
+					}
+					else
+					{
+						s_RequestsCache.Add(Key, dtTimeOut);
+					}
 				}
 
 			}
