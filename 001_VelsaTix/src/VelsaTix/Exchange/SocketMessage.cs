@@ -72,7 +72,14 @@ namespace VelsaTix.Exchange
 
         public double DateOfMessage
         {
-            get { return (double)m_Definition[PROP_MESSAGE_DATE]; }
+            get
+            {
+                object value = m_Definition[PROP_MESSAGE_DATE];
+                if (value is double) return (double)value;
+                double result;
+                double.TryParse(value == null ? null : value.ToString(), out result);
+                return result;
+            }
             set { m_Definition[PROP_MESSAGE_DATE] = value; }
         }
 
