@@ -344,9 +344,9 @@ namespace VelsaTix.Export
         private string GetSheetName(string sheetName)
         {
             string name = sheetName;
-            for (int i = 0; i < "'\"~[]{}()&#*:?|+><.\\".Length; i++)
+            for (int i = 0; i < "'\"~[]{}()&#*:?|+><.\\/".Length; i++)
             {
-                name = name.Replace("'\"~[]{}()&#*:?|+><.\\"[i].ToString(CultureInfo.InvariantCulture), " ");
+                name = name.Replace("'\"~[]{}()&#*:?|+><.\\/"[i].ToString(CultureInfo.InvariantCulture), " ");
             }
             if (name.Length >= MaxNameLength)
             {
@@ -540,7 +540,7 @@ namespace VelsaTix.Export
             // ../../../img/  ==> img
             picture = picture.Replace("../", string.Empty);
             // /SyvonixVistaRoot/img ==> img
-            picture = picture.Replace(_mMySettings[AppSettings.eKey.UrlSyvonixVistaRoot], string.Empty);
+            picture = picture.Replace(_mMySettings[AppSettings.eKey.UrlSyvonixVistaRoot].ToLower(), string.Empty);
             // /img ==> \img
             picture = picture.Replace("/", @"\");
             // \img ==> abc:\SyvonixVista\CSP\test105\img
