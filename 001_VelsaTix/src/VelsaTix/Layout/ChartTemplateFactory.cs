@@ -371,9 +371,11 @@ namespace VelsaTix.Layout
 
 				MyDbObject[Schemas.Table.ChartTemplates.Id].Value = id;
 				MyDbObject[Schemas.Table.ChartTemplates.Name].Value = Converter.GetXmlValue(string.Empty, attributes[XmlName]);
-				if (MyDbObject[Schemas.Table.ChartTemplates.Definition].ValueAsString != xmlDefinition.InnerXml)
+				// A definition stored before it was escaped may hold raw markup, read back as it was written.
+				string definition = xmlDefinition.SelectSingleNode("*") == null ? xmlDefinition.InnerText : xmlDefinition.InnerXml;
+				if (MyDbObject[Schemas.Table.ChartTemplates.Definition].ValueAsString != definition)
 				{
-					MyDbObject[Schemas.Table.ChartTemplates.Definition].Value = xmlDefinition.InnerXml;
+					MyDbObject[Schemas.Table.ChartTemplates.Definition].Value = definition;
 					willSave = true;
 				}
 				// Without a ChartEngine attribute the stored engine value is kept.
@@ -629,9 +631,9 @@ namespace VelsaTix.Layout
 				xml.Append(Converter.GetXmlAttribute(XmlName,Name));
 				xml.Append(Converter.GetXmlAttribute(XmlChartEngine,ChartEngine.ToString()));
 				xml.Append(">");
-				// The definition is placed as element content without escaping; the XML
-				// constructor reads it back through InnerXml.
-				xml.Append(MyDbObject[Schemas.Table.ChartTemplates.Definition].ValueAsString);
+				// The definition is placed as escaped element content; the XML
+				// constructor reads it back through InnerText.
+				xml.Append(MyDbObject[Schemas.Table.ChartTemplates.Definition].ValueAsString.Replace("&", "&amp;").Replace("<", "&lt;").Replace(">", "&gt;"));
 				xml.Append("</" + XmlChartTemplate + ">");
 
 				return xml.ToString();
