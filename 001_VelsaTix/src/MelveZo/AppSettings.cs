@@ -261,6 +261,7 @@ namespace MelveZo
         }
 
         private static AppSettings   _sMySettings;
+        private static readonly object SyncRoot = new object();
         private readonly HashList    _mArrConfiguration = new HashList();
 
         #region Constructor
@@ -286,7 +287,10 @@ namespace MelveZo
         {
             // This rebuilds everything, including the database version keys, and discards unsaved
             // changes made through the setters.
-            Init();
+            lock (SyncRoot)
+            {
+                Init();
+            }
         }
 
         private string GetConfigFilePath()
@@ -400,6 +404,13 @@ namespace MelveZo
             Add(KeyEmlSenderAdr, "sender@provider.ext");
             Add(KeyEmlSenderName, "SyvonixVista");
             Add(KeyEmlSendAlertTo, string.Empty);
+            Add(KeyEmlActivationLinkTimeout, -1);
+            Add(KeyVerApp, "0.0.0.0");
+            Add(KeyVerAppDateLastModified, 0);
+            Add(KeyVerAppDateUpdate, 0);
+            Add(KeyVerDb, "0.0.0.0");
+            Add(KeyVerDbDateLastModified, 0);
+            Add(KeyVerDbDateUpdate, 0);
             Add(KeySmtpServer, "smtp.provider.ext");
             Add(KeySmtpPort, "25");
             Add(KeySmtpEnableSsl, "0");
@@ -1242,20 +1253,23 @@ namespace MelveZo
         {
             get
             {
-                // Each use of DefaultSettings repeats the check and may reload again.
-                if (DefaultSettings == null)
+                lock (SyncRoot)
                 {
-                    return null;
-                }
-                // An unknown key causes a Reload first. If the key is still absent after that, the
-                // final lookup on the HashList decides the outcome, which may be an exception from
-                // the dictionary.
-                if (!DefaultSettings.ContainsKey(KeyToString(key)))
-                {
-                    Reload();
-                }
+                    // Each use of DefaultSettings repeats the check and may reload again.
+                    if (DefaultSettings == null)
+                    {
+                        return null;
+                    }
+                    // An unknown key causes a Reload first. If the key is still absent after that, the
+                    // final lookup on the HashList decides the outcome, which may be an exception from
+                    // the dictionary.
+                    if (!DefaultSettings.ContainsKey(KeyToString(key)))
+                    {
+                        Reload();
+                    }
 
-                return DefaultSettings[KeyToString(key)].ToString();
+                    return DefaultSettings[KeyToString(key)].ToString();
+                }
             }
             // The setter changes memory only; call Save to persist.
             set { DefaultSettings[KeyToString(key)] = value; }
@@ -1456,16 +1470,19 @@ namespace MelveZo
         /// <returns>configuration</returns>
         public static AppSettings GetInstance()
         {
-            // If settings doesn't exist
-            if (_sMySettings == null)
+            lock (SyncRoot)
             {
-                _sMySettings = new AppSettings();
+                // If settings doesn't exist
+                if (_sMySettings == null)
+                {
+                    _sMySettings = new AppSettings();
+                }
+                else if (_sMySettings.DefaultSettings.Count == 0)
+                {
+                    _sMySettings = new AppSettings();
+                }
+                return _sMySettings;
             }
-            else if (_sMySettings.DefaultSettings.Count == 0)
-            {
-                _sMySettings = new AppSettings();
-            }
-            return _sMySettings;
         }
 
         #endregion
