@@ -304,7 +304,7 @@ namespace VelsaTix.RenviZo
 							for(int nResponseIndex=0; nResponseIndex < oQuestion.Responses.Count; nResponseIndex++)
 							{
 								string	strCaption = oQuestion.Responses[nResponseIndex].Caption;
-								oQuestion.Responses[nResponseIndex].IsSelected = (strCaption.IndexOf(Pattern) == -1)?false:true;
+								oQuestion.Responses[nResponseIndex].IsSelected = (strCaption.IndexOf(Pattern, Options.CaseSensitive ? StringComparison.CurrentCulture : StringComparison.CurrentCultureIgnoreCase) == -1)?false:true;
 							}
 						}
 
