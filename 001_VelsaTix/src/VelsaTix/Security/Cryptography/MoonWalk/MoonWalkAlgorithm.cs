@@ -22,25 +22,32 @@ namespace VelsaTix.Security.Cryptography.MoonWalk
 
         private static void SetEncryptionKey(string key, string secret)
         {
-            InitEncryptionKeys();
+            lock (_keysLock)
+            {
+                InitEncryptionKeys();
 
-            System.DateTime dt = System.DateTime.Now.AddMinutes(1);
-            if (_encryptionKeys.ContainsKey(key))
-            {
-                _encryptionKeys[key] = dt.ToOADate().ToString(CultureInfo.InvariantCulture) + "|" + secret;
-            }
-            else
-            {
-                _encryptionKeys.Add(key, dt.ToOADate() + "|" + secret);
+                System.DateTime dt = System.DateTime.Now.AddMinutes(1);
+                if (_encryptionKeys.ContainsKey(key))
+                {
+                    _encryptionKeys[key] = dt.ToOADate().ToString(CultureInfo.InvariantCulture) + "|" + secret;
+                }
+                else
+                {
+                    _encryptionKeys.Add(key, dt.ToOADate() + "|" + secret);
+                }
             }
         }
 
         private static string GetSecret(string key)
         {
-            InitEncryptionKeys();
-            if (!_encryptionKeys.ContainsKey(key))
-                return string.Empty;
-            string value = _encryptionKeys[key].ToString();
+            string value;
+            lock (_keysLock)
+            {
+                InitEncryptionKeys();
+                if (!_encryptionKeys.ContainsKey(key))
+                    return string.Empty;
+                value = _encryptionKeys[key].ToString();
+            }
             string[] values = value.Split('|');
             if (values.Length != 2)
                 return string.Empty;
@@ -206,5 +213,7 @@ namespace VelsaTix.Security.Cryptography.MoonWalk
         }
 
         private static Hashtable _encryptionKeys;
+
+        private static readonly object _keysLock = new object();
     }
 }
