@@ -50,16 +50,22 @@ namespace VelsaTix.Security.Cryptography.TwoFish
 
         public override void GenerateIV()
         {
-            IV = new byte[16];
+            var iv = new byte[16];
+            using (var rng = RandomNumberGenerator.Create())
+            {
+                rng.GetBytes(iv);
+            }
+            IV = iv;
         }
 
         public override void GenerateKey()
         {
-            Key = new byte[KeySize / 8];
-            for (var i = Key.GetLowerBound(0); i < Key.GetUpperBound(0); i++)
+            var key = new byte[KeySize / 8];
+            using (var rng = RandomNumberGenerator.Create())
             {
-                Key[i] = 0;
+                rng.GetBytes(key);
             }
+            Key = key;
         }
         #endregion
 
