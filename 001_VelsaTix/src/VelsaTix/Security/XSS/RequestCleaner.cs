@@ -311,11 +311,11 @@ namespace VelsaTix.Security.XSS
 								{
 									substring = substring.Remove(substring.Length-1, 1);
 								}
-								if(substring.Substring(0,1)==@"'" || substring.Substring(0,1)==@"""")
+								if(substring.Length > 0 && (substring.Substring(0,1)==@"'" || substring.Substring(0,1)==@""""))
 								{
 									substring = substring.Remove(0, 1);
 								}
-								if(substring.Substring(substring.Length-1, 1)==@"'" || substring.Substring(substring.Length - 1, 1) == @"""")
+								if(substring.Length > 0 && (substring.Substring(substring.Length-1, 1)==@"'" || substring.Substring(substring.Length - 1, 1) == @""""))
 								{
 									substring = substring.Remove(substring.Length - 1, 1);
 								}
@@ -351,8 +351,8 @@ namespace VelsaTix.Security.XSS
 					status = 0;
 				}
 
-				// A name followed by '=' at the end of input is kept without a value.
-				if (status == 2)
+				// A name, alone or followed by '=', at the end of input is kept without a value.
+				if (status == 1 || status == 2)
 				{
 					result.Add(new Attr(strAttrName, string.Empty, true));
 				}
