@@ -271,7 +271,7 @@ namespace VelsaTix.Survey
         _subPopulation = SubPopulationFactory.GetSubPopulation(Context, SubPopulationIds[0]);
       }
 
-      _subPopulation = aggregator.SubPopulation ?? SubPopulationFactory.GetAllInterviews(Context);
+      _subPopulation = _subPopulation ?? aggregator.SubPopulation ?? SubPopulationFactory.GetAllInterviews(Context);
       
       return _subPopulation;
     }
