@@ -150,7 +150,7 @@ namespace VelsaTix.Survey
                 AddDefaults(true);
 
                 var levelsList = GetLevelList();
-                if (levelsList == null)
+                if (levelsList == null || _context.PortfolioLink == null)
                     return;
                 
                 //The first item of the returned array is empty
