@@ -2350,6 +2350,7 @@ namespace VelsaTix.Survey
                 r.IsGroupAndLeave = IsGroupAndLeave;
                 r.Caption = Caption;
                 r.EntryCode = EntryCode;
+                r.OriginalValue = OriginalValue;
                 r.Value = Value;
                 r.Script = Script;
                 r.IsGroupAllResponses = IsGroupAllResponses;
@@ -3054,8 +3055,11 @@ namespace VelsaTix.Survey
 
                     // The tree is rebuilt from the flat "Indent" values. A positive indent
                     // attaches the response under the group on top of the stack, which is looked
-                    // up among top-level items. A drop in indent pops one level only, so going
-                    // back more than one level at once pops just one parent.
+                    // up among top-level items. A drop in indent pops one parent for each level.
+                    for (int d = tmpIndent; d < currentDepth && parents.Count > 0; d++)
+                    {
+                        parents.Pop();
+                    }
                     if (tmpIndent > 0 && parents.Count > 0)
                     {
                         string parentUid = parents.Peek();
@@ -3063,10 +3067,6 @@ namespace VelsaTix.Survey
 
                         resp.ParentResponse = parentResp;
                         parentResp.Responses.Add(resp);
-                    }
-                    else if (tmpIndent < currentDepth)
-                    {
-                        parents.Pop();
                     }
 
                     // Only responses with indent 0 join this collection directly. Indented ones
