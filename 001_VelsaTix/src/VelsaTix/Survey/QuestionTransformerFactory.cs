@@ -1,4 +1,5 @@
 using System;
+using System.Security;
 using System.Text;
 using System.Xml;
 using VelsaTix.Core;
@@ -213,9 +214,9 @@ namespace VelsaTix.Survey
                 // Key, not into UniqueIdentifier.
                 result += XML_ATT_KEY + "=\"" + Object.UniqueIdentifier + "\" ";
                 result += XML_ATT_TYPE + "=\"" + ((int)Object.Type).ToString() + "\" ";
-                result += XML_ATT_SHORTCUT + "=\"" + shortCut + "\" ";
-                result += XML_ATT_SHORTCAPTION + "=\"" + shortCaption + "\" ";
-                result += XML_ATT_LONGCAPTION + "=\"" + longCaption + "\" ";
+                result += XML_ATT_SHORTCUT + "=\"" + SecurityElement.Escape(shortCut) + "\" ";
+                result += XML_ATT_SHORTCAPTION + "=\"" + SecurityElement.Escape(shortCaption) + "\" ";
+                result += XML_ATT_LONGCAPTION + "=\"" + SecurityElement.Escape(longCaption) + "\" ";
                 // The "p" flag is written only when sub-questions exist. GetObject does not read
                 // it.
                 if (isQuestionnaire)
@@ -242,7 +243,15 @@ namespace VelsaTix.Survey
                 {
                     result += XML_ATT_WAS_RENAMED +"=\"1\" ";
                 }
-                result += "/>";
+                if (Object.Responses.Count > 0)
+                {
+                    result += ">";
+                    foreach (IResponse response in Object.Responses)
+                        result += GetXml(response);
+                    result += "</" + XML_NAME_QUESTION + ">";
+                }
+                else
+                    result += "/>";
                 return result;
             }
 
@@ -704,10 +713,10 @@ namespace VelsaTix.Survey
 
                 string result = "<" + XML_NAME_RESPONSE + " ";
                 result += XML_ATT_ID + "=\"" + Object.Id.ToString() + "\" ";
-                result += XML_ATT_ENTRY_CODE + "=\"" + Object.EntryCode + "\" ";
+                result += XML_ATT_ENTRY_CODE + "=\"" + SecurityElement.Escape(Object.EntryCode) + "\" ";
                 // The response type is always written as -1, whatever Object.Type holds.
                 result += XML_ATT_TYPE + "=\"-1\" ";
-                result += XML_ATT_CAPTION + "=\"" + Converter.RemoveHTML(Object.Caption, false) + "\" ";
+                result += XML_ATT_CAPTION + "=\"" + SecurityElement.Escape(Converter.RemoveHTML(Object.Caption, false)) + "\" ";
                 result += XML_ATT_ISROOT + "=\"" + Converter.ToInt(hasSubResponses).ToString() + "\" ";
                 result += XML_ATT_ISSELECTED + "=\"" + Converter.ToInt(Object.IsSelected).ToString() + "\" ";
                 result += XML_ATT_LSWU + "=\"" + Object.Properties.ToKey() + "\" ";
