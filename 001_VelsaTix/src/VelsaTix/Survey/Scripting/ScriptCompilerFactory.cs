@@ -393,6 +393,7 @@ namespace VelsaTix.Survey.Scripting
 
             readonly ICalculationCollection _collection;
             readonly int _targetCalculationIndex;
+            readonly Hashtable _visitedIndexes = new Hashtable();
 
             public CalculationScript(IContext context, ICalculationCollection collection, int targetCalculationIndex)
                 : base(context)
@@ -409,7 +410,7 @@ namespace VelsaTix.Survey.Scripting
                     return false;
                 }
 
-                if (_targetCalculationIndex < -1 || _targetCalculationIndex >= _collection.Count)
+                if (_targetCalculationIndex < 0 || _targetCalculationIndex >= _collection.Count)
                 {
                     SetException(new SyvonixScriptCompilerException("Calculation index out of range"));
                     return false;
@@ -465,6 +466,7 @@ namespace VelsaTix.Survey.Scripting
 
                 // For target index 2 the pattern is "Calc(3)", matched case-insensitively.
                 var pattern = String.Format("Calc({0})", _targetCalculationIndex + 1);
+                _visitedIndexes.Clear();
                 if (IsRedudancyError(Script, pattern))
                 {
                     return false;
@@ -479,7 +481,7 @@ namespace VelsaTix.Survey.Scripting
                 Match match = regex.Match(Script);
                 
                 // No match means no question embeded
-                if (!match.Success || match.Groups.Count > 0) return false;
+                if (!match.Success) return false;
 
                 // To many groups, means that questions are embeded
                 SetException(new SyvonixScriptCompilerException(QuestionNotSupportedCode, match.Index, match.Length));
@@ -514,6 +516,18 @@ namespace VelsaTix.Survey.Scripting
                         SetException(new SyvonixScriptCompilerException("Invalid calculation index: Calc(" + (calcIndex + 1) + ")"));
                         return true;
                     }
+
+                    if (calcIndex == _targetCalculationIndex)
+                    {
+                        SetException(new SyvonixScriptCyclicalReferenceException());
+                        return true;
+                    }
+
+                    // A calculation already followed is not followed again, so a loop that does
+                    // not pass through the target ends.
+                    if (_visitedIndexes.ContainsKey(calcIndex))
+                        continue;
+                    _visitedIndexes.Add(calcIndex, true);
 
                     var calculation = _collection[calcIndex];
 
