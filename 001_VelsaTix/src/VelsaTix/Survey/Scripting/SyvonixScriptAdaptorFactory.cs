@@ -237,8 +237,8 @@ namespace VelsaTix.Survey.Scripting
           return string.Empty;
         }
         string resultScript = script;
-        // Each source key is replaced through the whole script, so a key that is a substring of
-        // another key can alter that other key.
+        int offset = 0;
+        // Each source key is replaced only at the position where it was matched.
         Regex regex = new Regex(@"(-?\d+\|-?\d+(?:@(?:[0-9;-]*)@\d+)?):?(\d+)?", RegexOptions.Multiline);
 
         MatchCollection matchs = regex.Matches(script);
@@ -256,7 +256,9 @@ namespace VelsaTix.Survey.Scripting
             // is kept in LastException.
             return string.Empty;
           }
-          resultScript = resultScript.Replace(key, internalKey);
+          int position = match.Groups[1].Index + offset;
+          resultScript = resultScript.Remove(position, key.Length).Insert(position, internalKey);
+          offset += internalKey.Length - key.Length;
         }
         return resultScript;
       }
