@@ -600,7 +600,8 @@ namespace VelsaTix.Survey
                     return false;
                 }
 
-                // Reads _dataSources directly. After a fast load it has not been created yet.
+                // After a fast load the data-source list has not been created yet, so it is loaded here.
+                if (_dataSources == null) _dataSources = new SurveyDataSourceCollection(Id);
                 if (_dataSources.Count == 0)
                 {
                     SetException(new Exceptions.CouldNotSaveException(this, "At least one data source is expected"), true);
@@ -652,13 +653,15 @@ namespace VelsaTix.Survey
 
                 if (isNewSurvey)
                 {
-                    // Only the first data source is saved here. Entries added while Id was 0
-                    // beyond the first are not written by this block.
-                    _dataSources[0].SurveyId = Id;
-                    if (!_dataSources[0].Save())
+                    // Every data source added while Id was 0 is saved here.
+                    for (int i = 0; i < _dataSources.Count; i++)
                     {
-                        SetException(_dataSources[0].LastException, false);
-                        return false;
+                        _dataSources[i].SurveyId = Id;
+                        if (!_dataSources[i].Save())
+                        {
+                            SetException(_dataSources[i].LastException, false);
+                            return false;
+                        }
                     }
                     
                     var ctrl = SyvonixVistaCtrlFactory.GetForGlobalUsage(Context, ServerId);
@@ -911,6 +914,8 @@ namespace VelsaTix.Survey
                     connectionString = string.Format(odbc, filePath, odbcDataSourceType);
                 }
 
+                if (_dataSources == null) _dataSources = new SurveyDataSourceCollection(Id);
+
                 var newDataSource =
                     new SurveyDataSource
                         {
@@ -990,6 +995,7 @@ namespace VelsaTix.Survey
 
                 // The length check counts empty entries, which are skipped afterwards, so a
                 // trailing ';' changes how many ids must be supplied.
+                if (_dataSources == null) _dataSources = new SurveyDataSourceCollection(Id);
                 if (ids.Length != _dataSources.Count - 1)
                 {
                     SetException(new Exception("The count of ids don't match"), true);
@@ -1064,8 +1070,9 @@ namespace VelsaTix.Survey
 
                     long memory = charger.Current.SyvonixVistaServer.GetPeakMemoryUsage();
 
-                    // The first installed server is taken as the starting candidate even if its
-                    // memory reads -1. Only later servers that read -1 are skipped.
+                    // Servers whose memory reads -1 are skipped. The first remaining installed
+                    // server is taken as the starting candidate.
+                    if (memory == -1) continue; // avoid bad connection servers
                     if (smallerSyvonixVistaServer == null)
                     {
                         smallestMemoryLoad = memory;
@@ -1074,7 +1081,6 @@ namespace VelsaTix.Survey
                     }
                     else
                     {
-                        if (memory == -1) continue; // avoid bad connection servers
                         // Ties keep the earlier server.
                         if (memory < smallestMemoryLoad)
                         {
