@@ -345,7 +345,7 @@ namespace VelsaTix.Survey
                 string sqlQuery = string.Format(@"SELECT AV_GroupSurveyPackages.*, 
     AV_Survey_Weightings.isDeleted AS WH, 
     AV_Survey_SubPopulations.isDeleted AS SP, 
-    AV_Survey_SubPopulations.isDeleted AS DefaultSP, 
+    subpop.isDeleted AS DefaultSP, 
     AV_Settings.isDeleted AS ST, 
     AV_TabStyles.isDeleted AS TAB, 
     AV_TabStyles.Version AS TABVersion,
@@ -405,7 +405,7 @@ ORDER BY AV_GroupSurveyPackages.UserId;",
                 string sqlQuery = string.Format(@"SELECT AV_GroupSurveyPackages.*, 
     AV_Survey_Weightings.isDeleted AS WH, 
     AV_Survey_SubPopulations.isDeleted AS SP, 
-    AV_Survey_SubPopulations.isDeleted AS DefaultSP, 
+    subpop.isDeleted AS DefaultSP, 
     AV_Settings.isDeleted AS ST, 
     AV_TabStyles.isDeleted AS TAB, 
     AV_ChartTemplates.isDeleted AS CH, 
@@ -540,9 +540,9 @@ ORDER BY AV_GroupSurveyPackages.UserId;",
                 Scenarios = GetValue(Scenarios, record[Table.GroupSurveyPackages.Scenarios], getRealValues).ToString();
 
                 // The TotalResponses column holds XML, an empty string, or the inherit marker. An
-                // inherited value falls back to an empty string, which gives default totals and
-                // does not reuse the group's object.
-                string xmlDef = GetValue("", record[Table.GroupSurveyPackages.TotalResponses], getRealValues).ToString();
+                // inherited value falls back to the XML of the totals already loaded, usually the
+                // group's.
+                string xmlDef = GetValue(TotalResponses.ToXml(), record[Table.GroupSurveyPackages.TotalResponses], getRealValues).ToString();
                 TotalResponses = new TotalResponses(Context, xmlDef);
 
                 // A user row read in merge mode also keeps an unmerged copy as UserSettings. That
@@ -572,13 +572,14 @@ ORDER BY AV_GroupSurveyPackages.UserId;",
                     return false;
                 }
 
-                return !record.IsDBNull(fieldNo) && record.GetBoolean(fieldNo);
+                return !record.IsDBNull(fieldNo) && Convert.ToBoolean(record.GetValue(fieldNo));
             }
 
             /// <summary>
             /// Only the user load query provides TABVersion; without the column the style is not
             /// treated as old. When the column exists but is NULL, because no tab style record
-            /// matched, the style counts as old, so the stored id is ignored. Example: version 250
+            /// matched, the style counts as old, so the stored id is ignored, unless that id is the
+            /// inherit marker. Example: version 250
             /// is old, 300 is not.
             /// </summary>
             private static bool IsOldTabStyleVersion(IDataReader record)
@@ -594,7 +595,7 @@ ORDER BY AV_GroupSurveyPackages.UserId;",
                 }
                 if (record.IsDBNull(fieldNo))
                 {
-                    return true;
+                    return record[Table.GroupSurveyPackages.TabStyleId].ToString() != InheritsSettingsValue.ToString(CultureInfo.InvariantCulture);
                 }
                 int version = record.GetInt32(fieldNo);
                 return version < 300;
@@ -832,6 +833,7 @@ ORDER BY AV_GroupSurveyPackages.UserId;",
 
                 if (xmlDef == SurveySettingsFactory.InheritsSettingsValue.ToString(CultureInfo.InvariantCulture))
                 {
+                    IsInherits = true;
                     return;
                 }
                 var xmlDoc = new XmlDocument();
