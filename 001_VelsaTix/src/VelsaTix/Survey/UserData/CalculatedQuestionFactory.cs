@@ -63,6 +63,9 @@ namespace VelsaTix.Survey.UserData
 
             public string ToJSON(JSONQuestionSettings jsonSettings)
             {
+                if (jsonSettings == null) {
+                    return ToJSON();
+                }
                 IResponse response = Response;
                 JSONBuilder jb = response.GetJSONBuilder(jsonSettings);
                 jb.Append("definition", jsonSettings.Adaptor.Beautify(ToScript("1.0")));
