@@ -1563,7 +1563,7 @@ namespace VelsaTix.Survey.UserData
                         numberFormattingAsXml = NumberFormatting.ToXml();
                     }
 
-                    if (subCalculationsAsXml.Length > 0 || rankingOptionsAsXml.Length > 0 || conditionalFormattingsAsXml.Length > 0 || advancedOptionsAsXml.Length > 0 || scriptAsXml.Length > 0 || numberFormattingAsXml.Length > 0)
+                    if (subCalculationsAsXml.Length > 0 || rankingOptionsAsXml.Length > 0 || conditionalFormattingsAsXml.Length > 0 || advancedOptionsAsXml.Length > 0 || scriptAsXml.Length > 0 || baseScriptAsXml.Length > 0 || numberFormattingAsXml.Length > 0)
                     {
                         node.Append(">");
                         node.Append(subCalculationsAsXml);
