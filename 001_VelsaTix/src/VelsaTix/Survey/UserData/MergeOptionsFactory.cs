@@ -49,9 +49,9 @@ namespace VelsaTix.Survey.UserData
 			public string ToXml()
 			{
 				// A whitespace-only script writes nothing at all, so on reload the script comes
-				// back as an empty string rather than the whitespace. The script is placed raw
-				// inside CDATA; a script containing "]]>" would end the section early.
-				return !string.IsNullOrWhiteSpace(CleanupScript) ? "<Cleanup><![CDATA[" + CleanupScript + "]]></Cleanup>" : "";
+				// back as an empty string rather than the whitespace. The script is placed
+				// inside CDATA; any "]]>" in it is split across two adjacent sections.
+				return !string.IsNullOrWhiteSpace(CleanupScript) ? "<Cleanup><![CDATA[" + CleanupScript.Replace("]]>", "]]]]><![CDATA[>") + "]]></Cleanup>" : "";
 			}
 
 			public IMergeOptionsCleanup Clone()
