@@ -474,7 +474,8 @@ namespace VelsaTix.Survey.UserData
                     // Verbose or recursive output loads and converts the whole definition;
                     // GetQuestions can return null when conversion fails.
                     IQuestionCollection questions = this.GetQuestions();
-                    jsonBuilder.Append("definition", questions.ToJSON(jsonSettings), false);
+                    if (questions != null)
+                        jsonBuilder.Append("definition", questions.ToJSON(jsonSettings), false);
                 }
                 jsonBuilder.Append("md5", GetMd5());
                 jsonBuilder.CloseObject();
