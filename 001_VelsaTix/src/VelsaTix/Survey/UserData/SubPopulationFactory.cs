@@ -873,22 +873,22 @@ namespace VelsaTix.Survey.UserData
                 string o34 = Logic34 == eSubPopulationLogic.AND ? "AND" : "OR";
                 string s4 = this[3].ToScript();
 
-                string p12 = s1;
+                string p12 = s1.Length > 0 ? s1 : s2;
                 if ((s1.Length > 0) && (s2.Length > 0))
                 {
                     p12 = string.Format("{0} {1} {2}", s1, o12, s2);
                 }
-                // p12 is always wrapped, even when empty, so p12.Length is never zero below; an
-                // empty first pair still yields "()" and the second pair is then combined with it.
-                p12 = "(" + p12 + ")";
+                // p12 is wrapped only when not empty; an empty first pair leaves the second pair
+                // on its own below.
+                if (p12.Length > 0) p12 = "(" + p12 + ")";
 
-                string p34 = s3;
+                string p34 = s3.Length > 0 ? s3 : s4;
                 if ((s3.Length > 0) && (s4.Length > 0))
                 {
                     p34 = string.Format("{0} {1} {2}", s3, o34, s4);
                 }
 
-                string script = p12;
+                string script = p12.Length > 0 ? p12 : "(" + p34 + ")";
                 if ((p12.Length > 0) && (p34.Length > 0))
                 {
                     p34 = "(" + p34 + ")";
