@@ -91,8 +91,8 @@ namespace VelsaTix.Survey.UserData
         }
 
         /// <summary>
-        /// Returns an empty string when the context, user or survey is missing; callers then pass
-        /// that empty SQL straight to the reader.
+        /// Returns an empty string when the context, user or survey is missing;
+        /// SerializeCollectionToXml then passes that empty SQL straight to the reader.
         /// </summary>
         private static string GetSQLQueryForCollection(IContext context, string fieldsSelection = "*", string orderByClause = " ORDER BY ##fieldName##")
         {
@@ -121,7 +121,7 @@ namespace VelsaTix.Survey.UserData
             public SurveyPackageCollection(IContext context)
             {
                 LastException = null;
-                if (context == null || context.Survey == null)
+                if (context == null || context.User == null || context.Survey == null)
                 {
                     LastException = new Exception("Context or survey is null");
                     return;
