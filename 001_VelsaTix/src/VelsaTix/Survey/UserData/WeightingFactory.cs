@@ -196,7 +196,8 @@ namespace VelsaTix.Survey.UserData
                 if (noWeighting)
                     Add(new WeightingDefault(_context));
 
-                InitCollection(sql);
+                if (sql != String.Empty)
+                    InitCollection(sql);
             }
 
             /// <summary>
