@@ -120,7 +120,13 @@ namespace VelsaTix.TelneNo
 			//On new record set the new identifier
 			if (Id == 0)
 			{
-				MyDbObject[MyDbObject.FieldId].Value = GetNewTemporaryId();
+				int newTempId;
+				do
+				{
+					newTempId = GetNewTemporaryId();
+				}
+				while (File.Exists(AppContext.GetTempDirectory() + "\\" + MyDbObject.TableName + newTempId.ToString(System.Globalization.CultureInfo.InvariantCulture) + ".bin"));
+				MyDbObject[MyDbObject.FieldId].Value = newTempId;
 				MyDbObject["UserId"].Value = AppContext.GetUserId();
 				MyDbObject["CreationDate"].Value = DateTime.Now.ToOADate();
 			}
