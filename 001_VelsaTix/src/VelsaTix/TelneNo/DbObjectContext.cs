@@ -38,7 +38,8 @@ namespace VelsaTix.TelneNo
 				ObjectType = ObjectType,
 				User = User,
 				SurveyId = SurveyId,
-				SearchGlobally = SearchGlobally
+				SearchGlobally = SearchGlobally,
+				WithoutSurveyField = WithoutSurveyField
 			};
 		}
 	}
