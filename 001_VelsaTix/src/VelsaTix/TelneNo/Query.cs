@@ -434,7 +434,7 @@ namespace VelsaTix.TelneNo
 				}
 				else if (ConnectionType == QueryFactory.eConnectionType.SqlConnection)
 				{
-					dtSchema = ((SqlConnection)_dbConnection).GetSchema();
+					dtSchema = ((SqlConnection)_dbConnection).GetSchema("Tables");
 				}
 				return dtSchema;
 			}
@@ -464,7 +464,7 @@ namespace VelsaTix.TelneNo
 						dtSchema = ((OleDbConnection)_dbConnection).GetOleDbSchemaTable(OleDbSchemaGuid.Columns, new object[]{null,null,tableName,null});
 						break;
 					case QueryFactory.eConnectionType.SqlConnection:
-						dtSchema = ((SqlConnection)_dbConnection).GetSchema(tableName);
+						dtSchema = ((SqlConnection)_dbConnection).GetSchema("Columns", new string[]{null,null,tableName,null});
 						break;
 				}
 				return dtSchema;
