@@ -829,6 +829,8 @@ namespace VelsaTix.User
 
         public override bool Delete()
         {
+            if (!CanDelete())
+                return false;
             // Users holding this right are moved to the default user right before the row is
             // removed, so no user is left pointing at a deleted right.
             string strSql = "UPDATE " + Table.Users.TableName + " SET " + Table.Users.RightId + "=" + DefaultRightUserId.ToString() + " WHERE " + Table.Users.RightId + "=" + Id.ToString();
