@@ -411,7 +411,11 @@ namespace VelsaTix.User
                 JSONBuilder builder = new JSONBuilder();
                 foreach (IUserSharingBase ushb in this)
                 {
-                    builder.Append(ushb.ToJSON());
+                    string strItem = ushb.ToJSON();
+                    if (!String.IsNullOrWhiteSpace(strItem))
+                    {
+                        builder.Append(strItem);
+                    }
                 }
 
                 return builder.ToString();
@@ -572,8 +576,8 @@ namespace VelsaTix.User
             { get; private set; }
 
             /// <summary>
-            /// Replaces the user's whole default list for the survey: first every existing row is
-            /// deleted, then the current items are inserted in a single transaction.
+            /// Replaces the user's whole default list for the survey: every existing row is
+            /// deleted and the current items are inserted in a single transaction.
             /// </summary>
             public bool Save(IUser user, int surveyId)
             {
@@ -582,13 +586,10 @@ namespace VelsaTix.User
                                 " AND " + Table.UsersDefaultSharing.CreatedBy + "=" + user.Id.ToString();
 
                 Query query = QueryFactory.GetQuery();
-                // If the delete succeeds but the insert transaction fails, the old defaults are
-                // already gone and the user is left with none. LastException holds the cause.
-                if( !query.Execute( strSQL ) )
-                {
-                    LastException = query.LastException;
-                    return false;
-                }
+                // The delete runs in the same transaction as the inserts. LastException holds the
+                // cause of a failure.
+                QueryTransaction transaction = new QueryTransaction();
+                transaction.Add( strSQL );
 
                 strSQL = "INSERT INTO " + Table.UsersDefaultSharing.TableName + "(" + Table.UsersDefaultSharing.CreatedBy + "," + 
                                         Table.UsersDefaultSharing.SurveyId + "," +
@@ -598,7 +599,6 @@ namespace VelsaTix.User
                                         Table.UsersDefaultSharing.ResharingPermission + ") values (" +
                                         user.Id.ToString() + "," +
                                         surveyId.ToString() + ", {0}, {1}, {2}, {3})";
-                QueryTransaction transaction = new QueryTransaction();
                 foreach(IUserDefaultSharing item in this)
                 {
                     // Values are formatted in as integers into the template's placeholders {0} to
