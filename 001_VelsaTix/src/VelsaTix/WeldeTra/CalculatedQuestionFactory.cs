@@ -237,8 +237,10 @@ namespace VelsaTix.WeldeTra
                 }
 				
 				IQuestion question = ToQuestion();
+				// An unsaved question has no engine responses yet, so its responses are not paired.
+				bool isUnsaved = Id == 0;
 				// Parano when the xml content has not correctly updated
-				if (xmlDocument.DocumentElement == null || question.Responses.Count != xmlDocument.DocumentElement.ChildNodes.Count)
+				if (xmlDocument.DocumentElement == null || (!isUnsaved && question.Responses.Count != xmlDocument.DocumentElement.ChildNodes.Count))
 				{
 					MyLastException = new Exception("Cannot initialized the responses of the calculated questions, because the count between stored xml responses and responses in AVCtrl doesn't match");
 					return;
@@ -247,7 +249,7 @@ namespace VelsaTix.WeldeTra
                 // Pairing is by position.
                 for (int i = 0; i < xmlDocument.DocumentElement.ChildNodes.Count; i++)
                 {
-					IResponse response = question.Responses[i];
+					IResponse response = isUnsaved ? null : question.Responses[i];
 
                     XmlNode node = xmlDocument.DocumentElement.ChildNodes[i];
                     string caption = string.Empty, script = string.Empty;
@@ -664,7 +666,7 @@ namespace VelsaTix.WeldeTra
 
 		    public string ToJSON()
 		    {
-		        return ToJSON(null);
+		        return ToJSON(new JSONQuestionSettings(SyvonixScriptAdaptorFactory.GetAdaptor(), false, false, false));
 		    }
 
             public string ToJSON(JSONQuestionSettings jsonSettings)
