@@ -1087,7 +1087,7 @@ namespace VelsaTix.WeldeTra
                 strReturn.Append(" " + XmlAttShortcut + "=\"" + shortcut + "\"");
                 if (Caption != string.Empty)
                 {
-                    strReturn.Append(" " + XmlAttCaption + "=\"" + Caption + "\"");
+                    strReturn.Append(" " + XmlAttCaption + "=\"" + Converter.HTMLEncode(Caption) + "\"");
                 }
 
                 bool dataChange = false;
@@ -3864,6 +3864,11 @@ namespace VelsaTix.WeldeTra
                     // Indent drives nesting: an indented item is attached under the group on top
                     // of the stack instead of at top level. The group is looked up by its entry
                     // code in this collection, which also searches inside groups.
+                    for (int d = newIndent; d < currentIndent && groupResponseStack.Count > 0; d++)
+                    {
+                        groupResponseStack.Pop();
+                    }
+
                     if (newIndent > 0 && groupResponseStack.Count > 0)
                     {
                         string strGroupResponse = groupResponseStack.Peek();
@@ -3871,14 +3876,9 @@ namespace VelsaTix.WeldeTra
                         currResponse.ParentResponse = response;
                         response.Responses.Add(currResponse);
                     }
-                    else if (newIndent < currentIndent)
-                    {
-                        groupResponseStack.Pop();
-                    }
-
-                    // Only items with no indent go to the top level. Indented ones live only
-                    // inside their parent group's Responses.
-                    if (newIndent == 0)
+                    // Items with no indent, or with no open group, go to the top level. Nested
+                    // ones live only inside their parent group's Responses.
+                    else
                     {
                         Add(currResponse);
                     }
