@@ -837,6 +837,11 @@ namespace VelsaTix.WeldeTra
                     //INFO: WA required cause of the DB schema: the key is the
                     //the combination Id + OwnerId, so if your own has the okupacion but not outers
                     //we need to create a new one for this user
+                    if (avs == null)
+                    {
+                        MyLastException = new Exception("Cannot initiliaze the SyvonixVistaCtrl");
+                        return (false);
+                    }
                     if (Id != 0)
                         DeleteTemporary();
                     newId = avs.CreateTemporarySubPopulation(avsSp);
@@ -1545,7 +1550,7 @@ namespace VelsaTix.WeldeTra
                 string entryCodes = string.Empty;
                 for (int i = 0; i < resp.Length; i++)
                 {
-                    IResponse response = quest.Responses[Converter.ToInt(resp[i])];
+                    IResponse response = quest.Responses[Converter.ToInt(resp[i]) - 1];
                     if (response != null)
                     {
                         string ec = response.EntryCode;
@@ -1641,9 +1646,10 @@ namespace VelsaTix.WeldeTra
 				else //1.1
 					key = "??" + quest.Shortcut + "(" + quest.Key + ")??";
 				
-                // Indexes are refreshed before each use, because closed-question scripts refer to
-                // response positions, not entry codes.
-                ReloadIndexes();
+                // Indexes are refreshed from the entry codes, when there are any, before each use,
+                // because closed-question scripts refer to response positions, not entry codes.
+                if (m_strSelectionsEntryCodes != string.Empty)
+                    ReloadIndexes();
 				string txt = string.Empty;
 				if (quest.IsClosed())
 					txt = key + " " + CondTypeArray[m_nConditionType] + " {" + m_strSelectionsIndexes + "}";
