@@ -518,6 +518,8 @@ namespace VelsaTix.WeldeTra
                     return false;
                 // A survey must always have at least one data source; on a new survey only the
                 // first one is saved below, once the new survey id is known.
+                if (_mArrDataSources == null)
+                    _mArrDataSources = new SurveyDataSourceCollection(Id);
                 if (_mArrDataSources.Count == 0)
                 {
                     MyLastException = new Exception("At least one data source needed");
@@ -810,6 +812,8 @@ namespace VelsaTix.WeldeTra
                         data_source_type = "mrSavDsc";
                     connectionString = string.Format("Provider=mrOleDB.Provider;Persist Security Info=False;User ID=\"\";Data Source={1};Location={0};Extended Properties=\"\";Initial Catalog={0};Mode=ReadWrite;MR Init MDSC={1};MR Init MDM Version=\"\";MR Init MDM Language=\"\";MR Init MDM Context=\"\";MR Init MDM Label Type=\"\";MR Init MDM Access=0;MR Init MDM DataSource Use=0;MR Init MDM Version Variable=False;MR Init Category Names=0;MR Init Category Values=0;MR Init Allow Dirty=False;MR Init Validation=True;MR Init Input Locale=0;MR Init Output Locale=0;MR Init Project=\"\";MR Init Custom=\"\";MR Init MDM Document=\"\"", filePath, data_source_type);
                 }
+                if (_mArrDataSources == null)
+                    _mArrDataSources = new SurveyDataSourceCollection(Id);
                 TalraRelDataSource newDataSource = new SurveyDataSource
                 {
                     Name = fileInfo.Name.Replace(".qes", string.Empty),
