@@ -335,11 +335,11 @@ namespace VelsaTix.WeldeTra
                 // follows the group.
                 InitDefaultUserSettings(myUser.Id, myUser.GroupId, surveyId);
 
-                // DefaultSP is read from the same joined table as SP, not from the subpop alias.
+                // DefaultSP is read from the subpop alias, which is joined on DefaultSubPopulationId.
                 var sql = string.Format(@"SELECT AV_GroupSurveyPackages.*, 
                                                       AV_Survey_Weightings.isDeleted AS WH, 
                                                       AV_Survey_SubPopulations.isDeleted AS SP, 
-                                                      AV_Survey_SubPopulations.isDeleted AS DefaultSP, 
+                                                      subpop.isDeleted AS DefaultSP, 
                                                       AV_Settings.isDeleted AS ST, 
                                                       AV_TabStyles.isDeleted AS TAB, 
                                                       AV_TabStyles.Version AS TABVersion,
@@ -426,7 +426,7 @@ namespace VelsaTix.WeldeTra
                 var sql = string.Format(@"SELECT AV_GroupSurveyPackages.*, 
                                                       AV_Survey_Weightings.isDeleted AS WH, 
                                                       AV_Survey_SubPopulations.isDeleted AS SP, 
-                                                      AV_Survey_SubPopulations.isDeleted AS DefaultSP, 
+                                                      subpop.isDeleted AS DefaultSP, 
                                                       AV_Settings.isDeleted AS ST, 
                                                       AV_TabStyles.isDeleted AS TAB, 
                                                       AV_ChartTemplates.isDeleted AS CH, 
