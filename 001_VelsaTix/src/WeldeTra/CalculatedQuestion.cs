@@ -616,7 +616,7 @@ namespace WeldeTra
 
             public string ToJSON()
             {
-                return ToJSON((JSONQuestionSettings)null);
+                return ToJSON(new JSONQuestionSettings(EvroZo.SyvonixScriptAdaptorFactory.GetAdaptor(), false, eCaptionType.ShortCaption, false, false));
             }
 
             public string ToJSON(JSONQuestionSettings JSONSettings)
