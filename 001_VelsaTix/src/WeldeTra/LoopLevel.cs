@@ -235,14 +235,16 @@ namespace WeldeTra
 			private void LoadCollection(IXmlParser Parser)
 			{
 				// Levels are added after the default one, in file order; a saved default level
-				// with id 0 is read again as a second entry.
+				// with id 0 is skipped since the default is already present.
 				while(Parser.MoveNext())
 				{
 					// Every node except the root list element is read as a level, whatever its
 					// name.
 					if(Parser.Current.Name != XML_NAME_LEVEL_LIST)
 					{
-						Add(new LoopLevel(Parser.Current));
+						LoopLevel oLevel = new LoopLevel(Parser.Current);
+						if(oLevel.Id != INTERVIEW_LEVEL_ID)
+							Add(oLevel);
 					}
 				}
 			}
