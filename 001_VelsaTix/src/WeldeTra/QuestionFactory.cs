@@ -2224,7 +2224,7 @@ namespace WeldeTra
                     m_strShortCaption != OriginalQuestion.LongCaption &&
                     m_strShortCaption != OriginalQuestion.Shortcut)
                 {
-                    sbResult.Append(" " + XML_ATT_CAPTION + @"=""" + m_strShortCaption + @"""");
+                    sbResult.Append(" " + XML_ATT_CAPTION + @"=""" + Converter.HTMLEncode(m_strShortCaption) + @"""");
                 }
 
                 bool isChange = false;
