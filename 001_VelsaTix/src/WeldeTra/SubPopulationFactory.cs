@@ -784,7 +784,7 @@ namespace WeldeTra
 					else if(Node.ChildNodes[i].Name == SubPopulationGUIDefinition.XML_DEFINITION)
 					{
 						ISubPopulationGUIDefinition spd = new SubPopulationGUIDefinition(Node.ChildNodes[i],SurveyId);
-						if(Type != eSubPopulationType.GUI || GUIDefinition.Equals(spd)==false)
+						if(Type != eSubPopulationType.GUI || GUIDefinition.ToXml() != spd.ToXml())
 						{
 							bMustSave = true;
 							m_GUIDef = spd;
@@ -1551,10 +1551,12 @@ namespace WeldeTra
 					strOut12 = String.Format("{0} {1} {2}",strCond1,
 						strLogicCondition12,strCond2);
 				}
-				// strOut12 is always wrapped, even when both conditions 1 and 2 are empty, so the
-				// result is then "()" and the 1-4 join below always runs because its length is
-				// never zero.
-				strOut12 = "(" + strOut12 + ")";
+				else if(strCond1.Length == 0)
+					strOut12 = strCond2;
+				// strOut12 is wrapped only when conditions 1 or 2 give an expression, so the
+				// 1-4 join below runs only when both sides are present.
+				if(strOut12.Length != 0)
+					strOut12 = "(" + strOut12 + ")";
 				string strOut34 = strCond3;
 				if(strCond3.Length != 0 &&
 					strCond4.Length != 0)
@@ -1574,6 +1576,8 @@ namespace WeldeTra
 					strOut1234 = "(" + String.Format("{0} {1} {2}",
 						strOut12,strLogicCondition14,strOut34) + ")";
 				}
+				else if(strOut12.Length == 0)
+					strOut1234 = strOut34;
 				// Only the "1.0" version gets the GUI header line. An empty version returns the
 				// bare expression.
 				if(Version == "1.0")
