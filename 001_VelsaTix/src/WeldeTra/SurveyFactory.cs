@@ -598,6 +598,7 @@ namespace WeldeTra
                     return false;
                 }
 
+                _mArrDataSources = _mArrDataSources ?? new SurveyDataSourceCollection(this.Id);
                 if (_mArrDataSources.Count == 0)
                 {
                     this.m_MyLastException = new Exception("At least one data source needed");
@@ -924,6 +925,7 @@ namespace WeldeTra
                 newSource.Type = DataSourceType;
                 newSource.ConnectionString = connectionString;
                 newSource.SurveyId = this.Id;
+                this._mArrDataSources = this._mArrDataSources ?? new SurveyDataSourceCollection(this.Id);
                 newSource.Order = this._mArrDataSources.Count;
 
                 if (this.Id != 0)
