@@ -161,15 +161,10 @@ namespace WeldeTra
                 Query qry = QueryFactory.GetQuery();
 
                 // Removed items are replaced as a whole: every stored row is deleted, then the
-                // current set is inserted in one transaction.
+                // current set is inserted, all in one transaction.
                 string strSql = "DELETE FROM AV_Package_RemovedItems WHERE PackageId=" + Id;
-                if (!qry.Execute(strSql))
-                {
-                    m_MyLastException = qry.LastException;
-                    return false;
-                }
-
                 QueryTransaction qryTrans = new QueryTransaction();
+                qryTrans.Add(strSql);
                 IEnumerator ie;
                 ie = m_arrKeys.GetEnumerator();
                 while (ie.MoveNext())
