@@ -74,7 +74,7 @@ namespace BrivaRix.Models
 						definition.AddField(ReportActivity.EntityType);
 						break;
 					case "entityid" :
-						definition.AddField(ReportActivity.Id);
+						definition.AddField(ReportActivity.EntityId);
 						break;
 					case "servertimecreation" :
 						definition.AddField(ReportActivity.ServerTimeCreation);
@@ -136,7 +136,7 @@ namespace BrivaRix.Models
 						definition.AddField("WebServerName");
 						break;
 					case "webserver.id" :
-						definition.AddField(ReportActivity.SurveyId);
+						definition.AddField(ReportActivity.WebServerId);
 						break;
 					case "webserver.name" :
 						definition.AddField("WebServerName");
