@@ -910,9 +910,10 @@ namespace BrivaRix.Models
                     if (PortfolioLinkResourceKeys.IsRequireUrlFormatAction(key))
                     {
                         Uri uriCheck;
-                        // Relative URLs are accepted as well as absolute ones. The original string
+                        // Relative URLs are accepted as well as absolute http or https ones. The original string
                         // must be well formed, so for example unescaped spaces fail the check.
-                        if (!Uri.TryCreate(url, UriKind.RelativeOrAbsolute, out uriCheck) || !uriCheck.IsWellFormedOriginalString())
+                        if (!Uri.TryCreate(url, UriKind.RelativeOrAbsolute, out uriCheck) || !uriCheck.IsWellFormedOriginalString()
+                            || (uriCheck.IsAbsoluteUri && uriCheck.Scheme != Uri.UriSchemeHttp && uriCheck.Scheme != Uri.UriSchemeHttps))
                         {
                             SetException("error.invalidUrlFormat");
                             return false;
