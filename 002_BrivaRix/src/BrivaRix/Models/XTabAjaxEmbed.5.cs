@@ -568,7 +568,7 @@ namespace BrivaRix.Models
 				{
 					portfolio = PortfolioFactory.GetPortfolio(_context, idPortfolio);
 				}
-				if (portfolio == null)
+				if (portfolio == null || portfolio.SurveyId != _context.Survey.Id)
 				{
 					this.SetException("error.cannotFoundPortfolio");
 					return null;
