@@ -625,6 +625,7 @@ namespace BrivaRix.Models
                     definition.AddFilter(filterType, (Convert.ToInt32((double)val)));
                 }
             }
+            if (entityNames == "") return;
             string query = "SELECT " + entity.Id + " FROM " + entity.TableName + " WHERE ([" + entity.Name + "] IN ({0}))";
             if (filterType == ActivityFilter.Users)
             {
