@@ -96,7 +96,12 @@ namespace ElvoZa.Security
                             using (CryptoStream csDecrypt = new CryptoStream(msDecrypt, decryptor, CryptoStreamMode.Read))
                             {
                                 decrypted = new byte[encrypted.Length];
-                                decryptedByteCount = csDecrypt.Read(decrypted, 0, decrypted.Length);
+                                decryptedByteCount = 0;
+                                int read;
+                                while ((read = csDecrypt.Read(decrypted, decryptedByteCount, decrypted.Length - decryptedByteCount)) > 0)
+                                {
+                                    decryptedByteCount += read;
+                                }
                             }
                         }
                     }
