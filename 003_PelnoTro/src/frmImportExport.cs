@@ -317,24 +317,29 @@ namespace PelnoTro
             btnAction.Enabled = false;
             btnClose.Enabled = false;
 
-            // FileMode.Open fails if the file was removed after browsing.
-            using (FileStream fs = new FileStream(txtImportFile.Text, FileMode.Open))
+            try
             {
-                IImportExport importExport = ImportExportFactory.GetImportExport(_userContext);
+                // FileMode.Open fails if the file was removed after browsing.
+                using (FileStream fs = new FileStream(txtImportFile.Text, FileMode.Open, FileAccess.Read))
+                {
+                    IImportExport importExport = ImportExportFactory.GetImportExport(_userContext);
 
-                if (!importExport.Import(fs, _importOptions))
-                {
-                    string message = importExport.LastException != null ? importExport.LastException.Message : "Unknown exception";
-                    MessageBox.Show(message);
-                }
-                else
-                {
-                    MessageBox.Show("Success!");
+                    if (!importExport.Import(fs, _importOptions))
+                    {
+                        string message = importExport.LastException != null ? importExport.LastException.Message : "Unknown exception";
+                        MessageBox.Show(message);
+                    }
+                    else
+                    {
+                        MessageBox.Show("Success!");
+                    }
                 }
             }
-            
-            btnAction.Enabled = true;
-            btnClose.Enabled = true;
+            finally
+            {
+                btnAction.Enabled = true;
+                btnClose.Enabled = true;
+            }
         }
 
         private void ValidateImportActionState()
