@@ -100,9 +100,9 @@ namespace AVCleaner
             foreach (string file in logsFiles)
             {
                 FileInfo fileInfo = new FileInfo(file);
-                // A file is archived when it was last written less than backupDays ago; with 30
-                // days, a file written 10 days ago qualifies.
-                if (fileInfo.LastWriteTime.AddDays(backupDays) > DateTime.Now)
+                // A file is archived when it was last written more than backupDays ago; with 30
+                // days, a file written 40 days ago qualifies.
+                if (fileInfo.LastWriteTime.AddDays(backupDays) < DateTime.Now)
                 {
                     deletedFile.Add(file);
                     zip.AddFile(file);
