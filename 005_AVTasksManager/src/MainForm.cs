@@ -317,10 +317,18 @@ namespace AVTasksManager
             text = "[" + DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss") + "][PID:" + _pid + "] " + text + "\r\n";
             // The label shows only the latest line. The file keeps them all. The label belongs to the
             // window's thread: the socket, timer and task threads hand the line over to it.
-            if (InvokeRequired)
-                BeginInvoke(new Action(() => output.Text = text));
-            else
-                output.Text = text;
+            try
+            {
+                if (InvokeRequired)
+                    BeginInvoke(new Action(() => output.Text = text));
+                else
+                    output.Text = text;
+            }
+            catch
+            {
+                LockLogAccess.ReleaseMutex();
+                throw;
+            }
 
             var path = _settings[MelveZo.AppSettings.eKey.User] + "Logs\\";
             // If the Logs folder is missing, the line goes only to the window. The folder is not
