@@ -129,7 +129,10 @@ namespace ElvoZa.Security
               {
                 decrypted = new byte[encrypted.Length];
 
-                decryptedByteCount = crypto.Read(decrypted, 0, decrypted.Length);
+                decryptedByteCount = 0;
+                int read;
+                while ((read = crypto.Read(decrypted, decryptedByteCount, decrypted.Length - decryptedByteCount)) > 0)
+                  decryptedByteCount += read;
               }
             }
           }
