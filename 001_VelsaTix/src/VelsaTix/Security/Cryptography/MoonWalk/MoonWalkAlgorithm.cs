@@ -114,7 +114,7 @@ namespace VelsaTix.Security.Cryptography.MoonWalk
                                    },
                                 mEnc=[],i,j,r,o,v,f,fn;
                         for(i=0;i<m.length;i++){
-                                r=Math.round(s[i]*s[s.length-(i+1)]);
+                                r=Math.round(s[i%s.length]*s[s.length-((i%s.length)+1)]);
                                 mEnc[i]=m.charCodeAt(i)*r;
                             }
                         o='';
@@ -176,7 +176,7 @@ namespace VelsaTix.Security.Cryptography.MoonWalk
             ArrayList realSecretCalculation = new ArrayList();
             for (int i = 0; i < numPas; i++)
             {
-                double rt = ((int)realSecret[i]) * ((int)realSecret[realSecret.Count - (i + 1)]);
+                double rt = ((int)realSecret[i % realSecret.Count]) * ((int)realSecret[realSecret.Count - ((i % realSecret.Count) + 1)]);
                 double rr = System.Math.Round(rt);
                 realSecretCalculation.Add(System.Convert.ToInt64(rr));
             }
