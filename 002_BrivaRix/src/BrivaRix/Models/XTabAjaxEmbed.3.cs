@@ -766,7 +766,7 @@ namespace BrivaRix.Models
 			}
 
 			portfolio = PortfolioFactory.GetPortfolio(_context, id);
-			if (portfolio == null)
+			if (portfolio == null || portfolio.SurveyId != _context.Survey.Id)
 			{
 				SetException("error.cannotFoundPortfolio");
 				return false;
