@@ -246,6 +246,7 @@ namespace VelsaTix.Exchange
 				m_arrUpdateFiles = new ArrayList();
 				for (int i = 0; i < Node.ChildNodes.Count; i++)
 				{
+					if (Node.ChildNodes[i].NodeType != XmlNodeType.Element) continue;
 					this.Add(new UpdateFile(Node.ChildNodes[i]));
 				}
 			}
