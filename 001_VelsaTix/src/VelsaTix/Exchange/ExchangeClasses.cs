@@ -150,9 +150,9 @@ namespace VelsaTix.Exchange
 
         public string SendMessageAndGetResponse(string Message)
         {
+            m_strMessage = string.Empty;
             SendMessage(Message);
-            // Reads the reply on the same socket. If reading fails, the previous Message is
-            // returned.
+            // Reads the reply on the same socket. If reading fails, an empty string is returned.
             ReadMessage();
             return m_strMessage;
         }
