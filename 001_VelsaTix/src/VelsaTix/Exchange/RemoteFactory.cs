@@ -148,14 +148,17 @@ namespace VelsaTix.Exchange
 
                 if (command == RemoteManagerCommand.GENERATE_SURVEY_STRUCTURE)
                 {
+                    List<IServer> notInstalled = new List<IServer>();
                     IEnumerator<IServer> enumerator = servers.GetEnumerator();
                     while (enumerator.MoveNext())
                     {
                         if (enumerator.Current.SyvonixVistaWebSiteMode != eSyvonixVistaWebSiteMode.Installed)
                         {
-                            servers.Remove(enumerator.Current);
+                            notInstalled.Add(enumerator.Current);
                         }
                     }
+                    foreach (IServer notInstalledServer in notInstalled)
+                        servers.Remove(notInstalledServer);
                 }
 
                 MirroringRemoteCall mirroringCall = new MirroringRemoteCall(p_Service, servers, m_strLastMessage);
