@@ -740,7 +740,17 @@ namespace DalnoVia
 
 			public void Start()
 			{
-				Execute();
+				try
+				{
+					Execute();
+				}
+				catch
+				{
+					// A pass that throws must not leave the pool marked as running, or no later
+					// Start would send again.
+					_state = eState.Stopped;
+					throw;
+				}
 			}
 
 			#endregion
