@@ -158,7 +158,18 @@ namespace VelsaTix.DalnoVia
 
             public void Start()
             {
-                Execute();
+                try
+                {
+                    Execute();
+                }
+                catch
+                {
+                    // A pass that throws must not leave the pool marked as running, or no later
+                    // Start would send again.
+                    lock (_stateLock)
+                        _state = eState.Stopped;
+                    throw;
+                }
             }
         }
 
