@@ -208,7 +208,7 @@ namespace DalnoVia
                 MelveZo.HashList objProperties = new MelveZo.HashList();
                 objProperties.Add("-SESSION-ID-", SessionId);
 
-                ISocketMessage objResponse = SendMessageAndGetResponse("--GET-USER-ID--", objProperties, true);
+                ISocketMessage objResponse = SendMessageAndGetResponse("--GET-USER-ID--", objProperties, false);
 
                 // 0 is returned when the service cannot be reached, so callers cannot tell that
                 // apart from a reply of 0.
@@ -293,21 +293,24 @@ namespace DalnoVia
 
                 // Remove the request cache every 5 minutes. So it need 5 more minutes to refresh its cache
                 // for refreshing the modify date.
-                if (s_RequestsCache.Count >= CACHE_MAX_SIZE || s_CacheTimeOut.CompareTo(DateTime.Now) < 0)
+                lock (s_RequestsCache)
                 {
-                    s_RequestsCache.Clear();
-                    s_CacheTimeOut = DateTime.Now.AddMinutes(CACHE_EXPIRATION_TIMEOUT);
-                }
-                // Example: a presence report at 12:00:00 stores 12:00:10, so further presence
-                // reports for that session are skipped until then; activity uses 30 seconds.
-                DateTime CacheExpirationDate = System.DateTime.Now.AddSeconds(delais);
-                if (s_RequestsCache.ContainsKey(key))
-                {
-                    s_RequestsCache[key] = CacheExpirationDate;
-                }
-                else
-                {
-                    s_RequestsCache.Add(key, CacheExpirationDate);
+                    if (s_RequestsCache.Count >= CACHE_MAX_SIZE || s_CacheTimeOut.CompareTo(DateTime.Now) < 0)
+                    {
+                        s_RequestsCache.Clear();
+                        s_CacheTimeOut = DateTime.Now.AddMinutes(CACHE_EXPIRATION_TIMEOUT);
+                    }
+                    // Example: a presence report at 12:00:00 stores 12:00:10, so further presence
+                    // reports for that session are skipped until then; activity uses 30 seconds.
+                    DateTime CacheExpirationDate = System.DateTime.Now.AddSeconds(delais);
+                    if (s_RequestsCache.ContainsKey(key))
+                    {
+                        s_RequestsCache[key] = CacheExpirationDate;
+                    }
+                    else
+                    {
+                        s_RequestsCache.Add(key, CacheExpirationDate);
+                    }
                 }
                 return;
             }
@@ -428,8 +431,6 @@ namespace DalnoVia
 
                 string EncrytedMessage = this.EncryptMessage(objMessage.ToXml());
 
-                // Only GetUserId asks for the cache, so a cached user id is returned for up to ten
-                // minutes after the first reply without asking the service again.
                 if (IsUseCache && Cache.ContainsKey(EncrytedMessage))
                 {
                     return (ISocketMessage)Cache[EncrytedMessage];
