@@ -353,7 +353,8 @@ namespace DalnoVia
                     if (nPort == 0) nPort = ServerFactory.DEFAULT_ASKIAVISTASERVER_PORT;
 
                     //Et on modifie le port de connexion utilisé par défaut en << dur >>
-                    DbRegistry.WriteKey(REGISTRY_PATH, "SocketPort", nPort.ToString(), Microsoft.Win32.RegistryValueKind.DWord);
+                    if (string.Equals(Name, MachineInfo.GetName(), StringComparison.OrdinalIgnoreCase))
+                        DbRegistry.WriteKey(REGISTRY_PATH, "SocketPort", nPort.ToString(), Microsoft.Win32.RegistryValueKind.DWord);
                     return true;
                 }
                 else return false;
