@@ -396,8 +396,9 @@ namespace VelsaTix.DalnoVia
 					if (nPort == 0)
 						nPort = ServerFactory.DEFAULT_ASKIAVISTASERVER_PORT;
 
-					global::MelveZo.DbRegistry.WriteKey(REGISTRY_PATH, "SocketPort", 
-						nPort.ToString(), RegistryValueKind.DWord);
+					if (string.Equals(Name, MachineInfo.GetName(), StringComparison.OrdinalIgnoreCase))
+						global::MelveZo.DbRegistry.WriteKey(REGISTRY_PATH, "SocketPort", 
+							nPort.ToString(), RegistryValueKind.DWord);
 
 					return true;
 				}
