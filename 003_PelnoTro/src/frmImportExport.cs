@@ -203,26 +203,31 @@ namespace PelnoTro
             btnAction.Enabled = false;
             btnClose.Enabled = false;
 
-            // FileMode.Create overwrites an existing bundle. The stream is closed before the
-            // buttons are re-enabled.
-            using (FileStream fs = new FileStream(saveFileDialog.FileName, FileMode.Create))
+            try
             {
-                IImportExport importExport = ImportExportFactory.GetImportExport(_userContext);
-                // Export and Import report failure by returning false. LastException may be null,
-                // hence the fallback text.
-                if (!importExport.Export(fs, _exportOptions))
+                // FileMode.Create overwrites an existing bundle. The stream is closed before the
+                // buttons are re-enabled.
+                using (FileStream fs = new FileStream(saveFileDialog.FileName, FileMode.Create))
                 {
-                    var message = importExport.LastException != null ? importExport.LastException.Message : "Unknown exception";
-                    MessageBox.Show(message);
-                }
-                else
-                {
-                    MessageBox.Show("Success!");
+                    IImportExport importExport = ImportExportFactory.GetImportExport(_userContext);
+                    // Export and Import report failure by returning false. LastException may be null,
+                    // hence the fallback text.
+                    if (!importExport.Export(fs, _exportOptions))
+                    {
+                        var message = importExport.LastException != null ? importExport.LastException.Message : "Unknown exception";
+                        MessageBox.Show(message);
+                    }
+                    else
+                    {
+                        MessageBox.Show("Success!");
+                    }
                 }
             }
-
-            btnAction.Enabled = true;
-            btnClose.Enabled = true;
+            finally
+            {
+                btnAction.Enabled = true;
+                btnClose.Enabled = true;
+            }
         }
 
         private void ValidateExportActionState()
