@@ -402,7 +402,12 @@ namespace VelsaTix.Exchange
                     }
 
                     var dbQuery = QueryFactory.GetQuery();
-                    dbQuery.Execute(queryTransaction);
+                    if (!dbQuery.Execute(queryTransaction))
+                    {
+                        string exceptionMessage = dbQuery.LastException != null ? dbQuery.LastException.Message : "";
+                        SetException("An error occurred during the update of the calculated questions\r\n" + exceptionMessage);
+                        return false;
+                    }
 
                     return true;
                 }
