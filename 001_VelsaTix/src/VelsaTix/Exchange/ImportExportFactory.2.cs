@@ -412,9 +412,12 @@ namespace VelsaTix.Exchange
                     if (transaction.Count > 0)
                     {
                         Query q = QueryFactory.GetQuery();
-                        // The outcome of these deletes is not checked. The step reports success
-                        // even if the cleanup fails.
-                        q.Execute(transaction);
+                        if (!q.Execute(transaction))
+                        {
+                            string msg = q.LastException != null ? q.LastException.Message : "";
+                            this.SetException("An error occurred during the cleanup of the portfolio links\r\n" + msg);
+                            return false;
+                        }
                     }
                     
                     return true;
