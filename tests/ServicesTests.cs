@@ -109,5 +109,36 @@ namespace Tests
                 taken.Stop();
             }
         }
+
+        [Fact]
+        public void A_message_that_arrives_in_two_parts_reaches_the_listener_whole()
+        {
+            int port = SiteServer.FreePort();
+            string message = null;
+            var arrived = new System.Threading.ManualResetEvent(false);
+            var listener = new DalnoVia.SocketListener("127.0.0.1", port);
+            listener.OnDataArrival += (sender, socket) => { message = socket.Message; arrived.Set(); };
+            listener.Listen();
+            try
+            {
+                // the length header and the start of the text, then the rest, as TCP may deliver a long message
+                string text = new string('x', 3000) + "StartEmailing";
+                byte[] bytes = System.Text.Encoding.ASCII.GetBytes(string.Format("{0,6:000000}", text.Length) + text);
+                using (var client = new System.Net.Sockets.TcpClient())
+                {
+                    client.NoDelay = true;
+                    client.Connect("127.0.0.1", port);
+                    client.GetStream().Write(bytes, 0, 1000);
+                    System.Threading.Thread.Sleep(500);
+                    client.GetStream().Write(bytes, 1000, bytes.Length - 1000);
+                    Assert.True(arrived.WaitOne(10000), "nothing arrived");
+                }
+                Assert.Equal(text, message);
+            }
+            finally
+            {
+                listener.StopListen();
+            }
+        }
     }
 }
