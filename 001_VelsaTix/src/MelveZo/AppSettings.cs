@@ -860,9 +860,10 @@ namespace MelveZo
 
         private void LoadWithDatabase()
         {
-            // The main database connection string must already be in appSettings. With defaults it
-            // is empty, and the behaviour then depends on QueryFactory.
-            var query = QueryFactory.GetQuery(this[eKey.DbMain]);
+            // The main database connection string is read from appSettings without the indexer's
+            // reload, which would load the file and come back here. Without it the string is
+            // empty, and the behaviour then depends on QueryFactory.
+            var query = QueryFactory.GetQuery(this[XmlSettingsNode, KeyDbMain]);
 
             // Load Version & Date modified
             var sbReq = "SELECT * FROM AV_Servers where ServerName='" + MachineInfo.GetName().Replace("'", "''") + "'";
