@@ -79,7 +79,8 @@ namespace MelveZo
             string cleanValue = CleanStringForNumberFormatting(Value);
             //Use fast method
             float result;
-            if (float.TryParse(cleanValue, out result))
+            if (float.TryParse(cleanValue, System.Globalization.NumberStyles.Float, GetNumberCultureInfo(), out result)
+                || float.TryParse(cleanValue, out result))
             {
                 return result;
             }
