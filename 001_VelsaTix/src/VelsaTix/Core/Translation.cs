@@ -280,13 +280,13 @@ namespace VelsaTix.Core
             {
                 if (strWhereGroup != string.Empty)
                 {
-                    strQuery += " OR ";
+                    strQuery = "SELECT * FROM " + Schemas.Table.Translations.TableName + " WHERE " + Schemas.Table.Translations.LanguageId + "=" + m_nLanguageId.ToString() + " AND ((" + strWhereGroup + ") OR ";
                 }
                 else
                 {
                     strQuery += " AND ";
                 }
-                strQuery += " (" + strSQLCondition + ")";
+                strQuery += " (" + strSQLCondition + ")" + (strWhereGroup != string.Empty ? ")" : string.Empty);
             }
 
             // Sorting by group and then key keeps keys of one group together in the sheet.
