@@ -128,6 +128,7 @@ namespace VelsaTix.MelveZo
                 }
 
                 short result = avsCtrl.LoadNewSurvey(_surveyId);
+                ExecuteCommand();
                 if (result == 0)
                 {
                     return true;
@@ -171,6 +172,7 @@ namespace VelsaTix.MelveZo
                 }
 
                 short result = avsCtrl.UnloadSurvey(_surveyId);
+                ExecuteCommand();
                 if (result == 0)
                 {
                     return true;
@@ -2201,12 +2203,15 @@ namespace VelsaTix.MelveZo
                     return myItem;
                 }
                 set{
-                    if (!_mArrItems.ContainsKey(key))
+                    lock (_mArrItems)
                     {
-                        return;
+                        if (!_mArrItems.ContainsKey(key))
+                        {
+                            return;
+                        }
+                        ResetItemTimeout(value);
+                        _mArrItems[key] = value;
                     }
-                    ResetItemTimeout(value);
-                    _mArrItems[key] = value;
                 }
             }
 
@@ -2221,13 +2226,16 @@ namespace VelsaTix.MelveZo
                     return;
                 }
                 ResetItemTimeout(item);
-                if (_mArrItems.ContainsKey(item.Key))
+                lock (_mArrItems)
                 {
-                    _mArrItems[item.Key] = item;
-                }
-                else
-                {
-                    _mArrItems.Add(item.Key, item);
+                    if (_mArrItems.ContainsKey(item.Key))
+                    {
+                        _mArrItems[item.Key] = item;
+                    }
+                    else
+                    {
+                        _mArrItems.Add(item.Key, item);
+                    }
                 }
 
                 //To start a collecting asynch
@@ -2250,17 +2258,20 @@ namespace VelsaTix.MelveZo
 
             public void Remove(string sessionId)
             {
-                var arrToRemove = (from k in _mArrItems.Keys.Cast<object>()
-                                   let item = (ICacheable) _mArrItems[k]
-                                   where item.SessionId == sessionId
-                                   select k).Cast<object>()
-                                    .Aggregate(new ArrayList(), (current, sItem) => {
-                                                                        current.Add(sItem); 
-                                                                        return current; });
-
-                foreach (object sItem in arrToRemove)
+                lock (_mArrItems)
                 {
-                    _mArrItems.Remove(sItem);
+                    var arrToRemove = (from k in _mArrItems.Keys.Cast<object>()
+                                       let item = (ICacheable) _mArrItems[k]
+                                       where item.SessionId == sessionId
+                                       select k).Cast<object>()
+                                        .Aggregate(new ArrayList(), (current, sItem) => {
+                                                                            current.Add(sItem); 
+                                                                            return current; });
+
+                    foreach (object sItem in arrToRemove)
+                    {
+                        _mArrItems.Remove(sItem);
+                    }
                 }
 
             }
@@ -2270,11 +2281,14 @@ namespace VelsaTix.MelveZo
             /// </summary>
             public void Remove(ICacheable item)
             {
-                if (!_mArrItems.ContainsKey(item.Key))
+                lock (_mArrItems)
                 {
-                    return;
+                    if (!_mArrItems.ContainsKey(item.Key))
+                    {
+                        return;
+                    }
+                    _mArrItems.Remove(item.Key);
                 }
-                _mArrItems.Remove(item.Key);
             }
 
             /// <summary> 
@@ -2282,7 +2296,10 @@ namespace VelsaTix.MelveZo
             /// </summary>
             public void Clear()
             {
-                _mArrItems.Clear();
+                lock (_mArrItems)
+                {
+                    _mArrItems.Clear();
+                }
             }
             #endregion
 
@@ -2295,20 +2312,23 @@ namespace VelsaTix.MelveZo
                 {
                     return;
                 }
-                var toRelease = new ArrayList();
-
-                var toReleaseItems = (from k in _mArrItems.Keys.Cast<object>()
-                                        select new {k, item = (ICacheable)_mArrItems[k]}
-                                      into bItem where bItem.item.IsRemovable()
-                                      select bItem.k);
-                      
-                toReleaseItems.Aggregate(toRelease, (current, item) => { 
-                                                        current.Add(item); 
-                                                        return current; });
-
-                foreach (object sItem in toRelease)
+                lock (_mArrItems)
                 {
-                    _mArrItems.Remove(sItem);
+                    var toRelease = new ArrayList();
+
+                    var toReleaseItems = (from k in _mArrItems.Keys.Cast<object>()
+                                            select new {k, item = (ICacheable)_mArrItems[k]}
+                                          into bItem where bItem.item.IsRemovable()
+                                          select bItem.k);
+                      
+                    toReleaseItems.Aggregate(toRelease, (current, item) => { 
+                                                            current.Add(item); 
+                                                            return current; });
+
+                    foreach (object sItem in toRelease)
+                    {
+                        _mArrItems.Remove(sItem);
+                    }
                 }
                 //Reset the collect timeout after the collect
                 if (CollectTimeout == 0)
