@@ -112,10 +112,17 @@ namespace VelsaTix.MelveZo
 				catch(Exception ex)
 				{
 					TelvoVik.LogEvent.AddEvent(ex);
+					oSearcher.Dispose();
+					oDirectoryEntry.Dispose();
 					return false;
 				}
 	           
-				return er.Count > 0;
+				using (oDirectoryEntry)
+				using (oSearcher)
+				using (er)
+				{
+					return er.Count > 0;
+				}
 			}
 
 			public static string GetCurrentSAMAccountName(System.Security.Principal.IPrincipal User)
@@ -226,6 +233,12 @@ namespace VelsaTix.MelveZo
 
 			if (Login == "syvonixSupport" && Password == "<UPDATE_PASSWORD>")
 			{
+				if(Converter.ToBoolean(oAppSettings[AppSettings.eKey.AllowSupportAccount]) == false)
+				{
+					m_MyLastException = new Exception("The support account is disable");
+					return false;
+				}
+
 				// Unload the application domain before the update to release the file locks.
                 HttpRuntime.UnloadAppDomain();
 
