@@ -90,14 +90,16 @@ namespace VelsaTix.Exchange
             DirectoryEntry de = GetDirectoryEntry();
             if (de == null) return false;
 
-            DirectorySearcher deSearch = new DirectorySearcher
+            using (de)
+            using (DirectorySearcher deSearch = new DirectorySearcher
                 {
                     SearchRoot = de, 
                     Filter = string.Format("(&(objectCategory=person)(objectClass=user) (sAMAccountName={0}))", EscapeLdapFilterValue(userName))
-                };
+                })
             try
             {
-                return deSearch.FindAll().Count > 0;
+                using (SearchResultCollection results = deSearch.FindAll())
+                    return results.Count > 0;
             }
             catch (Exception ex)
             {
