@@ -77,7 +77,7 @@ namespace MelveZo
                         s.PutNextEntry(entry);
                         if (File.Exists(d))
                         {
-                            FileStream fs = new FileStream(d, FileMode.Open);
+                            FileStream fs = new FileStream(d, FileMode.Open, FileAccess.Read);
 
                             int size = (int) fs.Length;
                             byte[] buffer = new byte[size];
