@@ -215,64 +215,71 @@ namespace MelveZo
             FileStream objFile = new FileStream(ZipPath, FileMode.Open, FileAccess.Read);
             ZipInputStream objUnzip = new ZipInputStream(objFile);
 
-            ZipEntry entry = objUnzip.GetNextEntry();
-
-            if (!dirExtract.EndsWith(Path.DirectorySeparatorChar.ToString()) && !dirExtract.EndsWith(Path.AltDirectorySeparatorChar.ToString()))
+            try
             {
-                dirExtract += Path.DirectorySeparatorChar;
-            }
-            Directory.CreateDirectory(dirExtract);
-            string baseFullPath = Path.GetFullPath(dirExtract);
+                ZipEntry entry = objUnzip.GetNextEntry();
 
-            while (entry != null)
+                if (!dirExtract.EndsWith(Path.DirectorySeparatorChar.ToString()) && !dirExtract.EndsWith(Path.AltDirectorySeparatorChar.ToString()))
+                {
+                    dirExtract += Path.DirectorySeparatorChar;
+                }
+                Directory.CreateDirectory(dirExtract);
+                string baseFullPath = Path.GetFullPath(dirExtract);
+
+                while (entry != null)
+                {
+                    if (!IsInsideDirectory(baseFullPath, dirExtract + entry.Name))
+                    {
+                        LastException = new Exception(string.Format("The entry '{0}' is outside the extraction directory", entry.Name));
+                        return false;
+                    }
+
+                    if (entry.IsDirectory)
+                    {
+                        Directory.CreateDirectory(dirExtract + entry.Name);
+                    }
+                    else
+                    {
+                        if (!Directory.Exists(dirExtract + Path.GetDirectoryName(entry.Name)))
+                        {
+                            Directory.CreateDirectory(dirExtract + Path.GetDirectoryName(entry.Name));
+                        }
+                        FileStream objWrite = new FileStream(dirExtract + entry.Name,
+                                                             FileMode.Create,
+                                                             FileAccess.Write);
+                        try
+                        {
+                            const int bufferSize = 4096;
+                            byte[] objData = new byte[bufferSize];
+                            int bytes = objUnzip.Read(objData, 0, bufferSize);
+                            while (bytes > 0)
+                            {
+                                objWrite.Write(objData, 0, bytes);
+                                bytes = objUnzip.Read(objData, 0, bufferSize);
+                            }
+                        }
+                        finally
+                        {
+                            objWrite.Close();
+                        }
+                    }
+
+                    try
+                    {
+                        entry = objUnzip.GetNextEntry();
+                    }
+                    catch (Exception ex)
+                    {
+                        this.LastException = ex;
+                        return false;
+                    }
+                }
+            }
+            finally
             {
-                if (!IsInsideDirectory(baseFullPath, dirExtract + entry.Name))
-                {
-                    LastException = new Exception(string.Format("The entry '{0}' is outside the extraction directory", entry.Name));
-                    objUnzip.Close();
-                    objFile.Close();
-                    return false;
-                }
-
-                if (entry.IsDirectory)
-                {
-                    Directory.CreateDirectory(dirExtract + entry.Name);
-                }
-                else
-                {
-                    if (!Directory.Exists(dirExtract + Path.GetDirectoryName(entry.Name)))
-                    {
-                        Directory.CreateDirectory(dirExtract + Path.GetDirectoryName(entry.Name));
-                    }
-                    FileStream objWrite = new FileStream(dirExtract + entry.Name,
-                                                         FileMode.Create,
-                                                         FileAccess.Write);
-                    const int bufferSize = 4096;
-                    byte[] objData = new byte[bufferSize];
-                    int bytes = objUnzip.Read(objData, 0, bufferSize);
-                    while (bytes > 0)
-                    {
-                        objWrite.Write(objData, 0, bytes);
-                        bytes = objUnzip.Read(objData, 0, bufferSize);
-                    }
-                    objWrite.Close();
-                }
-
-                try
-                {
-                    entry = objUnzip.GetNextEntry();
-                }
-                catch (Exception ex)
-                {
-                    this.LastException = ex;
-                    objUnzip.Close();
-                    objFile.Close();
-                    return false;
-                }
+                objUnzip.Close();
+                objFile.Close();
             }
-
-            objUnzip.Close();
-            objFile.Close();
 
             return true;
         }
