@@ -272,8 +272,8 @@ namespace VelsaTix.Core
                         }
                     }
 
-                    // A broken entry header ends the loop instead of throwing, and earlier entries
-                    // stay on disk.
+                    // A broken entry header ends the extraction with false instead of throwing, and
+                    // earlier entries stay on disk.
                     try
                     {
                         currEntry = zipInputStream.GetNextEntry();
@@ -281,7 +281,7 @@ namespace VelsaTix.Core
                     catch (Exception ex)
                     {
                         LastException = ex;
-                        currEntry = null;
+                        return false;
                     }
                 }
             }
