@@ -211,8 +211,8 @@ namespace VelsaTix.Core
         }
 
         /// <summary>
-        /// Extracts every entry under dirExtract. Entry names are appended directly to dirExtract,
-        /// so it needs a trailing separator, e.g. "C:\out\" plus "a/b.txt".
+        /// Extracts every entry under dirExtract. Entry names are appended to dirExtract, which gets
+        /// a trailing separator if it lacks one, e.g. "C:\out\" plus "a/b.txt".
         /// </summary>
         public bool UnZip(string dirExtract)
         {
@@ -234,6 +234,8 @@ namespace VelsaTix.Core
             {
                 ZipEntry currEntry = zipInputStream.GetNextEntry();
 
+                if (!dirExtract.EndsWith(Path.DirectorySeparatorChar.ToString()) && !dirExtract.EndsWith(Path.AltDirectorySeparatorChar.ToString()))
+                    dirExtract += Path.DirectorySeparatorChar;
                 Directory.CreateDirectory(dirExtract);
 
                 while (currEntry != null)
