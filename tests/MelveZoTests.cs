@@ -25,5 +25,21 @@ namespace Tests
             Assert.True(MathUsefull.IsPercentage("12 %"));
             Assert.False(MathUsefull.IsPercentage("12"));
         }
+
+        [Fact]
+        public void A_point_decimal_keeps_its_value_where_the_point_groups_thousands()
+        {
+            System.Globalization.CultureInfo culture = System.Threading.Thread.CurrentThread.CurrentCulture;
+            try
+            {
+                System.Threading.Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+                Assert.Equal(12.5, Converter.ToDouble("12.5"));
+                Assert.Equal(12.5, Converter.ToDouble("12,5"));
+            }
+            finally
+            {
+                System.Threading.Thread.CurrentThread.CurrentCulture = culture;
+            }
+        }
     }
 }
