@@ -415,7 +415,8 @@ namespace VelsaTix.MelveZo
                 {
                     return;
                 }
-                IServerCollection myServerCollection = (_survey == null) 
+                // A survey is loaded or unloaded on the mirrors of its server only, not on every server.
+                IServerCollection myServerCollection = (_survey == null && _command != eCommand.LoadNewSurvey && _command != eCommand.UnloadSurvey) 
                     ? ServerFactory.GetServerCollection() 
                     : _server.GetMirroringServers();
                 IEnumerator<IServer> myServerCollectionEnum = myServerCollection.GetEnumerator();
