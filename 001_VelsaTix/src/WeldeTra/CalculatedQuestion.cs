@@ -201,15 +201,17 @@ namespace WeldeTra
                 }
                 IQuestion objQst = this.ToQuestion();
                 // Stored responses are matched by position with the responses the question has
-                // after ToQuestion. Pairing only works when both lists have the same length.
-                if (objQst.Responses.Count != objXMLDoc.DocumentElement.ChildNodes.Count)
+                // after ToQuestion. Pairing only works when both lists have the same length. An
+                // unsaved question has no engine responses yet, so its responses are not paired.
+                bool bIsUnsaved = (this.Id == 0);
+                if (!bIsUnsaved && objQst.Responses.Count != objXMLDoc.DocumentElement.ChildNodes.Count)
                 {
                     m_MyLastException = new Exception("Cannot initialized the responses of the calculated questions, because the count between stored xml responses and responses in AVCtrl doesn't match");
                     return;
                 }
                 for (int i = 0; i < objXMLDoc.DocumentElement.ChildNodes.Count; i++)
                 {
-                    IResponse objResponse = objQst.Responses[i];
+                    IResponse objResponse = bIsUnsaved ? null : objQst.Responses[i];
                     System.Xml.XmlNode objXMLResponse = objXMLDoc.DocumentElement.ChildNodes[i];
                     string strCaption = string.Empty;
                     string strScript = string.Empty;
