@@ -1226,8 +1226,8 @@ namespace WeldeTra
                 int sinIndentPrevious = 0;
                 // Stack of EntryCodes of open groups; the top is the group that receives indented
                 // items. A group is pushed after it is read, so the items indented under it must
-                // follow it directly. The stack is popped only when the indent goes down, and only
-                // one level per item.
+                // follow it directly. The stack is popped only when the indent goes down, one
+                // level per step.
                 System.Collections.Generic.Stack<string> sinPrevious = new Stack<string>();
                 for (int j = 0; j < XmlResponses.ChildNodes.Count; j++)
                 {
@@ -1294,6 +1294,10 @@ namespace WeldeTra
                     // An indented item goes into the group on top of the stack and is not added at
                     // the top level. The lookup of that group runs on this collection, so the
                     // group must already have been added here with indent 0.
+                    for (int d = sinIndent; d < sinIndentPrevious && sinPrevious.Count > 0; d++)
+                    {
+                        sinPrevious.Pop();
+                    }
                     if (sinIndent > 0 && sinPrevious.Count > 0)
                     {
                         string sinCurrent = sinPrevious.Peek();
@@ -1301,11 +1305,7 @@ namespace WeldeTra
                         sinMyResponse.ParentResponse = sinParent;
                         sinParent.Responses.Add(sinMyResponse);
                     }
-                    else if (sinIndent < sinIndentPrevious)
-                    {
-                        sinPrevious.Pop();
-                    }
-                    if (sinIndent == 0)
+                    else
                     {
                         Add(sinMyResponse);
                     }
