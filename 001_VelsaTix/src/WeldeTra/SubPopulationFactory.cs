@@ -1565,6 +1565,8 @@ namespace WeldeTra
 						strLogicCondition34,strCond4);
 
 				}
+				else if(strCond3.Length == 0)
+					strOut34 = strCond4;
 				// Only conditions 3 and 4 get their own parentheses, and only when joined to 1-2.
 				// Example: c1="(A)", c2 empty, c3="(B)", c4="(C)" gives "(((A)) AND ((B) AND
 				// (C)))" with AND logic.
