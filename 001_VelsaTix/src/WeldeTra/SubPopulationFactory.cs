@@ -1923,9 +1923,10 @@ namespace WeldeTra
 				else
 					strWhat = "??" + Question.Shortcut + "(" + Question.Key + ")??";
 				
-				// Indexes are always rebuilt from the entry codes, so the script follows the
-				// current response order.
-				ReloadIndexes();
+				// Indexes are rebuilt from the entry codes, when there are any, so the script
+				// follows the current response order.
+				if(m_strSelectionsEntryCodes != string.Empty)
+					ReloadIndexes();
 
 				string strOut =  "";
 				if(Question.IsClosed())                              //Closed questions
