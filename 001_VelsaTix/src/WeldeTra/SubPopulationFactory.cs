@@ -1041,6 +1041,11 @@ namespace WeldeTra
 				// first so there is never a duplicate.
 				if(VoUser.IsVirtual || method == eSubPopulationSaveMethod.Temporary || Id <= FIRST_TEMP_SUBPOPULATION_ID)
 				{
+					if(AVSHandle == null)
+					{
+						this.m_MyLastException = new Exception("Cannot initiliaze the SyvonixVistaCtrl");
+						return false;
+					}
 					if(Id != 0)
 						DeleteTemporary();
 					nSubPopulationId = AVSHandle.CreateTemporarySubPopulation(spl);
