@@ -609,7 +609,7 @@ namespace VelsaTix.WeldeTra
 						            ISubPopulationGUIDefinition subPopulation = new SubPopulationGUIDefinition(node.ChildNodes[i], this.SurveyId);
 						            // The GUI definition counts as changed when the type was not
 						            // GUI before or the conditions differ.
-						            if (Type != eSubPopulationType.GUI || !this.GUIDefinition.Equals(subPopulation))
+						            if (Type != eSubPopulationType.GUI || this.GUIDefinition.ToXml() != subPopulation.ToXml())
                                     {
                                         bModified = true;
                                         m_GUIDef = subPopulation;
