@@ -1335,23 +1335,27 @@ namespace VelsaTix.WeldeTra
                 // and the operator are dropped.
                 if ((txt12.Length != 0) && (txt34.Length != 0))
                     section12 = string.Format("{0} {1} {2}", txt12, logic12, txt34);
-                // The first pair is always wrapped, so it is never empty. With no conditions the
-                // result is "()". The second pair is wrapped only when it is combined with the
-                // first.
-                section12 = "(" + section12 + ")";
+                else if (txt12.Length == 0)
+                    section12 = txt34;
+                // The first pair is wrapped only when it has text. The second pair is wrapped only
+                // when it is combined with the first.
+                if (section12.Length != 0)
+                    section12 = "(" + section12 + ")";
 
                 string section56 = txt56;
                 if ((txt56.Length != 0) && (txt78.Length != 0))
                     section56 = string.Format("{0} {1} {2}", txt56, logic34, txt78);
+                else if (txt56.Length == 0)
+                    section56 = txt78;
                 
                 string definition = section12;
-                // section12 always has a length, so this test really depends only on whether
-                // section56 has text.
                 if ((section12.Length != 0) && (section56.Length != 0))
                 {
                     section56 = "(" + section56 + ")";
                     definition = "(" + string.Format("{0} {1} {2}", section12, logic14, section56) + ")";
                 }
+                else if (section12.Length == 0)
+                    definition = section56;
                 
                 if (version == "1.0")
                     definition = "'#askiascript -gui -v1.0\r\n" + definition;
