@@ -568,9 +568,9 @@ namespace VelsaTix.Survey
                 result += XML_ATT_ID + "=\"" + Object.Id.ToString() + "\" ";
                 result += XML_ATT_KEY + "=\"" + Object.Key + "\" ";
                 result += XML_ATT_TYPE + "=\"" + ((int)Object.Type).ToString() + "\" ";
-                result += XML_ATT_SHORTCUT + "=\"" + shortCut + "\" ";
-                result += XML_ATT_SHORTCAPTION + "=\"" + shortCaption + "\" ";
-                result += XML_ATT_LONGCAPTION + "=\"" + longCaption + "\" ";
+                result += XML_ATT_SHORTCUT + "=\"" + SecurityElement.Escape(shortCut) + "\" ";
+                result += XML_ATT_SHORTCAPTION + "=\"" + SecurityElement.Escape(shortCaption) + "\" ";
+                result += XML_ATT_LONGCAPTION + "=\"" + SecurityElement.Escape(longCaption) + "\" ";
                 // Converter.ToInt turns the flag into "1" or "0". This format always writes "cont"
                 // and "PackRI", even when they are empty.
                 result += XML_ATT_ISROOT + "=\"" + Converter.ToInt(isQuestionnaire).ToString() + "\" ";
