@@ -185,6 +185,7 @@ namespace VelsaTix.Survey.Scripting
         private class DefaultSyvonixScript : CompilerBase
         {
             private readonly bool _mIsCountResult = true;
+            private readonly Hashtable _visitedIds = new Hashtable();
 
             public DefaultSyvonixScript(IContext context)
                 : base(context)
@@ -226,6 +227,7 @@ namespace VelsaTix.Survey.Scripting
                     // For QuestionId 42 the pattern is "(-1|42". IsRedudancyError only matches it
                     // when ':' or ')' follows, so a reference to 421 is not taken for 42.
                     var pattern = "(-1|" + QuestionId + "";
+                    _visitedIds.Clear();
                     if (IsRedudancyError(Script, pattern))
                     {
                         return false;
@@ -261,6 +263,11 @@ namespace VelsaTix.Survey.Scripting
                 var calcQuestions = GetCalculatedQuestionDefinition(script);
                 foreach (var calcQuestion in calcQuestions.Keys)
                 {
+                    // A calculated question already followed is not followed again, so a loop
+                    // that does not pass through QuestionId ends.
+                    if (_visitedIds.ContainsKey(calcQuestion))
+                        continue;
+                    _visitedIds.Add(calcQuestion, true);
                     var calcQuestionScript = calcQuestions[calcQuestion].ToString();
                     if ((calcQuestionScript.IndexOf(pattern + ":", StringComparison.Ordinal) != -1) || (calcQuestionScript.IndexOf(pattern + ")", StringComparison.Ordinal) != -1))
                     {
