@@ -386,7 +386,7 @@ namespace TelneNo
 				}
 				else if (this.m_nConnectionType == QueryFactory.eConnectionType.SqlConnection)
 				{
-					oSchemaTable = ((SqlConnection)this.m_oDbConnection).GetSchema();
+					oSchemaTable = ((SqlConnection)this.m_oDbConnection).GetSchema("Tables");
 				}
 
 				return oSchemaTable;
