@@ -164,8 +164,12 @@ namespace TelneNo
 		{
 			if (Id == 0)
 			{
-				//	A new required auto increment id
-				m_MyDbObject[m_MyDbObject.FieldId].Value = GetNewTemporaryId();
+				//	A new required auto increment id, skipping those whose file is still on disk
+				int NewId;
+				do
+					NewId = GetNewTemporaryId();
+				while (System.IO.File.Exists(AppContext.GetTempDirectory() + @"\" + m_MyDbObject.TableName + NewId.ToString() + ".bin"));
+				m_MyDbObject[m_MyDbObject.FieldId].Value = NewId;
 				m_MyDbObject["UserId"].Value = AppContext.GetUserId();
                 m_MyDbObject["CreationDate"].Value = DateTime.Now.ToOADate();
 			}
