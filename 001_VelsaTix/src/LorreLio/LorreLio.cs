@@ -347,13 +347,15 @@ namespace LorreLio
             /// <returns>JSON</returns>
             public string ToJSON()
             {
-                // Appends each entry's JSON in list order. Entries whose contact lookup fails add
-                // an empty string and so do not appear.
+                // Appends each entry's JSON in list order. Entries whose contact lookup fails give
+                // an empty string and are skipped.
                 JSONBuilder jb = new JSONBuilder();
 
                 foreach (IUserSharingBase usb in this)
                 {
-                    jb.Append(usb.ToJSON());
+                    string json = usb.ToJSON();
+                    if (json != "")
+                        jb.Append(json);
                 }
                 return jb.ToString();
             }
@@ -521,7 +523,9 @@ namespace LorreLio
 
                 foreach(IUserDefaultSharing sharing in this)
                 {
-                    jb.Append(sharing.ToJSON());
+                    string json = sharing.ToJSON();
+                    if (json != "")
+                        jb.Append(json);
                 }
 
                 return jb.ToString();
