@@ -47,5 +47,31 @@ namespace Tests
             Assert.Null(newQuery.GetReader("SELECT * FROM [NoSuchTable]"));
             Assert.Contains("NoSuchTable", newQuery.LastException.Message);
         }
+
+        [Fact]
+        public void Old_layer_refuses_to_delete_the_administrator_right_and_its_users_keep_it()
+        {
+            MelveZo.AppSettings.GetInstance()[MelveZo.AppSettings.eKey.DbMain] = _server.ConnectionString;
+            TelneNo.Query query = TelneNo.QueryFactory.GetQuery(_server.ConnectionString);
+            System.Data.IDataReader reader = query.GetReader("SELECT RightId FROM AV_Rights WHERE RightId=1");
+            bool stored = reader.Read();
+            reader.Close();
+            if (!stored)
+                Assert.True(query.Execute("INSERT INTO AV_Rights (RightId, RightName, Authorizations, Version, isDeleted) VALUES (1, 'Administrator', '{\"permissions\":{}}', 102, 0)"));
+            int userId = 0;
+            Assert.True(query.Execute("INSERT INTO [AV_Users] ([UserLogin],[UserName],[RightId]) VALUES ('rightadmin','Right admin',1)", ref userId, "AV_Users", "UserId"));
+
+            var right = new LorreLio.Right(1);
+
+            Assert.False(right.Delete());
+            Assert.Equal("Cannot remove the default rights", right.LastException.Message);
+            reader = query.GetReader("SELECT RightId FROM AV_Users WHERE UserId=" + userId);
+            Assert.True(reader.Read());
+            Assert.Equal(1, Convert.ToInt32(reader["RightId"]));
+            reader.Close();
+            query.Execute("DELETE FROM [AV_Users] WHERE [UserId]=" + userId);
+            if (!stored)
+                query.Execute("DELETE FROM [AV_Rights] WHERE [RightId]=1");
+        }
     }
 }
