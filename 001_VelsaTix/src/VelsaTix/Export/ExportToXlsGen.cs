@@ -277,6 +277,7 @@ namespace VelsaTix.Export
             {
                 arrSheet.Add(book.AddWorksheet(name));
             }
+            _mMyStylesCache.Clear();
             IEnumerator<IXlsWorksheet> enumSheets = arrSheet.GetEnumerator();
             foreach (IExportDataRow row in dataTable)
             {
