@@ -31,5 +31,22 @@ namespace Tests
             Assert.Equal("Man", sheet.GetRow(1).GetCell(0).StringCellValue);
             Assert.Equal(12, sheet.GetRow(1).GetCell(1).NumericCellValue);
         }
+
+        [Fact]
+        public void Export_keeps_the_number_format_on_every_sheet()
+        {
+            var output = new MemoryStream();
+            var export = new ExportToXlsGen(null, output);
+            foreach (string name in new[] { "First", "Second" })
+            {
+                IExportDataTable table = ExportDataTableFactory.GetDataTable(name);
+                table.NewRow().Add(ExportDataTableFactory.GetCell("12.5%"));
+                Assert.True(export.AddSheet(table));
+            }
+            export.Close();
+
+            var book = new XSSFWorkbook(new MemoryStream(output.ToArray()));
+            Assert.Equal("0.0%", book.GetSheet("Second").GetRow(0).GetCell(0).CellStyle.GetDataFormatString());
+        }
     }
 }
