@@ -48,5 +48,19 @@ namespace Tests
             var book = new XSSFWorkbook(new MemoryStream(output.ToArray()));
             Assert.Equal("0.0%", book.GetSheet("Second").GetRow(0).GetCell(0).CellStyle.GetDataFormatString());
         }
+
+        [Fact]
+        public void Export_names_the_sheet_of_a_table_whose_name_holds_a_slash()
+        {
+            IExportDataTable table = ExportDataTableFactory.GetDataTable("Tea/Coffee");
+            table.NewRow().Add(ExportDataTableFactory.GetCell("Man"));
+
+            var output = new MemoryStream();
+            var export = new ExportToXlsGen(null, output);
+            Assert.True(export.AddSheet(table));
+            export.Close();
+
+            Assert.NotNull(new XSSFWorkbook(new MemoryStream(output.ToArray())).GetSheet("Tea Coffee"));
+        }
     }
 }
