@@ -408,9 +408,9 @@ namespace AlleVan
             const int MAX_NAME_LENGTH = 30;
 
             string strCleanSheetName = SheetName;
-            for (int i = 0; i < @"'""~[]{}()&#*:?|+><.\".Length; i++)
+            for (int i = 0; i < @"'""~[]{}()&#*:?|+><.\/".Length; i++)
             {
-                strCleanSheetName = strCleanSheetName.Replace(@"'""~[]{}()&#*:?|+><.\"[i].ToString(), " ");
+                strCleanSheetName = strCleanSheetName.Replace(@"'""~[]{}()&#*:?|+><.\/"[i].ToString(), " ");
             }
 
             if (strCleanSheetName.Length >= MAX_NAME_LENGTH)
@@ -626,7 +626,7 @@ namespace AlleVan
             // Turns a site-relative or absolute URL into a file path under the configured root
             // folder.
             imgPath = imgPath.Replace("../", string.Empty);
-            imgPath = imgPath.Replace(this.m_MySettings[MelveZo.AppSettings.eKey.URLSyvonixVistaRoot], string.Empty);
+            imgPath = imgPath.Replace(this.m_MySettings[MelveZo.AppSettings.eKey.URLSyvonixVistaRoot].ToLower(), string.Empty);
             imgPath = imgPath.Replace("/", "\\");
 
             imgPath = this.m_MySettings[MelveZo.AppSettings.eKey.PATHSyvonixVista] + imgPath;
