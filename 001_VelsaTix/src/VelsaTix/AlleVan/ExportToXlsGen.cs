@@ -354,9 +354,9 @@ namespace VelsaTix.AlleVan
             string workSheetName = sheetName;
             // Each forbidden sheet-name character is replaced with a space instead of removed, so
             // the length is kept.
-            for (int i = 0; i < @"'""~[]{}()&#*:?|+><.\".Length; i++)
+            for (int i = 0; i < @"'""~[]{}()&#*:?|+><.\/".Length; i++)
             {
-                workSheetName = workSheetName.Replace(@"'""~[]{}()&#*:?|+><.\"[i].ToString(CultureInfo.InvariantCulture), @" ");
+                workSheetName = workSheetName.Replace(@"'""~[]{}()&#*:?|+><.\/"[i].ToString(CultureInfo.InvariantCulture), @" ");
             }
 
             // Names of exactly 30 characters also pass through here, leaving them unchanged.
@@ -532,7 +532,7 @@ namespace VelsaTix.AlleVan
             // Relative "../" prefixes and the configured root URL are removed, and the rest is
             // mapped under the configured local folder.
             strFilePath = strFilePath.Replace(@"../", string.Empty);
-            strFilePath = strFilePath.Replace(_mMySettings[AppSettings.eKey.UrlSyvonixVistaRoot], string.Empty);
+            strFilePath = strFilePath.Replace(_mMySettings[AppSettings.eKey.UrlSyvonixVistaRoot].ToLower(), string.Empty);
             strFilePath = strFilePath.Replace(@"/", @"\");
             string strBaseFolder = _mMySettings[AppSettings.eKey.PathSyvonixVista];
             string strRelativePath = strFilePath;
