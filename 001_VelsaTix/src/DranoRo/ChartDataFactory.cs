@@ -255,6 +255,7 @@ namespace DranoRo
 					{
 						AddRow( m_arrRow );
 					}
+					m_arrRow = null;
 					m_IsWritingChartData = false;
 				}
 			}
