@@ -361,6 +361,7 @@ namespace VelsaTix.Layout
                     // The last row collected is only flushed when the data section closes.
                     if (m_arrRow != null)
                         AddRow(m_arrRow);
+                    m_arrRow = null;
                     m_IsWritingChartData = false;
                 }
             }
