@@ -114,13 +114,14 @@ namespace EvnoTec
 				DataTable SchemaTable	= MyQuery.GetSchemaTable("AV_TabStyles");
 				IDataReader Reader		= MyQuery.GetReader(SQLQuery);
 
-				while (Reader.Read())
+				while (Reader != null && Reader.Read())
 				{
 					// Each row becomes a style from its data only; no definition upgrade runs
 					// here, unlike styles built from an id.
 					this.Add(new TabStyle(new DbObjectComposite("AV_TabStyles", "TabStyleId", "TabStyleName", SchemaTable, Reader)));
 				}
-				Reader.Close();
+				if (Reader != null)
+					Reader.Close();
 
 				// Virtual styles are rebuilt from their id, which reloads them from the database
 				// and runs the definition upgrade for each one.
