@@ -1113,8 +1113,7 @@ namespace VelsaTix.Layout
             {
                 var q = QueryFactory.GetQuery();
                 IDataReader reader = q.GetReader(sqlQuery);
-                // GetReader is used here without a null check, unlike in GetDefaultTabStyle.
-                while (reader.Read())
+                while (reader != null && reader.Read())
                 {
                     // Rows with a version below 300 are skipped, so styles saved in an older
                     // format never appear in the shared list.
@@ -1124,7 +1123,8 @@ namespace VelsaTix.Layout
 
                     Add(new TabStyle(_context, new DbObjectComposite(_context, Table.TabStyles, reader)));
                 }
-                reader.Close();
+                if (reader != null)
+                    reader.Close();
 
                 // Prevent the tab style IsDefault item from being hide by security item rights
                 // If the default item does not exist: add it
