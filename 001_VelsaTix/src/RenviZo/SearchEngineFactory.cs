@@ -253,9 +253,8 @@ namespace RenviZo
                         {
                             string strText = objQuestion.Responses[j].Caption;
                             // Marks responses whose caption contains the pattern, ignoring the
-                            // case-sensitive and exact-match options. This is always an ordinal,
-                            // case-sensitive substring test.
-                            objQuestion.Responses[j].IsSelected = (strText.IndexOf(Pattern) != -1);
+                            // exact-match option; case follows the case-sensitive option.
+                            objQuestion.Responses[j].IsSelected = (strText.IndexOf(Pattern, Options.CaseSensitive ? StringComparison.CurrentCulture : StringComparison.CurrentCultureIgnoreCase) != -1);
                         }
                     }
 
