@@ -246,11 +246,10 @@ namespace VelsaTix.Survey
                         foreach (IResponse response in question.Responses)
                         {
                             var caption = response.Caption;
-                            // The caption match is always ordinal and case-sensitive and always a
-                            // substring test, whatever ExactMatch and CaseSensitive say, and every
-                            // response of a closed question is overwritten, so non-matching ones
-                            // are deselected.
-                            response.IsSelected = caption.IndexOf(pattern, StringComparison.Ordinal) != -1;
+                            // The caption match is ordinal and always a substring test, whatever
+                            // ExactMatch says; case follows CaseSensitive. Every response of a
+                            // closed question is overwritten, so non-matching ones are deselected.
+                            response.IsSelected = caption.IndexOf(pattern, options.CaseSensitive ? StringComparison.Ordinal : StringComparison.OrdinalIgnoreCase) != -1;
                         }
                     }
                     
