@@ -198,17 +198,20 @@ namespace VelsaTix.Survey.UserData
                 }
 
                 IQuestion question = this.ToQuestion();
+                // An unsaved question (a copy made by CopyTo) has no engine responses yet, so its
+                // responses are not paired.
+                bool isUnsaved = (Id == 0);
                 // The stored XML is only trusted when it has exactly one child per response of the
                 // engine question; responses are matched by position, so a count mismatch sets an
                 // exception and leaves Responses empty instead of pairing captions with the wrong
                 // engine responses.
                 if (x.DocumentElement == null || (x.DocumentElement != null && 
-                                                 !(question.Responses.Count == x.DocumentElement.ChildNodes.Count))){
+                                                 !isUnsaved && !(question.Responses.Count == x.DocumentElement.ChildNodes.Count))){
                     SetException(new InvalidDefinitionException(this, "Cannot initialized the responses of the calculated question. The count between stored xml responses and responses in SyvonixVistaCtrl doesn't match"), true);
                 }
                 else {
                     for (int i = 0; i < x.DocumentElement.ChildNodes.Count; i++) {
-                        IResponse xcResponse = question.Responses[i];
+                        IResponse xcResponse = isUnsaved ? null : question.Responses[i];
                         XmlNode node = x.DocumentElement.ChildNodes[i];
                         String caption = String.Empty;
                         String script = String.Empty;
