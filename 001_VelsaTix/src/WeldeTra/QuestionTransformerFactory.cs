@@ -603,7 +603,7 @@ namespace WeldeTra
                 bool HasSubResponse = false;
                 string MyXmlString = "<" + XML_NAME_RESPONSE + " ";
                 MyXmlString += XML_ATT_ID + "=\"" + Object.Id + "\" ";
-                MyXmlString += XML_ATT_ENTRY_CODE + "=\"" + Object.EntryCode + "\" ";
+                MyXmlString += XML_ATT_ENTRY_CODE + "=\"" + Converter.HTMLEncode(Object.EntryCode) + "\" ";
                 MyXmlString += XML_ATT_TYPE + "=\"-1\" ";
                 MyXmlString += XML_ATT_CAPTION + "=\"" + Converter.RemoveHTML(Object.Caption) + "\" ";
                 MyXmlString += XML_ATT_ISROOT + "=\"" + Converter.ToInt(HasSubResponse) + "\" ";
@@ -611,7 +611,7 @@ namespace WeldeTra
                 MyXmlString += "" + XML_ATT_LSWU + "=\"" + Object.Properties.ToKey() + "\" ";
                 MyXmlString += "" + XML_ATT_ISSORT + "=\"" + Converter.ToInt(Object.Settings.AllowSort) + "\" ";
                 MyXmlString += "" + XML_ATT_COEFFICIENT + "=\"1\" ";
-                // Only the script is HTML-encoded; the other values are concatenated as they are.
+                // The entry code, caption (through RemoveHTML) and script are HTML-encoded.
                 MyXmlString += "" + XML_ATT_SCRIPT + "=\"" + Converter.HTMLEncode(Object.Script) + "\" ";
                 MyXmlString += "/>";
                 return MyXmlString; ;
