@@ -423,8 +423,9 @@ namespace Analysis.UserData
                 if (JSONSettings.Verbose || JSONSettings.Recursive)
                 {
                     WeldeTra.IQuestionCollection Questions = GetQuestions();
-                    // If GetQuestions returned null on a failed transform, this call would throw.
-                    MyBuilder.Append("definition", Questions.ToJSON(JSONSettings), false);
+                    // GetQuestions returns null on a failed transform; the definition is then left out.
+                    if (Questions != null)
+                        MyBuilder.Append("definition", Questions.ToJSON(JSONSettings), false);
                 }
 
                 MyBuilder.Append("md5", GetMD5());
