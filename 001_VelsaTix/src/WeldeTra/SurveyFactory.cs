@@ -645,11 +645,15 @@ namespace WeldeTra
 
                 if (isNew)
                 {
-                    _mArrDataSources[0].SurveyId = this.Id;
-                    if (!_mArrDataSources[0].Save())
+                    // Every data source added while Id was 0 is saved here.
+                    for (int i = 0; i < _mArrDataSources.Count; i++)
                     {
-                        this.m_MyLastException = _mArrDataSources[0].LastException;
-                        return false;
+                        _mArrDataSources[i].SurveyId = this.Id;
+                        if (!_mArrDataSources[i].Save())
+                        {
+                            this.m_MyLastException = _mArrDataSources[i].LastException;
+                            return false;
+                        }
                     }
 
                     IAVSReplicableCommand lCmdQuery = AppContext.GetAVSReplicableCommand();
@@ -1132,6 +1136,9 @@ namespace WeldeTra
                     if (ServerEnum.Current.SyvonixVistaServer.LoadingMode != eComponentLoadingMode.NotInstalled)
                     {
                         long lngCurrentMemUse = ServerEnum.Current.SyvonixVistaServer.GetPeakMemoryUsage();
+                        // A server whose memory reads -1 (bad connection) is never a candidate.
+                        if (lngCurrentMemUse == -1)
+                            continue;
                         if (oServer == null)
                         {
                             lngMemoryUse = lngCurrentMemUse;
