@@ -516,8 +516,8 @@ namespace VelsaTix.WeldeTra
             {
                 if (IsRiskOfDuplicate())
                     return false;
-                // A survey must always have at least one data source; on a new survey only the
-                // first one is saved below, once the new survey id is known.
+                // A survey must always have at least one data source; on a new survey they are
+                // saved below, once the new survey id is known.
                 if (_mArrDataSources == null)
                     _mArrDataSources = new SurveyDataSourceCollection(Id);
                 if (_mArrDataSources.Count == 0)
@@ -560,13 +560,16 @@ namespace VelsaTix.WeldeTra
                 }
                 if (newSurvey)
                 {
-                    // The data source was built before the survey had an id, so the id is set here
+                    // The data sources were built before the survey had an id, so the id is set here
                     // after MyDbObject.Save has assigned it.
-                    _mArrDataSources[0].SurveyId = Id;
-                    if (!_mArrDataSources[0].Save())
+                    for (int i = 0; i < _mArrDataSources.Count; i++)
                     {
-                        MyLastException = _mArrDataSources[0].LastException;
-                        return false;
+                        _mArrDataSources[i].SurveyId = Id;
+                        if (!_mArrDataSources[i].Save())
+                        {
+                            MyLastException = _mArrDataSources[i].LastException;
+                            return false;
+                        }
                     }
                     IAVSReplicableCommand cmd = AppContext.GetAVSReplicableCommand();
                     cmd.LoadNewSurvey(Id, ServerId);
@@ -823,7 +826,7 @@ namespace VelsaTix.WeldeTra
                     Order = _mArrDataSources.Count
                 };
                 // A saved survey writes the source at once and reloads the list from the database;
-                // an unsaved one keeps it in memory until Survey.Save stores the first one.
+                // an unsaved one keeps it in memory until Survey.Save stores them.
                 if (Id != 0)
                 {
                     if (!newDataSource.Save())
@@ -908,6 +911,9 @@ namespace VelsaTix.WeldeTra
                     if (enumerator.Current.SyvonixVistaServer.LoadingMode != default(eServerLoadingMode))
                     {
                         long peakCurrentServer = enumerator.Current.SyvonixVistaServer.GetPeakMemoryUsage();
+                        // A server whose memory reads -1 (bad connection) is never a candidate.
+                        if (peakCurrentServer == -1)
+                            continue;
                         if (betterServer == null)
                         {
                             peakMemoy = peakCurrentServer;
@@ -920,8 +926,8 @@ namespace VelsaTix.WeldeTra
                         }
                     }
                 }
-                // This fallback only runs when the memory pass found no server, and it uses the
-                // same loading-mode filter, so in practice it ends with the same null result.
+                // This fallback only runs when the memory pass found no server, e.g. when every
+                // eligible server's memory reads -1.
                 int surveysCount = -1;
                 if (betterServer == null)
                 {
