@@ -616,10 +616,10 @@ namespace VelsaTix.WeldeTra
                 }
 
                 // A null version means no tab style row was joined, so the stored id is treated as
-                // old and TabStyleId keeps its value.
+                // old and TabStyleId keeps its value, unless that id is the inherit marker.
                 if (record.IsDBNull(idxVersion))
                 {
-                    return true;
+                    return record["TabStyleId"].ToString() != InheritsSettingsValue.ToString(System.Globalization.CultureInfo.InvariantCulture);
                 }
 
                 int tabVersion = record.GetInt32(idxVersion);
