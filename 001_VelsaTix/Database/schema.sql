@@ -174,7 +174,7 @@ CREATE TABLE [AV_GroupSurveyPackages] (
 	[SubPopulationId] int DEFAULT 0,
 	[SurveyID] int DEFAULT 0,
 	[TabStyleId] int DEFAULT 0,
-	[TotalResponses] int DEFAULT 0,
+	[TotalResponses] ntext,
 	[UniverseId] int DEFAULT 0,
 	[UserId] int DEFAULT 0,
 	[WaveIds] ntext,
