@@ -5,20 +5,6 @@ using MelveZo;
 namespace DalnoVia
 {
     /// <summary>
-    /// SyvonixVista SocketDataArrival
-    /// </summary>
-    /// <param name="sender">Sender of the event (SocketListener in general)</param>
-    /// <param name="s">The Socket object who received the message</param>
-    public delegate void SocketDataArrival(object sender, SocketObject s);
-
-    /// <summary>
-    /// SyvonixVista SocketErrorHandler
-    /// </summary>
-    /// <param name="sender">SocketListener in general</param>
-    /// <param name="e">Handled Exception</param>
-    public delegate void SocketErrorHandler(object sender, Exception e);
-
-    /// <summary>
     /// Session operations addressed by string session ids. The integer results and ExceptionNumber
     /// report state and failure instead of throwing.
     /// </summary>

@@ -6,6 +6,21 @@ namespace DalnoVia
 	using System.IO;
 	using System.Net;
 	using System.Text;
+
+	/// <summary>
+	/// SyvonixVista SocketDataArrival
+	/// </summary>
+	/// <param name="sender">Sender of the event (SocketListener in general)</param>
+	/// <param name="s">The Socket object who received the message</param>
+	public delegate void SocketDataArrival(object sender, SocketObject s);
+
+	/// <summary>
+	/// SyvonixVista SocketErrorHandler
+	/// </summary>
+	/// <param name="sender">SocketListener in general</param>
+	/// <param name="e">Handled Exception</param>
+	public delegate void SocketErrorHandler(object sender, Exception e);
+
 	public class SocketObject
 	{
 		#region attributes
