@@ -309,14 +309,14 @@ namespace BrivaRix.Models
                 sql += " AND [" + ofSurvey.SurveyId + "] = @survey";
                 parameters.Add("@survey", _context.Survey.Id);
             }
-            IDataReaderHolder reader = new IDataReaderHolder(QueryFactory.GetQuery().GetReader(sql, parameters));
+            DataReaderHolder reader = new DataReaderHolder(QueryFactory.GetQuery().GetReader(sql, parameters));
             return reader.FirstInt();
         }
 
-        private sealed class IDataReaderHolder
+        private sealed class DataReaderHolder
         {
             private readonly System.Data.IDataReader _reader;
-            public IDataReaderHolder(System.Data.IDataReader reader) { _reader = reader; }
+            public DataReaderHolder(System.Data.IDataReader reader) { _reader = reader; }
             public int FirstInt()
             {
                 if (_reader == null)
@@ -657,7 +657,7 @@ namespace BrivaRix.Models
         private IUser FindByAuthenticityToken(string token)
         {
             var parameters = new Hashtable { { "@token", token } };
-            int id = new IDataReaderHolder(QueryFactory.GetQuery().GetReader(
+            int id = new DataReaderHolder(QueryFactory.GetQuery().GetReader(
                 "SELECT [" + Table.Users.Id + "] FROM [" + Table.Users.TableName + "] WHERE [" + Table.Users.AuthenticityToken + "] = @token", parameters)).FirstInt();
             return id > 0 ? UserFactory.GetUser(_context, id) : null;
         }
