@@ -309,8 +309,7 @@ namespace BrivaRix.Models
                 sql += " AND [" + ofSurvey.SurveyId + "] = @survey";
                 parameters.Add("@survey", _context.Survey.Id);
             }
-            DataReaderHolder reader = new DataReaderHolder(QueryFactory.GetQuery().GetReader(sql, parameters));
-            return reader.FirstInt();
+            return new DataReaderHolder(QueryFactory.GetQuery().GetReader(sql, parameters)).FirstInt();
         }
 
         private sealed class DataReaderHolder
