@@ -2231,7 +2231,7 @@ namespace MelveZo
                 string UUID = Guid.NewGuid().ToString().Replace("|", string.Empty);
                 string tempClear = UUID + "|" + MyUser.AuthenticityToken;
 
-                string tempCrypted = cryptEngine.Encrypt(tempClear, s_strApplicationName);
+                string tempCrypted = cryptEngine.Encrypt(tempClear, AppSettings.GetInstance()[AppSettings.eKey.EncryptionKey]);
 
                 return tempCrypted;
             }
@@ -2240,7 +2240,7 @@ namespace MelveZo
             {
                 CryptographyEngine cryptEngine = new CryptographyEngine(CryptographyEngine.AlgorithmType.Twofish);
 
-                string Param = cryptEngine.Decrypt(SessionId, s_strApplicationName);
+                string Param = cryptEngine.Decrypt(SessionId, AppSettings.GetInstance()[AppSettings.eKey.EncryptionKey]);
 
                 if (Param == string.Empty)
                     return null;
@@ -2259,7 +2259,7 @@ namespace MelveZo
                 CryptographyEngine cryptEngine = new CryptographyEngine(CryptographyEngine.AlgorithmType.Twofish);
 
                 string FullCookieKey = GetCookieKey(CookieKey);
-                string CryptedValue = cryptEngine.Encrypt(CookieValue, s_strApplicationName);
+                string CryptedValue = cryptEngine.Encrypt(CookieValue, AppSettings.GetInstance()[AppSettings.eKey.EncryptionKey]);
 
                 HttpCookie MyCookie = new HttpCookie(FullCookieKey, CryptedValue);
                 MyCookie.Expires = DateTime.Now.AddDays(2);
@@ -2278,7 +2278,7 @@ namespace MelveZo
                 string CryptedCookie = HttpContext.Current.Request.Cookies[FullCookieKey].Value;
                 CryptographyEngine cryptEngine = new CryptographyEngine(CryptographyEngine.AlgorithmType.Twofish);
 
-                string CookieValue = cryptEngine.Decrypt(CryptedCookie, s_strApplicationName);
+                string CookieValue = cryptEngine.Decrypt(CryptedCookie, AppSettings.GetInstance()[AppSettings.eKey.EncryptionKey]);
 
                 return CookieValue;
             }

@@ -844,13 +844,13 @@ namespace VelsaTix.MelveZo
         {
             CryptographyEngine mng = new CryptographyEngine(CryptographyEngine.AlgorithmType.Twofish);
             string dataToEncrypt = Guid.NewGuid().ToString().Replace("|", string.Empty) + "|" + myUser.AuthenticityToken;
-            return mng.Encrypt(dataToEncrypt, s_strApplicationName);
+            return mng.Encrypt(dataToEncrypt, AppSettings.GetInstance()[AppSettings.eKey.EncryptionKey]);
         }
 
             private static User GetUserFromSessionId(string sessionId)
             {
                 CryptographyEngine mng = new CryptographyEngine(CryptographyEngine.AlgorithmType.Twofish);
-                string dataDecrypted = mng.Decrypt(sessionId, AppContext.s_strApplicationName);
+                string dataDecrypted = mng.Decrypt(sessionId, AppSettings.GetInstance()[AppSettings.eKey.EncryptionKey]);
                 if (dataDecrypted == string.Empty)
                 {
                     return null;
@@ -873,7 +873,7 @@ namespace VelsaTix.MelveZo
                 CryptographyEngine mng = new CryptographyEngine(CryptographyEngine.AlgorithmType.Twofish);
 
                 string vCookieKey = GetCookieKey(cookieKey);
-                string vCookieValue = mng.Encrypt(cookieValue, AppContext.s_strApplicationName);
+                string vCookieValue = mng.Encrypt(cookieValue, AppSettings.GetInstance()[AppSettings.eKey.EncryptionKey]);
                 HttpCookie cook = new HttpCookie(vCookieKey, vCookieValue);
                 cook.Expires = DateTime.Now.AddDays(2);
                 cook.Secure = myRequest.IsSecureConnection;
@@ -891,7 +891,7 @@ namespace VelsaTix.MelveZo
                 {
                     string vCookieValue = HttpContext.Current.Request.Cookies[vCookieKey].Value;
                     CryptographyEngine mng = new CryptographyEngine(CryptographyEngine.AlgorithmType.Twofish);
-                    string value = mng.Decrypt(vCookieValue, AppContext.s_strApplicationName);
+                    string value = mng.Decrypt(vCookieValue, AppSettings.GetInstance()[AppSettings.eKey.EncryptionKey]);
                     return value;
                 }
                 return string.Empty;
