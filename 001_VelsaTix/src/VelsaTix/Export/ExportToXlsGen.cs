@@ -615,7 +615,10 @@ namespace VelsaTix.Export
             mainStyle.Font.Size = fontSize;
             mainStyle.Font.Underlined = (enumUnderline)(cell.CSSStyles.Font.IsUnderline ? 1 : 0);
             mainStyle.Font.Color = Converter.HexToInt(cell.CSSStyles.Font.HexaForeColor != string.Empty ? cell.CSSStyles.Font.HexaForeColor : "#000000");
-            mainStyle.Pattern.BackgroundColor = Converter.HexToInt(cell.CSSStyles.Font.HexaBackColor != string.Empty ? cell.CSSStyles.Font.HexaBackColor : "#000000");
+            if (cell.CSSStyles.Font.HexaBackColor != string.Empty)
+            {
+                mainStyle.Pattern.BackgroundColor = Converter.HexToInt(cell.CSSStyles.Font.HexaBackColor);
+            }
 
             switch ((CSSFont.eVerticalAlign)cell.CSSStyles.Font.VerticalAlign)
             {
