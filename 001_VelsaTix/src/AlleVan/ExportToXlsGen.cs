@@ -718,10 +718,6 @@ namespace AlleVan
             {
                 newStyle.Pattern.BackgroundColor = MelveZo.Converter.HexToInt(Cell.CSSStyles.Font.HexaBackColor);
             }
-            else
-            {
-                newStyle.Pattern.BackgroundColor = MelveZo.Converter.HexToInt("#000000");
-            }
 
             switch ((EvnoTec.CSSFont.eVerticalAlign)Cell.CSSStyles.Font.VerticalAlign)
             {
