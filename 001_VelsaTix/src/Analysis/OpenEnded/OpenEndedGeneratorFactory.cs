@@ -183,14 +183,14 @@ namespace Analysis.OpenEnded
                 while (enumerator.MoveNext())
                 {
                     // A counter of 0 means a new page is due. Without a per-page limit the counter
-                    // stays at 0, so only the first response starts a page.
+                    // is never reset to 0, so only the first response starts a page.
                     if (nResponseCount == 0)
                         CreateNewPage();
 
                     WriteResponses(enumerator.Current.ToString());
+                    nResponseCount++;
                     if (m_nMaxResponsesPerPage != UNLIMITED_RESPONSES)
                     {
-                        nResponseCount++;
                         if (nResponseCount >= m_nMaxResponsesPerPage)
                             nResponseCount = 0;
                     }
