@@ -45,6 +45,7 @@ namespace VelsaTix.Exchange
         private const string KeyPortfolioLinkThemes = "portfolioLinkThemes";
         private const string KeyPortfolioLinkAllowedEntities = "portfolioLinkAllowedEntities";
         private const string KeyPortfolioLinkDefaultEntities = "portfolioLinkDefaultEntities";
+        private const string KeyPortfolioLinkVisibleEntities = "portfolioLinkVisibleEntities";
         private const string KeyPortfolioLinkResources = "portfolioLinkResources";
         private const string KeyUserSharing = "usersSharing";
         private const string KeyUserDefaultSharing = "usersDefaultSharing";

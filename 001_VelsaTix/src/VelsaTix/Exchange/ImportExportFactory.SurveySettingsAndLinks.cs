@@ -549,9 +549,7 @@ namespace VelsaTix.Exchange
                     IPortfolioLinksVisibleEntitiesTable table = Table.PortfolioLinksVisibleEntities;
                     EntitiesFinder linkFinder = EntitiesFinder.All[Table.PortfolioLinks.InternalEntityName];
 
-                    // This reads its records from the KeyPortfolioLinkDefaultEntities export
-                    // section.
-                    return this.ImportItems("portfolio link visible entities", table, KeyPortfolioLinkDefaultEntities,
+                    return this.ImportItems("portfolio link visible entities", table, KeyPortfolioLinkVisibleEntities,
                                      (IDbFieldCollection newRecord, IDbFieldCollection source) =>
                                      {
                                          // Replace portfolio link id
