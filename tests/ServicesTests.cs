@@ -7,7 +7,8 @@ namespace Tests
     // The "start a program" task of the tasks manager (SyneTro.Process): waiting for the program,
     // and the watchdog that kills a program that stays idle when it may not sleep; the remote calls
     // between the services (DalnoVia.RemoteFactory): what a caller sends to the tasks manager's
-    // listener arrives there with its command and parameters.
+    // listener arrives there with its command and parameters, and a survey structure call reaches only
+    // the mirrors that have the web site.
     public class ServicesTests : IClassFixture<SqlServerFixture>
     {
         private readonly SqlServerFixture _db;
@@ -86,6 +87,52 @@ namespace Tests
             // stopped, it takes no more calls
             System.Threading.Thread.Sleep(500);
             Assert.Throws<System.Net.Sockets.SocketException>(() => new System.Net.Sockets.TcpClient().Connect("127.0.0.1", port));
+        }
+
+        [Fact]
+        public void A_survey_structure_call_reaches_only_the_mirrors_with_the_web_site()
+        {
+            MelveZo.AppSettings.GetInstance()[MelveZo.AppSettings.eKey.DbMain] = _db.ConnectionString;
+            TelneNo.Query query = TelneNo.QueryFactory.GetQuery(_db.ConnectionString);
+            const string row = "INSERT INTO AV_Servers (ServerName, IpAddress, AVTasksManagerPort, AVTasksManagerMode, SyvonixVistaWebSiteMode, ServerReferenceId) VALUES ";
+            // this machine's row is the current server, which gets the call first
+            bool added = DalnoVia.ServerFactory.GetCurrentServer() == null;
+            if (added)
+                Assert.True(query.Execute(row + "('" + MelveZo.MachineInfo.GetName() + "', '127.0.0.1', 18300, 1, 1, 0)"));
+            int current = DalnoVia.ServerFactory.GetCurrentServer().Id;
+
+            // its mirrors: two in a row without the web site, then one with it
+            var reached = new System.Collections.Generic.List<int>();
+            var last = new System.Threading.ManualResetEvent(false);
+            var listeners = new System.Collections.Generic.List<DalnoVia.SocketListener>();
+            try
+            {
+                for (int port = 18301; port <= 18303; port++)
+                {
+                    Assert.True(query.Execute(row + "('services-mirror', '127.0.0.1', " + port + ", 1, " + (port == 18303 ? 1 : 0) + ", " + current + ")"));
+                    int mirror = port;
+                    var listener = new DalnoVia.SocketListener("127.0.0.1", port);
+                    listener.OnDataArrival += (sender, socket) => { lock (reached) reached.Add(mirror); if (mirror == 18303) last.Set(); };
+                    listener.Listen();
+                    listeners.Add(listener);
+                }
+
+                DalnoVia.RemoteFactory.GetRemoteCall(DalnoVia.eRemoteService.AVTasksManager)
+                    .Call(DalnoVia.RemoteTasksCommand.GENERATE_SURVEY_STRUCTURE, new MelveZo.HashList());
+
+                Assert.True(last.WaitOne(10000), "the mirror with the web site got nothing");
+                System.Threading.Thread.Sleep(500);
+                lock (reached)
+                    Assert.Equal(new[] { 18303 }, reached);
+            }
+            finally
+            {
+                foreach (DalnoVia.SocketListener listener in listeners)
+                    listener.StopListen();
+                query.Execute("DELETE FROM AV_Servers WHERE ServerName='services-mirror'");
+                if (added)
+                    query.Execute("DELETE FROM AV_Servers WHERE ServerName='" + MelveZo.MachineInfo.GetName() + "'");
+            }
         }
 
         [Fact]
