@@ -1643,6 +1643,8 @@ namespace VelsaTix.Activity
                         IEnumerable<int> visibleUserIds = GetVisibleUserIds();
                         allUserId = allUsers.Cast<int>().Where(nUserId => visibleUserIds.Contains(nUserId)).Cast<Object>().ToList();
                     }
+                    // Case no visible user is left!, request a user with invalid id.
+                    if (allUserId.Count == 0) allUserId.Add(ActivityDefinitionBase.DefaultFilterId);
                     string sqlConditionForUsers = GetSQLFilterCondition(ActivityFilter.Users, allUserId);
                     if (sqlConditions.ContainsKey(ActivityFilter.Users))
                     {
