@@ -601,7 +601,7 @@ namespace BrivaRix.Models
             if (paramQuestions == ParamDefinition)
             {
                 if (!_request.Contains(paramQuestions))
-                    return null;
+                    return profile;
 
                 // A single string is one JSON item, which a shortcut or key.
                 if (_request.IsString(paramQuestions))
