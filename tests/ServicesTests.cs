@@ -70,6 +70,8 @@ namespace Tests
             Assert.True(listener.Start(), listener.LastException == null ? "" : listener.LastException.Message);
             try
             {
+                // started again, it closes its listening socket and listens anew
+                Assert.True(listener.Start(), listener.LastException == null ? "" : listener.LastException.Message);
                 var sent = new MelveZo.HashList();
                 sent.Add(DalnoVia.RemoteTasksCommand.PARAM_TASK_ID, "12");
                 DalnoVia.RemoteFactory.GetRemoteCall(DalnoVia.eRemoteService.AVTasksManager)

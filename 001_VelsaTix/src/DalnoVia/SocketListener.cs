@@ -42,7 +42,11 @@ namespace DalnoVia
 		{
 			if (m_SocketListener != null)
 			{
-				m_SocketListener.Shutdown(SocketShutdown.Both);
+				try
+				{
+					m_SocketListener.Shutdown(SocketShutdown.Both);
+				}
+				catch{}
 				m_SocketListener.Close();
 				m_SocketListener = null;
 			}

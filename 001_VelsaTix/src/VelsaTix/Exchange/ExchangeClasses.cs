@@ -216,8 +216,12 @@ namespace VelsaTix.Exchange
             // shutdown any currently-listening interface
             if (m_SocketListener != null)
             {
-                // shut down the socket
-                m_SocketListener.Shutdown(SocketShutdown.Both);
+                // shut down the socket: Shutdown throws on a listening socket, which is not connected
+                try
+                {
+                    m_SocketListener.Shutdown(SocketShutdown.Both);
+                }
+                catch {}
                 m_SocketListener.Close();
 
                 m_SocketListener = null;
