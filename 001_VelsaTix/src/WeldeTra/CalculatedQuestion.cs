@@ -722,7 +722,9 @@ namespace WeldeTra
             public string ToJSON(JSONQuestionSettings JSONSettings)
             {
                 IResponse qr = Response;
-                MelveZo.JSONBuilder objBuilder = qr.GetJSONBuilder(JSONSettings);
+                MelveZo.JSONBuilder objBuilder = qr != null ? qr.GetJSONBuilder(JSONSettings) : new MelveZo.JSONBuilder();
+                // a response made by GetResponse(Caption, Script) has no linked response: its caption is its name
+                if (qr == null) { objBuilder.OpenObject(); objBuilder.Append("name", Caption); }
 
                 objBuilder.Append("definition", JSONSettings.Adaptor.Beautify(this.ToScript("1.0")));
 

@@ -720,7 +720,7 @@ namespace VelsaTix.WeldeTra
 			public string Script { get; set; }
 
 		    /// <summary>
-		    /// Set only by the three-argument constructor. ToJSON needs it to be non-null.
+		    /// Set only by the three-argument constructor.
 		    /// </summary>
 		    public IResponse Response { get; private set; }
 
@@ -744,7 +744,9 @@ namespace VelsaTix.WeldeTra
             {
                 IResponse response = Response;
 
-                var json = response.GetJSONBuilder(jsonSettings);
+                var json = response != null ? response.GetJSONBuilder(jsonSettings) : new JSONBuilder();
+                // a response made by GetResponse(caption, script) has no linked response: its caption is its name
+                if (response == null) { json.OpenObject(); json.Append("name", Caption); }
                 json.Append(eJSONShared.Definition, jsonSettings.Adaptor.Beautify(ToScript("1.0")));
                 json.CloseObject();
 

@@ -67,7 +67,9 @@ namespace VelsaTix.Survey.UserData
                     return ToJSON();
                 }
                 IResponse response = Response;
-                JSONBuilder jb = response.GetJSONBuilder(jsonSettings);
+                JSONBuilder jb = response != null ? response.GetJSONBuilder(jsonSettings) : new JSONBuilder();
+                // a response made by GetResponse(context, caption, script) has no linked response: its caption is its name
+                if (response == null) { jb.OpenObject(); jb.Append("name", Caption); }
                 jb.Append("definition", jsonSettings.Adaptor.Beautify(ToScript("1.0")));
                 jb.CloseObject();
                 return jb.ToString();
