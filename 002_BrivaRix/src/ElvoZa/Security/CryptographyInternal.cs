@@ -14,7 +14,7 @@ namespace ElvoZa.Security
 
         public string Hash(string value, string salt)
         {
-            byte[] hash = System.Text.Encoding.Default.GetBytes(salt + value);
+            byte[] hash = System.Text.Encoding.UTF8.GetBytes(salt + value);
             byte[] hashBytes;
             using (SHA512Managed sha512 = new SHA512Managed())
             {

@@ -23,7 +23,7 @@ namespace ElvoZa.Security
     /// <returns>The hashed value with SHA512.</returns>
     public string Hash(string value, string salt)
     {
-      byte[] buffer = Encoding.Default.GetBytes(salt + value);
+      byte[] buffer = Encoding.UTF8.GetBytes(salt + value);
       byte[] hash;
       using (SHA512Managed sha = new SHA512Managed())
       {
