@@ -344,9 +344,14 @@ namespace BrivaRix.Models
             // Waves (CATI only)
 
             if (_context.Survey != null &&
-                _context.Survey.DataSource.Type == eDataSourceType.WAVE)
+                _context.Survey.DataSource.Type == eDataSourceType.WAVE &&
+                portfolioLink.WavesEntity.DefaultIds.Count > 0)
             {
                 def.Waves = WaveFactory.GetCollection(_context);
+                foreach (IWave wave in def.Waves)
+                {
+                    wave.IsSelected = portfolioLink.WavesEntity.DefaultIds.Contains(wave.Id);
+                }
             }
 
             // User can overwrite some params
