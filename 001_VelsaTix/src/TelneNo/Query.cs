@@ -285,12 +285,16 @@ namespace TelneNo
 			IDbCommand oCommand = this.GetCommand(SQLQuery);
 			try
 			{
-				oCommand.ExecuteNonQuery();
-				string sql = "SELECT max(" + FieldName + ") AS NewID FROM [" + TableName + "];";
-				IDataReader reader = this.GetReader(sql);
-				reader.Read();
-				Value = MelveZo.Converter.ToInt(reader["NewID"].ToString());
-				reader.Close();
+				// the new id comes from this insert's own session: SQL Server reads it in the same batch,
+				// Access (one statement a command) right after, on the same connection
+				if (this.m_nProvider == Query.eProvider.ACCESS)
+				{
+					oCommand.ExecuteNonQuery();
+					oCommand.CommandText = "SELECT @@IDENTITY";
+				}
+				else
+					oCommand.CommandText += ";SELECT SCOPE_IDENTITY()";
+				Value = MelveZo.Converter.ToInt(oCommand.ExecuteScalar().ToString());
 				return true;
 			}
 			catch (Exception ex)

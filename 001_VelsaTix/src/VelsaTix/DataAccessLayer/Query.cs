@@ -224,12 +224,16 @@ namespace VelsaTix.DataAccessLayer
             IDbCommand command = GetCommand(sqlQuery);
             try
             {
-                command.ExecuteNonQuery();
-                string query = "SELECT max(" + fieldName + ") AS NewID FROM [" + tableName + "];";
-                IDataReader reader = GetReader(query);
-                reader.Read();
-                value = Converter.ToInt(reader["NewID"].ToString());
-                reader.Close();
+                // the new id comes from this insert's own session: SQL Server reads it in the same batch,
+                // Access (one statement a command) right after, on the same connection
+                if (Provider == eProvider.Access)
+                {
+                    command.ExecuteNonQuery();
+                    command.CommandText = "SELECT @@IDENTITY";
+                }
+                else
+                    command.CommandText += ";SELECT SCOPE_IDENTITY()";
+                value = Converter.ToInt(command.ExecuteScalar().ToString());
                 return true;
             }
             catch (Exception e)

@@ -344,12 +344,16 @@ namespace VelsaTix.TelneNo
 			IDbCommand dbCommand = GetCommand(sqlQuery);
 			try
 			{
-				dbCommand.ExecuteNonQuery();
-				string query = @"SELECT max(" + fieldName + ") AS NewID FROM [" + tableName + "];";
-				IDataReader rs = GetReader(query);
-				rs.Read();
-				value = Converter.ToInt(rs["NewID"].ToString());
-				rs.Close();
+				// the new id comes from this insert's own session: SQL Server reads it in the same batch,
+				// Access (one statement a command) right after, on the same connection
+				if (Provider == eProvider.Access)
+				{
+					dbCommand.ExecuteNonQuery();
+					dbCommand.CommandText = "SELECT @@IDENTITY";
+				}
+				else
+					dbCommand.CommandText += ";SELECT SCOPE_IDENTITY()";
+				value = Converter.ToInt(dbCommand.ExecuteScalar().ToString());
 				return true;
 			}
 			catch (Exception ex)
