@@ -1872,6 +1872,8 @@ namespace VelsaTix.Activity
                 {
                     sqlWhereClause += sqlWhereClause == "" ? " WHERE " : " AND ";
                     sqlWhereClause += "[" + Table.ReportActivity.Id + "] < " + loadNextBefore.ToString();
+                    if (Definition.AfterId > 0)
+                        sqlWhereClause += " AND [" + Table.ReportActivity.Id + "] > " + Definition.AfterId.ToString();
                 }
                 else
                 {
