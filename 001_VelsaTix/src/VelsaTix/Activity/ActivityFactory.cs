@@ -2137,8 +2137,8 @@ namespace VelsaTix.Activity
                 }
                 else
                 {
-                    PageCount = collectionCount / _definition.PageSize;
-                    if (collectionCount % _definition.PageSize > 0)
+                    PageCount = total / _definition.PageSize;
+                    if (total % _definition.PageSize > 0)
                     {
                         PageCount += 1;
                     }
